@@ -1,5 +1,4 @@
 using System;
-using OH_UDT_CS;
 using Android.App;
 using Android.OS;
 using Android.Runtime;

@@ -10,6 +10,7 @@ namespace Spedice
 {
 	public partial class CSOBActivity : AppCompatActivity
 	{
+#if false // TypAkceCsob a PlatbaStav platí z CSOBActivity.8.cs
 		enum TypAkceCsob
 		{
 			PlatbaKartou = 1,
@@ -25,6 +26,7 @@ namespace Spedice
 			Cekani = 5,
 			Chyba = 0
 		}
+#endif
 
 		internal void UlozNeprovedenouAkciCsob_PoDotazuStavuTransakceApproved(string vysledek_transakce, int cislo_transakce_dotaz, string shipment_transakce_dotaz, string castka_transakce_dotaz)
 		{
@@ -204,7 +206,7 @@ namespace Spedice
 										GlobalVars.GpsVzdalenostKmCelkem,
 										(int)GlobalVars.GpsCurrentLocation.Accuracy,
 										(int)GlobalVars.GpsCurrentLocation.Altitude,
-										(float)((GlobalVars.GpsCurrentLocation.Speed ?? 0) * 3.6), null, AUTHCODE ?? "");
+										(float)((GlobalVars.GpsCurrentLocation.Speed) * 3.6), null, AUTHCODE ?? "");
 									Funkce.ErrorLogZapisZaznam(0, "K zásilce " + shipment_transakce_dotaz + " uložena NEPROVEDENÁ AKCE o úspěšné platbě kartou ČSOB - po dotazu na stav poslední transakce...");
 								}
 								else

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Text;
 using System.Timers;
 using System.Threading.Tasks;
-using static GlobalVars;
+using static Spedice.GlobalVars;
 using Android.App;
 using Android.Widget;
 using Android.OS;
@@ -22,7 +22,6 @@ using Org.Json;
 using Java.Lang;
 using System.Net.Http;
 using static Android.Locations.LocationManager;
-using Android_2._0;
 using AlertDialog = Android.Support.V7.App.AlertDialog;
 using Environment = System.Environment;
 

@@ -34,7 +34,6 @@ using static Android.Support.V4.Graphics.Drawable.IconCompat;
 using static Android.Provider.ContactsContract;
 using Android.Content.Res;
 using Java.Text;
-using static Spedice.GlobalVars.CsobServicePTI;
 using static Android.Provider.Telephony.Mms;
 using Android.Graphics.Drawables.Shapes;
 
@@ -373,13 +372,16 @@ namespace Spedice
             Uhrazeno,
             Odmítnuto,
             Zrušeno,
-            Chyba
+            Chyba,
+            NEINICIALIZOVANO = Neprobíhá,
+            Nenastaveno = Neprobíhá
         }
 
         private enum TypAkceCsob
         {
             PlatbaKartou,
-            Uzávěrka
+            Uzávěrka,
+            platba = PlatbaKartou
         }
 
         private enum UzaverkaStav
@@ -389,7 +391,9 @@ namespace Spedice
             Dokončeno,
             Odmítnuto,
             Zrušeno,
-            Chyba
+            Chyba,
+            Ocekavani = Neprobíhá,
+            Nenastaveno = Neprobíhá
         }
 
         /// <summary>

@@ -22,6 +22,7 @@ using Android.Net;
 using System.Net;
 using System.Threading.Tasks;
 using Android.Telephony;
+using Environment = System.Environment;
 
 namespace Spedice
 {

@@ -1,6 +1,7 @@
 using Android.Content;
 using Android.OS;
 using System;
+using Environment = System.Environment;
 
 namespace Spedice
 { 

@@ -10,6 +10,7 @@ using Newtonsoft.Json;
 using Spedice;
 using Android.Support.V7.App;
 using System.Collections.Generic;
+using Environment = System.Environment;
 
 namespace Spedice
 {

@@ -209,7 +209,7 @@ namespace Spedice
                                             }
 
                                             string batch = intent.GetStringExtra("batch"); // číslo dávky pokud je v nastavení resultCode povoleno
-                                            string transId = intent.GetStringExtra(key: "transId"); // ID transakce pokud je v nastavení resultCode povoleno
+                                            string transId = intent.GetStringExtra("transId"); // ID transakce pokud je v nastavení resultCode povoleno
                                             // The terminal can send the literal text "null". It is
                                             // normalised to empty just like a missing value.
                                             if (transId == null || transId == string.Empty || transId == "null")

@@ -13,6 +13,7 @@ using Android.Runtime;
 using Android.Graphics.Drawables;
 using System.Drawing.Drawing2D;
 using Android.Support.V4.Content;
+using Environment = System.Environment;
 
 namespace Spedice
 {

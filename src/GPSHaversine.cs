@@ -10,6 +10,7 @@ using System;
 using Android.Support.V7.App;
 using ZXing.Net.Mobile.Android;
 using ZXing.Mobile;
+using Environment = System.Environment;
 
 namespace Spedice
 {

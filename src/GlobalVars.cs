@@ -253,9 +253,10 @@ namespace Spedice
 
         internal static string Stredisko_fofr
         {
-            get;
-            set;
+            get => Stredisko_velralor;
+            set => Stredisko_velralor = value;
         }
+        internal static string Stredisko_velralor { get; set; }
 
         internal static double GpsPolohaStrediskaFofru_sirka
         {
@@ -548,7 +549,7 @@ namespace Spedice
             set;
         }
 
-        internal static string WWW_adresa_FOFR_domena
+        internal static string WWW_adresa_VELRALOR_domena
         {
             get;
             set;
@@ -559,6 +560,7 @@ namespace Spedice
             get;
             set;
         }
+        internal static string WWW_adresa_VALNEVIK_domena { get => WWW_adresa_TRAFO_domena; set => WWW_adresa_TRAFO_domena = value; }
 
         internal static bool CSOB_ActivitySpustena
         {
@@ -622,6 +624,8 @@ namespace Spedice
             get;
             set;
         }
+        internal static string CSOB_token_login = "SpediceRidic";
+        internal static DateTime Cas_NetworkTimeNTP;
         /// <summary>
         /// Plain field rather than a property; keep it as one if other code passes it by reference.
         /// </summary>
@@ -641,6 +645,9 @@ namespace Spedice
             Ridic = 0,
             FotoBezSoupisky = 1,
             ZmenaZbozi_BezDat = 2,
+            Spedice = Ridic,
+            ZobrazitSeznamZasilek = Ridic,
+            ZminZasilky_NaMobilu = Ridic,
         }
 
         /// <summary>
@@ -693,6 +700,17 @@ namespace Spedice
             FAILURE = 3,
             NOT_LOGGED_IN = -1,
             NEINICIALIZOVANO = -9,
+            UNKNOWN = UNAVAILABLE,
+            INITIALIZED = 4,
+            OFFLINE = 5,
+            HTTP_CONNECTION_FAILURE = 6,
+        }
+
+        internal enum CsobTransakce
+        {
+            UloženoKOdeslani = 1,
+            UloženoObchodník = 2,
+            Uzávěrka = 3,
         }
 
     }

@@ -8,7 +8,6 @@ using System;
 using Android.Support.V4.Content;
 using Android;
 using System.Xml.Serialization;
-using Spedice.SMSCzp;
 
 
 namespace Spedice

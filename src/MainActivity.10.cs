@@ -116,7 +116,7 @@ namespace Spedice
                 if (aktualne_jsem_skenoval_shipment_carovy_kod && text_like != "" && zasilkyList.Count == 0)
                 {
                     AlertDialog alert = new AlertDialog.Builder(this).SetTitle("Žádný výsledek!").SetMessage("Čárový kód zásilky '" + text_like + "' nebyl nalezen v seznamu zásilek...").SetPositiveButton("OK", (senderAlert, args) => { }).Show();
-                    Funkce.ErrorLogZapisZaznam(zasilka_cislo: 0, problem: "Skenovaný čárový kód zásilky '" + text_like + "' nebyl nalezen v seznamu zásilek...");
+                    Funkce.ErrorLogZapisZaznam(typ: 0, popis: "Skenovaný čárový kód zásilky '" + text_like + "' nebyl nalezen v seznamu zásilek...");
 
                     lock (GlobalVars.CollisionLock)
                     {
@@ -154,7 +154,7 @@ namespace Spedice
                     catch (Exception ex)
                     {
                         Funkce.ShowToast("Chyba při součtu hotovosti na soupisce!" + System.Environment.NewLine + ex.Message, false);
-                        Funkce.ErrorLogZapisZaznam(zasilka_cislo: 1, problem: "Chyba při součtu hotovosti na soupisce: " + ex.Message);
+                        Funkce.ErrorLogZapisZaznam(typ: 1, popis: "Chyba při součtu hotovosti na soupisce: " + ex.Message);
                         textViewListZasilka_footer_celkem_hotovost_cislo.Text = "";
                     }
                 }
@@ -387,7 +387,7 @@ namespace Spedice
             }
             catch (Exception ex)
             {
-                Funkce.ErrorLogZapisZaznam(zasilka_cislo: 1, problem: "Chyba při aktualizaci počtu zásilek v listu!" + System.Environment.NewLine + ex.Message);
+                Funkce.ErrorLogZapisZaznam(typ: 1, popis: "Chyba při aktualizaci počtu zásilek v listu!" + System.Environment.NewLine + ex.Message);
                 Funkce.ShowToast("Chyba při aktualizaci počtu zásilek v listu!" + System.Environment.NewLine + ex.Message, false);
             }
 
@@ -506,12 +506,12 @@ namespace Spedice
                     }
                     else
                     {
-                        Funkce.ErrorLogZapisZaznam(zasilka_cislo: 0, problem: "GPS_pocetNeprovedenychAkci_ZapisDoToolbarMenu - Timer milisekundy nelze načíst - služba neběží?");
+                        Funkce.ErrorLogZapisZaznam(typ: 0, popis: "GPS_pocetNeprovedenychAkci_ZapisDoToolbarMenu - Timer milisekundy nelze načíst - služba neběží?");
                     }
                 }
                 catch (Exception ex)
                 {
-                    Funkce.ErrorLogZapisZaznam(zasilka_cislo: 0, problem: "Chyba GPS_pocetNeprovedenychAkci_ZapisDoToolbarMenu! Služba neběží?" + System.Environment.NewLine + ex.Message);
+                    Funkce.ErrorLogZapisZaznam(typ: 0, popis: "Chyba GPS_pocetNeprovedenychAkci_ZapisDoToolbarMenu! Služba neběží?" + System.Environment.NewLine + ex.Message);
                 }
 
                 radek = "ř.5.2";
@@ -630,14 +630,14 @@ namespace Spedice
                 else
                 {
                     Funkce.ShowToast("CHYBNÝ mód programu '" + GlobalVars.Mod_programu_spedice.ToString() + "' při ručním zadání čísla zásilky!!!", false);
-                    Funkce.ErrorLogZapisZaznam(zasilka_cislo: 0, problem: "CHYBNÝ mód programu '" + GlobalVars.Mod_programu_spedice.ToString() + "' při ručním zadání čísla zásilky!!!");
+                    Funkce.ErrorLogZapisZaznam(typ: 0, popis: "CHYBNÝ mód programu '" + GlobalVars.Mod_programu_spedice.ToString() + "' při ručním zadání čísla zásilky!!!");
                     AlertDialog alert = new AlertDialog.Builder(this).SetTitle("CHYBA!").SetMessage("CHYBNÝ mód programu '" + GlobalVars.Mod_programu_spedice.ToString() + "' při ručním zadání čísla zásilky!!!").SetPositiveButton("OK", (senderAlert, args) => { }).Show();
                 }
             }
             catch(Exception ex)
             {
                 Funkce.ShowToast("Systémová chyba při detekci textu firmy pro filtrování zásilek!" + ex.Message, false);
-                Funkce.ErrorLogZapisZaznam(zasilka_cislo: 1, problem: "Systémová chyba při detekci textu firmy pro filtrování zásilek!" + ex.Message);
+                Funkce.ErrorLogZapisZaznam(typ: 1, popis: "Systémová chyba při detekci textu firmy pro filtrování zásilek!" + ex.Message);
             }
         }
 
@@ -733,7 +733,7 @@ namespace Spedice
             catch (Exception ex)
             {
                 Funkce.ShowToast("Chyba FotografovaniZasilkyBezSoupisky!" + System.Environment.NewLine + ex.Message, false);
-                Funkce.ErrorLogZapisZaznam(zasilka_cislo: 1, problem: "Chyba FotografovaniZasilkyBezSoupisky!" + System.Environment.NewLine + ex.Message);
+                Funkce.ErrorLogZapisZaznam(typ: 1, popis: "Chyba FotografovaniZasilkyBezSoupisky!" + System.Environment.NewLine + ex.Message);
             }
         }
 
@@ -779,7 +779,7 @@ namespace Spedice
             catch (Exception ex)
             {
                 Funkce.ShowToast("Chyba při spouštění fotografování po změně zboží!" + System.Environment.NewLine + ex.Message, false);
-                Funkce.ErrorLogZapisZaznam(zasilka_cislo: 1, problem: "Chyba při spouštění fotografování po změně zboží!" + System.Environment.NewLine + ex.Message);
+                Funkce.ErrorLogZapisZaznam(typ: 1, popis: "Chyba při spouštění fotografování po změně zboží!" + System.Environment.NewLine + ex.Message);
             }
         }
 
@@ -798,7 +798,7 @@ namespace Spedice
             catch (Exception ex)
             {
                 Funkce.ShowToast("Chyba tlačítka fotografování tachometru!" + System.Environment.NewLine + ex.Message, false);
-                Funkce.ErrorLogZapisZaznam(zasilka_cislo: 1, problem: "Chyba tlačítka fotografování tachometru!" + System.Environment.NewLine + ex.Message);
+                Funkce.ErrorLogZapisZaznam(typ: 1, popis: "Chyba tlačítka fotografování tachometru!" + System.Environment.NewLine + ex.Message);
             }
         }
     }

@@ -12,7 +12,6 @@ using Android.Widget;
 using ZXing.Mobile;
 using AlertDialog = Android.App.AlertDialog;
 using FragmentTransaction = Android.Support.V4.App.FragmentTransaction;
-using static Spedice.ADRfunkce;
 
 
 

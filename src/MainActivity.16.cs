@@ -79,9 +79,9 @@ namespace Spedice
                         {
                             item.IdGlobalRidice = GlobalVars.IdGlobalRidice;
                             // A null centre counts as empty and is filled with the current centre.
-                            if ((item.Stredisko_fofr == null ? "":item.Stredisko_fofr) == "")
+                            if ((item.Stredisko_velralor == null ? "":item.Stredisko_velralor) == "")
                             {
-                                item.Stredisko_fofr = GlobalVars.Stredisko_fofr;
+                                item.Stredisko_velralor = GlobalVars.Stredisko_fofr;
                             }
                             // A version number of 0 is treated as unset and gets the running
                             // version.

@@ -263,7 +263,7 @@ namespace Spedice
                                 GpsParametryString = fotografuji_zasilku_gps_parametry,
                                 Foto_byte = bitmapData,
                                 FotoOdeslanoWWW_status = 0,
-                                Stredisko_fofr = GlobalVars.Stredisko_fofr,
+                                Stredisko_velralor = GlobalVars.Stredisko_fofr,
                                 Datum_p = DateTime.Now,
                                 CestaFotoLokal = cesta_fotka,
                                 TypAkce = requestCode
@@ -354,7 +354,7 @@ namespace Spedice
                                         GlobalVars.GpsVzdalenostKmCelkem,
                                         (int)(GlobalVars.GpsCurrentLocation.Accuracy),
                                         (int)(GlobalVars.GpsCurrentLocation.Altitude),
-                                        (float)(GlobalVars.GpsCurrentLocation.Speed * 3.6));
+                                        (float)(GlobalVars.GpsCurrentLocation.Speed * 3.6), null, "");
 
                                     Funkce.ErrorLogZapisZaznam(0, "Fotografie tachometru (typ " + requestCode.ToString() + ") uložena do databáze. Vzdálenost od střediska je "
                                         + GlobalVars.GpsVzdalenostKmAktualniOdStrediskaFofru.ToString() + " km.");

@@ -16,7 +16,7 @@ namespace Spedice
 		/// </summary>
 		[Indexed] public DateTime Datum_p { get; set; }
 		[Indexed] public int TransportID { get; set; }
-		[Indexed] public string Stredisko_fofr { get; set; }
+		[Indexed] public string Stredisko_velralor { get; set; }
 
 		public int TypAkce { get; set; }
 		public string Hlavicka { get; set; }

@@ -4,6 +4,7 @@ using System.Linq;
 using Android.Content;
 using Android.OS;
 using Symbol.XamarinEMDK;
+using Environment = System.Environment;
 
 namespace Spedice
 {

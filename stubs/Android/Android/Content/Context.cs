@@ -1,0 +1,105 @@
+// Stand-in of Android.Content.Context and ContextWrapper: the app's way to the phone (activities,
+// services, broadcasts, preferences, system services, resources), handed to Android.StandIn.Phone.
+using System;
+using Android.App;
+using Android.Content.PM;
+using Android.Content.Res;
+using Android.OS;
+using Android.StandIn;
+
+namespace Android.Content
+{
+    public enum FileCreationMode { Private = 0, Append = 32768 }
+
+    [Flags]
+    public enum Bind { None = 0, AutoCreate = 1, DebugUnbind = 2, NotForeground = 4, AboveClient = 8, AllowOomManagement = 16, WaivePriority = 32, Important = 64 }
+
+    [Flags]
+    public enum ActivityFlags
+    {
+        GrantReadUriPermission = 1, GrantWriteUriPermission = 2, ClearTask = 0x8000, ReorderToFront = 0x20000,
+        ClearTop = 0x4000000, NewTask = 0x10000000, SingleTop = 0x20000000, NoHistory = 0x40000000
+    }
+
+    [Flags]
+    public enum ReceiverFlags { Exported = 2, NotExported = 4 }
+
+    public abstract class Context : Java.Lang.Object
+    {
+        public const string PowerService = "power", ConnectivityService = "connectivity", LocationService = "location",
+            NotificationService = "notification", AlarmService = "alarm", InputMethodService = "input_method",
+            TelephonyService = "phone", BluetoothService = "bluetooth", ShortcutService = "shortcut",
+            WifiService = "wifi", VibratorService = "vibrator", AudioService = "audio", SensorService = "sensor";
+
+        public virtual Context ApplicationContext => Application.Context;
+        public virtual string PackageName => Phone.PackageName;
+        public virtual PackageManager PackageManager => PackageManager.Instance;
+        public virtual ContentResolver ContentResolver => ContentResolver.Instance;
+        public virtual Resources Resources => Resources.Instance;
+        public virtual Looper MainLooper => Looper.MainLooper;
+
+        public virtual string GetString(int resId) => Phone.GetString(resId);
+        public virtual Java.Lang.Object GetSystemService(string name) => Phone.SystemService(name);
+        public virtual ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode) => SharedPreferences.Get(name);
+        public virtual Permission CheckSelfPermission(string permission) =>
+            Phone.GrantedPermissions.Contains(permission) ? Permission.Granted : Permission.Denied;
+        public virtual void GrantUriPermission(string toPackage, Android.Net.Uri uri, ActivityFlags modeFlags) { }
+
+        public virtual void StartActivity(Intent intent) => Phone.StartActivity(intent, this as Activity, -1);
+        public virtual void StartActivity(Type type) => StartActivity(new Intent(this, type));
+        public virtual ComponentName StartService(Intent service) => Phone.StartService(service, false);
+        public virtual ComponentName StartForegroundService(Intent service) => Phone.StartService(service, true);
+        public virtual bool StopService(Intent service) => Phone.StopService(service);
+        public virtual bool BindService(Intent service, IServiceConnection conn, Bind flags) => Phone.BindService(service, conn, flags);
+        public virtual void UnbindService(IServiceConnection conn) => Phone.UnbindService(conn);
+        public virtual Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter) => Phone.RegisterReceiver(receiver, filter);
+        public virtual Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter, ReceiverFlags flags) => Phone.RegisterReceiver(receiver, filter);
+        public virtual void UnregisterReceiver(BroadcastReceiver receiver) => Phone.UnregisterReceiver(receiver);
+        public virtual void SendBroadcast(Intent intent) => Phone.SendBroadcast(intent, null);
+    }
+
+    public class ContextWrapper : Context
+    {
+        public ContextWrapper() { }
+        public ContextWrapper(Context @base) { }
+    }
+
+    public interface IServiceConnection : Android.Runtime.IJavaObject
+    {
+        void OnServiceConnected(ComponentName name, IBinder service);
+        void OnServiceDisconnected(ComponentName name);
+    }
+
+    public sealed class ComponentName : Java.Lang.Object
+    {
+        public ComponentName(string pkg, string cls) { PackageName = pkg; ClassName = cls; }
+        public ComponentName(Context pkg, Type cls) : this(Phone.PackageName, cls.FullName) { }
+        public ComponentName(Context pkg, string cls) : this(Phone.PackageName, cls) { }
+        public string PackageName { get; }
+        public string ClassName { get; }
+        public string FlattenToString() => PackageName + "/" + ClassName;
+        public override string ToString() => "ComponentInfo{" + FlattenToString() + "}";
+        public override bool Equals(object o) => o is ComponentName c && c.PackageName == PackageName && c.ClassName == ClassName;
+        public override int GetHashCode() => FlattenToString().GetHashCode();
+    }
+
+    public sealed class ClipData : Java.Lang.Object
+    {
+        ClipData(string label, Android.Net.Uri uri) { Label = label; Uri = uri; }
+        public string Label { get; }
+        internal Android.Net.Uri Uri { get; }
+        public static ClipData NewRawUri(string label, Android.Net.Uri uri) => new ClipData(label, uri);
+    }
+
+    public interface IDialogInterface : Android.Runtime.IJavaObject
+    {
+        void Cancel();
+        void Dismiss();
+    }
+
+    public class DialogClickEventArgs : EventArgs
+    {
+        public DialogClickEventArgs(int which) { Which = which; }
+        public int Which { get; }
+    }
+}

@@ -1,0 +1,268 @@
+// Stand-in of the phone's devices: GPS, the barcode scanners (Zebra hard trigger, ZXing camera),
+// network, Bluetooth, SIM/SMS and the map. The console and the tests give the user's input here.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Threading.Tasks;
+using Android.Gms.Location;
+using Android.Net;
+
+namespace Android.StandIn
+{
+    public static class Devices
+    {
+        // ---- system services (Context.GetSystemService) ----
+        static readonly Dictionary<string, object> services = new Dictionary<string, object>
+        {
+            ["location"] = new Android.Locations.LocationManager(),
+            ["connectivity"] = new ConnectivityManager(),
+            ["phone"] = new Android.Telephony.TelephonyManager(),
+            ["bluetooth"] = new Android.Bluetooth.BluetoothManager(),
+        };
+
+        /// <summary>The service of this area for a Context.*Service name, or null.</summary>
+        public static object SystemService(string name) => name != null && services.TryGetValue(name, out var s) ? s : null;
+
+        // ---- GPS ----
+        static readonly Dictionary<LocationCallback, LocationRequest> callbacks = new Dictionary<LocationCallback, LocationRequest>();
+        static Android.Locations.Location last;
+
+        /// <summary>Location switched on in the settings (the GPS provider is enabled).</summary>
+        public static bool GpsEnabled { get; set; } = true;
+
+        public static Android.Locations.Location LastLocation { get { lock (callbacks) return last == null ? null : Copy(last); } }
+
+        static Android.Locations.Location Copy(Android.Locations.Location l) => new Android.Locations.Location(l.Provider)
+        {
+            Latitude = l.Latitude, Longitude = l.Longitude, Altitude = l.Altitude, Accuracy = l.Accuracy, Speed = l.Speed, Time = l.Time
+        };
+
+        internal static void AddLocationCallback(LocationCallback cb, LocationRequest request)
+        {
+            lock (callbacks) callbacks[cb] = request;
+            bool on = GpsEnabled;
+            Phone.Post(() => cb.OnLocationAvailability(new LocationAvailability { IsLocationAvailable = on }));
+        }
+
+        internal static void RemoveLocationCallback(LocationCallback cb) { lock (callbacks) callbacks.Remove(cb); }
+
+        /// <summary>The phone gets a fix (speed in m/s): each registered fused-location callback
+        /// receives it, <paramref name="times"/> times. Returns how many callbacks got it.</summary>
+        public static int GiveLocation(double latitude, double longitude, float accuracy = 5, float speed = 0, double altitude = 0, int times = 1)
+        {
+            LocationCallback[] targets;
+            lock (callbacks)
+            {
+                last = new Android.Locations.Location("fused")
+                {
+                    Latitude = latitude, Longitude = longitude, Accuracy = accuracy, Speed = speed, Altitude = altitude,
+                    Time = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds()
+                };
+                targets = GpsEnabled ? callbacks.Keys.ToArray() : new LocationCallback[0];
+            }
+            for (int i = 0; i < times; i++)
+                foreach (var cb in targets)
+                {
+                    var fix = LastLocation;
+                    Phone.Post(() => cb.OnLocationResult(LocationResult.Create(new List<Android.Locations.Location> { fix })));
+                }
+            return targets.Length;
+        }
+
+        // ---- barcode scanners ----
+        /// <summary>The Zebra scanner while it is enabled (a Zebra phone, Build.Brand "Zebra").</summary>
+        public static Symbol.XamarinEMDK.Barcode.Scanner ZebraScanner { get; internal set; }
+
+        static TaskCompletionSource<ZXing.Result> cameraScan;
+        static ZXing.Mobile.MobileBarcodeScanner cameraScanner;
+
+        /// <summary>True while the ZXing camera scanner is open.</summary>
+        public static bool CameraScanOpen => cameraScan != null;
+
+        internal static Task<ZXing.Result> StartCameraScan(ZXing.Mobile.MobileBarcodeScanner scanner)
+        {
+            cameraScan?.TrySetResult(null);
+            cameraScan = new TaskCompletionSource<ZXing.Result>();
+            cameraScanner = scanner;
+            Phone.Print("[camera scanner open] " + scanner.TopText + " / " + scanner.BottomText);
+            return cameraScan.Task;
+        }
+
+        static void FinishCameraScan(ZXing.Result result)
+        {
+            var t = cameraScan;
+            cameraScan = null;
+            cameraScanner = null;
+            Phone.Invoke(() => t.TrySetResult(result));   // the app's await goes on on the UI thread
+        }
+
+        /// <summary>The user backs out of the camera scanner: Scan() returns null.</summary>
+        public static bool CancelCameraScan()
+        {
+            if (cameraScan == null) return false;
+            FinishCameraScan(null);
+            return true;
+        }
+
+        /// <summary>The user scans a code: the open camera scanner takes it, else the Zebra scanner
+        /// if a read is pending. Returns which one took it, or null if nothing was scanning.</summary>
+        public static string Scan(string code)
+        {
+            if (cameraScan != null)
+            {
+                FinishCameraScan(new ZXing.Result(code, Encoding.UTF8.GetBytes(code), new ZXing.ResultPoint[0], ZXing.BarcodeFormat.CODE_128));
+                return "camera";
+            }
+            return ZebraScanner?.Deliver(code) == true ? "zebra" : null;
+        }
+
+        // ---- network, Bluetooth, SIM ----
+        /// <summary>The active network: Wifi, Mobile, or null when offline (as Android reports it).</summary>
+        public static ConnectivityType? Network { get; set; } = ConnectivityType.Wifi;
+        public static string WifiName { get; set; } = "Depo";
+        public static bool BluetoothOn { get; set; } = true;
+        public static string PhoneNumber { get; set; } = System.Environment.GetEnvironmentVariable("SPEDICE_PHONE_NUMBER") ?? "+420777123456";
+        public static string AndroidId { get; set; } = System.Environment.GetEnvironmentVariable("SPEDICE_ANDROID_ID") ?? "5e3d1c0a9b8f7e62";
+
+        // ---- SMS ----
+        public class Sms
+        {
+            public string To, Text;
+            public DateTime Time;
+            public override string ToString() => $"SMS to {To}: {Text}";
+        }
+
+        public static readonly List<Sms> SentSms = new List<Sms>();
+
+        /// <summary>Result the network gives for the next texts: Ok, or an SmsResultError value.</summary>
+        public static int SmsResult { get; set; } = (int)Android.App.Result.Ok;
+
+        internal static void SendSms(string to, string text, IList<Android.App.PendingIntent> sent, IList<Android.App.PendingIntent> delivered)
+        {
+            var sms = new Sms { To = to, Text = text, Time = DateTime.Now };
+            lock (SentSms) SentSms.Add(sms);
+            Phone.Print("sent " + sms);
+            int code = SmsResult;
+            Phone.Post(() =>
+            {
+                foreach (var pi in sent ?? new List<Android.App.PendingIntent>()) pi?.Send(Android.App.Application.Context, (Android.App.Result)code, null);
+                if (code == (int)Android.App.Result.Ok)
+                    foreach (var pi in delivered ?? new List<Android.App.PendingIntent>()) pi?.Send(Android.App.Application.Context, Android.App.Result.Ok, null);
+            });
+        }
+
+        // ---- map ----
+        /// <summary>The user long-presses the info window of the shown map's marker with this title.</summary>
+        public static bool LongClickMarker(string title)
+        {
+            var map = Android.Gms.Maps.GoogleMap.Current;
+            Android.Gms.Maps.Model.Marker m;
+            if (map == null) return false;
+            lock (map.Markers) m = map.Markers.FirstOrDefault(x => x.Title == title) ?? map.Markers.FirstOrDefault(x => x.Title != null && x.Title.StartsWith(title));
+            if (m == null) return false;
+            Phone.Invoke(() => map.LongClickInfoWindow(m));
+            return true;
+        }
+
+        // ---- the camera and gallery apps (Phone.ExternalApps) ----
+        class Request { public Android.App.Activity Caller; public int Code; public string Output; }
+        static Request camera, gallery;
+
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void Install() => Phone.ExternalApps.Add(TakeIntent);
+
+        static bool TakeIntent(Android.Content.Intent intent, Android.App.Activity caller, int requestCode)
+        {
+            var target = intent.Action == Android.Content.Intent.ActionChooser
+                ? intent.GetParcelableExtra(Android.Content.Intent.ExtraIntent) as Android.Content.Intent ?? intent : intent;
+            if (target.Action == Android.Provider.MediaStore.ActionImageCapture && caller != null)
+            {
+                var output = target.GetParcelableExtra(Android.Provider.MediaStore.ExtraOutput)?.ToString();
+                camera = new Request { Caller = caller, Code = requestCode, Output = output == null ? null : Phone.ContentPath(output) };
+                Phone.Print("[camera open] the photo goes to " + (camera.Output ?? "(no output)"));
+                return true;
+            }
+            if (target.Action == Android.Content.Intent.ActionGetContent && (target.Type ?? "").StartsWith("image") && caller != null)
+            {
+                gallery = new Request { Caller = caller, Code = requestCode };
+                Phone.Print("[gallery open] choose a picture");
+                return true;
+            }
+            return false;
+        }
+
+        /// <summary>The user takes the photo in the open camera app: a JPEG is written to the
+        /// intent's output and the app gets Ok. Returns the file, or null if no camera is open.</summary>
+        public static string TakePhoto(string text = null)
+        {
+            var r = camera;
+            if (r == null) return null;
+            camera = null;
+            if (r.Output != null)
+            {
+                System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(r.Output));
+                System.IO.File.WriteAllBytes(r.Output, Picture(text ?? DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
+            }
+            Phone.DeliverResult(r.Caller, r.Code, Android.App.Result.Ok, null);
+            return r.Output ?? "";
+        }
+
+        /// <summary>The user picks a picture file in the gallery (null: a new photo is made in Pictures).</summary>
+        public static string PickPicture(string path = null)
+        {
+            var r = gallery;
+            if (r == null) return null;
+            gallery = null;
+            if (path == null)
+            {
+                path = System.IO.Path.Combine(Phone.DataDir, "Pictures", "IMG_" + DateTime.Now.ToString("yyyyMMdd_HHmmss") + ".jpg");
+                System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path));
+                System.IO.File.WriteAllBytes(path, Picture(System.IO.Path.GetFileName(path)));
+            }
+            var uri = Phone.AddMedia(path);
+            Phone.DeliverResult(r.Caller, r.Code, Android.App.Result.Ok, new Android.Content.Intent().SetData(Android.Net.Uri.Parse(uri)));
+            return uri;
+        }
+
+        /// <summary>The user backs out of the open camera or gallery: the app gets Canceled.</summary>
+        public static bool CancelPicture()
+        {
+            var r = camera ?? gallery;
+            if (r == null) return false;
+            camera = gallery = null;
+            Phone.DeliverResult(r.Caller, r.Code, Android.App.Result.Canceled, null);
+            return true;
+        }
+
+        /// <summary>A real JPEG (1280x960) of a parcel with a label.</summary>
+        static byte[] Picture(string label)
+        {
+            using var bmp = new SkiaSharp.SKBitmap(1280, 960);
+            using (var c = new SkiaSharp.SKCanvas(bmp))
+            using (var p = new SkiaSharp.SKPaint { IsAntialias = true })
+            {
+                c.Clear(new SkiaSharp.SKColor(0x70, 0x80, 0x90));
+                p.Color = new SkiaSharp.SKColor(0xC8, 0x9B, 0x5A);
+                c.DrawRect(320, 220, 640, 520, p);
+                p.Color = SkiaSharp.SKColors.White;
+                c.DrawRect(420, 320, 440, 160, p);
+                p.Color = SkiaSharp.SKColors.Black;
+                for (int i = 0; i < 40; i++) c.DrawRect(450 + i * 9, 350, i % 3 == 0 ? 5 : 2, 70, p);
+                using var font = new SkiaSharp.SKFont { Size = 22 };
+                c.DrawText(label, 450, 455, font, p);
+            }
+            using var data = bmp.Encode(SkiaSharp.SKEncodedImageFormat.Jpeg, 85);
+            return data.ToArray();
+        }
+
+        /// <summary>What the devices show on the screen print (camera scanner, camera, gallery).</summary>
+        public static void Describe(StringBuilder sb)
+        {
+            var s = cameraScanner;
+            if (cameraScan != null) sb.AppendLine("[camera scanner open] " + s?.TopText + " / " + s?.BottomText + " (scan a code or cancel)");
+            if (camera != null) sb.AppendLine("[camera open] take the photo or cancel");
+            if (gallery != null) sb.AppendLine("[gallery open] pick a picture or cancel");
+        }
+    }
+}
