@@ -25,48 +25,73 @@ namespace Android.StandIn
         public static object SystemService(string name) => name != null && services.TryGetValue(name, out var s) ? s : null;
 
         // ---- GPS ----
-        static readonly Dictionary<LocationCallback, LocationRequest> callbacks = new Dictionary<LocationCallback, LocationRequest>();
+        static readonly Dictionary<LocationCallback, System.Threading.Timer> callbacks = new Dictionary<LocationCallback, System.Threading.Timer>();
         static Android.Locations.Location last;
 
-        /// <summary>Location switched on in the settings (the GPS provider is enabled).</summary>
-        public static bool GpsEnabled { get; set; } = true;
+        static bool gpsOn = true;
 
-        public static Android.Locations.Location LastLocation { get { lock (callbacks) return last == null ? null : Copy(last); } }
-
-        static Android.Locations.Location Copy(Android.Locations.Location l) => new Android.Locations.Location(l.Provider)
+        /// <summary>Location switched on in the settings (the GPS provider is enabled); the
+        /// registered callbacks hear of a change through OnLocationAvailability.</summary>
+        public static bool GpsEnabled
         {
-            Latitude = l.Latitude, Longitude = l.Longitude, Altitude = l.Altitude, Accuracy = l.Accuracy, Speed = l.Speed, Time = l.Time
+            get => gpsOn;
+            set
+            {
+                if (gpsOn == value) return;
+                gpsOn = value;
+                LocationCallback[] all;
+                lock (callbacks) all = callbacks.Keys.ToArray();
+                foreach (var cb in all) Phone.Post(() => cb.OnLocationAvailability(new LocationAvailability { IsLocationAvailable = value }));
+            }
+        }
+
+        /// <summary>While true, the provider repeats the last fix at each request's interval, as a
+        /// phone standing at that place does; false: only the fixes given are delivered.</summary>
+        public static bool RepeatFixes { get; set; } = true;
+
+        public static Android.Locations.Location LastLocation { get { lock (callbacks) return last == null ? null : Fix(last); } }
+
+        static Android.Locations.Location Fix(Android.Locations.Location l) => new Android.Locations.Location(l.Provider)
+        {
+            Latitude = l.Latitude, Longitude = l.Longitude, Altitude = l.Altitude, Accuracy = l.Accuracy, Speed = l.Speed,
+            Time = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds()
         };
+
+        static void Deliver(LocationCallback cb)
+        {
+            var fix = GpsEnabled ? LastLocation : null;
+            if (fix != null) Phone.Post(() => cb.OnLocationResult(LocationResult.Create(new List<Android.Locations.Location> { fix })));
+        }
 
         internal static void AddLocationCallback(LocationCallback cb, LocationRequest request)
         {
-            lock (callbacks) callbacks[cb] = request;
+            long ms = Math.Max(1000, request.Interval);
+            lock (callbacks)
+            {
+                if (callbacks.Remove(cb, out var old)) old.Dispose();
+                callbacks[cb] = new System.Threading.Timer(_ => { if (RepeatFixes) Deliver(cb); }, null, ms, ms);
+            }
             bool on = GpsEnabled;
             Phone.Post(() => cb.OnLocationAvailability(new LocationAvailability { IsLocationAvailable = on }));
         }
 
-        internal static void RemoveLocationCallback(LocationCallback cb) { lock (callbacks) callbacks.Remove(cb); }
+        internal static void RemoveLocationCallback(LocationCallback cb)
+        {
+            lock (callbacks) if (cb != null && callbacks.Remove(cb, out var t)) t.Dispose();
+        }
 
         /// <summary>The phone gets a fix (speed in m/s): each registered fused-location callback
-        /// receives it, <paramref name="times"/> times. Returns how many callbacks got it.</summary>
+        /// receives it <paramref name="times"/> times at once (and again at its interval while
+        /// RepeatFixes). Returns how many callbacks got it.</summary>
         public static int GiveLocation(double latitude, double longitude, float accuracy = 5, float speed = 0, double altitude = 0, int times = 1)
         {
             LocationCallback[] targets;
             lock (callbacks)
             {
-                last = new Android.Locations.Location("fused")
-                {
-                    Latitude = latitude, Longitude = longitude, Accuracy = accuracy, Speed = speed, Altitude = altitude,
-                    Time = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds()
-                };
+                last = new Android.Locations.Location("fused") { Latitude = latitude, Longitude = longitude, Accuracy = accuracy, Speed = speed, Altitude = altitude };
                 targets = GpsEnabled ? callbacks.Keys.ToArray() : new LocationCallback[0];
             }
-            for (int i = 0; i < times; i++)
-                foreach (var cb in targets)
-                {
-                    var fix = LastLocation;
-                    Phone.Post(() => cb.OnLocationResult(LocationResult.Create(new List<Android.Locations.Location> { fix })));
-                }
+            for (int i = 0; i < times; i++) foreach (var cb in targets) Deliver(cb);
             return targets.Length;
         }
 

@@ -136,8 +136,7 @@ namespace Android.StandIn
             }
         }
 
-        internal static Type AppType(string className) =>
-            AppAssembly?.GetType(className) ?? AppAssembly?.GetTypes().FirstOrDefault(t => t.Name == className || t.FullName == PackageName + className);
+        internal static Type AppType(string className) => AppAssembly?.GetType(className);
 
         // ---------------------------------------------------------------- resources
         static Dictionary<string, Dictionary<string, int>> ids;
@@ -145,7 +144,7 @@ namespace Android.StandIn
 
         static void LoadResources()
         {
-            if (ids != null) return;
+            if (ids != null || AppAssembly == null) return;
             var d = new Dictionary<string, Dictionary<string, int>>();
             var n = new Dictionary<int, string>();
             var res = AppAssembly?.GetType("Spedice.Resource") ?? AppAssembly?.GetTypes().FirstOrDefault(t => t.Name == "Resource" && !t.IsNested);
@@ -156,7 +155,7 @@ namespace Android.StandIn
                 {
                     int v = (int)f.GetValue(null);
                     m[f.Name] = v;
-                    n.TryAdd(v, f.Name);
+                    if (v >>> 24 == 0x7f) n.TryAdd(v, f.Name);
                 }
             }
             names = n;
@@ -167,14 +166,14 @@ namespace Android.StandIn
         public static int ResourceId(string type, string name)
         {
             LoadResources();
-            return ids.TryGetValue(type.ToLowerInvariant(), out var m) && m.TryGetValue(name, out var v) ? v : 0;
+            return ids != null && ids.TryGetValue(type.ToLowerInvariant(), out var m) && m.TryGetValue(name, out var v) ? v : 0;
         }
 
         /// <summary>The bare name of a resource id (e.g. "listViewZasilky"); null when unknown.</summary>
         public static string ResourceName(int id)
         {
             LoadResources();
-            return names.TryGetValue(id, out var n) ? n : null;
+            return names != null && names.TryGetValue(id, out var n) ? n : null;
         }
 
         /// <summary>A string resource's text from Resources/values.</summary>
@@ -231,8 +230,7 @@ namespace Android.StandIn
             lock (ContentFiles) if (ContentFiles.TryGetValue(uri, out var p)) return p;
             var m = System.Text.RegularExpressions.Regex.Match(System.Uri.UnescapeDataString(uri), @"^content://media/external/images/media/(\d+)$");
             if (m.Success) lock (Media) { int i = int.Parse(m.Groups[1].Value) - 1; if (i < Media.Count) return Media[i]; }
-            var viaProvider = Type.GetType("Android.Support.V4.Content.FileProvider")?.GetMethod("FileOf")?.Invoke(null, new object[] { Android.Net.Uri.Parse(uri) }) as string;
-            return viaProvider ?? throw new Java.IO.FileNotFoundException("No content provider: " + uri);
+            throw new Java.IO.FileNotFoundException("No content provider: " + uri);
         }
 
         static readonly Dictionary<string, Java.Lang.Object> services = new Dictionary<string, Java.Lang.Object>();
@@ -326,11 +324,15 @@ namespace Android.StandIn
             var type = intent.AppClass;
             if (type == null || !typeof(Activity).IsAssignableFrom(type))
             {
-                foreach (var h in ExternalApps.ToList()) if (h(intent, caller, requestCode)) return;
-                var line = "opened: " + (intent.Action ?? "") + " " + (intent.Data?.ToString() ?? intent.Component?.FlattenToString() ?? intent.Package ?? intent.Type ?? "");
-                Print(line.TrimEnd());
-                lock (Opened) Opened.Add(line.TrimEnd());
-                if (caller != null && requestCode >= 0) DeliverResult(caller, requestCode, Result.Canceled, null);
+                if (!ExternalApps.ToList().Any(h => h(intent, caller, requestCode)))
+                {
+                    var line = ("opened: " + intent.Action + " " + (intent.Data?.ToString() ?? intent.Component?.FlattenToString() ?? intent.Package ?? intent.Type)).TrimEnd();
+                    Print(line);
+                    lock (Opened) Opened.Add(line);
+                    if (caller != null && requestCode >= 0) DeliverResult(caller, requestCode, Result.Canceled, null);
+                }
+                // The other app covers the one waiting for its result until DeliverResult.
+                if (caller != null && requestCode >= 0 && caller == CurrentActivity) Stop(caller);
                 return;
             }
             var mode = type.GetCustomAttribute<ActivityAttribute>()?.LaunchMode ?? LaunchMode.Multiple;
@@ -376,7 +378,6 @@ namespace Android.StandIn
                 CreateOptionsMenu(a, false);
             }
             if (top != null && !a.IsFinishing) Stop(top);
-            else if (top != null && CurrentActivity == top) Resume(top);
         }
 
         /// <summary>Finishes an activity: the one below resumes and gets the result if it asked for one.</summary>
@@ -457,7 +458,6 @@ namespace Android.StandIn
                 var a = CurrentActivity;
                 var item = (a?.OptionsMenu as Android.Views.MenuBuilder)?.Find(nameOrTitle) ?? a?.OptionsMenu?.FindItem(ResourceId("id", nameOrTitle))
                     ?? throw new ArgumentException("no menu item " + nameOrTitle);
-                a.OnPrepareOptionsMenu(a.OptionsMenu);
                 a.OnOptionsItemSelected(item);
             });
             WaitIdle();
@@ -623,7 +623,7 @@ namespace Android.StandIn
             var a = CurrentActivity;
             sb.AppendLine(a == null ? "== home screen" : "== " + a.GetType().Name + (a.State == 2 ? "" : " (in the background)"));
             a?.Window.ContentView?.Describe(sb, 1);
-            if (showMenu && a?.OptionsMenu is Android.Views.MenuBuilder mb) { sb.AppendLine("[options menu]"); mb.Describe(sb); }
+            if (showMenu && a?.OptionsMenu is Android.Views.MenuBuilder mb && a.OnPrepareOptionsMenu(mb)) { sb.AppendLine("[options menu]"); mb.Describe(sb); }
             Android.Widget.PopupMenu.Current?.Describe(sb);
             List<Dialog> open;
             lock (Dialogs) open = Dialogs.ToList();

@@ -80,6 +80,14 @@ namespace Android.StandIn
             return f == null ? 0 : Convert.ToInt32(f.GetValue(null));
         }
 
+        /// <summary>"@drawable/name" (or mipmap, color…) of a resource id, for the screen print.</summary>
+        public static string Ref(int id)
+        {
+            var name = Phone.ResourceName(id);
+            var type = new[] { "drawable", "mipmap", "color", "layout", "string" }.FirstOrDefault(t => Phone.ResourceId(t, name) == id);
+            return name == null ? "#" + id : "@" + (type == null ? "" : type + "/") + name;
+        }
+
         /// <summary>A colour literal (#RGB, #ARGB, #RRGGBB, #AARRGGBB) or @color/x; null otherwise.</summary>
         public static Color? ColorOf(string s)
         {

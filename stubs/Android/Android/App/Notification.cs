@@ -11,8 +11,8 @@ using Android.StandIn;
 
 namespace Android.App
 {
-    public enum NotificationImportance { None = 0, Min = 1, Low = 2, Default = 3, High = 4, Max = 5 }
-    public enum NotificationVisibility { Secret = -1, Private = 0, Public = 1 }
+    public enum NotificationImportance { Low = 2, Default = 3 }
+    public enum NotificationVisibility { Private = 0, Public = 1 }
 
     public class Notification : Java.Lang.Object
     {
@@ -56,7 +56,7 @@ namespace Android.App
     }
 
     [Flags]
-    public enum PendingIntentFlags { OneShot = 0x40000000, NoCreate = 0x20000000, CancelCurrent = 0x10000000, UpdateCurrent = 0x8000000, Immutable = 0x4000000 }
+    public enum PendingIntentFlags { UpdateCurrent = 0x8000000 }
 
     public sealed class PendingIntent : Java.Lang.Object
     {
@@ -73,12 +73,7 @@ namespace Android.App
             lock (live)
             {
                 var p = live.FirstOrDefault(x => x.kind == kind && x.requestCode == requestCode && SameIntent(x.intent, intent));
-                if (p != null && (flags & PendingIntentFlags.CancelCurrent) != 0) { live.Remove(p); p = null; }
-                if (p == null)
-                {
-                    if ((flags & PendingIntentFlags.NoCreate) != 0) return null;
-                    live.Add(p = new PendingIntent(kind, requestCode, new Intent(intent)));
-                }
+                if (p == null) live.Add(p = new PendingIntent(kind, requestCode, new Intent(intent)));
                 else if ((flags & PendingIntentFlags.UpdateCurrent) != 0) p.intent = new Intent(intent);
                 return p;
             }
@@ -90,7 +85,6 @@ namespace Android.App
         public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => Get(Kind.Activity, requestCode, intent, flags);
         public static PendingIntent GetBroadcast(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => Get(Kind.Broadcast, requestCode, intent, flags);
 
-        public void Cancel() { lock (live) live.Remove(this); }
         public void Send() => Send(null, Result.Canceled, null);
 
         /// <summary>Does what the intent was made for; a broadcast reaches its receivers with ResultCode = code.</summary>

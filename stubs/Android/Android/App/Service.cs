@@ -5,10 +5,9 @@ using Android.StandIn;
 
 namespace Android.App
 {
-    public enum StartCommandResult { StickyCompatibility = 0, Sticky = 1, NotSticky = 2, RedeliverIntent = 3 }
+    public enum StartCommandResult { Sticky = 1, NotSticky = 2 }
 
-    [System.Flags]
-    public enum StartCommandFlags { None = 0, Redelivery = 1, Retry = 2 }
+    public enum StartCommandFlags { None = 0 }
 
     public abstract class Service : ContextWrapper
     {

@@ -9,27 +9,23 @@ using Android.StandIn;
 
 namespace Android.Content
 {
-    public enum FileCreationMode { Private = 0, Append = 32768 }
+    public enum FileCreationMode { Private = 0 }
 
     [Flags]
-    public enum Bind { None = 0, AutoCreate = 1, DebugUnbind = 2, NotForeground = 4, AboveClient = 8, AllowOomManagement = 16, WaivePriority = 32, Important = 64 }
+    public enum Bind { AutoCreate = 1, WaivePriority = 32 }
 
     [Flags]
     public enum ActivityFlags
     {
-        GrantReadUriPermission = 1, GrantWriteUriPermission = 2, ClearTask = 0x8000, ReorderToFront = 0x20000,
-        ClearTop = 0x4000000, NewTask = 0x10000000, SingleTop = 0x20000000, NoHistory = 0x40000000
+        GrantReadUriPermission = 1, GrantWriteUriPermission = 2, ReorderToFront = 0x20000,
+        ClearTop = 0x4000000, NewTask = 0x10000000, SingleTop = 0x20000000
     }
-
-    [Flags]
-    public enum ReceiverFlags { Exported = 2, NotExported = 4 }
 
     public abstract class Context : Java.Lang.Object
     {
         public const string PowerService = "power", ConnectivityService = "connectivity", LocationService = "location",
             NotificationService = "notification", AlarmService = "alarm", InputMethodService = "input_method",
-            TelephonyService = "phone", BluetoothService = "bluetooth", ShortcutService = "shortcut",
-            WifiService = "wifi", VibratorService = "vibrator", AudioService = "audio", SensorService = "sensor";
+            TelephonyService = "phone", BluetoothService = "bluetooth", ShortcutService = "shortcut";
 
         public virtual Context ApplicationContext => Application.Context;
         public virtual string PackageName => Phone.PackageName;
@@ -53,7 +49,6 @@ namespace Android.Content
         public virtual bool BindService(Intent service, IServiceConnection conn, Bind flags) => Phone.BindService(service, conn, flags);
         public virtual void UnbindService(IServiceConnection conn) => Phone.UnbindService(conn);
         public virtual Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter) => Phone.RegisterReceiver(receiver, filter);
-        public virtual Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter, ReceiverFlags flags) => Phone.RegisterReceiver(receiver, filter);
         public virtual void UnregisterReceiver(BroadcastReceiver receiver) => Phone.UnregisterReceiver(receiver);
         public virtual void SendBroadcast(Intent intent) => Phone.SendBroadcast(intent, null);
     }

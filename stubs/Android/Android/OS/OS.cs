@@ -27,7 +27,7 @@ namespace Android.OS
 
     public enum BuildVersionCodes
     {
-        KitkatWatch = 20, Lollipop = 21, M = 23, N = 24, NMr1 = 25, O = 26, P = 28, Q = 29
+        KitkatWatch = 20, Lollipop = 21, M = 23, N = 24, NMr1 = 25, O = 26, Q = 29
     }
 
     public static class Build
@@ -88,8 +88,7 @@ namespace Android.OS
         public static void KillProcess(int pid) { if (pid == MyPid()) Phone.KillApp(); }
     }
 
-    [Flags]
-    public enum WakeLockFlags { Partial = 1, ScreenDim = 6, ScreenBright = 10, Full = 26, AcquireCausesWakeup = 0x10000000, OnAfterRelease = 0x20000000 }
+    public enum WakeLockFlags { Partial = 1, ScreenDim = 6 }
 
     public class PowerManager : Java.Lang.Object
     {
@@ -126,8 +125,7 @@ namespace Android.OS
         public RemoteException(string message) : base(message) { }
     }
 
-    [Flags]
-    public enum TransactionFlags { None = 0, Oneway = 1 }
+    public enum TransactionFlags { None = 0 }
 
     public interface IInterface : Android.Runtime.IJavaObject { IBinder AsBinder(); }
 

@@ -74,6 +74,8 @@ namespace Android.Views
         public bool IsVisible { get; set; } = true;
         public bool Enabled { get; set; } = true;
         public int Icon { get; set; }
+        /// <summary>Shown on the toolbar itself (showAsAction always/ifRoom).</summary>
+        public bool ShowAsAction { get; set; }
 
         public IMenuItem SetChecked(bool @checked) { IsChecked = @checked; return this; }
         public IMenuItem SetIcon(int iconRes) { Icon = iconRes; return this; }
@@ -118,6 +120,7 @@ namespace Android.Views
                         IsVisible = A("visible") != "false",
                         Enabled = A("enabled") != "false",
                         Icon = icon == null ? 0 : ResourceFiles.ResId(icon),
+                        ShowAsAction = A("showAsAction") is string s && (s.Contains("always") || s.Contains("ifRoom")),
                     });
                     var sub = e.Elements().FirstOrDefault(s => s.Name.LocalName == "menu");
                     if (sub != null) Add(sub, menu, level + 1, false);

@@ -46,7 +46,7 @@ namespace Android.Views
 
         public void SetPadding(int left, int top, int right, int bottom) { }
         public void SetBackgroundColor(Color color) => Background = new ColorDrawable(color);
-        public void SetBackgroundResource(int resid) => Background = new Drawable("@" + Phone.ResourceName(resid));
+        public void SetBackgroundResource(int resid) => Background = new Drawable(ResourceFiles.Ref(resid));
         public void BringToFront() { var p = Parent; if (p == null) return; p.RemoveView(this); p.AddView(this); }
 
         public event EventHandler Click;

@@ -165,8 +165,8 @@ namespace Android.Widget
         public string Image { get; private set; }
         public Bitmap Bitmap { get; private set; }
 
-        public void SetImageResource(int resId) => Image = "@" + Phone.ResourceName(resId);
-        public void SetImageIcon(Icon icon) => Image = icon == null ? null : "@" + Phone.ResourceName(icon.ResId);
+        public void SetImageResource(int resId) => Image = ResourceFiles.Ref(resId);
+        public void SetImageIcon(Icon icon) => Image = icon == null ? null : ResourceFiles.Ref(icon.ResId);
         public void SetImageBitmap(Bitmap bm) { Bitmap = bm; Image = bm == null ? null : "bitmap " + bm.Width + "x" + bm.Height; }
         public void SetScaleType(ScaleType scaleType) { }
 
@@ -235,13 +235,19 @@ namespace Android.Widget
         public IMenu Menu { get => menu ??= new MenuBuilder(Context); set => menu = value; }
         public string Logo { get; private set; }
 
-        public void SetLogo(int resId) => Logo = "@" + Phone.ResourceName(resId);
+        public void SetLogo(int resId) => Logo = ResourceFiles.Ref(resId);
         public void SetTitleTextColor(Color color) { }
         public void SetSubtitleTextColor(Color color) { }
 
         protected override string DescribeText() => Title == null && Subtitle == null ? null : Title + (string.IsNullOrEmpty(Subtitle) ? "" : " / " + Subtitle);
 
-        protected override void States(List<string> states) { if (Logo != null) states.Add("logo " + Logo); base.States(states); }
+        protected override void States(List<string> states)
+        {
+            if (Logo != null) states.Add("logo " + Logo);
+            if (menu is MenuBuilder m && m.Shown().Any(i => i.ShowAsAction))
+                states.Add("actions: " + string.Join(" | ", m.Shown().Where(i => i.ShowAsAction).Select(i => "\"" + i.Title + "\"")));
+            base.States(states);
+        }
 
         protected internal override void SetAttribute(string name, string value)
         {

@@ -9,7 +9,7 @@ namespace Android.Content.PM
 {
     public enum Permission { Denied = -1, Granted = 0 }
     public enum LaunchMode { Multiple = 0, SingleTop = 1, SingleTask = 2, SingleInstance = 3 }
-    public enum ScreenOrientation { Unspecified = -1, Landscape = 0, Portrait = 1, User = 2, Behind = 3, Sensor = 4, Nosensor = 5 }
+    public enum ScreenOrientation { Unspecified = -1, Portrait = 1 }
 
     [Flags]
     public enum PackageInfoFlags { Activities = 1, MatchDefaultOnly = 0x10000 }

@@ -1,0 +1,105 @@
+// The start: the phone's part of the work. Launches the app's launcher activity and passes on
+// what the user does, one command a line; after each it returns the screen. The console
+// (Program.cs) and the tests drive the app through this class.
+using System.Text;
+using Android.StandIn;
+using Android.Views;
+using Android.Widget;
+
+namespace Spedice.Device
+{
+    public static class Phone2User
+    {
+        public const string Help =
+            "screen | menu | tap ID | longtap ID | type ID TEXT | enter ID | row ID N | longrow ID N | select ID N\n" +
+            "choose MENU-ITEM | popup ITEM | press positive|negative|neutral|BUTTON-TEXT | back | home\n" +
+            "scan CODE | cancelscan | gps LAT LON [ACCURACY] | photo | gallery [PATH] | cancelphoto | wait SECONDS | quit";
+
+        /// <summary>Starts the app from the launcher icon and returns the first screen.</summary>
+        public static string Start()
+        {
+            Phone.AppAssembly = typeof(MainActivity).Assembly;
+            Phone.Launch();
+            return Phone.Screen();
+        }
+
+        /// <summary>The view with this id name: in the top dialog first, then in the activity.</summary>
+        public static View Find(string idName)
+        {
+            int id = Phone.ResourceId("id", idName);
+            return Phone.Invoke(() =>
+            {
+                List<Android.App.Dialog> open;
+                lock (Phone.Dialogs) open = Phone.Dialogs.ToList();
+                for (int i = open.Count - 1; i >= 0; i--)
+                {
+                    var v = open[i].Window.DecorView.FindViewById(id);
+                    if (v != null) return v;
+                }
+                return Phone.CurrentActivity?.Window.DecorView.FindViewById(id);
+            }) ?? throw new ArgumentException("no view " + idName + " on the screen");
+        }
+
+        static void On<T>(string idName, Action<T> act) where T : View
+        {
+            var v = Find(idName) as T ?? throw new ArgumentException(idName + " is not a " + typeof(T).Name);
+            Phone.UserInteraction();
+            Phone.Invoke(() => act(v));
+        }
+
+        /// <summary>Does one command; returns the screen after it (or the message why it could not).</summary>
+        public static string Do(string line)
+        {
+            var w = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+            if (w.Length == 0) return "";
+            string a1 = w.Length > 1 ? w[1] : null, rest = w.Length > 2 ? w[2] : null;
+            try
+            {
+                switch (w[0])
+                {
+                    case "screen": break;
+                    case "menu": Phone.WaitIdle(); return Phone.Screen(true);
+                    case "tap": On<View>(a1, v => { if (!v.PerformClick()) throw new ArgumentException(a1 + " cannot be tapped now"); }); break;
+                    case "longtap": On<View>(a1, v => v.PerformLongClick()); break;
+                    case "type": On<TextView>(a1, v => v.Text = rest ?? ""); break;
+                    case "enter": On<TextView>(a1, v => v.OnEditorAction(Android.Views.InputMethods.ImeAction.Done)); break;
+                    case "row": On<AdapterView>(a1, v => v.PerformItemClick(int.Parse(rest))); break;
+                    case "longrow": On<AdapterView>(a1, v => v.PerformItemLongClick(int.Parse(rest))); break;
+                    case "select": On<Spinner>(a1, v => v.SetSelection(int.Parse(rest))); break;
+                    case "choose": Phone.ChooseMenuItem(a1); break;
+                    case "popup":
+                        Phone.Invoke(() => { if (PopupMenu.Current?.Choose(a1) != true) throw new ArgumentException("no popup item " + a1); });
+                        break;
+                    case "press":
+                        string which = line.Trim().Substring(6);
+                        Phone.Invoke(() =>
+                        {
+                            Android.App.Dialog d;
+                            lock (Phone.Dialogs) d = Phone.Dialogs.LastOrDefault();
+                            (d ?? throw new ArgumentException("no dialog open")).Press(which);
+                        });
+                        break;
+                    case "back": Phone.Back(); break;
+                    case "home": Phone.Home(); break;
+                    case "scan": Devices.Scan(line.Trim().Substring(5)); break;
+                    case "cancelscan": Devices.CancelCameraScan(); break;
+                    case "gps": Devices.GiveLocation(Num(a1), Num(rest.Split(' ')[0]), rest.Contains(' ') ? (float)Num(rest.Split(' ')[1]) : 5); break;
+                    case "photo": Devices.TakePhoto(); break;
+                    case "gallery": Devices.PickPicture(a1); break;
+                    case "cancelphoto": Devices.CancelPicture(); break;
+                    case "wait": Thread.Sleep(TimeSpan.FromSeconds(Num(a1))); break;
+                    default: return "? " + Help;
+                }
+            }
+            catch (Exception e) when (e is ArgumentException || e is FormatException || e is NullReferenceException || e is IndexOutOfRangeException)
+            {
+                Phone.WaitIdle();
+                return "! " + e.Message + "\n" + Phone.Screen();
+            }
+            Phone.WaitIdle();
+            return Phone.Screen();
+        }
+
+        static double Num(string s) => double.Parse(s, System.Globalization.CultureInfo.InvariantCulture);
+    }
+}

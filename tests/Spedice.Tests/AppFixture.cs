@@ -1,0 +1,33 @@
+using Android.StandIn;
+using Spedice.Device;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Spedice.Tests
+{
+    /// <summary>
+    /// One phone and one server for the whole run, as on a real device: the server stand-in is
+    /// hosted in this process on a fresh data folder, the phone gets a fresh device folder, and
+    /// the app is started once from its launcher. Runs inside stubs/netns.
+    /// </summary>
+    public sealed class AppFixture : IDisposable
+    {
+        public string FirstScreen { get; }
+        readonly Microsoft.AspNetCore.Builder.WebApplication server;
+
+        public AppFixture()
+        {
+            string root = Path.Combine(Path.GetTempPath(), "spedice-tests-" + Guid.NewGuid().ToString("N"));
+            server = SpediceServer.Build(new[] { "--data", Path.Combine(root, "server") });
+            server.StartAsync().GetAwaiter().GetResult();
+            Phone.DataDir = Path.Combine(root, "device");
+            FirstScreen = Phone2User.Start();
+        }
+
+        public void Dispose() => server.StopAsync().GetAwaiter().GetResult();
+    }
+
+    [CollectionDefinition("app")]
+    public class AppCollection : ICollectionFixture<AppFixture> { }
+}
