@@ -26,6 +26,25 @@ namespace Spedice.Tests
         }
 
         public void Dispose() => server.StopAsync().GetAwaiter().GetResult();
+
+        /// <summary>One device command (see Phone2User.Help); returns the screen after it.</summary>
+        public string Do(string command) => Phone2User.Do(command);
+
+        /// <summary>Back to MainActivity with no dialog or popup open, whatever the test before left.</summary>
+        public string Reset()
+        {
+            Phone.WaitIdle();
+            Phone.Invoke(() =>
+            {
+                Android.Widget.PopupMenu.Current?.Dismiss();
+                List<Android.App.Dialog> open;
+                lock (Phone.Dialogs) open = Phone.Dialogs.ToList();
+                open.ForEach(d => d.Dismiss());
+                foreach (var a in Phone.Activities.Reverse().TakeWhile(a => a is not MainActivity)) a.Finish();
+            });
+            Phone.WaitIdle();
+            return Phone.Screen();
+        }
     }
 
     [CollectionDefinition("app")]

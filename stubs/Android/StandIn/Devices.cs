@@ -288,6 +288,7 @@ namespace Android.StandIn
             if (cameraScan != null) sb.AppendLine("[camera scanner open] " + s?.TopText + " / " + s?.BottomText + " (scan a code or cancel)");
             if (camera != null) sb.AppendLine("[camera open] take the photo or cancel");
             if (gallery != null) sb.AppendLine("[gallery open] pick a picture or cancel");
+            Mpos.Describe(sb);
         }
     }
 }

@@ -53,6 +53,7 @@ namespace Android.StandIn
                 if (uiThread != null) return;
                 uiThread = new Thread(() =>
                 {
+                    SynchronizationContext.SetSynchronizationContext(new LooperContext());
                     foreach (var a in queue.GetConsumingEnumerable())
                     {
                         try { a(); }
@@ -62,6 +63,15 @@ namespace Android.StandIn
                 }) { IsBackground = true, Name = "main" };
                 uiThread.Start();
             }
+        }
+
+        /// <summary>The UI thread's SynchronizationContext (as Xamarin's): awaits and
+        /// TaskScheduler.FromCurrentSynchronizationContext continue on the UI thread.</summary>
+        sealed class LooperContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback d, object state) => Phone.Post(() => d(state));
+            public override void Send(SendOrPostCallback d, object state) => Invoke(() => d(state));
+            public override SynchronizationContext CreateCopy() => this;
         }
 
         /// <summary>Set when the app's process was killed: nothing more runs on its UI thread until the next Launch.</summary>
@@ -271,8 +281,22 @@ namespace Android.StandIn
             activity ??= AppAssembly.GetTypes().First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
             var intent = new Intent(App, activity).SetAction(Intent.ActionMain).AddCategory("android.intent.category.LAUNCHER").AddFlags(ActivityFlags.NewTask);
             Killed = false;
+            UseDeviceFilesDir();
             StartActivity(intent, null, -1);
             WaitIdle();
+        }
+
+        /// <summary>
+        /// The app's files folder (Environment.SpecialFolder.Personal, /data/data/PKG/files on Android) is
+        /// DataDir/files: .NET takes it from XDG_DOCUMENTS_DIR in $XDG_CONFIG_HOME/user-dirs.dirs.
+        /// </summary>
+        static void UseDeviceFilesDir()
+        {
+            string files = Path.GetFullPath(Path.Combine(DataDir, "files")), config = Path.GetFullPath(Path.Combine(DataDir, "config"));
+            Directory.CreateDirectory(files);
+            Directory.CreateDirectory(config);
+            File.WriteAllText(Path.Combine(config, "user-dirs.dirs"), "XDG_DOCUMENTS_DIR=\"" + files + "\"\n");
+            System.Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
         }
 
         /// <summary>Back: cancels the top dialog if it may be cancelled, else the activity handles it.</summary>
@@ -280,8 +304,7 @@ namespace Android.StandIn
         {
             Invoke(() =>
             {
-                Dialog d;
-                lock (Dialogs) d = Dialogs.LastOrDefault();
+                var d = VisibleDialogs.LastOrDefault();
                 if (d != null) { if (d.Cancelable) d.Cancel(); return; }
                 CurrentActivity?.OnBackPressed();
             });
@@ -313,7 +336,20 @@ namespace Android.StandIn
             foreach (var d in DialogsOf(a)) d.Dismiss();
         }
 
-        static List<Dialog> DialogsOf(Activity a) { lock (Dialogs) return Dialogs.Where(d => d.Context == a).ToList(); }
+        static List<Dialog> DialogsOf(Activity a) { lock (Dialogs) return Dialogs.Where(d => OwnerOf(d) == a).ToList(); }
+
+        static Activity OwnerOf(Dialog d)
+        {
+            var c = d.Context;
+            while (c is ContextWrapper w && !(c is Activity) && w.BaseContext != null) c = w.BaseContext;
+            return c as Activity;
+        }
+
+        /// <summary>The dialogs on the screen, bottom to top: those of the current activity (and any not tied to an activity).</summary>
+        public static List<Dialog> VisibleDialogs
+        {
+            get { var a = CurrentActivity; lock (Dialogs) return Dialogs.Where(d => OwnerOf(d) is var o && (o == null || o == a)).ToList(); }
+        }
 
         /// <summary>Starts what the intent names (after the caller's current work, as on Android):
         /// an activity of the app, honouring launch modes and flags, or another app.</summary>
@@ -435,8 +471,7 @@ namespace Android.StandIn
 
         internal static Android.Views.View FindInDialogs(Activity a, int id)
         {
-            List<Dialog> open;
-            lock (Dialogs) open = Dialogs.ToList();
+            var open = DialogsOf(a);
             for (int i = open.Count - 1; i >= 0; i--) { var v = open[i].FindViewById(id); if (v != null) return v; }
             return null;
         }
@@ -625,9 +660,7 @@ namespace Android.StandIn
             a?.Window.ContentView?.Describe(sb, 1);
             if (showMenu && a?.OptionsMenu is Android.Views.MenuBuilder mb && a.OnPrepareOptionsMenu(mb)) { sb.AppendLine("[options menu]"); mb.Describe(sb); }
             Android.Widget.PopupMenu.Current?.Describe(sb);
-            List<Dialog> open;
-            lock (Dialogs) open = Dialogs.ToList();
-            foreach (var d in open) d.Describe(sb);
+            foreach (var d in VisibleDialogs) d.Describe(sb);
             Devices.Describe(sb);
             lock (Toasts) { for (; toastsShown < Toasts.Count; toastsShown++) sb.Append("toast: ").AppendLine(Toasts[toastsShown]); }
             lock (Notifications) { for (; notificationsShown < Notifications.Count; notificationsShown++) sb.Append("notification: ").AppendLine(Notifications[notificationsShown]); }

@@ -56,7 +56,8 @@ namespace Android.Content
     public class ContextWrapper : Context
     {
         public ContextWrapper() { }
-        public ContextWrapper(Context @base) { }
+        public ContextWrapper(Context @base) { BaseContext = @base; }
+        public Context BaseContext { get; }
     }
 
     public interface IServiceConnection : Android.Runtime.IJavaObject

@@ -60,9 +60,6 @@ namespace Android.Content
         public Intent PutExtra(string name, string value) { E.Put(name, value); return this; }
         public Intent PutExtra(string name, bool value) { E.Put(name, value); return this; }
         public Intent PutExtra(string name, int value) { E.Put(name, value); return this; }
-        public Intent PutExtra(string name, long value) { E.Put(name, value); return this; }
-        public Intent PutExtra(string name, double value) { E.Put(name, value); return this; }
-        public Intent PutExtra(string name, string[] value) { E.Put(name, value); return this; }
         public Intent PutExtra(string name, Java.Lang.Object value) { E.Put(name, value); return this; }
         public Intent PutExtras(Bundle extras) { E.PutAll(extras); return this; }
         public Intent PutStringArrayListExtra(string name, IList<string> value) { E.Put(name, value?.ToList()); return this; }

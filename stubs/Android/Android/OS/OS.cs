@@ -7,22 +7,19 @@ using Android.StandIn;
 
 namespace Android.OS
 {
+    /// <summary>Typed values by key; a getter of another type answers null/default, as on Android.</summary>
     public class Bundle : Java.Lang.Object
     {
-        internal readonly Dictionary<string, object> Map = new Dictionary<string, object>();
+        readonly Dictionary<string, object> map = new Dictionary<string, object>();
         public Bundle() { }
         public Bundle(Bundle b) { if (b != null) PutAll(b); }
-        public void PutAll(Bundle b) { foreach (var kv in b.Map) Map[kv.Key] = kv.Value; }
-        public Java.Lang.Object Get(string key) => Map.TryGetValue(key, out var v) ? v as Java.Lang.Object : null;
-        internal object GetRaw(string key) => Map.TryGetValue(key, out var v) ? v : null;
-        internal void Put(string key, object value) => Map[key] = value;
-        public void PutString(string key, string value) => Map[key] = value;
-        public string GetString(string key) => GetRaw(key)?.ToString();
-        public string GetString(string key, string defaultValue) => GetString(key) ?? defaultValue;
-        public int GetInt(string key, int defaultValue = 0) => GetRaw(key) is int i ? i : defaultValue;
-        public bool GetBoolean(string key, bool defaultValue = false) => GetRaw(key) is bool b ? b : defaultValue;
-        public long GetLong(string key, long defaultValue = 0) => GetRaw(key) is long l ? l : GetRaw(key) is int i ? i : defaultValue;
-        public IList<string> GetStringArrayList(string key) => GetRaw(key) as IList<string>;
+        public void PutAll(Bundle b) { foreach (var kv in b.map) map[kv.Key] = kv.Value; }
+        internal void Put(string key, object value) => map[key] = value;
+        object Raw(string key) => map.TryGetValue(key, out var v) ? v : null;
+        public Java.Lang.Object Get(string key) => Raw(key) as Java.Lang.Object;
+        public string GetString(string key) => Raw(key) as string;
+        public int GetInt(string key, int defaultValue) => Raw(key) is int i ? i : defaultValue;
+        public IList<string> GetStringArrayList(string key) => Raw(key) as IList<string>;
     }
 
     public enum BuildVersionCodes
