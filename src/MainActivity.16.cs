@@ -100,7 +100,7 @@ namespace Spedice
                         Funkce.ErrorLogZapisZaznam(1, "CHYBA update ID řidiče global a střediska fofru u neyvplněných záznamů v ErrorLog po přihlášení řidiče!" + System.Environment.NewLine + ex.Message);
                     }
                     var menu = toolbarHlavniMenu.Menu;
-                    var menuItem = menu.FindItem(Resource.Id.nav_off_prihlaseni);
+                    var menuItem = menu.FindItem(Resource.Id.menu_log_odhlaseni_ridice);
                     // The logout menu item shows the surname when one is known; a blank or
                     // whitespace surname falls back to the plain login label.
                     if (GlobalVars.PrijmeniRidic.Trim() != "")

@@ -106,7 +106,7 @@ namespace Spedice
                                 new AlertDialog.Builder(this).SetTitle("SLOUČENÉ ZÁSILKY!").SetMessage("Nelze hradit skupinu sloučených zásilek podle názvu!" + System.Environment.NewLine + "Musí být hrazeny samostatné zásilky!" + System.Environment.NewLine + "CHCETE ROZDĚLIT SLOUČENÉ ZÁSILKY a následně VYBRAT K ÚHRADĚ JEDNOTLIVÉ ZÁSILKY?").SetPositiveButton("ANO ROZDĚLIT", (senderAlert, args) =>
                                 {
                                     //  musí se zrušit "Grupovat zásilky podle adresy
-                                    var item33s = toolbarHlavniMenu.Menu.FindItem(Resource.Id.menu_hlavni_grupovat_zasilky_adresa);
+                                    var item33s = toolbarHlavniMenu.Menu.FindItem(Resource.Id.menu_zasilky_grupovat_podle_adresy);
                                     // The toolbar check mark, the global flag and the saved
                                     // preference are all set to false here. If any of the three is
                                     // left out, the menu, the running state and the next app start

@@ -13,7 +13,8 @@ namespace Spedice.Device
         public const string Help =
             "screen | menu | tap ID | longtap ID | type ID TEXT | enter ID | row ID N | longrow ID N | select ID N\n" +
             "choose MENU-ITEM | popup ITEM | press positive|negative|neutral|BUTTON-TEXT | back | home\n" +
-            "scan CODE | cancelscan | gps LAT LON [ACCURACY] | photo | gallery [PATH] | cancelphoto | wait SECONDS | quit";
+            "scan CODE | cancelscan | gps LAT LON [ACCURACY] | gpsoff | gpson | network wifi|mobile|none | photo | gallery [PATH] | cancelphoto\n" +
+            "date YYYY-MM-DD | marker TITLE | terminal APPROVED|DECLINED|CANCELLED|FAILURE | wait SECONDS | quit";
 
         /// <summary>Starts the app from the launcher icon and returns the first screen.</summary>
         public static string Start()
@@ -29,8 +30,7 @@ namespace Spedice.Device
             int id = Phone.ResourceId("id", idName);
             return Phone.Invoke(() =>
             {
-                List<Android.App.Dialog> open;
-                lock (Phone.Dialogs) open = Phone.Dialogs.ToList();
+                var open = Phone.VisibleDialogs;
                 for (int i = open.Count - 1; i >= 0; i--)
                 {
                     var v = open[i].Window.DecorView.FindViewById(id);
@@ -74,16 +74,24 @@ namespace Spedice.Device
                         string which = line.Trim().Substring(6);
                         Phone.Invoke(() =>
                         {
-                            Android.App.Dialog d;
-                            lock (Phone.Dialogs) d = Phone.Dialogs.LastOrDefault();
-                            (d ?? throw new ArgumentException("no dialog open")).Press(which);
+                            (Phone.VisibleDialogs.LastOrDefault() ?? throw new ArgumentException("no dialog open")).Press(which);
                         });
                         break;
-                    case "back": Phone.Back(); break;
+                    case "back": if (!Devices.CancelCameraScan() && !Devices.CancelPicture()) Phone.Back(); break;
                     case "home": Phone.Home(); break;
-                    case "scan": Devices.Scan(line.Trim().Substring(5)); break;
+                    case "scan": if (Devices.Scan(line.Trim().Substring(5)) == null) throw new ArgumentException("nothing is scanning"); break;
                     case "cancelscan": Devices.CancelCameraScan(); break;
                     case "gps": Devices.GiveLocation(Num(a1), Num(rest.Split(' ')[0]), rest.Contains(' ') ? (float)Num(rest.Split(' ')[1]) : 5); break;
+                    case "gpsoff": Devices.GpsEnabled = false; break;
+                    case "gpson": Devices.GpsEnabled = true; break;
+                    case "network": Devices.Network = a1 == "none" ? null : Enum.Parse<Android.Net.ConnectivityType>(a1, true); break;
+                    case "marker": if (!Devices.LongClickMarker(line.Trim().Substring(7))) throw new ArgumentException("no such marker on the map"); break;
+                    case "terminal": if (!Mpos.Finish(a1)) throw new ArgumentException("no payment waits for the card"); break;
+                    case "date":
+                        var day = DateTime.ParseExact(a1, "yyyy-MM-dd", null);
+                        Phone.Invoke(() => ((Android.App.DatePickerDialog)(Phone.VisibleDialogs.LastOrDefault() as Android.App.DatePickerDialog
+                            ?? throw new ArgumentException("no date picker open"))).Picker.UpdateDate(day.Year, day.Month - 1, day.Day));
+                        break;
                     case "photo": Devices.TakePhoto(); break;
                     case "gallery": Devices.PickPicture(a1); break;
                     case "cancelphoto": Devices.CancelPicture(); break;

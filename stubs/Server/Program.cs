@@ -63,6 +63,7 @@ public static class SpediceServer
         {
             ["app_login"] = Login,
             ["pda_soupiska"] = Soupiska,
+            ["pda_web_komunikace_multi"] = Multi,
         };
         app.MapPost("/procedure/{name}.php", async (HttpContext c, string name) =>
         {
@@ -83,13 +84,44 @@ public static class SpediceServer
             return Results.Text(store.Do(w => Geocode(w, address ?? "")), "application/xml", Encoding.UTF8);
         });
 
-        // Version files and installers (folder software/ beside the seed).
-        string software = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(store.SeedFile)), "software");
-        app.MapGet("/software/{**path}", (string path) =>
+        // Version files and installers: software/ beside the seed, copied once into the data folder, where the
+        // dispatcher publishes or withdraws files (PUT/DELETE /standin/software/…). Big files go out at 10 MB/s.
+        string software = Path.Combine(store.Dir, "software"), seedSoftware = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(store.SeedFile)), "software");
+        if (!Directory.Exists(software) && Directory.Exists(seedSoftware))
         {
-            string file = Path.GetFullPath(Path.Combine(software, path));
-            return file.StartsWith(software) && File.Exists(file) ? Results.File(file, "application/octet-stream") : Results.NotFound();
+            foreach (var f in Directory.GetFiles(seedSoftware, "*", SearchOption.AllDirectories))
+            {
+                string to = Path.Combine(software, Path.GetRelativePath(seedSoftware, f));
+                Directory.CreateDirectory(Path.GetDirectoryName(to));
+                File.Copy(f, to);
+            }
+        }
+        string Soft(string path) => Path.GetFullPath(Path.Combine(software, path)) is var f && f.StartsWith(software + "/") ? f : throw new BadHttpRequestException(path);
+        app.MapGet("/software/{**path}", async (HttpContext c, string path) =>
+        {
+            string file = Soft(path);
+            byte[] body = File.Exists(file) ? File.ReadAllBytes(file) : Installer(Path.GetDirectoryName(file), Path.GetFileName(file));
+            if (body == null)
+            {
+                c.Response.StatusCode = 404;
+                return;
+            }
+            c.Response.ContentType = "application/octet-stream";
+            c.Response.ContentLength = body.Length;
+            for (int i = 0; i < body.Length; i += 1 << 20)
+            {
+                await c.Response.Body.WriteAsync(body.AsMemory(i, Math.Min(1 << 20, body.Length - i)));
+                if (body.Length > 1 << 20) await Task.Delay(100);
+            }
         });
+        app.MapPut("/standin/software/{**path}", async (HttpContext c, string path) =>
+        {
+            string file = Soft(path);
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            using (var f = File.Create(file)) await c.Request.Body.CopyToAsync(f);
+            return Results.Ok();
+        });
+        app.MapDelete("/standin/software/{**path}", (string path) => { File.Delete(Soft(path)); return Results.Ok(); });
 
         // The dispatcher's desk, for tests and demos: see the state, add or remove a list's shipments.
         app.MapGet("/standin/state", () => Results.Text(store.Do(w => Store.ToJson(w)), "application/json"));
@@ -178,6 +210,39 @@ public static class SpediceServer
         return "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n" + root;
     }
 
+    // POST /procedure/pda_web_komunikace_multi.php: hlavicka "depot/PD/month/number^year^branch^device^", data = records
+    // "typ^code^d.M.yyyy H:mm:ss^lon^lat^km^alt^speed^[next date]^accuracy^driver^auth^$". Outcomes 2-12 go onto the shipment
+    // whose SHIPMENT_NUM starts the code (the app adds item, centres and year); other types (GPS point 1, payments…) are
+    // only kept (received.jsonl). Answers "1^<ok>^<bad>".
+    static string Multi(World w, IFormCollection f)
+    {
+        string[] h = f["hlavicka"].ToString().Split('^'), s = h[0].Split('/');
+        var list = s.Length == 4 && h.Length > 1 ? w.FindList(Int(h[1]), s[0], s[1], Int(s[2]), Int(s[3])) : null;
+        int ok = 0, bad = 0;
+        foreach (string rec in f["data"].ToString().Split('$', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
+        {
+            string[] r = rec.Split('^');
+            int typ = r.Length >= 11 ? Int(r[0]) : 0;
+            var z = typ is >= 2 and <= 12 ? list?.Shipments.Where(x => Str(x["SHIPMENT_NUM"]) != "" && r[1].StartsWith(Str(x["SHIPMENT_NUM"])))
+                .MaxBy(x => Str(x["SHIPMENT_NUM"]).Length) : null;
+            if (typ <= 0 || typ is >= 2 and <= 12 && z == null)
+            {
+                bad++;
+                continue;
+            }
+            ok++;
+            if (z != null)
+            {
+                z["TYP_AKCE"] = typ;
+                z["AKCE_CAS"] = r[2];
+                z["AKCE_GPS"] = r[4] + " " + r[3];
+                z["AKCE_RIDIC"] = r[10];
+                z["DALSI_DODANI"] = r[8];
+            }
+        }
+        return $"1^{ok}^{bad}";
+    }
+
     // The fields the app wants in every SHIPMENT; those the seed leaves out are derived from the list, depot and goods.
     static readonly string[] ShipmentFields = { "ROK", "POBOCKA", "ZASILKA", "SHIPMENT_NUM", "EXTERNI_BARCODE", "CENTRE_ORIGIN", "CENTRE_FROM", "CENTRE_TO",
         "MODUL", "TOTAL_COLLI", "TOTAL_WEIGHT", "TOTAL_VOLUME", "NAME", "STREET", "POSTCODE", "CITY", "COUNTRY", "CONTACT_PER", "CONTACT_TEL", "CONTACT_EMAIL",
@@ -242,6 +307,19 @@ public static class SpediceServer
     static double Num(JsonNode n) => double.TryParse(Str(n).Replace(',', '.'), NumberStyles.Float, Inv, out double d) ? d : 0;
     static int Int(string s) => int.TryParse(s, out int i) ? i : 0;
     static string Norm(string s) => (s ?? "").Replace(" ", "").ToUpperInvariant();
+
+    // An installer the folder offers without holding its file: SpediceRidic<v>.apk for a version some verze*.txt
+    // names, and the TeamViewer add-on; the package's name padded to the size of a real one (the app rejects less).
+    static byte[] Installer(string dir, string name)
+    {
+        var m = System.Text.RegularExpressions.Regex.Match(name, @"^SpediceRidic(\d+)\.apk$");
+        bool offered = name == "TeamViewerQSAddon.apk" || m.Success && Directory.Exists(dir)
+            && Directory.GetFiles(dir, "verze*.txt").Any(f => File.ReadAllText(f).Split('^')[0].Trim() == m.Groups[1].Value);
+        if (!offered) return null;
+        var apk = new byte[m.Success ? 10_500_000 : 1_500_000];
+        Encoding.UTF8.GetBytes("PK " + name).CopyTo(apk, 0);
+        return apk;
+    }
 }
 
 // The data: the seed at first start, then state.json in the data folder (saved on every change).

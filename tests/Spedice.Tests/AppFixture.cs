@@ -14,18 +14,39 @@ namespace Spedice.Tests
     public sealed class AppFixture : IDisposable
     {
         public string FirstScreen { get; }
-        readonly Microsoft.AspNetCore.Builder.WebApplication server;
+        Microsoft.AspNetCore.Builder.WebApplication server;
+        readonly string serverData;
 
         public AppFixture()
         {
             string root = Path.Combine(Path.GetTempPath(), "spedice-tests-" + Guid.NewGuid().ToString("N"));
-            server = SpediceServer.Build(new[] { "--data", Path.Combine(root, "server") });
-            server.StartAsync().GetAwaiter().GetResult();
+            serverData = Path.Combine(root, "server");
+            StartServer();
             Phone.DataDir = Path.Combine(root, "device");
             FirstScreen = Phone2User.Start();
         }
 
-        public void Dispose() => server.StopAsync().GetAwaiter().GetResult();
+        public void Dispose() => StopServer();
+
+        /// <summary>The company's servers go down (no connection for the app) …</summary>
+        public void StopServer() => server.StopAsync().GetAwaiter().GetResult();
+
+        /// <summary>… and come back with the data they had.</summary>
+        public void StartServer()
+        {
+            server = SpediceServer.Build(new[] { "--data", serverData });
+            server.StartAsync().GetAwaiter().GetResult();
+        }
+
+        /// <summary>Asks the server stand-in's dispatcher endpoints (/standin/…); returns the body.</summary>
+        public string Dispatcher(HttpMethod method, string path, string json = null)
+        {
+            using var http = new HttpClient();
+            var request = new HttpRequestMessage(method, "https://primary.example/standin/" + path);
+            if (json != null) request.Content = new StringContent(json, System.Text.Encoding.UTF8, "application/json");
+            var response = http.Send(request);
+            return new StreamReader(response.Content.ReadAsStream()).ReadToEnd();
+        }
 
         /// <summary>One device command (see Phone2User.Help); returns the screen after it.</summary>
         public string Do(string command) => Phone2User.Do(command);

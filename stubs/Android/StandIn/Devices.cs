@@ -80,6 +80,15 @@ namespace Android.StandIn
             lock (callbacks) if (cb != null && callbacks.Remove(cb, out var t)) t.Dispose();
         }
 
+        /// <summary>The app's process died: what it had asked of the devices goes with it.</summary>
+        public static void AppKilled()
+        {
+            lock (callbacks) { foreach (var t in callbacks.Values) t.Dispose(); callbacks.Clear(); }
+            cameraScan = null;
+            camera = gallery = null;
+            ZebraScanner = null;
+        }
+
         /// <summary>The phone gets a fix (speed in m/s): each registered fused-location callback
         /// receives it <paramref name="times"/> times at once (and again at its interval while
         /// RepeatFixes). Returns how many callbacks got it.</summary>
@@ -111,6 +120,8 @@ namespace Android.StandIn
             cameraScan = new TaskCompletionSource<ZXing.Result>();
             cameraScanner = scanner;
             Phone.Print("[camera scanner open] " + scanner.TopText + " / " + scanner.BottomText);
+            // The scanner's own activity covers the app until a code is read or the user backs out.
+            Phone.CurrentActivity?.StartActivityForResult(new Android.Content.Intent(ScanAction), 0x5CA0);
             return cameraScan.Task;
         }
 
@@ -120,7 +131,10 @@ namespace Android.StandIn
             cameraScan = null;
             cameraScanner = null;
             Phone.Invoke(() => t.TrySetResult(result));   // the app's await goes on on the UI thread
+            Phone.BringToFront();
         }
+
+        const string ScanAction = "zxing.mobile.SCAN";
 
         /// <summary>The user backs out of the camera scanner: Scan() returns null.</summary>
         public static bool CancelCameraScan()
@@ -194,11 +208,19 @@ namespace Android.StandIn
         class Request { public Android.App.Activity Caller; public int Code; public string Output; }
         static Request camera, gallery;
 
+        /// <summary>The phone boots with its other apps installed: camera, gallery, ZXing scanner screen, mPOS.</summary>
+#pragma warning disable CA2255
         [System.Runtime.CompilerServices.ModuleInitializer]
-        internal static void Install() => Phone.ExternalApps.Add(TakeIntent);
+#pragma warning restore CA2255
+        internal static void Install()
+        {
+            Phone.ExternalApps.Add(TakeIntent);
+            Mpos.Install();
+        }
 
         static bool TakeIntent(Android.Content.Intent intent, Android.App.Activity caller, int requestCode)
         {
+            if (intent.Action == ScanAction) return true;
             var target = intent.Action == Android.Content.Intent.ActionChooser
                 ? intent.GetParcelableExtra(Android.Content.Intent.ExtraIntent) as Android.Content.Intent ?? intent : intent;
             if (target.Action == Android.Provider.MediaStore.ActionImageCapture && caller != null)
@@ -275,7 +297,7 @@ namespace Android.StandIn
                 p.Color = SkiaSharp.SKColors.Black;
                 for (int i = 0; i < 40; i++) c.DrawRect(450 + i * 9, 350, i % 3 == 0 ? 5 : 2, 70, p);
                 using var font = new SkiaSharp.SKFont { Size = 22 };
-                c.DrawText(label, 450, 455, font, p);
+                c.DrawText(label, 450, 455, SkiaSharp.SKTextAlign.Left, font, p);
             }
             using var data = bmp.Encode(SkiaSharp.SKEncodedImageFormat.Jpeg, 85);
             return data.ToArray();

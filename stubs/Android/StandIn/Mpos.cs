@@ -39,11 +39,12 @@ namespace Android.StandIn
         /// <summary>The terminal asks the driver to check the customer's signature (DO_VERIFY_SIGNATURE).</summary>
         public static bool AskSignature { get; set; }
         public static string TerminalId { get; set; } = "80012345";
+        /// <summary>The installed mPOS app's versionName (the app compares it with the server's MPOS: version).</summary>
+        public const string Version = "1.2.0";
 
-        [System.Runtime.CompilerServices.ModuleInitializer]
         internal static void Install()
         {
-            lock (Phone.InstalledApps) Phone.InstalledApps[Package] = "1.2.0";
+            lock (Phone.InstalledApps) Phone.InstalledApps[Package] = Version;
             var binder = new RemoteBinder();
             Phone.ExternalServices.Add(i => i.Component?.PackageName == Package && i.Component.ClassName == ServiceClass ? binder : null);
         }

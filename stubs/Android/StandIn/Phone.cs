@@ -338,7 +338,7 @@ namespace Android.StandIn
 
         static List<Dialog> DialogsOf(Activity a) { lock (Dialogs) return Dialogs.Where(d => OwnerOf(d) == a).ToList(); }
 
-        static Activity OwnerOf(Dialog d)
+        internal static Activity OwnerOf(Dialog d)
         {
             var c = d.Context;
             while (c is ContextWrapper w && !(c is Activity) && w.BaseContext != null) c = w.BaseContext;
@@ -403,7 +403,6 @@ namespace Android.StandIn
             }
             var a = (Activity)Activator.CreateInstance(type);
             a.Intent = intent;
-            a.Title = type.GetCustomAttribute<ActivityAttribute>()?.Label;
             if (caller != null && requestCode >= 0) { a.ResultTo = caller; a.RequestCode = requestCode; }
             if (top != null) Pause(top);
             lock (stack) stack.Add(a);
@@ -449,18 +448,18 @@ namespace Android.StandIn
 
         internal static void FinishAll() { foreach (var a in Activities) a.Finish(); }
 
-        /// <summary>The Home key (or the app moving its task back): the activity is left and stopped.</summary>
-        public static void Home(bool userLeaving = true)
+        /// <summary>The Home key: the activity is left and stopped.</summary>
+        public static void Home()
         {
             Invoke(() =>
             {
                 var a = CurrentActivity;
                 if (a == null) return;
-                if (userLeaving) a.DoUserLeaveHint();
+                a.DoUserLeaveHint();
                 Stop(a);
                 Print("(the app went to the background: home screen)");
             });
-            if (!OnUiThread) WaitIdle();
+            WaitIdle();
         }
 
         /// <summary>The user touches the screen: the activity hears of it before the view does.</summary>
@@ -507,7 +506,14 @@ namespace Android.StandIn
         }
 
         // ---------------------------------------------------------------- services
-        sealed class ServiceRecord { public Android.App.Service Service; public bool Started; public readonly List<IServiceConnection> Connections = new List<IServiceConnection>(); public int StartId; }
+        sealed class ServiceRecord
+        {
+            public Android.App.Service Service;
+            public bool Started, Rebind;
+            public IBinder Binder;
+            public int StartId;
+            public readonly List<IServiceConnection> Connections = new List<IServiceConnection>();
+        }
         static readonly Dictionary<Type, ServiceRecord> running = new Dictionary<Type, ServiceRecord>();
         static readonly Dictionary<IServiceConnection, (Type Type, ComponentName Name)> connections = new Dictionary<IServiceConnection, (Type, ComponentName)>();
         /// <summary>Other apps' bound services: each is asked for a binder for intents naming no class of the app.</summary>
@@ -528,7 +534,7 @@ namespace Android.StandIn
             return r;
         }
 
-        internal static ComponentName StartService(Intent intent, bool foreground)
+        internal static ComponentName StartService(Intent intent)
         {
             var type = intent.AppClass;
             if (type == null || !typeof(Android.App.Service).IsAssignableFrom(type)) { Print("service not found: " + intent); return null; }
@@ -573,8 +579,11 @@ namespace Android.StandIn
             {
                 var r = Record(type, flags.HasFlag(Bind.AutoCreate) || RunningService(type) != null);
                 if (r == null) return;
+                // OnBind runs once; a client binding after OnUnbind returned true gets OnRebind.
+                if (r.Binder == null) r.Binder = r.Service.OnBind(intent);
+                else if (r.Connections.Count == 0 && r.Rebind) r.Service.OnRebind(intent);
                 r.Connections.Add(conn);
-                conn.OnServiceConnected(intent.Component, r.Service.OnBind(intent));
+                conn.OnServiceConnected(intent.Component, r.Binder);
             });
             return true;
         }
@@ -588,7 +597,7 @@ namespace Android.StandIn
             {
                 var r = Record(c.Type, false);
                 if (r == null || !r.Connections.Remove(conn)) return;
-                if (r.Connections.Count == 0) r.Service.OnUnbind(new Intent(App, c.Type));
+                if (r.Connections.Count == 0) r.Rebind = r.Service.OnUnbind(new Intent(App, c.Type));
                 DestroyIfUnused(c.Type, r);
             });
         }

@@ -9,7 +9,7 @@ namespace Symbol.XamarinEMDK
 {
     public class EMDKResults
     {
-        public enum STATUS_CODE { Success, Failure, FeatureNotSupported, EmdkNotOpened }
+        public enum STATUS_CODE { Success, Failure }
         public STATUS_CODE StatusCode { get; internal set; }
     }
 
@@ -19,7 +19,7 @@ namespace Symbol.XamarinEMDK
 
     public class EMDKManager : Java.Lang.Object
     {
-        public enum FEATURE_TYPE { Barcode, Profile }
+        public enum FEATURE_TYPE { Barcode }
 
         public interface IEMDKListener : Android.Runtime.IJavaObject
         {
@@ -37,11 +37,12 @@ namespace Symbol.XamarinEMDK
         }
 
         public EMDKBase GetInstance(FEATURE_TYPE feature) =>
-            feature == FEATURE_TYPE.Barcode ? barcode ??= new Barcode.BarcodeManager() : null;
+            barcode ??= new Barcode.BarcodeManager();
 
         public void Release(FEATURE_TYPE feature)
         {
-            if (feature == FEATURE_TYPE.Barcode) { barcode?.Scanner?.Release(); barcode = null; }
+            barcode?.Scanner?.Release();
+            barcode = null;
         }
 
         public void Release() => Release(FEATURE_TYPE.Barcode);
@@ -63,7 +64,7 @@ namespace Symbol.XamarinEMDK.Barcode
         readonly string name;
         public string Description { get; }
         public override string ToString() => name;
-        public static readonly ScannerResults Success = new ScannerResults("SUCCESS", "Success"), Failure = new ScannerResults("FAILURE", "Failure");
+        public static readonly ScannerResults Success = new ScannerResults("SUCCESS", "Success");
     }
 
     public class StatusData : Java.Lang.Object
@@ -105,14 +106,14 @@ namespace Symbol.XamarinEMDK.Barcode
 
     public class ScannerConfig : Java.Lang.Object
     {
-        public enum SkipOnUnSupported { None, Param, All }
-        public enum DecodeLEDFeedbackMode { Local, Remote, LocalAndRemote }
+        public enum SkipOnUnSupported { None, All }
+        public enum DecodeLEDFeedbackMode { Local }
         public enum LcdMode { Disabled, Enabled }
         public enum IlluminationMode { Off, On }
         public enum AimingPattern { Off, On }
-        public enum CheckDigitType { No, Uss, Opcc }
-        public enum SecurityLevel { Level0, Level1, Level2, Level3 }
-        public enum Preamble { None, SysChar, CountryAndSysChar }
+        public enum CheckDigitType { No }
+        public enum SecurityLevel { Level0, Level1 }
+        public enum Preamble { None, CountryAndSysChar }
 
         public class Decoder
         {
@@ -161,15 +162,15 @@ namespace Symbol.XamarinEMDK.Barcode
 
     public class BarcodeManager : EMDKBase
     {
-        public enum DeviceIdentifier { Default, InternalImager1, InternalCamera1 }
+        public enum DeviceIdentifier { Default }
         internal Scanner Scanner;
         public Scanner GetDevice(DeviceIdentifier id) => Scanner ??= new Scanner();
     }
 
-    /// <summary>The phone's hard-trigger scanner. Events come on a worker thread, as on the device.</summary>
+    /// <summary>The phone's hard-trigger scanner. Events come off the UI thread, as on the device.</summary>
     public class Scanner : Java.Lang.Object
     {
-        public enum TriggerTypes { Hard, Soft, SoftAlways, SoftOnce }
+        public enum TriggerTypes { Hard, Soft }
 
         public class DataEventArgs : EventArgs
         {
@@ -238,12 +239,9 @@ namespace Symbol.XamarinEMDK.Barcode
         {
             if (!IsEnabled || !IsReadPending) return false;
             IsReadPending = false;
-            System.Threading.Tasks.Task.Run(() =>
-            {
-                Report(StatusData.ScannerStates.Scanning);
-                Data?.Invoke(this, new DataEventArgs(new ScanDataCollection(ScannerResults.Success, code)));
-                Report(StatusData.ScannerStates.Idle);
-            });
+            Report(StatusData.ScannerStates.Scanning);
+            Data?.Invoke(this, new DataEventArgs(new ScanDataCollection(ScannerResults.Success, code)));
+            Report(StatusData.ScannerStates.Idle);
             return true;
         }
     }

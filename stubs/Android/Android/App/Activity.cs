@@ -37,10 +37,8 @@ namespace Android.App
         public Window Window => window ??= new Window(this);
         public LayoutInflater LayoutInflater => LayoutInflater.From(this);
         public MenuInflater MenuInflater => new MenuInflater(this);
-        public string Title { get; set; }
         public ScreenOrientation RequestedOrientation { get; set; }
         public bool IsFinishing { get; internal set; }
-        public ComponentName ComponentName => new ComponentName(this, GetType());
 
         protected virtual void OnCreate(Bundle savedInstanceState) { }
         protected virtual void OnStart() { }
@@ -85,14 +83,11 @@ namespace Android.App
 
         public override void StartActivity(Intent intent) => Phone.StartActivity(intent, this, -1);
         public void StartActivityForResult(Intent intent, int requestCode) => Phone.StartActivity(intent, this, requestCode);
-        public void StartActivityForResult(Type activityType, int requestCode) => StartActivityForResult(new Intent(this, activityType), requestCode);
-        public void SetResult(Result resultCode) => SetResult(resultCode, null);
         public void SetResult(Result resultCode, Intent data) { ResultCodeValue = resultCode; ResultData = data; }
 
         public virtual void Finish() => Phone.Finish(this);
         public void FinishAffinity() => Phone.FinishAll();
         public void FinishAndRemoveTask() => Finish();
-        public bool MoveTaskToBack(bool nonRoot) { Phone.Post(() => Phone.Home(false)); return true; }
 
         public void RequestPermissions(string[] permissions, int requestCode) => Phone.RequestPermissions(this, permissions, requestCode);
     }

@@ -20,7 +20,6 @@ namespace Android.App
             new SortedDictionary<int, (string, EventHandler<DialogClickEventArgs>)>(Comparer<int>.Create((a, b) => b.CompareTo(a)));
 
         public Dialog(Context context) { Context = context; }
-        public Dialog(Context context, int themeResId) : this(context) { }
 
         public Context Context { get; }
         public Window Window => window ??= new Window(Context);
@@ -31,19 +30,18 @@ namespace Android.App
 
         public event EventHandler DismissEvent;
 
-        public void SetTitle(string title) => Title = title;
         public void SetCancelable(bool flag) => Cancelable = flag;
         public void SetCanceledOnTouchOutside(bool cancel) { }
         public void SetContentView(View view) => Window.SetContentView(view);
-        public void SetContentView(int layoutResID) => SetContentView(LayoutInflater.From(Context).Inflate(layoutResID, null, false));
         public View FindViewById(int id) => Window.DecorView.FindViewById(id);
         public T FindViewById<T>(int id) where T : View => FindViewById(id) as T;
 
         public void SetButton(int whichButton, string text, EventHandler<DialogClickEventArgs> handler) => buttons[whichButton] = (text, handler);
 
+        /// <summary>Shows the dialog on its activity's window (a destroyed activity has none: nothing shows).</summary>
         public virtual void Show()
         {
-            if (IsShowing) return;
+            if (IsShowing || Phone.OwnerOf(this)?.State == 5) return;
             IsShowing = true;
             lock (Phone.Dialogs) Phone.Dialogs.Add(this);
         }
@@ -85,15 +83,12 @@ namespace Android.App
     {
         protected AlertDialog(Context context) : base(context) { }
 
-        public void SetMessage(string message) => Message = message;
         public void SetView(View view) => SetContentView(view);
 
         public class Builder : Java.Lang.Object
         {
             readonly AlertDialog dialog;
             public Builder(Context context) { dialog = new AlertDialog(context); }
-            public Builder(Context context, int themeResId) : this(context) { }
-            public Context Context => dialog.Context;
             public Builder SetTitle(string title) { dialog.Title = title; return this; }
             public Builder SetMessage(string message) { dialog.Message = message; return this; }
             public Builder SetView(View view) { dialog.SetView(view); return this; }

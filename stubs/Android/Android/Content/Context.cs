@@ -43,8 +43,8 @@ namespace Android.Content
 
         public virtual void StartActivity(Intent intent) => Phone.StartActivity(intent, this as Activity, -1);
         public virtual void StartActivity(Type type) => StartActivity(new Intent(this, type));
-        public virtual ComponentName StartService(Intent service) => Phone.StartService(service, false);
-        public virtual ComponentName StartForegroundService(Intent service) => Phone.StartService(service, true);
+        public virtual ComponentName StartService(Intent service) => Phone.StartService(service);
+        public virtual ComponentName StartForegroundService(Intent service) => Phone.StartService(service);
         public virtual bool StopService(Intent service) => Phone.StopService(service);
         public virtual bool BindService(Intent service, IServiceConnection conn, Bind flags) => Phone.BindService(service, conn, flags);
         public virtual void UnbindService(IServiceConnection conn) => Phone.UnbindService(conn);
@@ -70,11 +70,9 @@ namespace Android.Content
     {
         public ComponentName(string pkg, string cls) { PackageName = pkg; ClassName = cls; }
         public ComponentName(Context pkg, Type cls) : this(Phone.PackageName, cls.FullName) { }
-        public ComponentName(Context pkg, string cls) : this(Phone.PackageName, cls) { }
         public string PackageName { get; }
         public string ClassName { get; }
         public string FlattenToString() => PackageName + "/" + ClassName;
-        public override string ToString() => "ComponentInfo{" + FlattenToString() + "}";
         public override bool Equals(object o) => o is ComponentName c && c.PackageName == PackageName && c.ClassName == ClassName;
         public override int GetHashCode() => FlattenToString().GetHashCode();
     }

@@ -55,7 +55,6 @@ namespace Android.Content
         public Intent SetPackage(string packageName) { Package = packageName; return this; }
         public Intent SetComponent(ComponentName component) { Component = component; return this; }
         public Intent SetClassName(string packageName, string className) { Component = new ComponentName(packageName, className); return this; }
-        public Intent SetClassName(Context packageContext, string className) { Component = new ComponentName(packageContext, className); return this; }
 
         public Intent PutExtra(string name, string value) { E.Put(name, value); return this; }
         public Intent PutExtra(string name, bool value) { E.Put(name, value); return this; }

@@ -6,7 +6,6 @@ namespace Android.Database
 {
     public interface ICursor : Android.Runtime.IJavaObject
     {
-        int Count { get; }
         bool MoveToFirst();
         int GetColumnIndexOrThrow(string columnName);
         string GetString(int columnIndex);
@@ -19,7 +18,6 @@ namespace Android.Database
         int pos = -1;
         public MatrixCursor(string[] columnNames) { columns = columnNames; }
         public MatrixCursor AddRow(params string[] values) { rows.Add(values); return this; }
-        public int Count => rows.Count;
         public bool MoveToFirst() { pos = 0; return rows.Count > 0; }
         public int GetColumnIndexOrThrow(string columnName)
         {

@@ -1,7 +1,6 @@
 // Stand-in of Google Play services location (Android.Gms.Location): the fused provider client
 // that hands the fixes the user gives (Android.StandIn.Devices.GiveLocation) to the registered callbacks.
 using System.Collections.Generic;
-using System.Linq;
 using System.Threading.Tasks;
 
 namespace Android.Gms.Location
@@ -20,7 +19,6 @@ namespace Android.Gms.Location
     public class LocationResult : Java.Lang.Object
     {
         public IList<Android.Locations.Location> Locations { get; private set; }
-        public Android.Locations.Location LastLocation => Locations.LastOrDefault();
         public static LocationResult Create(IList<Android.Locations.Location> locations) => new LocationResult { Locations = locations };
     }
 

@@ -68,22 +68,21 @@ namespace Android.Gms.Maps
         public static CameraUpdate NewLatLngZoom(LatLng latLng, float zoom) => new CameraUpdate { Target = latLng, Zoom = zoom };
     }
 
+    /// <summary>Map type and controls only change how a real map looks; nothing reads them here.</summary>
     public class GoogleMapOptions : Java.Lang.Object
     {
-        internal int MapType = GoogleMap.MapTypeNormal;
-        internal bool ZoomControls, Compass;
-        public GoogleMapOptions InvokeMapType(int type) { MapType = type; return this; }
-        public GoogleMapOptions InvokeZoomControlsEnabled(bool on) { ZoomControls = on; return this; }
-        public GoogleMapOptions InvokeCompassEnabled(bool on) { Compass = on; return this; }
+        public GoogleMapOptions InvokeMapType(int type) => this;
+        public GoogleMapOptions InvokeZoomControlsEnabled(bool on) => this;
+        public GoogleMapOptions InvokeCompassEnabled(bool on) => this;
     }
 
     public class GoogleMap : Java.Lang.Object
     {
         public const int MapTypeNormal = 1;
-        /// <summary>The map last shown, for the phone's console.</summary>
-        public static GoogleMap Current { get; private set; }
-        public readonly List<Marker> Markers = new List<Marker>();
-        public CameraUpdate Camera { get; private set; }
+        /// <summary>The map last made, for the phone's console.</summary>
+        internal static GoogleMap Current { get; private set; }
+        internal readonly List<Marker> Markers = new List<Marker>();
+        internal CameraUpdate Camera { get; private set; }
 
         internal GoogleMap() { Current = this; }
 
@@ -105,16 +104,7 @@ namespace Android.Gms.Maps
         public event EventHandler<InfoWindowLongClickEventArgs> InfoWindowLongClick;
 
         /// <summary>The user long-presses the info window of a marker.</summary>
-        public void LongClickInfoWindow(Marker m) => InfoWindowLongClick?.Invoke(this, new InfoWindowLongClickEventArgs(m));
-
-        public void Describe(StringBuilder sb, int depth)
-        {
-            var pad = new string(' ', depth * 2);
-            sb.Append(pad).Append("map");
-            if (Camera != null) sb.Append(" camera ").Append(Camera.Target).Append(" zoom ").Append(Camera.Zoom);
-            sb.AppendLine();
-            lock (Markers) foreach (var m in Markers) sb.Append(pad).Append("  ").AppendLine(m.ToString());
-        }
+        internal void LongClickInfoWindow(Marker m) => InfoWindowLongClick?.Invoke(this, new InfoWindowLongClickEventArgs(m));
     }
 
     /// <summary>The view the map fragment shows: prints the map's camera and markers.</summary>
@@ -126,8 +116,11 @@ namespace Android.Gms.Maps
         public override void Describe(StringBuilder sb, int depth)
         {
             if (Visibility != Android.Views.ViewStates.Visible) return;
-            if (Map == null) sb.Append(new string(' ', depth * 2)).AppendLine("map (loading)");
-            else Map.Describe(sb, depth);
+            var pad = new string(' ', depth * 2);
+            sb.Append(pad).Append("map");
+            if (Map.Camera != null) sb.Append(" camera ").Append(Map.Camera.Target).Append(" zoom ").Append(Map.Camera.Zoom);
+            sb.AppendLine();
+            lock (Map.Markers) foreach (var m in Map.Markers) sb.Append(pad).Append("  ").AppendLine(m.ToString());
         }
     }
 

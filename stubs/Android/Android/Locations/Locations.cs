@@ -13,7 +13,6 @@ namespace Android.Locations
         public float Accuracy { get; set; }
         public float Speed { get; set; }
         public long Time { get; set; }
-        public override string ToString() => $"Location[{Provider} {Latitude:0.######},{Longitude:0.######} acc={Accuracy}]";
     }
 
     public class LocationManager : Java.Lang.Object

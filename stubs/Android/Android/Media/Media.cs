@@ -16,10 +16,8 @@ namespace Android.Media
         public void Start()
         {
             playingUntil = DateTime.UtcNow.AddSeconds(1);
-            Android.StandIn.Phone.Print("♪ plays " + name);
+            Android.StandIn.Phone.Print("[sound] raw/" + name);
         }
-
-        public void Stop() { playingUntil = DateTime.MinValue; }
     }
 }
 

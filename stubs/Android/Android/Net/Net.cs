@@ -1,4 +1,4 @@
-// Stand-in of Android.Net: Uri (file, content, web and other schemes as text) and the
+// Stand-in of Android.Net: Uri (kept as its text: file, content, web, tel, package…) and the
 // ConnectivityManager reporting the network the user set (Android.StandIn.Devices.Network).
 namespace Android.Net
 {
@@ -12,29 +12,12 @@ namespace Android.Net
         public static Uri FromParts(string scheme, string ssp, string fragment) =>
             new Uri(scheme + ":" + ssp + (fragment != null ? "#" + fragment : ""));
 
-        public string Scheme { get { int i = text.IndexOf(':'); return i > 0 && text.IndexOfAny(new[] { '/', '?', '#' }, 0, i) < 0 ? text.Substring(0, i) : null; } }
-
-        /// <summary>The path: for file:// the file's path, for content://authority/… the part after the authority.</summary>
-        public string Path
-        {
-            get
-            {
-                var s = text.Split('?', '#')[0];
-                if (Scheme != null) s = s.Substring(Scheme.Length + 1);
-                if (s.StartsWith("//")) { int i = s.IndexOf('/', 2); s = i < 0 ? "" : s.Substring(i); }
-                return System.Uri.UnescapeDataString(s);
-            }
-        }
-
-        public string Authority { get { var s = text.Substring((Scheme?.Length ?? -1) + 1); if (!s.StartsWith("//")) return null; s = s.Substring(2); int i = s.IndexOfAny(new[] { '/', '?', '#' }); return i < 0 ? s : s.Substring(0, i); } }
         public override string ToString() => text;
-        public override bool Equals(object o) => o is Uri u && u.text == text;
-        public override int GetHashCode() => text.GetHashCode();
     }
 
-    public enum ConnectivityType { Mobile = 0, Wifi = 1, Bluetooth = 7, Ethernet = 9 }
+    public enum ConnectivityType { Mobile = 0, Wifi = 1 }
 
-    public enum TransportType { Cellular = 0, Wifi = 1, Bluetooth = 2, Ethernet = 3 }
+    public enum TransportType { Cellular = 0, Wifi = 1 }
 
     public class NetworkInfo : Java.Lang.Object
     {
@@ -42,7 +25,6 @@ namespace Android.Net
         public ConnectivityType Type { get; }
         public bool IsConnected => true;
         public string ExtraInfo => Type == ConnectivityType.Wifi ? "\"" + Android.StandIn.Devices.WifiName + "\"" : "internet";
-        public override string ToString() => "NetworkInfo: type: " + Type + ", state: CONNECTED";
     }
 
     public class Network : Java.Lang.Object
@@ -56,7 +38,7 @@ namespace Android.Net
         readonly ConnectivityType type;
         internal NetworkCapabilities(ConnectivityType type) { this.type = type; }
         public bool HasTransport(TransportType t) =>
-            t == (type == ConnectivityType.Wifi ? TransportType.Wifi : type == ConnectivityType.Mobile ? TransportType.Cellular : TransportType.Ethernet);
+            t == (type == ConnectivityType.Wifi ? TransportType.Wifi : TransportType.Cellular);
     }
 
     public class ConnectivityManager : Java.Lang.Object

@@ -53,9 +53,10 @@ namespace Android.OS
     {
         public const string DirectoryDownloads = "Download";
         public const string DirectoryPictures = "Pictures";
-        public static Java.IO.File ExternalStorageDirectory => Dir(Path.Combine(Phone.DataDir, "sdcard"));
+        /// <summary>The shared storage, with the Download folder every phone has.</summary>
+        public static Java.IO.File ExternalStorageDirectory => Dir(Path.Combine(Phone.DataDir, "sdcard"), DirectoryDownloads);
         public static Java.IO.File GetExternalStoragePublicDirectory(string type) => Dir(Path.Combine(Phone.DataDir, "sdcard", type));
-        static Java.IO.File Dir(string p) { Directory.CreateDirectory(p); return new Java.IO.File(p); }
+        static Java.IO.File Dir(string p, string sub = "") { Directory.CreateDirectory(Path.Combine(p, sub)); return new Java.IO.File(p); }
     }
 
     public sealed class Looper : Java.Lang.Object
@@ -66,9 +67,7 @@ namespace Android.OS
 
     public class Handler : Java.Lang.Object
     {
-        public Handler() { }
         public Handler(Looper looper) { }
-        public bool Post(Action action) { Phone.Post(action); return true; }
         public bool Post(Java.Lang.IRunnable r) { Phone.Post(r.Run); return true; }
     }
 

@@ -232,9 +232,13 @@ namespace Android.Widget
         }
     }
 
-    /// <summary>A popup menu; shown, it is PopupMenu.Current until an item is chosen or it is dismissed.</summary>
+    /// <summary>A popup menu; shown, it is PopupMenu.Current until an item is chosen or it is dismissed,
+    /// and it is on the screen while the activity that showed it is.</summary>
     public class PopupMenu : Java.Lang.Object
     {
+        static PopupMenu current;
+        Android.App.Activity owner;
+
         public PopupMenu(Context context, View anchor, GravityFlags gravity)
         {
             Anchor = anchor;
@@ -242,7 +246,7 @@ namespace Android.Widget
             MenuInflater = new MenuInflater(context);
         }
 
-        public static PopupMenu Current { get; private set; }
+        public static PopupMenu Current => current != null && current.owner == Phone.CurrentActivity ? current : null;
 
         public View Anchor { get; }
         public IMenu Menu { get; }
@@ -251,8 +255,8 @@ namespace Android.Widget
         public event EventHandler<MenuItemClickEventArgs> MenuItemClick;
 
         public void Inflate(int menuRes) => MenuInflater.Inflate(menuRes, Menu);
-        public void Show() => Current = this;
-        public void Dismiss() { if (Current == this) Current = null; }
+        public void Show() { owner = Phone.CurrentActivity; current = this; }
+        public void Dismiss() { if (current == this) current = null; }
 
         /// <summary>The user chooses an item (the device's "choose a popup item").</summary>
         public bool Choose(string nameOrTitle)

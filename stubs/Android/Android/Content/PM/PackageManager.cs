@@ -106,19 +106,19 @@ namespace Android.Content.PM
         }
     }
 
-    /// <summary>The launcher: pinned and dynamic shortcuts are printed.</summary>
+    /// <summary>The launcher: pinned and dynamic shortcuts go onto the home screen (StandIn.Launcher).</summary>
     public class ShortcutManager : Java.Lang.Object
     {
         internal ShortcutManager() { }
         public bool IsRequestPinShortcutSupported => true;
         public bool RequestPinShortcut(ShortcutInfo shortcut, IntentSender resultIntent)
         {
-            Phone.Print("launcher: shortcut pinned \"" + shortcut.ShortLabel + "\" -> " + shortcut.Intent);
+            Launcher.Add("pinned", shortcut.ShortLabel, shortcut.Intent);
             return true;
         }
         public bool SetDynamicShortcuts(IList<ShortcutInfo> shortcutInfoList)
         {
-            foreach (var s in shortcutInfoList) Phone.Print("launcher: dynamic shortcut \"" + s.ShortLabel + "\" -> " + s.Intent);
+            foreach (var s in shortcutInfoList) Launcher.Add("dynamic", s.ShortLabel, s.Intent);
             return true;
         }
     }

@@ -18,7 +18,7 @@ namespace Android.Support.V4.App
     public class Fragment : Java.Lang.Object
     {
         internal FragmentManager Manager;
-        public FragmentActivity Activity { get; internal set; }
+        public FragmentActivity Activity { get; private set; }
         public Android.Content.Context Context => Activity;
         public View View { get; private set; }
         public string Tag { get; private set; }
@@ -28,7 +28,7 @@ namespace Android.Support.V4.App
         public void StartActivity(Android.Content.Intent intent) => Activity.StartActivity(intent);
 
         // Runs what Android runs when a committed transaction adds the fragment.
-        internal virtual void Attach(FragmentManager manager, FragmentActivity activity, int containerId, string tag)
+        internal void Attach(FragmentManager manager, FragmentActivity activity, int containerId, string tag)
         {
             Manager = manager;
             Activity = activity;

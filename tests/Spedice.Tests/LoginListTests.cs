@@ -1,0 +1,154 @@
+using System.Net.Http.Json;
+using System.Text.Json.Nodes;
+using Android.StandIn;
+using Xunit;
+
+namespace Spedice.Tests
+{
+    /// <summary>Driver login and logout, choosing and loading the delivery list, its restore at the next start and
+    /// the online count check (issue 3), against the seed driver NOVAK and his list CB/D/month/1.</summary>
+    [Collection("app")]
+    public class LoginListTests
+    {
+        readonly AppFixture app;
+        public LoginListTests(AppFixture app) { this.app = app; }
+
+        static readonly int Month = DateTime.Now.Month;
+        static readonly HttpClient Http = new() { BaseAddress = new Uri("https://primary.example") };
+
+        [Fact]
+        public void WrongPasswordIsRefusedWithTheAppsDialog()
+        {
+            string s = LogIn("NOVAK", "spatne");
+            Assert.Contains("[dialog \"Chybné přihlášení!\"]", s);
+            Assert.Contains("loginridic_btnPrihlasit: Button \"PŘIHLÁSIT\"", s);         // the login stays open
+            Assert.False(Prefs.GetBoolean("prihlaseni_ridice_ok", true));
+        }
+
+        [Fact]
+        public void LoginShowsTheDriverKeepsItAndOpensTheListChooser()
+        {
+            string s = LogIn();
+            Assert.Contains("toolbarHlavniMenu: Toolbar \"Spedice řidič CB", s);
+            Assert.Contains("btnSoupiskaNastaveni: Button \"NASTAVIT\"", s);
+            Assert.Contains($"gTxtSoupiskaMesic: EditText \"{Month}\"", s);
+            Assert.Contains("menu_log_odhlaseni_ridice: \"Odhlásit (Novák)\"", app.Do("menu"));
+            Assert.True(Prefs.GetBoolean("prihlaseni_ridice_ok", false));
+            Assert.Equal("NOVAK", Prefs.GetString("ridic_username", ""));
+            Assert.Equal(1041, Prefs.GetInt("ridic_id_global", 0));
+        }
+
+        [Fact]
+        public void LogoutFromTheMenuForgetsTheDriverAndAsksForLogin()
+        {
+            LoadList(1, 4);
+            string s = app.Do("choose menu_log_odhlaseni_ridice");
+            Assert.Contains("loginridic_btnPrihlasit", s);
+            Assert.Contains("listViewZasilky: ListView [0 rows]", s);
+            Assert.False(Prefs.GetBoolean("prihlaseni_ridice_ok", true));
+            Assert.Equal("", Prefs.GetString("ridic_username", "x"));
+            Assert.Equal(0, Prefs.GetInt("aktualni_soupiska_cislo", -1));
+        }
+
+        [Fact]
+        public void ChosenListShowsItsShipmentsTotalsAndSubtitle()
+        {
+            string s = LoadList(1, 4);
+            Assert.Contains($"Spedice řidič CB / D/{Month}/1 >", s);
+            Assert.Matches(@"kg\(522[.,]9\)", s);
+            Assert.Matches(@"m3\(1[.,]8\)", s);
+            Assert.Matches(@"footer_celkem_hotovost_cislo: TextView ""4\D?930 Kč", s);   // 1250 + 180 + 3500 (rounded 3499.5)
+            Assert.Contains("\"Pekařství U Mlýna s.r.o.\" \"CB / CB 4100120451 CB\"", s);
+            Assert.Equal(1, Prefs.GetInt("aktualni_soupiska_cislo", 0));
+        }
+
+        [Fact]
+        public void EmptyListLoadsWithNoShipments()
+        {
+            LoadList(1, 4);
+            string s = LoadList(2, 0);
+            Assert.Matches(@"footer_celkem_hotovost_cislo: TextView ""0 Kč", s);
+            Assert.Contains("btn_main_fotoTachometr", s);                                 // list 2 asks for odometer photos
+        }
+
+        [Fact]
+        public void NextStartRestoresTheSavedListWithoutLogin()
+        {
+            LoadList(1, 4);
+            app.Reset();
+            app.Do("back");
+            Phone.Invoke(() => Phone.VisibleDialogs.Single(d => d.Title == "Ukončit aplikaci?").Press("Ukončit"));
+            Phone.WaitIdle();
+            Assert.Null(Phone.CurrentActivity);
+            int requests = Received("pda_soupiska");
+            Device.Phone2User.Start();
+            string s = WaitFor(x => x.Contains("[4 rows]") && Received("pda_soupiska") > requests);
+            Assert.Contains($"/ D/{Month}/1 >", s);
+            Assert.DoesNotContain("loginridic_btnPrihlasit", s);
+        }
+
+        [Fact]
+        public void ShipmentAddedOnTheServerIsNoticedByTheCountCheckAndLoaded()
+        {
+            LoadList(1, 4);
+            var z = new JsonObject
+            {
+                ["ZASILKA"] = 120460, ["SHIPMENT_NUM"] = 4100120460, ["NAME"] = "Květinářství Lilie", ["STREET"] = "Krajinská 17",
+                ["POSTCODE"] = "37001", ["CITY"] = "České Budějovice", ["DOBIRKA"] = 300,
+                ["ZBOZI"] = new JsonArray(new JsonObject { ["RANK"] = 1, ["KUSY"] = 1, ["BALENI"] = "KRT", ["NAZEV_ZBOZI"] = "Květiny", ["HMOTNOST"] = 3 }),
+            };
+            Http.PostAsJsonAsync($"/standin/lists/CB/D/{Month}/1/shipments", z).Result.EnsureSuccessStatusCode();
+            try
+            {
+                int mark;
+                lock (Phone.Toasts) mark = Phone.Toasts.Count;
+                string s = WaitFor(x => x.Contains("[5 rows]") && x.Contains("NOVĚ PŘIDANÉ ZÁSILKY: 1"), 130);   // the app's check runs every 108 s
+                lock (Phone.Toasts) Assert.Contains(Phone.Toasts.Skip(mark), t => t.StartsWith("AKTUALIZACE SOUPISKY ONLINE") && t.Contains("Nové zásilky: 1"));
+                Assert.Contains("4100120460", s);
+            }
+            finally
+            {
+                Http.DeleteAsync($"/standin/lists/CB/D/{Month}/1/shipments/4100120460").Wait();
+                app.Reset();
+                app.Do("choose menu_subtitle_soupiska");
+                WaitFor(x => x.Contains("[4 rows]") && x.Contains("NOVĚ ODEBRANÉ ZÁSILKY: 1"));
+                app.Reset();
+            }
+        }
+
+        // ---------------------------------------------------------------- helpers
+
+        static Android.Content.ISharedPreferences Prefs => Android.Preferences.PreferenceManager.GetDefaultSharedPreferences(Android.App.Application.Context);
+
+        /// <summary>Logs out whoever is in (menu), then logs in; returns the screen once the app has answered.</summary>
+        string LogIn(string user = "NOVAK", string password = "heslo123")
+        {
+            app.Reset();
+            app.Do("choose menu_log_odhlaseni_ridice");
+            app.Do("type txtUsernameRidic " + user);
+            app.Do("type txtHesloRidic " + password);
+            app.Do("tap loginridic_btnPrihlasit");
+            return WaitFor(s => s.Contains("btnSoupiskaNastaveni") || s.Contains("Chybné přihlášení!"));
+        }
+
+        /// <summary>NOVAK logged in and list D/month/NUMBER chosen in the app's chooser; returns the screen once its rows are shown.</summary>
+        string LoadList(int number, int rows)
+        {
+            if (!LogIn().Contains("btnSoupiskaNastaveni")) app.Do("choose menu_soupiska_do_jine_epod");
+            app.Do("type gTxtSoupiskaCislo " + number);
+            app.Do("tap btnSoupiskaNastaveni");
+            return WaitFor(s => s.Contains($"/ D/{Month}/{number} >") && s.Contains($"ZÁSILKY ({rows} z {rows})") && s.Contains($"[{rows} rows]"));
+        }
+
+        string WaitFor(Func<string, bool> ok, int seconds = 20)
+        {
+            var end = DateTime.UtcNow.AddSeconds(seconds);
+            string s;
+            while (!ok(s = app.Do("screen")) && DateTime.UtcNow < end) Thread.Sleep(250);
+            return s;
+        }
+
+        static int Received(string procedure) =>
+            Http.GetStringAsync("/standin/received").Result.Split('\n').Count(l => l.Contains("/procedure/" + procedure + ".php"));
+    }
+}
