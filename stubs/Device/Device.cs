@@ -89,8 +89,8 @@ namespace Spedice.Device
                     case "terminal": if (!Mpos.Finish(a1)) throw new ArgumentException("no payment waits for the card"); break;
                     case "date":
                         var day = DateTime.ParseExact(a1, "yyyy-MM-dd", null);
-                        Phone.Invoke(() => ((Android.App.DatePickerDialog)(Phone.VisibleDialogs.LastOrDefault() as Android.App.DatePickerDialog
-                            ?? throw new ArgumentException("no date picker open"))).Picker.UpdateDate(day.Year, day.Month - 1, day.Day));
+                        Phone.Invoke(() => (Phone.VisibleDialogs.LastOrDefault() as Android.App.DatePickerDialog
+                            ?? throw new ArgumentException("no date picker open")).Picker.UpdateDate(day.Year, day.Month - 1, day.Day));
                         break;
                     case "photo": Devices.TakePhoto(); break;
                     case "gallery": Devices.PickPicture(a1); break;

@@ -1,8 +1,5 @@
-using System.Net.Http.Json;
 using System.Text.Json.Nodes;
 using Android.StandIn;
-using Microsoft.AspNetCore.Builder;
-using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 namespace Spedice.Tests
@@ -21,14 +18,13 @@ namespace Spedice.Tests
             app.Reset();
             app.Do("choose menu_sluzba_kontrola_spedice_zrychlit");
             Wait(() => added.All(n => Queued(n).Count == 0), fail: false);
-            added.ForEach(n => Http.DeleteAsync($"/standin/lists/CB/D/{Month}/1/shipments/{n}").Wait());
+            added.ForEach(n => app.Dispatcher(HttpMethod.Delete, $"lists/CB/D/{Month}/1/shipments/{n}"));
             app.Do("choose menu_subtitle_soupiska");
             Wait(() => added.All(n => !Listed(n)), fail: false);
             app.Reset();
         }
 
         static readonly int Month = DateTime.Now.Month;
-        static readonly HttpClient Http = new() { BaseAddress = new Uri("https://primary.example") };
 
         [Fact]
         public void DeliveredShipmentIsQueuedWithTheGpsFixAndCounted()
@@ -64,8 +60,8 @@ namespace Spedice.Tests
             Assert.Equal(new[] { "11^", "11^" }, Queued("4100906011").Select(r => r[..3]));     // one a piece: 2 pallets
 
             Outcome(Row("4100906012"), "item_status_dohoda_osobni_odber");
-            DateTime next = DateTime.Today.AddDays(1);
-            while (next.DayOfWeek is DayOfWeek.Saturday or DayOfWeek.Sunday) next = next.AddDays(1);
+            DateTime next = DateTime.Today.AddDays(7);
+            app.Do($"date {next:yyyy-MM-dd}");
             Assert.Contains("OSOBNÍ ODBĚR  s datem dodání dne", app.Do("press positive"));
             Confirm("Nedodání - dohoda OSOBNÍ ODBĚR 4100906012");
             Assert.Contains($"^{next.Day}.{next.Month}.{next.Year}^", Assert.Single(Queued("4100906012")));
@@ -93,7 +89,7 @@ namespace Spedice.Tests
             app.Do("choose menu_sluzba_kontrola_spedice_zrychlit");
             Wait(() => Queued("4100906031").Count == 0);
             Assert.Equal(3, (int)ServerShipment(4100906031)["TYP_AKCE"]);
-            Assert.Contains($"\"hlavicka\":\"CB/D/{Month}/1^", Http.GetStringAsync("/standin/received").Result);
+            Assert.Contains($"\"hlavicka\":\"CB/D/{Month}/1^", app.Dispatcher(HttpMethod.Get, "received"));
             app.Do("menu");
             Assert.DoesNotContain(" GPS;", Until(x => !x.Contains(" GPS;")));
         }
@@ -127,7 +123,7 @@ namespace Spedice.Tests
         public void WithoutTheServerActionsStayQueuedUntilItIsBack()
         {
             string row = Ready(Shipment(4100906051, "R", "KRT"));
-            StopServer();
+            app.StopServer();
             try
             {
                 Outcome(row, "item_status_doruceni");
@@ -139,7 +135,7 @@ namespace Spedice.Tests
             }
             finally
             {
-                StartServer();
+                app.StartServer();
             }
             app.Do("choose menu_sluzba_kontrola_spedice_zrychlit");
             Wait(() => Queued("4100906051").Count == 0);
@@ -176,7 +172,7 @@ namespace Spedice.Tests
             foreach (var z in add)
             {
                 added.Add(z["SHIPMENT_NUM"].ToString());
-                Http.PostAsJsonAsync($"/standin/lists/CB/D/{Month}/1/shipments", z).Result.EnsureSuccessStatusCode();
+                app.Dispatcher(HttpMethod.Post, $"lists/CB/D/{Month}/1/shipments", z.ToJsonString());
             }
             if (!app.Do("screen").Contains($"/ D/{Month}/1 >"))
             {
@@ -229,9 +225,9 @@ namespace Spedice.Tests
             return db.QueryScalars<string>("Select Parametry From NeprovedeneAkce where Parametry like ?", "%^" + num + "%");
         }
 
-        static JsonNode ServerShipment(long num)
+        JsonNode ServerShipment(long num)
         {
-            var state = JsonNode.Parse(Http.GetStringAsync("/standin/state").Result);
+            var state = JsonNode.Parse(app.Dispatcher(HttpMethod.Get, "state"));
             return state["lists"].AsArray().SelectMany(l => l["shipments"].AsArray()).First(z => z["SHIPMENT_NUM"].ToString() == num.ToString());
         }
 
@@ -251,19 +247,6 @@ namespace Spedice.Tests
                 Assert.True(DateTime.Now < end, "timed out");
                 Thread.Sleep(300);
             }
-        }
-
-        // The server stand-in stopped and started again on the same data (until AppFixture offers this).
-        static readonly System.Reflection.FieldInfo ServerField = typeof(AppFixture).GetField("server", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-
-        void StopServer() => ((WebApplication)ServerField.GetValue(app)).StopAsync().Wait();
-
-        void StartServer()
-        {
-            var old = (WebApplication)ServerField.GetValue(app);
-            var server = SpediceServer.Build(new[] { "--data", old.Services.GetRequiredService<Store>().Dir });
-            server.StartAsync().Wait();
-            ServerField.SetValue(app, server);
         }
     }
 }

@@ -152,7 +152,7 @@ namespace Spedice.Tests
 
                 s = app.Do("choose menu_zasilky_serad_podle_abecedy");
                 Assert.Contains("Zásilky byly seřazeny podle abecedy.", s);
-                Assert.Equal(new[] { "4100120453", "4100120452", "4100120451", "4100120454" }, Shown(s).Where(n => n.StartsWith("41001204")));
+                Assert.Equal(new[] { "4100120453", "4100120452", "4100120451", "4100120454" }, Shown(s).Where(n => n.CompareTo("4100120451") >= 0 && n.CompareTo("4100120454") <= 0));
                 s = app.Do("choose menu_zasilky_serad_podle_abecedy");
                 Assert.Contains("Zásilky byly seřazeny podle pořadí na soupisce.", s);
                 Assert.True(Before(s, "4100120453", "4100120452"));
@@ -191,11 +191,15 @@ namespace Spedice.Tests
         }
 
         [Fact]
-        public void SplittingAGroupBeforeCardPaymentUnchecksTheOneGroupingItem()
+        public void LoginRetitlesTheOneLoginItemAndSplittingAGroupUnchecksTheOneGroupingItem()
         {
+            app.Reset();
+            Login();
+            string menu = app.Do("menu");
+            Assert.Contains("menu_log_odhlaseni_ridice: \"Odhlásit (Novák)\"", menu);
+            Assert.Single(menu.Split('\n'), l => l.Contains("Odhlásit") || l.Contains("Přihlášení řidiče"));
             WithSecondMlynShipment(() =>
             {
-                Assert.Contains("menu_log_odhlaseni_ridice: \"Odhlásit (Novák)\"", app.Do("menu"));   // login names the one login item
                 string s = app.Do("choose menu_zasilky_grupovat_podle_adresy");
                 app.Do("longrow listViewZasilky " + Row(s, "sloučeno"));
                 Assert.Contains("[dialog \"SLOUČENÉ ZÁSILKY!\"]", app.Do("popup popup_Zalsazky_Grid_zaplatit"));
@@ -242,12 +246,8 @@ namespace Spedice.Tests
             string menu = app.Do("menu");
             if (!menu.Contains("\"Odhlásit (Novák)\""))
             {
-                app.Do("choose menu_log_odhlaseni_ridice");
-                app.Do("type txtUsernameRidic NOVAK");
-                app.Do("type txtHesloRidic heslo123");
-                app.Do("tap loginridic_btnPrihlasit");
-                Wait(() => (menu = app.Do("menu")).Contains("\"Odhlásit (Novák)\""));
-                app.Reset();
+                Login();
+                menu = app.Do("menu");
             }
             if (!app.Do("screen").Contains($"CB / D/{Month}/1 >"))
             {
@@ -262,6 +262,17 @@ namespace Spedice.Tests
                 if (Line(menu, "  " + item + ":").EndsWith("[checked]")) app.Do("choose " + item);
             }
             return Type("");
+        }
+
+        /// <summary>Logs NOVAK in through the toolbar's login item (the list chosen before is dropped).</summary>
+        void Login()
+        {
+            app.Do("choose menu_log_odhlaseni_ridice");
+            app.Do("type txtUsernameRidic NOVAK");
+            app.Do("type txtHesloRidic heslo123");
+            app.Do("tap loginridic_btnPrihlasit");
+            Wait(() => app.Do("menu").Contains("\"Odhlásit (Novák)\""));
+            app.Reset();
         }
 
         /// <summary>Reloads the list from the server (toolbar "Nahrát data soupisky").</summary>

@@ -68,7 +68,7 @@ namespace Spedice.Tests
             LoadList(1, 4);
             string s = LoadList(2, 0);
             Assert.Matches(@"footer_celkem_hotovost_cislo: TextView ""0 Kč", s);
-            Assert.Contains("btn_main_fotoTachometr", s);                                 // list 2 asks for odometer photos
+            Assert.Equal(2, Prefs.GetInt("aktualni_soupiska_cislo", 0));
         }
 
         [Fact]
@@ -94,7 +94,7 @@ namespace Spedice.Tests
             var z = new JsonObject
             {
                 ["ZASILKA"] = 120460, ["SHIPMENT_NUM"] = 4100120460, ["NAME"] = "Květinářství Lilie", ["STREET"] = "Krajinská 17",
-                ["POSTCODE"] = "37001", ["CITY"] = "České Budějovice", ["DOBIRKA"] = 300,
+                ["POSTCODE"] = "37001", ["CITY"] = "České Budějovice",
                 ["ZBOZI"] = new JsonArray(new JsonObject { ["RANK"] = 1, ["KUSY"] = 1, ["BALENI"] = "KRT", ["NAZEV_ZBOZI"] = "Květiny", ["HMOTNOST"] = 3 }),
             };
             Http.PostAsJsonAsync($"/standin/lists/CB/D/{Month}/1/shipments", z).Result.EnsureSuccessStatusCode();

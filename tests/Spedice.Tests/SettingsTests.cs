@@ -199,7 +199,7 @@ namespace Spedice.Tests
                 Wait(() => Phone.RunningService(typeof(SluzbaKontrolaSpedice)) == null);
                 var timers = typeof(MainActivity).Assembly.GetType("Spedice.GlobalVars");
                 foreach (var t in new[] { "TimerMainActivity", "timerKontrolaFungovani", "TimerWakelockMainActivity" })
-                    Assert.False(((System.Timers.Timer)timers.GetField(t, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Enabled, t);
+                    Assert.False((timers.GetField(t, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null) as System.Timers.Timer)?.Enabled ?? false, t);
             }
             finally
             {

@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -194,6 +195,8 @@ namespace Android.StandIn
         }
 
         // ---------------------------------------------------------------- device state
+        /// <summary>The phone's language and region (a Czech driver's phone).</summary>
+        public static CultureInfo Culture { get; set; } = CultureInfo.GetCultureInfo("cs-CZ");
         /// <summary>Runtime permissions the user has granted.</summary>
         public static readonly HashSet<string> GrantedPermissions = new HashSet<string>();
         /// <summary>Whether the user allows the permissions the app asks for (answers RequestPermissions).</summary>
@@ -282,6 +285,8 @@ namespace Android.StandIn
             var intent = new Intent(App, activity).SetAction(Intent.ActionMain).AddCategory("android.intent.category.LAUNCHER").AddFlags(ActivityFlags.NewTask);
             Killed = false;
             UseDeviceFilesDir();
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = Culture;
+            Invoke(() => CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = Culture);
             StartActivity(intent, null, -1);
             WaitIdle();
         }
@@ -639,6 +644,7 @@ namespace Android.StandIn
         {
             Print("(the app's process was killed)");
             Killed = true;
+            Devices.AppKilled();
             lock (stack) stack.Clear();
             lock (Dialogs) Dialogs.Clear();
             lock (running) running.Clear();

@@ -31,7 +31,6 @@ namespace Android.App
         /// <summary>Lifecycle state the phone keeps: 0 created, 1 started, 2 resumed, 3 paused, 4 stopped, 5 destroyed.</summary>
         internal int State;
 
-
         public Intent Intent { get; set; }
         public Application Application => (Application)Phone.App;
         public Window Window => window ??= new Window(this);

@@ -13,11 +13,11 @@ namespace Android.App
 {
     public enum DialogButtonType { Positive = -1, Negative = -2, Neutral = -3 }
 
-    public class Dialog : Java.Lang.Object, IDialogInterface
+    public class Dialog : Java.Lang.Object
     {
         Window window;
         readonly SortedDictionary<int, (string Text, EventHandler<DialogClickEventArgs> Handler)> buttons =
-            new SortedDictionary<int, (string, EventHandler<DialogClickEventArgs>)>(Comparer<int>.Create((a, b) => b.CompareTo(a)));
+            new SortedDictionary<int, (string, EventHandler<DialogClickEventArgs>)>();
 
         public Dialog(Context context) { Context = context; }
 

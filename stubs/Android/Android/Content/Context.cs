@@ -77,18 +77,11 @@ namespace Android.Content
         public override int GetHashCode() => FlattenToString().GetHashCode();
     }
 
+    /// <summary>Uris an intent grants access to; the phone does not check grants.</summary>
     public sealed class ClipData : Java.Lang.Object
     {
-        ClipData(string label, Android.Net.Uri uri) { Label = label; Uri = uri; }
-        public string Label { get; }
-        internal Android.Net.Uri Uri { get; }
-        public static ClipData NewRawUri(string label, Android.Net.Uri uri) => new ClipData(label, uri);
-    }
-
-    public interface IDialogInterface : Android.Runtime.IJavaObject
-    {
-        void Cancel();
-        void Dismiss();
+        ClipData() { }
+        public static ClipData NewRawUri(string label, Android.Net.Uri uri) => new ClipData();
     }
 
     public class DialogClickEventArgs : EventArgs

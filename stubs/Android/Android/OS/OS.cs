@@ -96,14 +96,13 @@ namespace Android.OS
         public bool IsWakeLockLevelSupported(int level) => level == 1 || level == 6 || level == 10 || level == 26 || level == 32;
         /// <summary>User activity wakes the screen.</summary>
         public void UserActivity(long when, bool noChangeLights) => Phone.ScreenOn = true;
-        public WakeLock NewWakeLock(WakeLockFlags levelAndFlags, string tag) => new WakeLock(levelAndFlags, tag);
+        public WakeLock NewWakeLock(WakeLockFlags levelAndFlags, string tag) => new WakeLock(levelAndFlags);
 
         public class WakeLock : Java.Lang.Object
         {
             internal static readonly List<WakeLock> Held = new List<WakeLock>();
             internal readonly WakeLockFlags Flags;
-            internal readonly string Tag;
-            internal WakeLock(WakeLockFlags flags, string tag) { Flags = flags; Tag = tag; }
+            internal WakeLock(WakeLockFlags flags) { Flags = flags; }
             public bool IsHeld { get { lock (Held) return Held.Contains(this); } }
             public void Acquire() { lock (Held) if (!Held.Contains(this)) Held.Add(this); if (Flags != WakeLockFlags.Partial) Phone.ScreenOn = true; }
             public void Release() { lock (Held) Held.Remove(this); }
