@@ -165,9 +165,9 @@ namespace Spedice
                         editovatelnost = false;
                     }
 
-                    if (menu_upravit.FindItem(Resource.Id.menu_fotit_tachometr) != null)
+                    if (menu_upravit.FindItem(Resource.Id.menu_fotografovat_tachometr) != null)
                     {
-                        menu_upravit.FindItem(Resource.Id.menu_fotit_tachometr).SetVisible(editovatelnost);
+                        menu_upravit.FindItem(Resource.Id.menu_fotografovat_tachometr).SetVisible(editovatelnost);
                     }
                 }
                 else

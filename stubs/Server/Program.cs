@@ -47,6 +47,10 @@ public static class SpediceServer
         // One line per request on the console; every form the app posts goes into received.jsonl.
         app.Use(async (c, next) =>
         {
+            if (c.Request.ContentType?.StartsWith("multipart/form-data", StringComparison.OrdinalIgnoreCase) == true)
+            {
+                c.Request.Form = await Multipart(c.Request);   // as the app writes it (see Multipart), which ASP.NET's reader refuses
+            }
             if (c.Request.HasFormContentType)
             {
                 store.Receive(c.Request.Host.Host, c.Request.Path, await c.Request.ReadFormAsync());
@@ -64,6 +68,9 @@ public static class SpediceServer
             ["app_login"] = Login,
             ["pda_soupiska"] = Soupiska,
             ["pda_web_komunikace_multi"] = Multi,
+            ["pda_web_komunikace_foto"] = Photo,
+            ["pda_app_foto2pobocka"] = Photo,
+            ["pda_app_foto_tachometr2pobocka"] = Photo,
         };
         app.MapPost("/procedure/{name}.php", async (HttpContext c, string name) =>
         {
@@ -243,6 +250,59 @@ public static class SpediceServer
         return $"1^{ok}^{bad}";
     }
 
+    // POST (multipart) /procedure/pda_web_komunikace_foto.php (typ_akce 100 photo, 110 delivery note: shipment_num, rok, pobocka),
+    // pda_app_foto2pobocka.php (120 photo without a list) and pda_app_foto_tachometr2pobocka.php (130 odometer: soupiska "PD/month/number"),
+    // all with kod_strediska, ID_ridice, ID_zarizeni and the JPEG in OBRAZEK_VELRALOR_ZASILKA (kept in files/ with the fields, see Receive).
+    // Answers "1^<stored name>^" or "0^<why>^".
+    static string Photo(World w, IFormCollection f)
+    {
+        var jpeg = f.Files["OBRAZEK_VELRALOR_ZASILKA"];
+        using var head = new MemoryStream();
+        jpeg?.OpenReadStream().CopyTo(head);
+        byte[] b = head.ToArray();
+        string typ = f["typ_akce"], why = b.Length < 4 || b[0] != 0xFF || b[1] != 0xD8 ? "chybi obrazek JPEG"
+            : !w.Depots.Any(d => d.Code == f["kod_strediska"]) ? "nezname stredisko " + f["kod_strediska"]
+            : !w.Drivers.Any(d => d.Id.ToString() == f["ID_ridice"]) ? "neznamy ridic " + f["ID_ridice"]
+            : typ is "100" or "110" && (Int(f["rok"]) <= 0 || Int(f["pobocka"]) <= 0 || !long.TryParse(f["shipment_num"], out long n) || n <= 0) ? "chybi zasilka"
+            : typ is "100" or "110" or "120" or "130" ? null : "neznamy typ_akce " + typ;
+        return why == null ? $"1^{jpeg.FileName}^" : $"0^{why}^";
+    }
+
+    // A multipart body as the app writes it: "Content-Disposition:form-data;name=…" without a space, the last boundary without
+    // its closing "--". Fields become the form's values, file parts its files.
+    static async Task<IFormCollection> Multipart(HttpRequest r)
+    {
+        var m = System.Text.RegularExpressions.Regex.Match(r.ContentType, "boundary=\"?([^\";]+)");
+        using var ms = new MemoryStream();
+        await r.Body.CopyToAsync(ms);
+        byte[] body = ms.ToArray(), sep = Encoding.ASCII.GetBytes("--" + m.Groups[1].Value);
+        var fields = new Dictionary<string, Microsoft.Extensions.Primitives.StringValues>();
+        var files = new FormFileCollection();
+        for (int at = IndexOf(body, sep, 0); m.Success && at >= 0;)
+        {
+            int start = at + sep.Length, next = IndexOf(body, sep, start), end = next < 0 ? body.Length : next;
+            int split = IndexOf(body, "\r\n\r\n"u8.ToArray(), start);
+            if (split > 0 && split < end)
+            {
+                string headers = Encoding.UTF8.GetString(body, start, split - start);
+                int from = split + 4, len = Math.Max(0, end - from - (end >= 2 && body[end - 2] == '\r' && body[end - 1] == '\n' ? 2 : 0));
+                string Attr(string a) => System.Text.RegularExpressions.Regex.Match(headers, a + "=\"([^\"]*)\"", System.Text.RegularExpressions.RegexOptions.IgnoreCase).Groups[1].Value;
+                if (headers.Contains("filename=", StringComparison.OrdinalIgnoreCase))
+                {
+                    files.Add(new FormFile(new MemoryStream(body, from, len), 0, len, Attr("name"), Attr("filename")));
+                }
+                else
+                {
+                    fields[Attr("name")] = Encoding.UTF8.GetString(body, from, len);
+                }
+            }
+            at = next;
+        }
+        return new FormCollection(fields, files);
+    }
+
+    static int IndexOf(byte[] a, byte[] b, int from) => from > a.Length ? -1 : a.AsSpan(from).IndexOf(b) is int i && i >= 0 ? from + i : -1;
+
     // The fields the app wants in every SHIPMENT; those the seed leaves out are derived from the list, depot and goods.
     static readonly string[] ShipmentFields = { "ROK", "POBOCKA", "ZASILKA", "SHIPMENT_NUM", "EXTERNI_BARCODE", "CENTRE_ORIGIN", "CENTRE_FROM", "CENTRE_TO",
         "MODUL", "TOTAL_COLLI", "TOTAL_WEIGHT", "TOTAL_VOLUME", "NAME", "STREET", "POSTCODE", "CITY", "COUNTRY", "CONTACT_PER", "CONTACT_TEL", "CONTACT_EMAIL",
@@ -420,7 +480,7 @@ public class Store
         var files = new JsonArray();
         foreach (var file in form.Files)
         {
-            string name = $"{DateTime.Now:yyyyMMdd-HHmmss-fff}-{Path.GetFileName(file.FileName)}";
+            string name = $"{DateTime.Now:yyyyMMdd-HHmmss-fff}-{Path.GetFileName(file.FileName)}{(file.FileName.Contains('.') ? "" : ".jpg")}";
             using (var fs = File.Create(Path.Combine(Dir, "files", name)))
             {
                 file.CopyTo(fs);

@@ -165,6 +165,10 @@ namespace Spedice.Tests
                 Wait(() => app.Do("menu").Contains("\"Odhlásit (Novák)\""));
                 app.Reset();
             }
+            if (app.Do("menu").Contains("\"Zobrazit i doručené zásilky\" [checked]"))
+            {
+                app.Do("choose menu_zasilky_zobrazit_vsechny_i_prazdne");           // only undelivered rows, as by default
+            }
             if (!app.Do("screen").Contains("etxtCarovyKod_Zasilka_JmenoFirmy: EditText \"\""))
             {
                 app.Do("type etxtCarovyKod_Zasilka_JmenoFirmy ");                 // no filter left by another test

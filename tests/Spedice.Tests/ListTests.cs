@@ -1,4 +1,3 @@
-using System.Net.Http.Json;
 using System.Text.Json.Nodes;
 using Android.StandIn;
 using Xunit;
@@ -14,7 +13,6 @@ namespace Spedice.Tests
         public ListTests(AppFixture app) { this.app = app; }
 
         static readonly int Month = DateTime.Now.Month;
-        static readonly HttpClient Http = new() { BaseAddress = new Uri("https://primary.example") };
         const string Field = "etxtCarovyKod_Zasilka_JmenoFirmy";
 
         [Fact]
@@ -67,9 +65,7 @@ namespace Spedice.Tests
             Assert.Contains("toast: Zásilka odebrána ze seznamu!", s);
             Assert.Contains("4100120453", Shown(Type("")));                              // only the view lost it
 
-            var z = Shipment(4100904201, "Test 4100904201", "Krajinská 17", 0);
-            Http.PostAsJsonAsync($"/standin/lists/CB/D/{Month}/1/shipments", z).Result.EnsureSuccessStatusCode();
-            Reload();
+            Add(Shipment(4100904201, "Test 4100904201", "Krajinská 17", 0));
             try
             {
                 app.Do("gps 48.9759 14.4803");
@@ -85,8 +81,7 @@ namespace Spedice.Tests
             }
             finally
             {
-                Http.DeleteAsync($"/standin/lists/CB/D/{Month}/1/shipments/4100904201").Wait();
-                Reload();
+                Remove(4100904201);
             }
         }
 
@@ -224,18 +219,14 @@ namespace Spedice.Tests
         void WithSecondMlynShipment(Action test)
         {
             Ready();
-            var z = Shipment(4100904101, "Pekařství U Mlýna s.r.o.", "Lannova třída 12", 500, "Droždí", 3);
-            Http.PostAsJsonAsync($"/standin/lists/CB/D/{Month}/1/shipments", z).Result.EnsureSuccessStatusCode();
             try
             {
-                Reload();
-                Assert.Contains("4100904101", Shown(app.Do("screen")));
+                Add(Shipment(4100904101, "Pekařství U Mlýna s.r.o.", "Lannova třída 12", 500, "Droždí", 3));
                 test();
             }
             finally
             {
-                Http.DeleteAsync($"/standin/lists/CB/D/{Month}/1/shipments/4100904101").Wait();
-                Reload();
+                Remove(4100904101);
             }
         }
 
@@ -275,14 +266,25 @@ namespace Spedice.Tests
             app.Reset();
         }
 
-        /// <summary>Reloads the list from the server (toolbar "Nahrát data soupisky").</summary>
-        void Reload()
+        /// <summary>Reloads the list from the server (toolbar "Nahrát data soupisky") until the screen shows the outcome.</summary>
+        void Reload(Func<string, bool> done)
         {
             app.Reset();
-            int mark = Phone.Toasts.Count;
             app.Do("choose menu_subtitle_soupiska");
-            Wait(() => Toasted("Aktualizace soupisky...", mark) && !app.Do("screen").Contains("progressBar_main"));
+            Wait(() => done(app.Do("screen")));
             app.Reset();
+        }
+
+        void Add(JsonObject z)
+        {
+            app.Dispatcher(HttpMethod.Post, $"lists/CB/D/{Month}/1/shipments", z.ToJsonString());
+            Reload(s => Shown(s).Contains(z["SHIPMENT_NUM"].ToString()));
+        }
+
+        void Remove(long num)
+        {
+            app.Dispatcher(HttpMethod.Delete, $"lists/CB/D/{Month}/1/shipments/{num}");
+            Reload(s => s.Contains("NOVĚ ODEBRANÉ ZÁSILKY") && s.Contains(num.ToString()));
         }
 
         /// <summary>Types into the field key by key, as the keyboard does (the field acts on each change); "" clears it.</summary>

@@ -108,6 +108,30 @@ namespace Android.StandIn
         /// <summary>The Zebra scanner while it is enabled (a Zebra phone, Build.Brand "Zebra").</summary>
         public static Symbol.XamarinEMDK.Barcode.Scanner ZebraScanner { get; internal set; }
 
+        const string DataWedge = "com.symbol.datawedge";
+
+        /// <summary>A Zebra phone: its brand says so (the app looks at it when MainActivity is
+        /// created) and Zebra's DataWedge app is installed. Set by SPEDICE_BRAND=Zebra at boot.</summary>
+        public static bool Zebra
+        {
+            get => Android.OS.Build.Brand.ToUpper().Contains("ZEBRA");
+            set
+            {
+                Android.OS.Build.Brand = value ? "Zebra" : "StandIn";
+                lock (Phone.InstalledApps) if (value) Phone.InstalledApps[DataWedge] = "8.2"; else Phone.InstalledApps.Remove(DataWedge);
+            }
+        }
+
+        /// <summary>DataWedge (the scanner's keyboard wedge) is on until an app switches it off by its API intent.</summary>
+        public static bool DataWedgeEnabled { get; private set; } = true;
+
+        static void DataWedgeApi(Android.Content.Intent i)
+        {
+            if (i.Action != DataWedge + ".api.ACTION" || !Zebra || !(i.Extras?.Raw(DataWedge + ".api.ENABLE_DATAWEDGE") is bool on)) return;
+            DataWedgeEnabled = on;
+            Phone.Print("[DataWedge " + (on ? "enabled]" : "disabled]"));
+        }
+
         static TaskCompletionSource<ZXing.Result> cameraScan;
         static ZXing.Mobile.MobileBarcodeScanner cameraScanner;
 
@@ -215,6 +239,8 @@ namespace Android.StandIn
         internal static void Install()
         {
             Phone.ExternalApps.Add(TakeIntent);
+            Phone.ExternalReceivers.Add(DataWedgeApi);
+            Zebra = Zebra;   // a Zebra (SPEDICE_BRAND) comes with DataWedge
             Mpos.Install();
         }
 

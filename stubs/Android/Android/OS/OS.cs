@@ -15,7 +15,7 @@ namespace Android.OS
         public Bundle(Bundle b) { if (b != null) PutAll(b); }
         public void PutAll(Bundle b) { foreach (var kv in b.map) map[kv.Key] = kv.Value; }
         internal void Put(string key, object value) => map[key] = value;
-        object Raw(string key) => map.TryGetValue(key, out var v) ? v : null;
+        internal object Raw(string key) => map.TryGetValue(key, out var v) ? v : null;
         public Java.Lang.Object Get(string key) => Raw(key) as Java.Lang.Object;
         public string GetString(string key) => Raw(key) as string;
         public int GetInt(string key, int defaultValue) => Raw(key) is int i ? i : defaultValue;
@@ -29,7 +29,8 @@ namespace Android.OS
 
     public static class Build
     {
-        public static string Brand { get; set; } = "StandIn";
+        /// <summary>SPEDICE_BRAND=Zebra makes the phone a Zebra (see Android.StandIn.Devices.Zebra).</summary>
+        public static string Brand { get; set; } = System.Environment.GetEnvironmentVariable("SPEDICE_BRAND") ?? "StandIn";
         public static string Manufacturer { get; set; } = "StandIn";
         public static string Model { get; set; } = "Phone";
         public static string Product { get; set; } = "standin_phone";
