@@ -612,7 +612,7 @@ namespace Spedice
                         {
                             GlobalVars.Databaze!.DeleteAll<ZasilkaZbozi>();
                         }
-                        GlobalVars.MaxIdZasilka = 0;
+                        GlobalVars.MaxIdZbozi = 0;
                         Toast.MakeText(this, "Tabulka ZBOŽÍ promazána...", ToastLength.Short).Show();
                     }
                     catch (Exception ex)
@@ -630,7 +630,7 @@ namespace Spedice
                         {
                             GlobalVars.Databaze!.DeleteAll<ZasilkaZboziZmeneno>();
                         }
-                        GlobalVars.MaxIdZasilka = 0;
+                        GlobalVars.MaxIdZboziZmeneno = 0;
                         Toast.MakeText(this, "Tabulka ZBOŽÍ ZMĚNA promazána...", ToastLength.Short).Show();
                     }
                     catch (Exception ex)
@@ -768,7 +768,7 @@ namespace Spedice
                                 // the main database.
                                 GlobalVars.DatabazeFoto!.DeleteAll<ZasilkaFoto>();
                             }
-                            GlobalVars.MaxIdZasilka = 0;
+                            GlobalVars.MaxIdZasilkaFoto = 0;
                             Toast.MakeText(this, "Tabulka ZASILKAFOTO foto promazána...", ToastLength.Short).Show();
                         }
                         catch (Exception ex)

@@ -61,7 +61,9 @@ namespace Spedice.Device
                     case "menu": Phone.WaitIdle(); return Phone.Screen(true);
                     case "tap": On<View>(a1, v => { if (!v.PerformClick()) throw new ArgumentException(a1 + " cannot be tapped now"); }); break;
                     case "longtap": On<View>(a1, v => v.PerformLongClick()); break;
-                    case "type": On<TextView>(a1, v => v.Text = rest ?? ""); break;
+                    case "type": // key by key, as a keyboard types (each key is one TextChanged)
+                        On<TextView>(a1, v => { if (v.Text.Length > 0) v.Text = ""; for (int i = 1; i <= (rest ?? "").Length; i++) v.Text = rest.Substring(0, i); });
+                        break;
                     case "enter": On<TextView>(a1, v => v.OnEditorAction(Android.Views.InputMethods.ImeAction.Done)); break;
                     case "row": On<AdapterView>(a1, v => v.PerformItemClick(int.Parse(rest))); break;
                     case "longrow": On<AdapterView>(a1, v => v.PerformItemLongClick(int.Parse(rest))); break;

@@ -68,6 +68,7 @@ public static class SpediceServer
             ["app_login"] = Login,
             ["pda_soupiska"] = Soupiska,
             ["pda_web_komunikace_multi"] = Multi,
+            ["pda_web_komunikace_goods_change"] = GoodsChange,
             ["pda_web_komunikace_foto"] = Photo,
             ["pda_app_foto2pobocka"] = Photo,
             ["pda_app_foto_tachometr2pobocka"] = Photo,
@@ -133,6 +134,8 @@ public static class SpediceServer
         // The dispatcher's desk, for tests and demos: see the state, add or remove a list's shipments.
         app.MapGet("/standin/state", () => Results.Text(store.Do(w => Store.ToJson(w)), "application/json"));
         app.MapGet("/standin/received", () => Results.Text(store.ReadReceived(), "text/plain"));
+        app.MapGet("/standin/files/{name}", (string name) => Path.Combine(store.Dir, "files", Path.GetFileName(name)) is var f && File.Exists(f)
+            ? Results.Bytes(File.ReadAllBytes(f), name.EndsWith(".jpg") ? "image/jpeg" : "application/octet-stream") : Results.NotFound());
         app.MapPost("/standin/lists/{depot}/{pd}/{month:int}/{number:int}/shipments", async (HttpContext c, string depot, string pd, int month, int number) =>
         {
             var shipment = (JsonObject)JsonNode.Parse(await new StreamReader(c.Request.Body).ReadToEndAsync());
@@ -248,6 +251,42 @@ public static class SpediceServer
             }
         }
         return $"1^{ok}^{bad}";
+    }
+
+    // POST /procedure/pda_web_komunikace_goods_change.php: parametry = records "Rok^Pobocka^Zasilka_cislo^Shipment_num^Centre_origin^
+    // SoupiskaPD^SoupiskaMesic^SoupiskaCislo^Rank^Kusy^Baleni^Hmotnost^Objem^Delka^Sirka^Vyska^IdGlobalRidice^StrediskoZmena^d.M.yyyy H:m:s$"
+    // (decimal commas; -1 or "" = unchanged). Each goes onto the goods line RANK of the shipment SHIPMENT_NUM of that year and branch
+    // (the list's TOTAL_* follow from the goods); a change of a shipment no list holds is only kept (received.jsonl). Answers "1^<applied>^<kept>".
+    static string GoodsChange(World w, IFormCollection f)
+    {
+        int ok = 0, kept = 0;
+        foreach (string rec in f["parametry"].ToString().Split('$', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
+        {
+            string[] r = rec.Split('^');
+            if (r.Length < 19 || !long.TryParse(r[3], out long num) || num <= 0)
+            {
+                return $"0^chybny zaznam {rec}^";
+            }
+            var goods = w.Lists.Where(l => l.CurYear() == Int(r[0]) && w.Depot(l.Depot).Id == Int(r[1])).SelectMany(l => l.Shipments)
+                .Where(z => Str(z["SHIPMENT_NUM"]) == r[3]).SelectMany(z => (z["ZBOZI"] as JsonArray ?? new JsonArray()).OfType<JsonObject>())
+                .Where(g => Str(g["RANK"]) == r[8]).ToList();
+            foreach (var g in goods)
+            {
+                string[] keys = { "KUSY", "BALENI", "HMOTNOST", "OBJEM", "DELKA", "SIRKA", "VYSKA" };
+                for (int i = 0; i < keys.Length; i++)
+                {
+                    string v = r[9 + i].Trim();
+                    if (i == 1 ? v != "" : Num(v) >= 0)
+                    {
+                        g[keys[i]] = i == 1 ? v : i == 0 ? Int(v) : Num(v);
+                    }
+                }
+                g["ZMENA_RIDIC"] = r[16];
+                g["ZMENA_CAS"] = r[18];
+            }
+            if (goods.Count > 0) ok++; else kept++;
+        }
+        return ok + kept == 0 ? "0^zadna zmena^" : $"1^{ok}^{kept}";
     }
 
     // POST (multipart) /procedure/pda_web_komunikace_foto.php (typ_akce 100 photo, 110 delivery note: shipment_num, rok, pobocka),

@@ -20,8 +20,10 @@ namespace Spedice.Tests
             Wait(() => added.All(n => Queued(n).Count == 0), fail: false);
             added.ForEach(n => app.Dispatcher(HttpMethod.Delete, $"lists/CB/D/{Month}/1/shipments/{n}"));
             app.Do("choose menu_subtitle_soupiska");
-            Wait(() => added.All(n => !Listed(n)), fail: false);
+            Wait(() => app.Do("screen").Contains("[dialog \"NOVĚ ODEBRANÉ ZÁSILKY"), fail: false);
             app.Reset();
+            app.Do("choose menu_zasilky_zobrazit_vsechny_i_prazdne");               // two refreshes: withdrawn rows leave the list
+            app.Do("choose menu_zasilky_zobrazit_vsechny_i_prazdne");
         }
 
         static readonly int Month = DateTime.Now.Month;
@@ -190,7 +192,8 @@ namespace Spedice.Tests
             }
             Wait(() => add.All(z => Listed(z["SHIPMENT_NUM"].ToString())));
             app.Reset();
-            app.Do("gps 48.9759 14.4803");
+            Devices.GiveLocation(48.9759, 14.4803, times: 5);                  // the app averages 5 fixes into its position
+            Phone.WaitIdle();
             app.Do("choose menu_sluzba_kontrola_spedice_zrychlit");
             Thread.Sleep(1500);
             return Row(add[0]["SHIPMENT_NUM"].ToString());

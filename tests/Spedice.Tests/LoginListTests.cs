@@ -116,13 +116,6 @@ namespace Spedice.Tests
             }
         }
 
-        [Fact]
-        public void TmpNoUniqueToasts()
-        {
-            Thread.Sleep(20000);
-            lock (Phone.Toasts) Assert.DoesNotContain(Phone.Toasts, t => t.Contains("UNIQUE"));
-        }
-
         // ---------------------------------------------------------------- helpers
 
         static Android.Content.ISharedPreferences Prefs => Android.Preferences.PreferenceManager.GetDefaultSharedPreferences(Android.App.Application.Context);

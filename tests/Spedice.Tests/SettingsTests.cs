@@ -109,10 +109,17 @@ namespace Spedice.Tests
         public void ANewerVersionIsOfferedDownloadedAndHandedToTheInstaller()
         {
             string apk = Path.Combine(Phone.DataDir, "sdcard", "Download", "SpediceRidic2.apk");
+            app.Reset();
+            if (!app.Do("menu").Contains("\"Odhlásit (Novák)\""))
+            {
+                LogIn(x => true);                                                 // a saved login: the start checks for a new version
+                Thread.Sleep(1000);
+            }
             Publish("verze.txt", "2^0^MPOS:1.2.0");
             try
             {
-                string s = LogIn(x => x.Contains("[dialog \"AKTUALIZACE PROGRAMU\"]"));
+                Restart();
+                string s = Until(x => x.Contains("[dialog \"AKTUALIZACE PROGRAMU\"]"));
                 Assert.Contains("Chcete stáhnout novou verzi číslo '2' beta '0'?", s);
                 int mark = Phone.Opened.Count;
                 s = app.Do("press STÁHNOUT");
@@ -231,7 +238,6 @@ namespace Spedice.Tests
                 Wait(() => Phone.CurrentActivity == null && Phone.RunningService(typeof(SluzbaKontrolaSpedice)) == null);
             }
             Phone2User.Start();
-            app.Reset();
         }
 
         /// <summary>NOVAK logs in from the menu (this checks for a new version); returns the screen once <paramref name="ok"/>.</summary>
