@@ -1,0 +1,272 @@
+using System.Globalization;
+using System.Reflection;
+using System.Text.Json.Nodes;
+using Android.StandIn;
+using Xunit;
+
+namespace Spedice.Tests
+{
+    /// <summary>Photos (issue 7): delivery-note and supplier-list photos, the photo grid, photos without a list (camera and
+    /// gallery), odometer photos with their reminder, and the queue while the server is away. The images are checked on the
+    /// server stand-in. Runs on NOVAK's seed lists CB/D/month/1 (and /2, whose transport wants odometer photos).</summary>
+    [Collection("app")]
+    public class PhotoTests
+    {
+        readonly AppFixture app;
+        public PhotoTests(AppFixture app) { this.app = app; }
+
+        static readonly int Month = DateTime.Now.Month;
+        const double Lat = 48.9759, Lon = 14.4803;   // the fix the other tests expect too
+
+        [Fact]
+        public void DeliveryNoteCameraReopensUntilCancelledAndEveryShotReachesTheServer()
+        {
+            Ready(1);
+            int mark = Uploads("pda_web_komunikace_foto").Count;
+            Assert.Contains("[camera open]", Popup("4100120452", "popup_Zalsazky_Grid_autoDorucovani"));
+            Assert.Contains("[camera open]", Photo());                          // the next page of the delivery note
+            Photo();
+            Assert.Contains("toast: Fotografování bylo ukončeno.", app.Do("cancelphoto"));
+            Assert.Contains("[camera open]", Popup("4100120452", "popup_Zalsazky_Grid_autoDodavatelskyList"));
+            Photo();
+            app.Do("cancelphoto");
+
+            var sent = Sent("pda_web_komunikace_foto", mark, 3);
+            Assert.Equal(new[] { "110", "110", "100" }, sent.Select(r => (string)r["typ_akce"]));
+            Assert.All(sent, r => Assert.StartsWith($"CB/D/{Month}/1^4100120452", (string)r["parametry"]));
+            Assert.All(sent, r => Assert.Equal(("4100120452", "CB", "1041"), ((string)r["shipment_num"], (string)r["kod_strediska"], (string)r["ID_ridice"])));
+            Assert.Matches(@"-DodaciList_Novák_\d+\.jpg$", (string)sent[0]["files"][0]);
+            Assert.Equal((1280, 960), Jpeg(sent[2]));                             // the camera's picture, under 1920: kept
+        }
+
+        [Fact]
+        public void PhotoGridShowsTheShipmentsPhotosAndOpensOneInTheViewer()
+        {
+            Ready(1);
+            Assert.Contains("toast: Zásilka neobsahuje žádné fotografie...", Popup("4100120451", "popup_Zalsazky_Grid_fotogalerie"));
+            Popup("4100120454", "popup_Zalsazky_Grid_autoDodavatelskyList");
+            Photo();
+            Photo();
+            app.Do("cancelphoto");
+            string grid = Popup("4100120454", "popup_Zalsazky_Grid_fotogalerie");
+            Assert.StartsWith("== FotoGrid", grid);
+            Assert.Contains($"gridView1: GridView [{Stored(4100120454).Count} rows]", grid);
+            Assert.Contains("#1: bitmap 1280x960", grid);
+            int opened = Phone.Opened.Count;
+            app.Do("row gridView1 1");
+            lock (Phone.Opened) Assert.Matches(@"^opened: android.intent.action.VIEW content://Spedice.Spedice.fileprovider/.*/Pictures/Spedice/Spedice_4100120454-[\d_-]+\.jpg$", Phone.Opened.Skip(opened).Single());
+            Assert.StartsWith("== MainActivity", app.Do("tap btnBackFotoGrid"));
+        }
+
+        [Fact]
+        public void PhotoWithoutAListGoesToTheDepotFromTheCameraAndFromTheGalleryScaledTo1920()
+        {
+            Ready(1);
+            int mark = Uploads("pda_app_foto2pobocka").Count;
+            app.Do("choose menu_foceni_bez_soupisky");
+            try
+            {
+                string s = app.Do("type etxtCarovyKod_Zasilka_JmenoFirmy 4100777001");
+                Assert.Contains("button_foceni_bez_soupisky_odeslat_strediska_fofru", s);   // a full number offers the other depot too
+                Assert.Contains("[camera open]", app.Do("tap button_foceni_bez_soupisky_odeslat_vlastni_stredisko"));
+                Photo();
+                app.Do("cancelphoto");
+                app.Do("type etxtCarovyKod_Zasilka_JmenoFirmy 4100777002");
+                Assert.Contains("[gallery open]", app.Do("tap button_foceni_bez_soupisky_nahrat_z_galerie_strediska_fofru"));
+                Assert.Contains("[dialog \"FOTO ULOŽENO\"]", app.Do("gallery " + BigPicture()));
+                app.Do("press OK");
+
+                var sent = Sent("pda_app_foto2pobocka", mark, 2);
+                Assert.Equal(new[] { "4100777001", "4100777002" }, sent.Select(r => (string)r["shipment_num"]));
+                Assert.All(sent, r => Assert.Equal("120", (string)r["typ_akce"]));
+                Assert.StartsWith("FotoBezSoupisky^4100777001", (string)sent[0]["parametry"]);
+                Assert.Equal((1920, 1440), Jpeg(sent[1]));                        // 4000x3000 from the gallery
+            }
+            finally
+            {
+                SetList(1);
+            }
+        }
+
+        [Fact]
+        public void OdometerIsRemindedWithABeepAfterDrivingAndStartAndEndPhotosGoToTheDepot()
+        {
+            Ready(2);
+            var console = Phone.Out;
+            var printed = new StringWriter();
+            try
+            {
+                int mark = Uploads("pda_app_foto_tachometr2pobocka").Count;
+                Assert.Contains("btn_main_fotoTachometr: Button \"FOTOGRAFOFAT TACHOMETR!\\npřed započetím jízdy\"", Until(s => s.Contains("btn_main_fotoTachometr")));
+                Fix(Lat + 0.0045, Lon);                                            // 500 m driven without the start photo
+                Phone.Out = printed;
+                app.Do("type etxtCarovyKod_Zasilka_JmenoFirmy ");                   // a list refresh: the reminder's timer ticks in 1 s
+                Assert.Contains("Prosím vyfotografujte stav tachometru před započetím jízdy!!!", Until(s => s.Contains("[dialog \"FOTO TACHOMETR\"]"), 40));
+                lock (printed) Assert.Contains("[sound] raw/tachometr_zvuk_bip", printed.ToString());
+                Assert.Contains("[camera open]", app.Do("press FOTOGRAFOVAT"));
+                Photo();
+                app.Do("cancelphoto");
+                Until(s => s.Contains("FOTOGRAFOFAT TACHOMETR!\\npo ukončení jízdy"));
+                app.Do("tap btn_main_fotoTachometr");
+                Until(s => s.Contains("[camera open]"));
+                Photo();
+                app.Do("cancelphoto");
+                Until(s => !s.Contains("btn_main_fotoTachometr"));                   // both photos taken
+
+                var sent = Sent("pda_app_foto_tachometr2pobocka", mark, 2);
+                Assert.All(sent, r => Assert.Equal(("130", $"D/{Month}/2", "CB"), ((string)r["typ_akce"], (string)r["soupiska"], (string)r["kod_strediska"])));
+                Assert.Matches(@"-Tachometr Start \d+ [\d_-]+\.jpg$", (string)sent[0]["files"][0]);
+                Assert.Matches(@"-Tachometr Konec \d+ [\d_-]+\.jpg$", (string)sent[1]["files"][0]);
+            }
+            finally
+            {
+                Phone.Out = console;
+                app.Reset();
+                Fix(Lat, Lon);
+                SetList(1);
+            }
+        }
+
+        [Fact]
+        public void WithoutTheServerPhotosStayQueuedAndGoWhenItIsBack()
+        {
+            Ready(1);
+            int mark = Uploads("pda_web_komunikace_foto").Count, before = Stored(4100120453).Count;
+            app.StopServer();
+            try
+            {
+                Popup("4100120453", "popup_Zalsazky_Grid_autoDodavatelskyList");
+                Photo();
+                app.Do("cancelphoto");
+                int toasts = Phone.Toasts.Count;
+                app.Do("choose menu_sluzba_kontrola_spedice_zrychlit");
+                Wait(() => { lock (Phone.Toasts) return Phone.Toasts.Skip(toasts).Any(t => t.StartsWith("Chyba získávání odpovědi ze serveru při odeslání fotografií!")); });
+                Assert.Equal(0, Stored(4100120453).Last());                         // still waiting
+            }
+            finally
+            {
+                app.StartServer();
+            }
+            Assert.Equal("4100120453", (string)Sent("pda_web_komunikace_foto", mark, 1).Single()["shipment_num"]);
+            Wait(() => Stored(4100120453).Count == before + 1 && Stored(4100120453).All(s => s == 1));
+        }
+
+        // ---- helpers ----
+
+        /// <summary>NOVAK logged in, the list CB/D/month/<paramref name="list"/> shown unfiltered, the fix at the depot.</summary>
+        void Ready(int list)
+        {
+            app.Reset();
+            if (!app.Do("menu").Contains("\"Odhlásit (Novák)\""))
+            {
+                app.Do("choose menu_log_odhlaseni_ridice");
+                app.Do("type txtUsernameRidic NOVAK");
+                app.Do("type txtHesloRidic heslo123");
+                app.Do("tap loginridic_btnPrihlasit");
+                Wait(() => app.Do("menu").Contains("\"Odhlásit (Novák)\""));
+                app.Reset();
+            }
+            SetList(list);
+            if (!app.Do("screen").Contains("etxtCarovyKod_Zasilka_JmenoFirmy: EditText \"\""))
+            {
+                app.Do("type etxtCarovyKod_Zasilka_JmenoFirmy ");
+            }
+            Fix(Lat, Lon);
+        }
+
+        void SetList(int list)
+        {
+            app.Reset();
+            if (!app.Do("screen").Contains($"/ D/{Month}/{list} >"))
+            {
+                app.Do("choose menu_soupiska_do_jine_epod");
+                app.Do("type gTxtSoupiskaCislo " + list);
+                app.Do("tap btnSoupiskaNastaveni");
+                Until(s => s.Contains($"/ D/{Month}/{list} >") && !s.Contains("progressBar_main"));
+            }
+            app.Reset();
+        }
+
+        /// <summary>The phone stands here until the app's position (the median of its last fixes) is this one.</summary>
+        void Fix(double lat, double lon)
+        {
+            var gps = typeof(MainActivity).Assembly.GetType("Spedice.GlobalVars").GetProperty("GpsCurrentLocation", BindingFlags.NonPublic | BindingFlags.Static);
+            app.Do(string.Format(CultureInfo.InvariantCulture, "gps {0} {1}", lat, lon));
+            Wait(() => gps.GetValue(null) is Android.Locations.Location l && Math.Abs(l.Latitude - lat) < 1e-5 && Math.Abs(l.Longitude - lon) < 1e-5, 40);
+        }
+
+        /// <summary>Long-presses the shipment's row and chooses the popup item.</summary>
+        string Popup(string num, string item)
+        {
+            var line = Until(s => s.Split('\n').Any(l => l.TrimStart().StartsWith('#') && l.Contains(" " + num + " ")))
+                .Split('\n').First(l => l.TrimStart().StartsWith('#') && l.Contains(" " + num + " ")).Trim();
+            Assert.Contains("popup menu:", app.Do("longrow listViewZasilky " + line.Substring(1, line.IndexOf(':') - 1)));
+            return app.Do("popup " + item);
+        }
+
+        /// <summary>Takes the photo in the open camera. The app names each photo by the second, and counts a cancelled
+        /// camera as a shot when its file exists, so the driver takes at least a second a photo.</summary>
+        string Photo()
+        {
+            Thread.Sleep(1100);
+            return app.Do("photo");
+        }
+
+        /// <summary>A 4000x3000 JPEG in the phone's DCIM folder, as a camera of today makes.</summary>
+        static string BigPicture()
+        {
+            string path = Path.Combine(Phone.DataDir, "DCIM", "IMG_4000x3000.jpg");
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            using var bmp = new SkiaSharp.SKBitmap(4000, 3000);
+            using (var c = new SkiaSharp.SKCanvas(bmp)) c.Clear(SkiaSharp.SKColors.SteelBlue);
+            using var data = bmp.Encode(SkiaSharp.SKEncodedImageFormat.Jpeg, 80);
+            File.WriteAllBytes(path, data.ToArray());
+            return path;
+        }
+
+        /// <summary>The FotoOdeslanoWWW_status of the shipment's photos on the phone (0 waiting, 2 sending, 1 sent), oldest first.</summary>
+        static List<int> Stored(long num)
+        {
+            using var db = new SQLite.SQLiteConnection(Path.Combine(Phone.DataDir, "files", "SpediceFotoDB.sqlite"), SQLite.SQLiteOpenFlags.ReadOnly);
+            return db.QueryScalars<int>("Select FotoOdeslanoWWW_status From ZasilkaFoto where Shipment_num=? order by Id", num);
+        }
+
+        /// <summary>What the server received on this procedure, oldest first.</summary>
+        List<JsonNode> Uploads(string procedure) => app.Dispatcher(HttpMethod.Get, "received").Split('\n', StringSplitOptions.RemoveEmptyEntries)
+            .Select(l => JsonNode.Parse(l)).Where(r => (string)r["path"] == "/procedure/" + procedure + ".php").ToList();
+
+        /// <summary>Has the service send now and waits until the server has <paramref name="count"/> more uploads there.</summary>
+        List<JsonNode> Sent(string procedure, int mark, int count)
+        {
+            app.Do("choose menu_sluzba_kontrola_spedice_zrychlit");
+            Wait(() => Uploads(procedure).Count >= mark + count, 30);
+            return Uploads(procedure).Skip(mark).ToList();
+        }
+
+        /// <summary>The size of the JPEG the server keeps for this upload.</summary>
+        static (int, int) Jpeg(JsonNode upload)
+        {
+            using var http = new HttpClient();
+            var bytes = http.GetByteArrayAsync("https://primary.example/standin/files/" + Uri.EscapeDataString((string)upload["files"][0])).Result;
+            using var bmp = SkiaSharp.SKBitmap.Decode(bytes);
+            return (bmp.Width, bmp.Height);
+        }
+
+        string Until(Func<string, bool> ok, int seconds = 20)
+        {
+            string s = "";
+            Wait(() => ok(s = app.Do("screen")), seconds);
+            return s;
+        }
+
+        static void Wait(Func<bool> ok, int seconds = 20)
+        {
+            var end = DateTime.Now.AddSeconds(seconds);
+            while (!ok())
+            {
+                Assert.True(DateTime.Now < end, "timed out");
+                Thread.Sleep(300);
+            }
+        }
+    }
+}
