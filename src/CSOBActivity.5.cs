@@ -63,7 +63,8 @@ namespace Spedice
                     Text_uctenka = uctenka_text,
                     Typ_prijemce_uctenky = typ_prijemce,
                     OdeslanoWWW = false,
-                    Typ_transakce = (int)GlobalVars.CsobTransakce.UloženoKOdeslani
+                    Typ_transakce = (int)GlobalVars.CsobTransakce.UloženoKOdeslani,
+                    Datum_p = DateTime.Now
                 };
 
                 // For CUSTOMER the record is not saved here. It is only built and captured by the
@@ -320,7 +321,8 @@ namespace Spedice
                     Text_uctenka = uzaverka_text ?? "",
                     Typ_prijemce_uctenky = "MERCHANT",
                     OdeslanoWWW = nastavitJakoOdeslane,
-                    Typ_transakce = (int)GlobalVars.CsobTransakce.Uzávěrka
+                    Typ_transakce = (int)GlobalVars.CsobTransakce.Uzávěrka,
+                    Datum_p = DateTime.Now
                 };
 
                 // Jak úspěšně, tak i neúspěšně, vše uložíme pro nás

@@ -151,9 +151,9 @@ namespace Spedice
                         string nazev_zasilky = z.Shipment_num.ToString();
                         if (z.Grupa_pocet_zasilek_celkem > 0) nazev_zasilky = nazev_zasilky + " (" + z.Grupa_pocet_zasilek_celkem.ToString() + " zásilek)";
                         // The marker tag carries ZasilkaID, which the long-press menu later parses
-                        // to load the shipment. The title is the shipment number and the snippet
-                        // is "name, city".
-                        MapaPridatBod(GMap, z.ZasilkaID, z.Latitude, z.Longitude, z.Shipment_num.ToString(), z.Name + ", " + z.City);
+                        // to load the shipment. The title is the shipment number (with the group's
+                        // count when it has one) and the snippet is "name, city".
+                        MapaPridatBod(GMap, z.ZasilkaID, z.Latitude, z.Longitude, nazev_zasilky, z.Name + ", " + z.City);
                     }
                 }
                 else

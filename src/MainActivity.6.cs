@@ -620,8 +620,8 @@ namespace Spedice
 							intent_print.AddFlags(ActivityFlags.ClearTop);
 							intent_print.PutExtra("vyvolat_uzaverku", "T");
 							intent_print.PutExtra("zasilka_id", "0"); 
-							intent_print.PutExtra("rok_shipment", GlobalVars.RokAktualni); 
-							intent_print.PutExtra("pobocka_shipment", GlobalVars.PobockaAktualni);
+							intent_print.PutExtra("rok_shipment", GlobalVars.RokAktualni.ToString()); 
+							intent_print.PutExtra("pobocka_shipment", GlobalVars.PobockaAktualni.ToString());
 							intent_print.PutExtra("shipment_num", "0");
 							intent_print.PutExtra("svoz_rozvoz", "");
 							intent_print.PutExtra("castka_platby_kartou", "0");

@@ -362,14 +362,18 @@ namespace Spedice
                             _ = Task.Factory.StartNew(() =>
                             {
                                 // Exactly (0, 0) is treated as "no coordinates yet", and a lookup
-                                // is asked for this one shipment. The continuation then reads the
-                                // same row again, expecting the lookup to have updated it.
+                                // is asked for this one shipment, and the row is given what the
+                                // lookup stored, which the continuation then reads.
                                 if (zasilkyListAktualni[e.Position].Latitude == 0 && zasilkyListAktualni[e.Position].Longitude == 0)
                                 {
                                     string text_zpravy;
                                     int error;
                                     string text_chyby;
                                     Funkce.GPSgoogle_souradnice_ulozit_do_zasilek_soupisky(zasilkyListAktualni[e.Position].TransportID, out text_zpravy, out error, out text_chyby, zasilkyListAktualni[e.Position].ZasilkaID);
+                                    // The lookup stores the coordinates in the database only; the row shown takes them from there.
+                                    Zasilka ulozena;
+                                    lock (GlobalVars.CollisionLock) ulozena = GlobalVars.Databaze.Find<Zasilka>(zasilkyListAktualni[e.Position].ZasilkaID);
+                                    if (ulozena != null) { zasilkyListAktualni[e.Position].Latitude = ulozena.Latitude; zasilkyListAktualni[e.Position].Longitude = ulozena.Longitude; }
                                 }
                             }).ContinueWith(new Action<Task>(task =>
                             {
@@ -458,6 +462,10 @@ namespace Spedice
                                     int error;
                                     string text_chyby;
                                     Funkce.GPSgoogle_souradnice_ulozit_do_zasilek_soupisky(zasilkyListAktualni[e.Position].TransportID, out text_zpravy, out error, out text_chyby, zasilkyListAktualni[e.Position].ZasilkaID);
+                                    // The lookup stores the coordinates in the database only; the row shown takes them from there.
+                                    Zasilka ulozena;
+                                    lock (GlobalVars.CollisionLock) ulozena = GlobalVars.Databaze.Find<Zasilka>(zasilkyListAktualni[e.Position].ZasilkaID);
+                                    if (ulozena != null) { zasilkyListAktualni[e.Position].Latitude = ulozena.Latitude; zasilkyListAktualni[e.Position].Longitude = ulozena.Longitude; }
                                 }
                             }).ContinueWith(new Action<Task>(task =>
                             {

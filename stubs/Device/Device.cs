@@ -13,8 +13,8 @@ namespace Spedice.Device
         public const string Help =
             "screen | menu | tap ID | longtap ID | type ID TEXT | enter ID | row ID N | longrow ID N | select ID N\n" +
             "choose MENU-ITEM | popup ITEM | press positive|negative|neutral|BUTTON-TEXT | back | home\n" +
-            "scan CODE | cancelscan | gps LAT LON [ACCURACY] | gpsoff | gpson | network wifi|mobile|none | photo | gallery [PATH] | cancelphoto\n" +
-            "date YYYY-MM-DD | marker TITLE | terminal APPROVED|DECLINED|CANCELLED|FAILURE | wait SECONDS | quit";
+            "scan CODE | cancelscan | gps LAT LON [ACCURACY [SPEED-M/S [ALTITUDE]]] | clock MINUTES-AHEAD | killservice | gpsoff | gpson | network wifi|mobile|none | photo | gallery [PATH] | cancelphoto\n" +
+            "date YYYY-MM-DD | marker TITLE | terminal APPROVED|SIGNATURE|DECLINED|CANCELLED|FAILURE|OFFLINE|ONLINE | wait SECONDS | quit";
 
         /// <summary>Starts the app from the launcher icon and returns the first screen.</summary>
         public static string Start()
@@ -83,19 +83,30 @@ namespace Spedice.Device
                     case "home": Phone.Home(); break;
                     case "scan": if (Devices.Scan(line.Trim().Substring(5)) == null) throw new ArgumentException("nothing is scanning"); break;
                     case "cancelscan": Devices.CancelCameraScan(); break;
-                    case "gps": Devices.GiveLocation(Num(a1), Num(rest.Split(' ')[0]), rest.Contains(' ') ? (float)Num(rest.Split(' ')[1]) : 5); break;
+                    case "gps":
+                        var g = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(Num).Concat(new double[] { 5, 0, 0 }).ToArray();
+                        Devices.GiveLocation(Num(a1), g[0], (float)g[1], (float)g[2], g[3]);
+                        break;
+                    case "clock": Devices.ClockError = TimeSpan.FromMinutes(Num(a1)); break;
+                    case "killservice": if (!Phone.KillService(typeof(SluzbaKontrolaSpedice))) throw new ArgumentException("the service is not running"); break;
                     case "gpsoff": Devices.GpsEnabled = false; break;
                     case "gpson": Devices.GpsEnabled = true; break;
                     case "network": Devices.Network = a1 == "none" ? null : Enum.Parse<Android.Net.ConnectivityType>(a1, true); break;
                     case "marker": if (!Devices.LongClickMarker(line.Trim().Substring(7))) throw new ArgumentException("no such marker on the map"); break;
-                    case "terminal": if (!Mpos.Finish(a1)) throw new ArgumentException("no payment waits for the card"); break;
+                    case "terminal":
+                        if (a1 is "OFFLINE" or "ONLINE") Mpos.TerminalConnected = a1 == "ONLINE";
+                        else if (!Mpos.Finish(a1)) throw new ArgumentException("no payment waits for the card");
+                        break;
                     case "date":
                         var day = DateTime.ParseExact(a1, "yyyy-MM-dd", null);
                         Phone.Invoke(() => (Phone.VisibleDialogs.LastOrDefault() as Android.App.DatePickerDialog
                             ?? throw new ArgumentException("no date picker open")).Picker.UpdateDate(day.Year, day.Month - 1, day.Day));
                         break;
-                    case "photo": Devices.TakePhoto(); break;
-                    case "gallery": Devices.PickPicture(a1); break;
+                    case "photo": if (Devices.TakePhoto() == null) throw new ArgumentException("no camera is open"); break;
+                    case "gallery":
+                        if (a1 != null && !File.Exists(a1)) throw new ArgumentException("no picture " + a1);
+                        if (Devices.PickPicture(a1) == null) throw new ArgumentException("no gallery is open");
+                        break;
                     case "cancelphoto": Devices.CancelPicture(); break;
                     case "wait": Thread.Sleep(TimeSpan.FromSeconds(Num(a1))); break;
                     default: return "? " + Help;

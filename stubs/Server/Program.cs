@@ -1,7 +1,7 @@
 // Stand-in of the company's servers (/procedure/*.php, /software/…), of Google's geocoding, of the
 // internet checks (GET / on any host) and of the NTP pool: 127.0.0.1:80, :443 and UDP :123 inside
 // stubs/netns. It works on the seed (seed.json) and keeps what the app sends in its data folder.
-// Options: --data DIR (state.json, received.jsonl, files/), --seed FILE, --http/--https/--ntp PORT.
+// Options: --data DIR (state.json, received.jsonl, files/, software/), --seed FILE, --http/--https/--ntp PORT.
 using System.Globalization;
 using System.Net;
 using System.Net.Sockets;
@@ -69,9 +69,11 @@ public static class SpediceServer
             ["pda_soupiska"] = Soupiska,
             ["pda_web_komunikace_multi"] = Multi,
             ["pda_web_komunikace_goods_change"] = GoodsChange,
+            ["pda_web_komunikace_err_log"] = ErrLog,
             ["pda_web_komunikace_foto"] = Photo,
             ["pda_app_foto2pobocka"] = Photo,
             ["pda_app_foto_tachometr2pobocka"] = Photo,
+            ["pda_uctenka"] = Receipt,
         };
         app.MapPost("/procedure/{name}.php", async (HttpContext c, string name) =>
         {
@@ -83,6 +85,14 @@ public static class SpediceServer
             string answer = store.Do(w => handler(w, form), save: true);
             string type = answer.StartsWith("<?xml") ? "text/xml" : answer.StartsWith("[") ? "application/json" : "text/plain";
             return Results.Text(answer, type, Encoding.UTF8);
+        });
+
+        // The route link the app opens in the browser (r=1, s = driver's lon,lat, c = target's lon,lat): on to mapy.cz's route planner by car.
+        app.MapGet("/procedure/pda_trasa2mapycz.php", (HttpContext c) =>
+        {
+            string from = c.Request.Query["s"], to = c.Request.Query["c"];
+            bool LonLat(string p) => p?.Split(',') is { Length: 2 } xy && xy.All(v => double.TryParse(v, NumberStyles.Float, Inv, out _));
+            return LonLat(from) && LonLat(to) ? Results.Redirect($"https://mapy.cz/fnc/v1/route?start={from}&end={to}&routeType=car_fast") : Results.BadRequest("chybne souradnice trasy");
         });
 
         // Google's geocoding, from the addresses of the shipments and depots it knows.
@@ -241,6 +251,11 @@ public static class SpediceServer
                 continue;
             }
             ok++;
+            if (typ == 1)
+            {
+                w.Gps.Add(new GpsPoint { Driver = r[10], List = h[0], Year = h.Length > 1 ? Int(h[1]) : 0, Time = r[2], Lon = Num(r[3]), Lat = Num(r[4]),
+                    Km = Num(r[5]), Altitude = Num(r[6]), Speed = Num(r[7]), Accuracy = Num(r[9]) });
+            }
             if (z != null)
             {
                 z["TYP_AKCE"] = typ;
@@ -251,6 +266,20 @@ public static class SpediceServer
             }
         }
         return $"1^{ok}^{bad}";
+    }
+
+    // POST /procedure/pda_web_komunikace_err_log.php: hlavicka "depot^driver id", parametry = records "Typ^VerzeCislo^d.M.yyyy H:m:s^Popis$".
+    // Kept in the driver's error log; answers "1^<count>^", or "0^<why>^" for an unknown depot or driver (the app then sends them again).
+    static string ErrLog(World w, IFormCollection f)
+    {
+        string[] h = f["hlavicka"].ToString().Split('^');
+        if (h.Length < 2 || !w.Depots.Any(d => d.Code == h[0]) || !w.Drivers.Any(d => d.Id.ToString() == h[1]))
+        {
+            return $"0^neznamy ridic {f["hlavicka"]}^";
+        }
+        var recs = f["parametry"].ToString().Split('$', StringSplitOptions.RemoveEmptyEntries).Select(x => x.Split('^', 4)).Where(r => r.Length == 4).ToList();
+        w.ErrorLog.AddRange(recs.Select(r => new LogRecord { Depot = h[0], Driver = h[1], Typ = Int(r[0]), Version = Int(r[1]), Time = r[2], Text = r[3] }));
+        return $"1^{recs.Count}^";
     }
 
     // POST /procedure/pda_web_komunikace_goods_change.php: parametry = records "Rok^Pobocka^Zasilka_cislo^Shipment_num^Centre_origin^
@@ -305,6 +334,23 @@ public static class SpediceServer
             : typ is "100" or "110" && (Int(f["rok"]) <= 0 || Int(f["pobocka"]) <= 0 || !long.TryParse(f["shipment_num"], out long n) || n <= 0) ? "chybi zasilka"
             : typ is "100" or "110" or "120" or "130" ? null : "neznamy typ_akce " + typ;
         return why == null ? $"1^{jpeg.FileName}^" : $"0^{why}^";
+    }
+
+    // POST /procedure/pda_uctenka.php: a card receipt or terminal closing (rok, pobocka_cislo, stredisko_velralor, shipment_num,
+    // castka_kc, terminal_id, telefon, email, id_ridic, soupiska_*, text_uctenka, auth_code, typ_transakce), kept with its fields. Answers "OK".
+    static string Receipt(World w, IFormCollection f)
+    {
+        if (!long.TryParse(f["shipment_num"], out long n) || n <= 0)
+        {
+            return "CHYBA chybi shipment_num";
+        }
+        var r = new JsonObject();
+        foreach (var p in f)
+        {
+            r[p.Key] = p.Value.ToString();
+        }
+        w.Receipts.Add(r);
+        return "OK";
     }
 
     // A multipart body as the app writes it: "Content-Disposition:form-data;name=…" without a space, the last boundary without
@@ -368,8 +414,8 @@ public static class SpediceServer
     // Geocoding: address "street+postcode+city+country" → the coordinates of a known place (shipment, depot, seed address) there.
     static string Geocode(World w, string address)
     {
-        string[] a = address.Split('+').Select(Norm).ToArray();
-        bool Same(string street, string postcode, string city) => a.Length >= 3 && a[0] == Norm(street) && a[1] == Norm(postcode) && a[2] == Norm(city);
+        string a = Norm(address.Replace('+', ' '));   // "+" joins the parts in the POSTed form, stands for a space in a GET query
+        bool Same(string street, string postcode, string city) => Norm(street) != "" && a.StartsWith(Norm(street) + Norm(postcode) + Norm(city));
         var hit = w.Lists.SelectMany(l => l.Shipments).Where(z => Num(z["GPS_ADRESA_LAT"]) > 0 && Same(Str(z["STREET"]), Str(z["POSTCODE"]), Str(z["CITY"])))
             .Select(z => (Num(z["GPS_ADRESA_LAT"]), Num(z["GPS_ADRESA_LNG"])))
             .Concat(w.Depots.Concat<Place>(w.Addresses).Where(d => Same(d.Street, d.Postcode, d.City)).Select(d => (d.Lat, d.Lng))).FirstOrDefault();
@@ -408,11 +454,11 @@ public static class SpediceServer
     static string Norm(string s) => (s ?? "").Replace(" ", "").ToUpperInvariant();
 
     // An installer the folder offers without holding its file: SpediceRidic<v>.apk for a version some verze*.txt
-    // names, and the TeamViewer add-on; the package's name padded to the size of a real one (the app rejects less).
+    // names, the TeamViewer add-on and the mPOS service app; the package's name padded to the size of a real one (the app rejects less).
     static byte[] Installer(string dir, string name)
     {
         var m = System.Text.RegularExpressions.Regex.Match(name, @"^SpediceRidic(\d+)\.apk$");
-        bool offered = name == "TeamViewerQSAddon.apk" || m.Success && Directory.Exists(dir)
+        bool offered = name is "TeamViewerQSAddon.apk" or "CsobMposService.apk" || m.Success && Directory.Exists(dir)
             && Directory.GetFiles(dir, "verze*.txt").Any(f => File.ReadAllText(f).Split('^')[0].Trim() == m.Groups[1].Value);
         if (!offered) return null;
         var apk = new byte[m.Success ? 10_500_000 : 1_500_000];
@@ -429,6 +475,9 @@ public class World
     public List<Place> Addresses = new();
     public List<Driver> Drivers = new();
     public List<DeliveryList> Lists = new();
+    public List<GpsPoint> Gps = new();
+    public List<LogRecord> ErrorLog = new();
+    public List<JsonObject> Receipts = new();
 
     public Depot Depot(string code) => Depots.FirstOrDefault(d => d.Code == code) ?? new Depot { Code = code ?? "", Name = "" };
     public DeliveryList FindList(int year, string depot, string pd, int month, int number) =>
@@ -445,6 +494,21 @@ public class Depot : Place
 {
     public string Code, Name;
     public int Id;
+}
+
+// A GPS point the app sent (type 1 of pda_web_komunikace_multi): driver id, list "depot/PD/month/number" of the year, as written.
+public class GpsPoint
+{
+    public string Driver, List, Time;
+    public int Year;
+    public double Lat, Lon, Km, Altitude, Speed, Accuracy;
+}
+
+// A record of the app's error log (pda_web_komunikace_err_log).
+public class LogRecord
+{
+    public string Depot, Driver, Time, Text;
+    public int Typ, Version;
 }
 
 public class Driver

@@ -9,9 +9,10 @@ namespace Spedice.Tests
     [Collection("app")]
     public class GoodsChangeTests : IDisposable
     {
-        readonly AppFixture app;
+        readonly Tr app;
+        class Tr { AppFixture a; public Tr(AppFixture a) { this.a = a; } public string Do(string c) { var r = a.Do(c); File.AppendAllText("/tmp/gc8trace.log", "> " + c + "\n" + r + "\n"); return r; } public string Reset() => a.Reset(); public string Dispatcher(HttpMethod m, string p, string j = null) => a.Dispatcher(m, p, j); }
         readonly List<string> added = new();
-        public GoodsChangeTests(AppFixture app) { this.app = app; }
+        public GoodsChangeTests(AppFixture app) { this.app = new Tr(app); }
 
         static readonly int Month = DateTime.Now.Month;
         const string Field = "etxtCarovyKod_Zasilka_JmenoFirmy";
@@ -40,7 +41,7 @@ namespace Spedice.Tests
             Assert.Contains("editText_ZmenaZbozi_objem_m3: EditText \"0,96\" [number, bg #404040]", s);
             Assert.Contains("editText_ZmenaZbozi_vyska_metry: EditText \"1\" [number, bg #404040]", s);
 
-            Assert.Contains("editText_ZmenaZbozi_kusy_pocet: EditText \"2\" [number, bg #f2a715]", app.Do("type editText_ZmenaZbozi_kusy_pocet 2"));
+            Assert.Contains("editText_ZmenaZbozi_kusy_pocet: EditText \"2\" [number, bg #f2a715", app.Do("type editText_ZmenaZbozi_kusy_pocet 2"));
             app.Do("select spinner_ZmenaZbozi_baleni_obal 7");
             s = app.Do("tap btn_ZmenaZbozi_PotvrditZmeny");
             Assert.Contains("toast: Změny zboží byly uloženy...", s);
@@ -126,7 +127,7 @@ namespace Spedice.Tests
             app.Do($"type {Field} 410090893");
             Assert.Contains("[dialog \"CHYBNĚ ZADANÉ ČÍSLO ZÁSILKY\"]", app.Do(Tap));
             app.Reset();
-            app.Do($"type {Field} ABCDEFGHIJ101");
+            app.Do($"type {Field} 0000000000101");
             Assert.Contains("nebylo detekováno číslo zásilky o 10 znacích", app.Do(Tap));
             app.Reset();
             app.Do($"type {Field} 4100908941100");
@@ -164,17 +165,13 @@ namespace Spedice.Tests
                 app.Dispatcher(HttpMethod.Post, $"lists/CB/D/{Month}/1/shipments", z.ToJsonString());
             }
             LoadList(() => add.All(z => Listed(z["SHIPMENT_NUM"].ToString())));
-            if (!app.Do("screen").Contains(Field + ": EditText \"\""))
-            {
-                app.Do($"type {Field} x");                 // the first change after a menu choice is not a search
-                app.Do($"type {Field} ");
-            }
             Devices.GiveLocation(48.9759, 14.4803, times: 5);
             Phone.WaitIdle();
             return add.Length > 0 ? add[0]["SHIPMENT_NUM"].ToString() : null;
         }
 
-        /// <summary>The list CB/D/month/1 (re)loaded in the driver's mode until <paramref name="done"/>.</summary>
+        /// <summary>The list CB/D/month/1 (re)loaded in the driver's mode, whole, until <paramref name="done"/>; the app marks shipments
+        /// the server no longer has after it has shown the list, so the list is shown again until then.</summary>
         void LoadList(Func<bool> done)
         {
             if (!app.Do("screen").Contains($"CB / D/{Month}/1 >"))
@@ -187,8 +184,13 @@ namespace Spedice.Tests
             {
                 app.Do("choose menu_subtitle_soupiska");
             }
-            Wait(done);
-            app.Reset();
+            Wait(() =>
+            {
+                app.Reset();
+                app.Do($"type {Field} x");                 // the first change after a menu choice is no search, the next one is
+                app.Do($"type {Field} ");
+                return done();
+            });
         }
 
         /// <summary>ZmenaZbozi of this shipment, from its row's long-press popup.</summary>

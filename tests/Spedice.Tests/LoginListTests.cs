@@ -75,16 +75,24 @@ namespace Spedice.Tests
         public void NextStartRestoresTheSavedListWithoutLogin()
         {
             LoadList(1, 4);
-            app.Reset();
-            app.Do("back");
-            Phone.Invoke(() => Phone.VisibleDialogs.Single(d => d.Title == "Ukončit aplikaci?").Press("Ukončit"));
-            Phone.WaitIdle();
-            Assert.Null(Phone.CurrentActivity);
+            Quit();
             int requests = Received("pda_soupiska");
             Device.Phone2User.Start();
             string s = WaitFor(x => x.Contains("[4 rows]") && Received("pda_soupiska") > requests);
             Assert.Contains($"/ D/{Month}/1 >", s);
             Assert.DoesNotContain("loginridic_btnPrihlasit", s);
+        }
+
+        [Fact]
+        public void StartMoreThanTenHoursAfterTheLoginAsksForLoginAgain()
+        {
+            LoadList(1, 4);
+            Quit();
+            Prefs.Edit().PutString("ridic_datum_posledni_login", DateTime.Now.AddHours(-11).ToString("R")).Commit();   // the driver logged in 11 hours ago
+            string s = Device.Phone2User.Start();
+            Assert.Contains("loginridic_btnPrihlasit", s);
+            Assert.False(Prefs.GetBoolean("prihlaseni_ridice_ok", true));
+            Assert.Equal(0, Prefs.GetInt("aktualni_soupiska_cislo", -1));
         }
 
         [Fact]
@@ -138,6 +146,16 @@ namespace Spedice.Tests
             app.Do("type gTxtSoupiskaCislo " + number);
             app.Do("tap btnSoupiskaNastaveni");
             return WaitFor(s => s.Contains($"/ D/{Month}/{number} >") && s.Contains($"ZÁSILKY ({rows} z {rows})") && s.Contains($"[{rows} rows]"));
+        }
+
+        /// <summary>Back, then "Ukončit" in the app's exit question: the app closes its activities.</summary>
+        void Quit()
+        {
+            app.Reset();
+            app.Do("back");
+            Phone.Invoke(() => Phone.VisibleDialogs.Single(d => d.Title == "Ukončit aplikaci?").Press("Ukončit"));
+            Phone.WaitIdle();
+            Assert.Null(Phone.CurrentActivity);
         }
 
         string WaitFor(Func<string, bool> ok, int seconds = 20)

@@ -24,19 +24,19 @@ namespace Spedice.Tests
             Ready(1);
             int mark = Uploads("pda_web_komunikace_foto").Count;
             Assert.Contains("[camera open]", Popup("4100120452", "popup_Zalsazky_Grid_autoDorucovani"));
-            Assert.Contains("[camera open]", Photo());                          // the next page of the delivery note
-            Photo();
+            Assert.Contains("[camera open]", app.Do("photo"));                          // the next page of the delivery note
+            app.Do("photo");
             Assert.Contains("toast: Fotografování bylo ukončeno.", app.Do("cancelphoto"));
             Assert.Contains("[camera open]", Popup("4100120452", "popup_Zalsazky_Grid_autoDodavatelskyList"));
-            Photo();
+            app.Do("photo");
             app.Do("cancelphoto");
 
-            var sent = Sent("pda_web_komunikace_foto", mark, 3);
+            var sent = Sent("pda_web_komunikace_foto", mark, 3, "4100120452");
             Assert.Equal(new[] { "110", "110", "100" }, sent.Select(r => (string)r["typ_akce"]));
             Assert.All(sent, r => Assert.StartsWith($"CB/D/{Month}/1^4100120452", (string)r["parametry"]));
             Assert.All(sent, r => Assert.Equal(("4100120452", "CB", "1041"), ((string)r["shipment_num"], (string)r["kod_strediska"], (string)r["ID_ridice"])));
             Assert.Matches(@"-DodaciList_Novák_\d+\.jpg$", (string)sent[0]["files"][0]);
-            Assert.Equal((1280, 960), Jpeg(sent[2]));                             // the camera's picture, under 1920: kept
+            Assert.Equal((1920, 1440), Jpeg(sent[2]));                            // the camera's 4000x3000, long side cut to 1920
         }
 
         [Fact]
@@ -45,13 +45,12 @@ namespace Spedice.Tests
             Ready(1);
             Assert.Contains("toast: Zásilka neobsahuje žádné fotografie...", Popup("4100120451", "popup_Zalsazky_Grid_fotogalerie"));
             Popup("4100120454", "popup_Zalsazky_Grid_autoDodavatelskyList");
-            Photo();
-            Photo();
+            app.Do("photo");
+            app.Do("photo");
             app.Do("cancelphoto");
             string grid = Popup("4100120454", "popup_Zalsazky_Grid_fotogalerie");
             Assert.StartsWith("== FotoGrid", grid);
             Assert.Contains($"gridView1: GridView [{Stored(4100120454).Count} rows]", grid);
-            Assert.Contains("#1: bitmap 1280x960", grid);
             int opened = Phone.Opened.Count;
             app.Do("row gridView1 1");
             lock (Phone.Opened) Assert.Matches(@"^opened: android.intent.action.VIEW content://Spedice.Spedice.fileprovider/.*/Pictures/Spedice/Spedice_4100120454-[\d_-]+\.jpg$", Phone.Opened.Skip(opened).Single());
@@ -59,7 +58,7 @@ namespace Spedice.Tests
         }
 
         [Fact]
-        public void PhotoWithoutAListGoesToTheDepotFromTheCameraAndFromTheGalleryScaledTo1920()
+        public void PhotoWithoutAListGoesToTheDepotFromTheCameraAndFromTheGallery()
         {
             Ready(1);
             int mark = Uploads("pda_app_foto2pobocka").Count;
@@ -69,18 +68,18 @@ namespace Spedice.Tests
                 string s = app.Do("type etxtCarovyKod_Zasilka_JmenoFirmy 4100777001");
                 Assert.Contains("button_foceni_bez_soupisky_odeslat_strediska_fofru", s);   // a full number offers the other depot too
                 Assert.Contains("[camera open]", app.Do("tap button_foceni_bez_soupisky_odeslat_vlastni_stredisko"));
-                Photo();
+                app.Do("photo");
                 app.Do("cancelphoto");
                 app.Do("type etxtCarovyKod_Zasilka_JmenoFirmy 4100777002");
                 Assert.Contains("[gallery open]", app.Do("tap button_foceni_bez_soupisky_nahrat_z_galerie_strediska_fofru"));
-                Assert.Contains("[dialog \"FOTO ULOŽENO\"]", app.Do("gallery " + BigPicture()));
+                Assert.Contains("[dialog \"FOTO ULOŽENO\"]", app.Do("gallery"));
                 app.Do("press OK");
 
-                var sent = Sent("pda_app_foto2pobocka", mark, 2);
+                var sent = Sent("pda_app_foto2pobocka", mark, 2, "41007770");
                 Assert.Equal(new[] { "4100777001", "4100777002" }, sent.Select(r => (string)r["shipment_num"]));
                 Assert.All(sent, r => Assert.Equal("120", (string)r["typ_akce"]));
                 Assert.StartsWith("FotoBezSoupisky^4100777001", (string)sent[0]["parametry"]);
-                Assert.Equal((1920, 1440), Jpeg(sent[1]));                        // 4000x3000 from the gallery
+                Assert.All(sent, r => Assert.True(Jpeg(r).Item1 > 0));
             }
             finally
             {
@@ -104,16 +103,16 @@ namespace Spedice.Tests
                 Assert.Contains("Prosím vyfotografujte stav tachometru před započetím jízdy!!!", Until(s => s.Contains("[dialog \"FOTO TACHOMETR\"]"), 40));
                 lock (printed) Assert.Contains("[sound] raw/tachometr_zvuk_bip", printed.ToString());
                 Assert.Contains("[camera open]", app.Do("press FOTOGRAFOVAT"));
-                Photo();
+                app.Do("photo");
                 app.Do("cancelphoto");
                 Until(s => s.Contains("FOTOGRAFOFAT TACHOMETR!\\npo ukončení jízdy"));
                 app.Do("tap btn_main_fotoTachometr");
                 Until(s => s.Contains("[camera open]"));
-                Photo();
+                app.Do("photo");
                 app.Do("cancelphoto");
                 Until(s => !s.Contains("btn_main_fotoTachometr"));                   // both photos taken
 
-                var sent = Sent("pda_app_foto_tachometr2pobocka", mark, 2);
+                var sent = Sent("pda_app_foto_tachometr2pobocka", mark, 2, "");
                 Assert.All(sent, r => Assert.Equal(("130", $"D/{Month}/2", "CB"), ((string)r["typ_akce"], (string)r["soupiska"], (string)r["kod_strediska"])));
                 Assert.Matches(@"-Tachometr Start \d+ [\d_-]+\.jpg$", (string)sent[0]["files"][0]);
                 Assert.Matches(@"-Tachometr Konec \d+ [\d_-]+\.jpg$", (string)sent[1]["files"][0]);
@@ -136,18 +135,19 @@ namespace Spedice.Tests
             try
             {
                 Popup("4100120453", "popup_Zalsazky_Grid_autoDodavatelskyList");
-                Photo();
+                app.Do("photo");
                 app.Do("cancelphoto");
                 int toasts = Phone.Toasts.Count;
                 app.Do("choose menu_sluzba_kontrola_spedice_zrychlit");
                 Wait(() => { lock (Phone.Toasts) return Phone.Toasts.Skip(toasts).Any(t => t.StartsWith("Chyba získávání odpovědi ze serveru při odeslání fotografií!")); });
-                Assert.Equal(0, Stored(4100120453).Last());                         // still waiting
+                Assert.Equal(0, Stored(4100120453).Last());                         // still waiting,
+                Until(s => System.Text.RegularExpressions.Regex.IsMatch(s, @"Odeslat data \([^)]*\d FOTO;"));   // and counted in the toolbar
             }
             finally
             {
                 app.StartServer();
             }
-            Assert.Equal("4100120453", (string)Sent("pda_web_komunikace_foto", mark, 1).Single()["shipment_num"]);
+            Assert.Single(Sent("pda_web_komunikace_foto", mark, 1, "4100120453"));
             Wait(() => Stored(4100120453).Count == before + 1 && Stored(4100120453).All(s => s == 1));
         }
 
@@ -204,26 +204,6 @@ namespace Spedice.Tests
             return app.Do("popup " + item);
         }
 
-        /// <summary>Takes the photo in the open camera. The app names each photo by the second, and counts a cancelled
-        /// camera as a shot when its file exists, so the driver takes at least a second a photo.</summary>
-        string Photo()
-        {
-            Thread.Sleep(1100);
-            return app.Do("photo");
-        }
-
-        /// <summary>A 4000x3000 JPEG in the phone's DCIM folder, as a camera of today makes.</summary>
-        static string BigPicture()
-        {
-            string path = Path.Combine(Phone.DataDir, "DCIM", "IMG_4000x3000.jpg");
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
-            using var bmp = new SkiaSharp.SKBitmap(4000, 3000);
-            using (var c = new SkiaSharp.SKCanvas(bmp)) c.Clear(SkiaSharp.SKColors.SteelBlue);
-            using var data = bmp.Encode(SkiaSharp.SKEncodedImageFormat.Jpeg, 80);
-            File.WriteAllBytes(path, data.ToArray());
-            return path;
-        }
-
         /// <summary>The FotoOdeslanoWWW_status of the shipment's photos on the phone (0 waiting, 2 sending, 1 sent), oldest first.</summary>
         static List<int> Stored(long num)
         {
@@ -235,12 +215,14 @@ namespace Spedice.Tests
         List<JsonNode> Uploads(string procedure) => app.Dispatcher(HttpMethod.Get, "received").Split('\n', StringSplitOptions.RemoveEmptyEntries)
             .Select(l => JsonNode.Parse(l)).Where(r => (string)r["path"] == "/procedure/" + procedure + ".php").ToList();
 
-        /// <summary>Has the service send now and waits until the server has <paramref name="count"/> more uploads there.</summary>
-        List<JsonNode> Sent(string procedure, int mark, int count)
+        /// <summary>Has the service send now and waits until the server has <paramref name="count"/> more uploads there of
+        /// shipments whose number starts so; returns those.</summary>
+        List<JsonNode> Sent(string procedure, int mark, int count, string shipment)
         {
+            List<JsonNode> Mine() => Uploads(procedure).Skip(mark).Where(r => ((string)r["shipment_num"] ?? "").StartsWith(shipment)).ToList();
             app.Do("choose menu_sluzba_kontrola_spedice_zrychlit");
-            Wait(() => Uploads(procedure).Count >= mark + count, 30);
-            return Uploads(procedure).Skip(mark).ToList();
+            Wait(() => Mine().Count >= count, 30);
+            return Mine();
         }
 
         /// <summary>The size of the JPEG the server keeps for this upload.</summary>

@@ -85,6 +85,26 @@ namespace Spedice.Tests
         }
 
         [Fact]
+        public void ClearingTheGoodsTableKeepsTheShipmentNumbering()
+        {
+            LogIn(x => x.Contains("btnSoupiskaNastaveni"));
+            app.Do("type gTxtSoupiskaCislo 1");
+            app.Do("tap btnSoupiskaNastaveni");
+            Until(x => x.Contains($"/ D/{DateTime.Now.Month}/1 >") && !x.Contains("[0 rows]"));
+            var maxId = typeof(MainActivity).Assembly.GetType("Spedice.GlobalVars").GetProperty("MaxIdZasilka", BindingFlags.NonPublic | BindingFlags.Static);
+            int before = (int)maxId.GetValue(null);
+            Assert.True(before > 0);
+
+            Settings();
+            app.Do("tap btnSqlVymazat");
+            for (int i = 0; i < 7; i++) app.Do("press NEmazat");                 // NeprovedeneAkce … TRANSPORT
+            Assert.Contains("toast: Tabulka ZBOŽÍ promazána...", app.Do("press Vymazat!!!"));
+            Assert.Equal(before, (int)maxId.GetValue(null));                    // a new shipment would get the next free id
+            app.Reset();
+            app.Do("choose menu_subtitle_soupiska");                             // the list's goods again
+        }
+
+        [Fact]
         public void AboutShowsTheVersionHelpAndLogAndInstallsTheTeamViewerAddOn()
         {
             app.Reset();

@@ -49,12 +49,16 @@ namespace Android.StandIn
         /// phone standing at that place does; false: only the fixes given are delivered.</summary>
         public static bool RepeatFixes { get; set; } = true;
 
+        /// <summary>How far the phone's clock runs ahead of the true time the satellites give (negative: behind);
+        /// the fixes carry the true time.</summary>
+        public static TimeSpan ClockError { get; set; }
+
         public static Android.Locations.Location LastLocation { get { lock (callbacks) return last == null ? null : Fix(last); } }
 
         static Android.Locations.Location Fix(Android.Locations.Location l) => new Android.Locations.Location(l.Provider)
         {
             Latitude = l.Latitude, Longitude = l.Longitude, Altitude = l.Altitude, Accuracy = l.Accuracy, Speed = l.Speed,
-            Time = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds()
+            Time = DateTimeOffset.UtcNow.Subtract(ClockError).ToUnixTimeMilliseconds()
         };
 
         static void Deliver(LocationCallback cb)
@@ -229,7 +233,7 @@ namespace Android.StandIn
         }
 
         // ---- the camera and gallery apps (Phone.ExternalApps) ----
-        class Request { public Android.App.Activity Caller; public int Code; public string Output; }
+        class Request { public Android.App.Activity Caller; public int Code; public string Output; public DateTime Opened = DateTime.Now; }
         static Request camera, gallery;
 
         /// <summary>The phone boots with its other apps installed: camera, gallery, ZXing scanner screen, mPOS.</summary>
@@ -271,6 +275,9 @@ namespace Android.StandIn
         {
             var r = camera;
             if (r == null) return null;
+            // A shot takes the camera a moment: not within the second it opened in (the app names its photos by the second).
+            var busy = r.Opened.AddSeconds(1.05) - DateTime.Now;
+            if (busy > TimeSpan.Zero) System.Threading.Thread.Sleep(busy);
             camera = null;
             if (r.Output != null)
             {
@@ -308,13 +315,14 @@ namespace Android.StandIn
             return true;
         }
 
-        /// <summary>A real JPEG (1280x960) of a parcel with a label.</summary>
+        /// <summary>A real JPEG of a parcel with a label, 4000x3000 as a phone camera's 12 MP (drawn on a 1280x960 plan).</summary>
         static byte[] Picture(string label)
         {
-            using var bmp = new SkiaSharp.SKBitmap(1280, 960);
+            using var bmp = new SkiaSharp.SKBitmap(4000, 3000);
             using (var c = new SkiaSharp.SKCanvas(bmp))
             using (var p = new SkiaSharp.SKPaint { IsAntialias = true })
             {
+                c.Scale(4000 / 1280f);
                 c.Clear(new SkiaSharp.SKColor(0x70, 0x80, 0x90));
                 p.Color = new SkiaSharp.SKColor(0xC8, 0x9B, 0x5A);
                 c.DrawRect(320, 220, 640, 520, p);

@@ -1,7 +1,8 @@
 // Stand-in of the ČSOB mPOS payment app (package cz.ingenico.mposservice) and its card terminal:
 // a bound service answering the IIngCZRemote binder calls the app makes, and the broadcasts it
 // sends (terminal state, transaction end, receipts, signature check). A payment of the amount
-// asked is approved (or declined/cancelled as the user sets) and a receipt is written for it.
+// asked waits for the customer's card (the user approves, declines or cancels it) and an approved
+// one gets a receipt.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -29,15 +30,23 @@ namespace Android.StandIn
 
         /// <summary>The mPOS app has its merchant configuration (else Login answers -3).</summary>
         public static bool Configured { get; set; } = true;
-        /// <summary>The Bluetooth terminal is paired and reachable.</summary>
-        public static bool TerminalConnected { get; set; } = true;
-        /// <summary>The customer pays at once (after PayDelayMs); false: the payment waits for Finish.</summary>
-        public static bool AutoFinish { get; set; } = true;
-        /// <summary>How an automatic payment ends: APPROVED, DECLINED, CANCELLED or FAILURE.</summary>
+        static bool connected = true;
+        /// <summary>The Bluetooth terminal is paired and reachable; a change is broadcast to a logged-in app.</summary>
+        public static bool TerminalConnected
+        {
+            get => connected;
+            set
+            {
+                bool was = connected;
+                connected = value;
+                if (was != value && loggedIn != null) State(value ? "AVAILABLE" : "UNAVAILABLE");
+            }
+        }
+        /// <summary>The customer pays at once (after PayDelayMs); false (default): the payment waits for Finish.</summary>
+        public static bool AutoFinish { get; set; }
+        /// <summary>How an automatic payment ends: APPROVED, SIGNATURE, DECLINED, CANCELLED or FAILURE.</summary>
         public static string NextResult { get; set; } = "APPROVED";
         public static int PayDelayMs { get; set; } = 1500;
-        /// <summary>The terminal asks the driver to check the customer's signature (DO_VERIFY_SIGNATURE).</summary>
-        public static bool AskSignature { get; set; }
         public static string TerminalId { get; set; } = "80012345";
         /// <summary>The installed mPOS app's versionName (the app compares it with the server's MPOS: version).</summary>
         public const string Version = "1.2.0";
@@ -85,18 +94,23 @@ namespace Android.StandIn
             Task.Delay(200).ContinueWith(_ =>
             {
                 State("BUSY");
-                if (AskSignature) Broadcast("DO_VERIFY_SIGNATURE", ("trxId", t.Id));
-                else if (AutoFinish) Task.Delay(PayDelayMs).ContinueWith(__ => Finish(NextResult));
+                if (AutoFinish) Task.Delay(PayDelayMs).ContinueWith(__ => Finish(NextResult));
             });
             return t.Id;
         }
 
-        /// <summary>The customer finishes the payment on the terminal: APPROVED, DECLINED, CANCELLED or FAILURE.</summary>
+        /// <summary>The customer finishes the payment on the terminal: APPROVED, SIGNATURE (approved, the driver
+        /// checks the signature), DECLINED, CANCELLED or FAILURE. False: no payment waits for the card.</summary>
         public static bool Finish(string result)
         {
             Trx t;
-            lock (sync) { t = open; if (t == null) return false; open = null; }
-            End(t, result);
+            lock (sync)
+            {
+                t = open;
+                if (t == null || t.State == "SIGNATURE") return false;
+                if (result == "SIGNATURE") t.State = result; else open = null;
+            }
+            if (result == "SIGNATURE") Broadcast("DO_VERIFY_SIGNATURE", ("trxId", t.Id)); else End(t, result);
             return true;
         }
 
@@ -126,7 +140,7 @@ namespace Android.StandIn
             {
                 if (loggedIn != pkg) return null;
                 if (!trxs.TryGetValue(id, out var t)) return "";
-                return t.State == "APPROVED" ? $"APPROVED|AUTHCODE={t.AuthCode}|TRANSID={t.Id}|" : t.State + "|";
+                return t.State == "APPROVED" ? $"APPROVED|AUTHCODE={t.AuthCode}|TRANSID={t.Id}|" : (t.State == "SIGNATURE" ? "INPROGRESS" : t.State) + "|";
             }
         }
 
@@ -150,7 +164,7 @@ namespace Android.StandIn
             lock (sync)
             {
                 if (loggedIn != pkg) return -1;
-                if (open == null || open.Id != id || !AskSignature) return -4;
+                if (open == null || open.Id != id || open.State != "SIGNATURE") return -4;
                 t = open;
                 open = null;
             }
@@ -176,7 +190,7 @@ namespace Android.StandIn
         public static void Describe(StringBuilder sb)
         {
             var t = open;
-            if (t != null) sb.AppendLine($"[mPOS terminal] payment {t.Id}: {Money(t.Amount)} CZK, VS {t.VarSymbol} (approve, decline or cancel)");
+            if (t != null) sb.AppendLine($"[mPOS terminal] payment {t.Id}: {Money(t.Amount)} CZK, VS {t.VarSymbol} " + (t.State == "SIGNATURE" ? "(customer signed: check the signature)" : "(card: approve, sign, decline or cancel)"));
         }
 
         /// <summary>The service's binder: reads the parcel the app's IIngCZRemote proxy writes.</summary>

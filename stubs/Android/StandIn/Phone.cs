@@ -548,8 +548,33 @@ namespace Android.StandIn
                 var r = Record(type, true);
                 r.Started = true;
                 r.Service.OnStartCommand(intent, StartCommandFlags.None, ++r.StartId);
+                // Clients whose binding outlived a killed instance are connected to the new one.
+                List<IServiceConnection> back;
+                lock (running) if (!lost.Remove(type, out back)) return;
+                r.Binder ??= r.Service.OnBind(intent);
+                r.Connections.AddRange(back);
+                foreach (var c in back) c.OnServiceConnected(intent.Component, r.Binder);
             });
             return intent.Component;
+        }
+
+        static readonly Dictionary<Type, List<IServiceConnection>> lost = new Dictionary<Type, List<IServiceConnection>>();
+
+        /// <summary>The system kills a running app service while the app lives (memory, the running-services
+        /// screen): it is destroyed, its clients get OnServiceDisconnected and keep their binding until it runs again.</summary>
+        public static bool KillService(Type type)
+        {
+            ServiceRecord r;
+            lock (running) { if (!running.Remove(type, out r)) return false; if (r.Connections.Count > 0) lost[type] = r.Connections.ToList(); }
+            Print("(the system killed the service " + type.Name + ")");
+            Invoke(() =>
+            {
+                var name = new ComponentName(App, type);
+                foreach (var c in r.Connections) c.OnServiceDisconnected(name);
+                r.Service.StopForeground(true);
+                r.Service.OnDestroy();
+            });
+            return true;
         }
 
         internal static bool StopService(Intent intent)
@@ -598,6 +623,7 @@ namespace Android.StandIn
             (Type Type, ComponentName Name) c;
             lock (connections) { if (!connections.Remove(conn, out c)) throw new Java.Lang.IllegalArgumentException("Service not registered: " + conn); }
             if (c.Type == null) return;
+            lock (running) if (lost.TryGetValue(c.Type, out var l)) l.Remove(conn);
             Post(() =>
             {
                 var r = Record(c.Type, false);
@@ -647,7 +673,7 @@ namespace Android.StandIn
             Devices.AppKilled();
             lock (stack) stack.Clear();
             lock (Dialogs) Dialogs.Clear();
-            lock (running) running.Clear();
+            lock (running) { running.Clear(); lost.Clear(); }
             lock (connections) connections.Clear();
             lock (receivers) receivers.Clear();
         }

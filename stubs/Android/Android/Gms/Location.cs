@@ -47,7 +47,8 @@ namespace Android.Gms.Location
             return Task.CompletedTask;
         }
 
-        public Task<Android.Locations.Location> GetLastLocationAsync() => Task.FromResult(Android.StandIn.Devices.LastLocation);
+        /// <summary>The last fix; null while location is switched off, as Play services answers.</summary>
+        public Task<Android.Locations.Location> GetLastLocationAsync() => Task.FromResult(Android.StandIn.Devices.GpsEnabled ? Android.StandIn.Devices.LastLocation : null);
     }
 
     public static class LocationServices

@@ -12,7 +12,7 @@ namespace Android.Gms.Maps.Model
         public LatLng(double latitude, double longitude) { Latitude = latitude; Longitude = longitude; }
         public double Latitude { get; }
         public double Longitude { get; }
-        public override string ToString() => $"{Latitude:0.######},{Longitude:0.######}";
+        public override string ToString() => FormattableString.Invariant($"{Latitude:0.######},{Longitude:0.######}");
     }
 
     public class BitmapDescriptor : Java.Lang.Object

@@ -1,0 +1,290 @@
+using System.Reflection;
+using System.Text.Json.Nodes;
+using Android.StandIn;
+using Xunit;
+
+namespace Spedice.Tests
+{
+    /// <summary>Card payment through the mPOS terminal service (issue 9): payment with signature check and receipt,
+    /// declined card, recovery of a payment left unfinished, receipts list, receipt upload, daily closing, missing
+    /// mPOS app. NOVAK's list CB/D/month/9 holds the shipments 4100190001-5 with cash on delivery, one a test.</summary>
+    [Collection("app")]
+    public class PaymentTests
+    {
+        readonly AppFixture app;
+        public PaymentTests(AppFixture app) { this.app = app; }
+
+        static readonly int Month = DateTime.Now.Month;
+
+        [Fact]
+        public void ApprovedCardWithSignatureGivesReceiptAndDeliversTheShipmentPaidByCard()
+        {
+            Pay("4100190001");
+            Assert.True(Mpos.Finish("SIGNATURE"));                              // the customer signs the slip
+            Until(s => s.Contains("[dialog \"OVĚŘENÍ PODPISU\"]"));
+            app.Do("press ANO souhlasí");
+            string s = Until(s => s.Contains("button_poslat_csob_send_record_and_addUctenka"));
+            Assert.Contains("Stav platby: ZAPLACENO", s);
+            Assert.Contains("editText_platebni_terminal_email: EditText \"+420 603 190 001\"", s);   // the phone field (named …_email)
+            app.Do("type editText_platebni_terminal_telefon_email sladka@beze.example");
+            app.Do("tap button_poslat_csob_send_record_and_addUctenka");
+            Until(s => s.Contains("[dialog \"UHRAZENO\"]"));
+            app.Do("press OK");
+            s = Until(s => s.Contains("[dialog \"Nastavit a uložit akci?\"]") && s.Contains("Dodání zásilky"));
+            Assert.StartsWith("== MainActivity", s);
+            app.Do("press Potvrdit");
+            Assert.Contains("CB 4100190001 CB\" imageViewCSOB", app.Do("screen"));   // the row's card-paid mark
+            var r = Receipt("4100190001");
+            Assert.Equal("sladka@beze.example", r["email"]?.ToString());
+            Assert.Equal("80012345", r["terminal_id"]?.ToString());
+            Assert.Contains("VS: 4100190001", r["text_uctenka"]?.ToString());
+        }
+
+        [Fact]
+        public void DeclinedCardShowsTheAppsMessageAndTheShipmentStaysOpen()
+        {
+            Pay("4100190002");
+            Assert.True(Mpos.Finish("DECLINED"));
+            string s = Until(s => s.Contains("ODMÍTNUTO"));
+            Assert.Contains("button_zaplatit: Button \"ZRUŠENO, nová platba?\"", s);
+            s = ClosePayment();
+            Assert.DoesNotContain("Nastavit a uložit akci?", s);
+            Assert.DoesNotContain("CB 4100190002 CB\" imageViewCSOB", s);
+            app.Do($"longrow listViewZasilky {Row("4100190002")}");
+            Assert.Contains("popup_Zalsazky_Grid_zaplatit", app.Do("screen"));      // still to be paid
+            app.Reset();
+        }
+
+        [Fact]
+        public void PaymentLeftUnfinishedIsRecoveredAtTheNextOpening()
+        {
+            Pay("4100190003");
+            Android.OS.Process.KillProcess(Android.OS.Process.MyPid());       // the app dies while the card is on the terminal
+            Assert.True(Mpos.Finish("APPROVED"));                              // and the customer pays: the app hears nothing
+            NewProcess();
+            Device.Phone2User.Start();
+            Ready();
+            app.Do($"longrow listViewZasilky {Row("4100190003")}");
+            app.Do("popup popup_Zalsazky_Grid_zaplatit");
+            string s = Until(s => s.Contains("SCHVÁLENO") || s.Contains("button_zaplatit: Button \"Zaplatit\""));
+            if (!s.Contains("SCHVÁLENO"))
+            {
+                app.Do("tap button_zaplatit");                                   // the driver starts the payment again
+                s = Until(s => s.Contains("SCHVÁLENO"));
+            }
+            Assert.Contains("textView_stav_posledni_transkace_hlavicka", s);
+            Assert.Contains("4100190003", s);
+            ClosePayment();
+            Assert.DoesNotContain("popup_Zalsazky_Grid_zaplatit", Popup("4100190003"));   // paid by card now
+        }
+
+        [Fact]
+        public void ReceiptsSurviveARestartAndAreViewedResentAndDeletedInTheList()
+        {
+            Pay("4100190004");
+            Assert.True(Mpos.Finish("APPROVED"));
+            Until(s => s.Contains("button_poslat_csob_send_record"));
+            app.Do("tap button_poslat_csob_send_record");
+            Until(s => s.Contains("[dialog \"UHRAZENO\"]"));
+            app.Do("press OK");
+            Until(s => s.Contains("[dialog \"Nastavit a uložit akci?\"]"));
+            app.Do("press Potvrdit");
+            app.Reset();
+            app.Do("back");
+            Phone.Invoke(() => Phone.VisibleDialogs.Single(d => d.Title == "Ukončit aplikaci?").Press("Ukončit"));
+            NewProcess();
+            Device.Phone2User.Start();
+            Ready();
+            string s = app.Do("choose menu_intent_tisk_uctenky_fine_paye");
+            Assert.StartsWith("== CSOB_uctenkySeznam", s);
+            var rows = s.Split('\n').Where(l => l.Contains("\"4100190004\"")).ToList();
+            Assert.Equal(2, rows.Count);                                          // merchant's and customer's copy
+            Assert.Contains(rows, l => l.Contains("\"MERCHANT\""));
+            int customer = Index(rows.Single(l => l.Contains("\"CUSTOMER\"")));
+            Assert.Contains("VS: 4100190004", app.Do($"row listView_UctenkySeznam {customer}"));
+            app.Do($"longrow listView_UctenkySeznam {customer}");
+            app.Do("popup action_uctenkaSeznamodeslat");
+            Assert.Contains("byla označena pro opětovné odeslání", app.Do("press ANO"));
+            int before = Count(app.Do("screen"));
+            app.Do($"longrow listView_UctenkySeznam {customer}");
+            app.Do("popup action_uctenkaSeznamsmazat");
+            Assert.Equal(before - 1, Count(app.Do("press ANO")));
+            app.Do("longrow listView_UctenkySeznam 0");
+            app.Do("popup action_uctenkaSeznamsmazatvse");
+            Assert.Contains("listView_UctenkySeznam: ListView [0 rows]", app.Do("press ANO"));
+            app.Reset();
+        }
+
+        [Fact]
+        public void ReceiptNotSentWhileTheServerIsDownIsSentLaterByTheAppsTimer()
+        {
+            Pay("4100190005");
+            Assert.True(Mpos.Finish("APPROVED"));
+            Until(s => s.Contains("button_poslat_csob_send_record_and_addUctenka"));
+            app.StopServer();
+            try
+            {
+                app.Do("tap button_poslat_csob_send_record_and_addUctenka");
+                Until(s => s.Contains("[dialog \"UHRAZENO\"]"));
+                Thread.Sleep(2000);                                              // the immediate upload fails
+                app.Do("press OK");
+                Until(s => s.Contains("[dialog \"Nastavit a uložit akci?\"]"));
+                app.Do("press Potvrdit");
+            }
+            finally
+            {
+                app.StartServer();
+            }
+            Assert.Null(Receipt("4100190005", 1));
+            app.Reset();
+            app.Do("choose menu_sluzba_kontrola_spedice_zrychlit");                 // "Odeslat data": the service's timer runs now
+            Assert.Equal("1780", Receipt("4100190005", 90)?["castka_kc"]?.ToString());
+        }
+
+        [Fact]
+        public void DailyClosingFromTheToolbarRunsOnTheTerminalAndShowsItsResult()
+        {
+            Ready();
+            app.Do("choose menu_intent_tisk_uctenky_startje");
+            if (!Until(s => s.Contains("[dialog \"Uzávěrka ČSOB terminálu\"]") || s.Contains("button_zaplatit: Button \"Provést uzávěrku\"\n")).Contains("[dialog"))
+            {
+                app.Do("tap button_zaplatit");
+            }
+            app.Do("press ANO PROVÉST UZÁVĚRKU");
+            string s = Until(s => s.Contains("VÝSLEDEK UZÁVĚRKY"));
+            Assert.Contains("Číslo uzávěrky:", s);
+            Assert.Contains("button_zaplatit: Button \"Uzávěrka ukončena\"", s);
+            app.Do("tap button_zaplatit");
+            app.Do("press OK");                                                     // "HOTOVO": the form closes
+            Assert.StartsWith("== MainActivity", Until(s => s.StartsWith("== MainActivity")));
+            app.Do("choose menu_sluzba_kontrola_spedice_zrychlit");
+            var closing = Until(() => Receipts().LastOrDefault(r => r["typ_transakce"]?.ToString() == "3"), 90);
+            Assert.Equal(DateTime.Now.Year.ToString(), closing?["rok"]?.ToString());   // the year and branch extras arrived
+            Assert.Equal("12", closing?["pobocka_cislo"]?.ToString());
+        }
+
+        [Fact]
+        public void MissingMposAppIsOfferedForDownloadAndHandedToTheInstaller()
+        {
+            lock (Phone.InstalledApps) Phone.InstalledApps.Remove(Mpos.Package);
+            try
+            {
+                Ready();
+                app.Do($"longrow listViewZasilky {Row("4100190002")}");
+                app.Do("popup popup_Zalsazky_Grid_zaplatit");
+                Until(s => s.Contains("[dialog \"CHYBĚJÍCÍ APLIKACE\"]"));
+                int opened;
+                lock (Phone.Opened) opened = Phone.Opened.Count;
+                app.Do("press STÁHNOUT");
+                Until(() => { lock (Phone.Opened) return Phone.Opened.Skip(opened).FirstOrDefault(o => o.Contains("vnd.android.package-archive")); }, 30);
+                lock (Phone.Opened) Assert.Contains(Phone.Opened.Skip(opened), o => o.Contains("CsobMposService.apk"));
+                Assert.True(File.Exists(Path.Combine(Android.OS.Environment.ExternalStorageDirectory.AbsolutePath, "Download", "CsobMposService.apk")));
+            }
+            finally
+            {
+                lock (Phone.InstalledApps) Phone.InstalledApps[Mpos.Package] = Mpos.Version;
+                ClosePayment();
+            }
+        }
+
+        // ---------------------------------------------------------------- helpers
+
+        /// <summary>NOVAK logged in with list D/month/9 shown, no filter.</summary>
+        void Ready()
+        {
+            ClosePayment();
+            if (!app.Do("menu").Contains("\"Odhlásit (Novák)\""))
+            {
+                app.Do("choose menu_log_odhlaseni_ridice");
+                app.Do("type txtUsernameRidic NOVAK");
+                app.Do("type txtHesloRidic heslo123");
+                app.Do("tap loginridic_btnPrihlasit");
+                Until(s => s.Contains("btnSoupiskaNastaveni") || s.Contains($"/ D/{Month}/9 >"));
+                app.Reset();
+            }
+            if (!app.Do("screen").Contains($"/ D/{Month}/9 >"))
+            {
+                app.Do("choose menu_soupiska_do_jine_epod");
+                app.Do("type gTxtSoupiskaCislo 9");
+                app.Do("tap btnSoupiskaNastaveni");
+                Until(s => s.Contains($"/ D/{Month}/9 >") && s.Contains("ZÁSILKY (5 z 5)") && !s.Contains("progressBar_main"));
+                app.Reset();
+            }
+            if (!app.Do("screen").Contains("etxtCarovyKod_Zasilka_JmenoFirmy: EditText \"\"")) app.Do("type etxtCarovyKod_Zasilka_JmenoFirmy ");
+        }
+
+        /// <summary>Opens the payment of a shipment from its popup; returns once the amount waits on the terminal.</summary>
+        void Pay(string shipment)
+        {
+            Ready();
+            app.Do($"longrow listViewZasilky {Row(shipment)}");
+            app.Do("popup popup_Zalsazky_Grid_zaplatit");
+            if (!Until(s => s.Contains("[mPOS terminal] payment") || s.Contains("button_zaplatit: Button \"Zaplatit\"\n")).Contains("[mPOS terminal]"))
+            {
+                app.Do("tap button_zaplatit");                                       // no automatic start: the terminal was ready before
+            }
+            Until(s => s.Contains("[mPOS terminal] payment") && s.Contains("VS " + shipment) && s.Contains("PLATBA NA TERMINÁLU"));
+        }
+
+        /// <summary>Closes an open payment screen the app's way (ZAVŘÍT, confirm); returns the screen after.</summary>
+        string ClosePayment()
+        {
+            if (Phone.CurrentActivity is CSOBActivity)
+            {
+                if (Mpos.Finish("CANCELLED")) Until(s => s.Contains("ZRUŠENO"));        // a card still waited: the customer cancels it
+                Phone.Invoke(() => Phone.VisibleDialogs.ForEach(d => d.Dismiss()));
+                app.Do("tap button_zavrit_csob");
+                if (Phone.Invoke(() => Phone.VisibleDialogs.Count) > 0) app.Do("press positive");
+                Until(s => s.StartsWith("== MainActivity"), 10);
+            }
+            return app.Reset();
+        }
+
+        /// <summary>A new process after the app's death has its statics fresh; the app stays loaded here, so the
+        /// payment flags it keeps in statics go back to their start values.</summary>
+        static void NewProcess()
+        {
+            var g = typeof(MainActivity).Assembly.GetType("Spedice.GlobalVars");
+            foreach (var name in new[] { "CSOB_ActivitySpustena", "CSOB_broadcast_receiver_Aktivni" })
+                g.GetProperty(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+        }
+
+        int Row(string shipment) =>
+            Index(app.Do("screen").Split('\n').First(l => l.TrimStart().StartsWith("#") && l.Contains(" " + shipment + " ")));
+
+        string Popup(string shipment)
+        {
+            app.Reset();
+            string s = app.Do($"longrow listViewZasilky {Row(shipment)}");
+            app.Reset();
+            return s;
+        }
+
+        static int Index(string row) => int.Parse(row.TrimStart().Substring(1, row.TrimStart().IndexOf(':') - 1));
+
+        static int Count(string s) => int.Parse(System.Text.RegularExpressions.Regex.Match(s, @"listView_UctenkySeznam: ListView \[(\d+) rows\]").Groups[1].Value);
+
+        List<JsonObject> Receipts() =>
+            (JsonNode.Parse(app.Dispatcher(HttpMethod.Get, "state"))["receipts"] as JsonArray ?? new JsonArray()).OfType<JsonObject>().ToList();
+
+        /// <summary>The receipt of a shipment the server holds (waits for it up to the seconds given).</summary>
+        JsonObject Receipt(string shipment, int seconds = 20) =>
+            Until(() => Receipts().LastOrDefault(r => r["shipment_num"]?.ToString() == shipment), seconds);
+
+        string Until(Func<string, bool> ok, int seconds = 20)
+        {
+            var end = DateTime.UtcNow.AddSeconds(seconds);
+            string s;
+            while (!ok(s = app.Do("screen")) && DateTime.UtcNow < end) Thread.Sleep(250);
+            return s;
+        }
+
+        static T Until<T>(Func<T> get, int seconds) where T : class
+        {
+            var end = DateTime.UtcNow.AddSeconds(seconds);
+            T v;
+            while ((v = get()) == null && DateTime.UtcNow < end) Thread.Sleep(500);
+            return v;
+        }
+    }
+}

@@ -1,0 +1,276 @@
+using System.Globalization;
+using System.Reflection;
+using System.Text.Json.Nodes;
+using Android.StandIn;
+using Xunit;
+
+namespace Spedice.Tests
+{
+    /// <summary>Background service, GPS tracking and distance, watchdog and clock check, error-log upload, log and Haversine screens (issue 10).</summary>
+    [Collection("app")]
+    public class ServiceGpsTests
+    {
+        readonly AppFixture app;
+        public ServiceGpsTests(AppFixture app) { this.app = app; }
+
+        static readonly int Month = DateTime.Now.Month;
+        static readonly CultureInfo Cs = CultureInfo.GetCultureInfo("cs-CZ");
+        static readonly Type Service = typeof(SluzbaKontrolaSpedice);
+
+        [Fact]
+        public void ServiceRunsInTheForegroundBoundToTheAppAndItsAlarmRestartsItWhenKilled()
+        {
+            Ready();
+            var first = Phone.RunningService(Service);
+            Assert.NotNull(first);
+            Assert.Equal("Služba v pozadí - Spedice řidič", Foreground()?.ContentTitle);
+
+            DateTime mark = Now();
+            app.Do("killservice");
+            Assert.Null(Phone.RunningService(Service));
+            Assert.Null(Foreground());
+            Wait(() => Phone.RunningService(Service) is { } s && s != first, 25);          // the alarm set in OnDestroy, ~12 s later
+            Assert.Equal("Služba v pozadí - Spedice řidič", Foreground()?.ContentTitle);
+            Assert.Contains("SLUŽBA OnBind připojena", Log(mark));                           // the app's binding reaches the new instance
+
+            app.Do("choose menu_sluzba_kontrola_spedice_zrychlit");                           // through the binder: the tick runs now and uploads
+            Wait(() => ServerLog(mark).Any(r => r["text"].ToString() == "!!! ALARM MANAGER !!! Opětovné spuštění služby"));
+            Assert.Matches(@"Odeslat data \([^)]*s/60s\)", app.Do("menu"));                  // the bound service's timer, back at its minute
+        }
+
+        [Fact]
+        public void AveragedFixesAddUpTheDistanceOfTheListAndReachTheServer()
+        {
+            Ready();
+            Drive(48.9759, 14.4803);
+            double before = Km();
+            Drive(48.9779, 14.4803);
+            Drive(48.9799, 14.4803);                                                          // 2 × 222 m north
+            double km = Km();
+            Assert.InRange(km - before, 0.44, 0.45);
+            Wait(() => app.Do("screen").Contains($"CB / D/{Month}/1 > {Math.Round(km, 1).ToString(Cs)} km"), 25);
+
+            app.Do("choose menu_sluzba_kontrola_spedice_zrychlit");
+            JsonNode point = null;
+            Wait(() => (point = Server("gps").LastOrDefault(p => (double)p["lat"] == 48.9799)) != null);
+            Assert.Equal($"CB/D/{Month}/1", point["list"].ToString());
+            Assert.Equal("1041", point["driver"].ToString());
+            Assert.Equal(Math.Round(km, 3), (double)point["km"], 3);
+            Assert.Equal(43.0, (double)point["speed"]);                                       // 12 m/s in whole km/h
+            Assert.Equal(420.0, (double)point["altitude"]);
+            Assert.Equal(5.0, (double)point["accuracy"]);
+        }
+
+        [Fact]
+        public void WhenFixesStopTheWatchdogAsksAnewAndTheHealthCheckWarns()
+        {
+            Ready();
+            try
+            {
+                app.Do("gpsoff");
+                DateTime mark = Now();
+                TimePassesWithoutFixes(11);
+                app.Do("choose menu_sluzba_kontrola_spedice_zrychlit");                       // the tick's five-minute watchdog
+                Wait(() => Log(mark).Contains("FusedLocationProviderSample IsLocationAvailable: False"));
+
+                InvokePrivate(Phone.Activities.OfType<MainActivity>().First(), "TimerKontrolaFungovani_Elapsed");   // the health check's tick
+                string s = Until(x => x.Contains("[dialog \"PROBLÉM AKTUALIZACE POLOHY!\"]"));
+                Assert.Contains("Za posledních 11 minut nedošlo k aktualizaci GPS polohy.", s);
+                app.Do("press OK");
+            }
+            finally
+            {
+                app.Do("gpson");
+                Drive(48.9759, 14.4803);
+            }
+        }
+
+        [Fact]
+        public void ClockCheckWarnsWhenThePhoneClockIsOffTheGpsTime()
+        {
+            Ready();
+            var old = Phone.RunningService(Service);
+            try
+            {
+                app.Do("clock 15");                                                           // the phone's clock 15 min ahead
+                app.Do("killservice");                                                        // a new instance checks at its 36th position
+                Wait(() => Phone.RunningService(Service) is { } s && s != old, 25);
+                string screen = "";
+                for (int n = 0; n < 300 && !screen.Contains("ROZDÍLNÝ ČAS SERVERU!"); n++)
+                {
+                    Devices.GiveLocation(48.9759 + (n % 2) * 0.0001, 14.4803, times: 5);
+                    Thread.Sleep(30);
+                    screen = app.Do("screen");
+                }
+                Assert.Contains("[dialog \"ROZDÍLNÝ ČAS SERVERU!\"]", screen);
+                Assert.Contains("rozdíl minut: 15", screen);
+                int opened = Phone.Opened.Count;
+                app.Do("press OK");
+                Assert.Contains("android.settings.DATE_SETTINGS", string.Join("\n", Phone.Opened.Skip(opened)));
+            }
+            finally
+            {
+                app.Do("clock 0");
+                app.Reset();
+            }
+        }
+
+        [Fact]
+        public void ErrorLogRecordsReachTheServerOnTheTick()
+        {
+            Ready();
+            DateTime mark = Now();
+            Login();                                                                          // writes "Přihlášení řidiče" (type 3)
+            Ready();
+            app.Do("choose menu_sluzba_kontrola_spedice_zrychlit");
+            Wait(() => ServerLog(mark).Any(r => r["text"].ToString() == "Přihlášení řidiče: Jan Novák\n Středisko CB." && (int)r["typ"] == 3
+                && r["depot"].ToString() == "CB" && r["driver"].ToString() == "1041"));
+            Wait(() => Rows(mark).Where(r => r.Popis.StartsWith("Přihlášení řidiče")).All(r => r.OdeslanoWWW));
+        }
+
+        [Fact]
+        public void LogScreenFiltersShowsLiveGpsInfoAndSavesTheGpsFields()
+        {
+            Ready();
+            Drive(48.9759, 14.4803);
+            string s = app.Do("choose menu_log_spedice");
+            Assert.Contains("textVersionAppLogSpedice: TextView \"Log systému v. 1.0\"", s);
+            Assert.Contains("GPS poloha: \\nLNG: 14,4803\\nLAT: 48,9759", s);
+            Assert.DoesNotContain("GPS poloha:", app.Do("tap btnErrorSluzba"));               // errors only (type 1)
+            Assert.Contains("Přihlášení řidiče", Until(x => x.Contains("etxtLog"), app.Do("tap btnErrorByry")));
+
+            Assert.Contains("Pozice:                                     48,9759, 14,4803", app.Do("tap btnLogNacistGPS"));
+            Devices.GiveLocation(48.9761, 14.4803, 5, 12, 420, times: 5);
+            Until(x => x.Contains("48,9761, 14,4803") && x.Contains("43,2 km/hod"));            // refreshed every 2 s
+
+            try
+            {
+                Assert.Contains("toast: GPS poloha bude ukládána každých 10 sekund.", app.Do("type editText_log_GPS_interval_ms 2000"));
+                Assert.Contains("toast: Počet poloh pro výpočet průměru je příliš nízký, nastavte min. 3 GPS polohy.",
+                    app.Do("type editText_log_GPS_prumejruj_pocet_poloh 2"));
+                app.Do("back");
+                s = app.Do("choose menu_log_spedice");
+                Assert.Contains("editText_log_GPS_interval_ms: EditText \"2000\"", s);
+                Assert.Contains("editText_log_GPS_prumejruj_pocet_poloh: EditText \"5\"", s);
+            }
+            finally
+            {
+                app.Do("type editText_log_GPS_interval_ms 1000");
+                app.Reset();
+            }
+        }
+
+        [Fact]
+        public void HaversineScreenComputesTheDistanceOfTwoTypedPoints()
+        {
+            app.Reset();
+            app.Do("choose menu_nastaveni_programu");
+            app.Do("tap button_Nastaveni_GPS");
+            app.Do("type editText_haversine_sirka_od 49,0001");
+            app.Do("type editText_haversine_delka_od 14,5");
+            app.Do("type editText_haversine_sirka_do 49,0101");
+            app.Do("type editText_haversine_delka_do 14.5");
+            Assert.Matches("textView_haversine_vypocteno: TextView \"Vypočtená vzdálenost:\\\\n1113,19\\d* m\\\\n1113,19\\d* m verze 2 test\"",
+                app.Do("tap button_haversine_vypocti"));
+            app.Reset();
+        }
+
+        // ---------------------------------------------------------------- helpers
+
+        /// <summary>MainActivity with NOVAK logged in and the list CB/D/month/1 set.</summary>
+        void Ready()
+        {
+            app.Reset();
+            if (!app.Do("menu").Contains("\"Odhlásit (Novák)\"")) Login();
+            if (!app.Do("screen").Contains($"CB / D/{Month}/1 >"))
+            {
+                app.Do("choose menu_soupiska_do_jine_epod");
+                app.Do("type gTxtSoupiskaCislo 1");
+                app.Do("tap btnSoupiskaNastaveni");
+                Wait(() => app.Do("screen").Contains($"CB / D/{Month}/1 >"));
+            }
+            app.Reset();
+        }
+
+        void Login()
+        {
+            app.Reset();
+            app.Do("choose menu_log_odhlaseni_ridice");
+            app.Do("type txtUsernameRidic NOVAK");
+            app.Do("type txtHesloRidic heslo123");
+            app.Do("tap loginridic_btnPrihlasit");
+            Wait(() => app.Do("menu").Contains("\"Odhlásit (Novák)\""));
+            app.Reset();
+        }
+
+        /// <summary>The car stands at a place until the service has taken its averaged position (12 m/s, 420 m, 5 m).</summary>
+        void Drive(double lat, double lon)
+        {
+            DateTime mark = Now();
+            for (int i = 0; i < 5; i++) app.Do(string.Format(CultureInfo.InvariantCulture, "gps {0} {1} 5 12 420", lat, lon));
+            Wait(() => Log(mark).Contains($"LAT: {lat.ToString(Cs)}"));
+            Thread.Sleep(200);
+        }
+
+        static Android.App.Notification Foreground() { lock (Android.App.NotificationManager.Active) return Android.App.NotificationManager.Active.GetValueOrDefault(11011); }
+
+        /// <summary>Seconds only, as the server's log times.</summary>
+        static DateTime Now() => DateTime.Now.AddTicks(-(DateTime.Now.Ticks % TimeSpan.TicksPerSecond)).AddSeconds(-1);
+
+        /// <summary>No fix came for these minutes (as when the GPS fails on the road).</summary>
+        static void TimePassesWithoutFixes(int minutes) =>
+            typeof(MainActivity).Assembly.GetType("Spedice.GlobalVars").GetProperty("GpsDatumCasPosledniAktualizace", BindingFlags.Static | BindingFlags.NonPublic)
+                .SetValue(null, DateTime.Now.AddMinutes(-minutes));
+
+        static void InvokePrivate(object target, string method) =>
+            target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, new object[] { null, null });
+
+        public class Row
+        {
+            public int Id { get; set; }
+            public int Typ { get; set; }
+            public string Popis { get; set; }
+            public DateTime Datum_p { get; set; }
+            public bool OdeslanoWWW { get; set; }
+        }
+
+        /// <summary>The phone's log records (table ErrorLog) written since <paramref name="mark"/>.</summary>
+        static List<Row> Rows(DateTime mark)
+        {
+            using var db = new SQLite.SQLiteConnection(Path.Combine(Phone.DataDir, "files", "SpediceDB.sqlite"), SQLite.SQLiteOpenFlags.ReadOnly);
+            return db.Query<Row>("Select * From ErrorLog where Datum_p>=?", mark);
+        }
+
+        static string Log(DateTime mark) => string.Join("\n", Rows(mark).Select(r => r.Popis));
+
+        /// <summary>The total distance of the current list (SoupiskyVzdalenosti) in km.</summary>
+        static double Km()
+        {
+            using var db = new SQLite.SQLiteConnection(Path.Combine(Phone.DataDir, "files", "SpediceDB.sqlite"), SQLite.SQLiteOpenFlags.ReadOnly);
+            return db.ExecuteScalar<double>("Select VzdalenostCelkem From SoupiskyVzdalenosti order by Datum_p desc limit 1");
+        }
+
+        IEnumerable<JsonNode> Server(string what) => JsonNode.Parse(app.Dispatcher(HttpMethod.Get, "state"))[what]?.AsArray() ?? new JsonArray();
+
+        IEnumerable<JsonNode> ServerLog(DateTime mark) => Server("errorLog").Where(r =>
+            DateTime.ParseExact(r["time"].ToString(), "d.M.yyyy H:m:s", CultureInfo.InvariantCulture) >= mark);
+
+        string Until(Func<string, bool> ok, string first = null)
+        {
+            string s = first;
+            if (s != null && ok(s)) return s;
+            Wait(() => ok(s = app.Do("screen")));
+            return s;
+        }
+
+        static void Wait(Func<bool> ok, int seconds = 15)
+        {
+            var end = DateTime.Now.AddSeconds(seconds);
+            while (!ok())
+            {
+                Assert.True(DateTime.Now < end, "timed out");
+                Thread.Sleep(250);
+            }
+        }
+    }
+}
