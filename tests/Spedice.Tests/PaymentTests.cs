@@ -146,7 +146,7 @@ namespace Spedice.Tests
         {
             Ready();
             app.Do("choose menu_intent_tisk_uctenky_startje");
-            if (!Until(s => s.Contains("[dialog \"Uzávěrka ČSOB terminálu\"]") || s.Contains("button_zaplatit: Button \"Provést uzávěrku\"\n")).Contains("[dialog"))
+            if (!Until(s => s.Contains("[dialog \"Uzávěrka ČSOB terminálu\"]") || s.Contains("button_zaplatit: Button \"Provést uzávěrku\"\n")).Contains("Uzávěrka ČSOB terminálu"))
             {
                 app.Do("tap button_zaplatit");
             }
@@ -175,14 +175,16 @@ namespace Spedice.Tests
                 Until(s => s.Contains("[dialog \"CHYBĚJÍCÍ APLIKACE\"]"));
                 int opened;
                 lock (Phone.Opened) opened = Phone.Opened.Count;
-                app.Do("press STÁHNOUT");
-                Until(() => { lock (Phone.Opened) return Phone.Opened.Skip(opened).FirstOrDefault(o => o.Contains("vnd.android.package-archive")); }, 30);
-                lock (Phone.Opened) Assert.Contains(Phone.Opened.Skip(opened), o => o.Contains("CsobMposService.apk"));
-                Assert.True(File.Exists(Path.Combine(Android.OS.Environment.ExternalStorageDirectory.AbsolutePath, "Download", "CsobMposService.apk")));
+                app.Do("press OK");
+                Until(() => { lock (Phone.Opened) return Phone.Opened.Skip(opened).FirstOrDefault(o => o.StartsWith("installer:")); }, 30);
+                lock (Phone.Opened) Assert.Contains(Phone.Opened.Skip(opened), o => o.StartsWith("installer:") && o.Contains("Download/CsobMposService.apk (1500000 bytes)"));
             }
             finally
             {
-                lock (Phone.InstalledApps) Phone.InstalledApps[Mpos.Package] = Mpos.Version;
+                lock (Phone.InstalledApps) Phone.InstalledApps[Mpos.Package] = Mpos.Version;   // the driver installs it
+                Phone.Invoke(() => Phone.VisibleDialogs.ForEach(d => d.Dismiss()));
+                if (Phone.CurrentActivity is CSOBActivity) app.Do("tap button_zaplatit");      // "Připojit terminál"
+                Until(s => s.Contains("[mPOS terminal] payment"));
                 ClosePayment();
             }
         }
@@ -229,12 +231,24 @@ namespace Spedice.Tests
         /// <summary>Closes an open payment screen the app's way (ZAVŘÍT, confirm); returns the screen after.</summary>
         string ClosePayment()
         {
-            if (Phone.CurrentActivity is CSOBActivity)
+            for (int i = 0; i < 3 && Phone.CurrentActivity is CSOBActivity; i++)
             {
-                if (Mpos.Finish("CANCELLED")) Until(s => s.Contains("ZRUŠENO"));        // a card still waited: the customer cancels it
-                Phone.Invoke(() => Phone.VisibleDialogs.ForEach(d => d.Dismiss()));
-                app.Do("tap button_zavrit_csob");
-                if (Phone.Invoke(() => Phone.VisibleDialogs.Count) > 0) app.Do("press positive");
+                if (Phone.Invoke(() => Phone.VisibleDialogs.Any(d => d.Title == "Chyba spuštení aktivity ČSOB!")))
+                {
+                    app.Do("press OK");                                               // a screen opened with no payment closes itself
+                }
+                else
+                {
+                    if (Mpos.Finish("CANCELLED")) Until(s => s.Contains("ZRUŠENO"));    // a card still waited: the customer cancels it
+                    Phone.Invoke(() => Phone.VisibleDialogs.ForEach(d => d.Dismiss()));
+                    if (app.Do("screen").Contains("button_zaplatit: Button \"Provést uzávěrku\""))
+                    {
+                        app.Do("tap button_zaplatit");                                   // the closing's question offers the way out
+                        app.Do("press ZRUŠIT A ZAVŘÍT");
+                    }
+                    else app.Do("tap button_zavrit_csob");
+                    if (Phone.Invoke(() => Phone.VisibleDialogs.Count) > 0) app.Do("press positive");
+                }
                 Until(s => s.StartsWith("== MainActivity"), 10);
             }
             return app.Reset();
@@ -249,8 +263,11 @@ namespace Spedice.Tests
                 g.GetProperty(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
         }
 
-        int Row(string shipment) =>
-            Index(app.Do("screen").Split('\n').First(l => l.TrimStart().StartsWith("#") && l.Contains(" " + shipment + " ")));
+        int Row(string shipment)
+        {
+            string s = app.Do("screen");
+            return Index(s.Split('\n').FirstOrDefault(l => l.TrimStart().StartsWith("#") && l.Contains(" " + shipment + " ")) ?? throw new Exception("no row " + shipment + ":\n" + s));
+        }
 
         string Popup(string shipment)
         {
@@ -275,7 +292,9 @@ namespace Spedice.Tests
         {
             var end = DateTime.UtcNow.AddSeconds(seconds);
             string s;
-            while (!ok(s = app.Do("screen")) && DateTime.UtcNow < end) Thread.Sleep(250);
+            string last = null;
+            while (!ok(s = app.Do("screen")) && DateTime.UtcNow < end) { if (s != last) File.AppendAllText("/tmp/p9dbg.log", "----\n" + s); last = s; Thread.Sleep(250); }
+            File.AppendAllText("/tmp/p9dbg.log", "==== " + (ok(s) ? "OK" : "TIMEOUT") + "\n" + s);
             return s;
         }
 

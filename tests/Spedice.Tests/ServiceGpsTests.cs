@@ -25,7 +25,7 @@ namespace Spedice.Tests
             Assert.NotNull(first);
             Assert.Equal("Služba v pozadí - Spedice řidič", Foreground()?.ContentTitle);
 
-            DateTime mark = Now();
+            DateTime mark = DateTime.Now;
             app.Do("killservice");
             Assert.Null(Phone.RunningService(Service));
             Assert.Null(Foreground());
@@ -34,8 +34,8 @@ namespace Spedice.Tests
             Assert.Contains("SLUŽBA OnBind připojena", Log(mark));                           // the app's binding reaches the new instance
 
             app.Do("choose menu_sluzba_kontrola_spedice_zrychlit");                           // through the binder: the tick runs now and uploads
-            Wait(() => ServerLog(mark).Any(r => r["text"].ToString() == "!!! ALARM MANAGER !!! Opětovné spuštění služby"));
-            Assert.Matches(@"Odeslat data \([^)]*s/60s\)", app.Do("menu"));                  // the bound service's timer, back at its minute
+            Wait(() => ServerLog(Seconds(mark)).Any(r => r["text"].ToString() == "!!! ALARM MANAGER !!! Opětovné spuštění služby"));
+            Wait(() => System.Text.RegularExpressions.Regex.IsMatch(app.Do("menu"), @"Odeslat data \([^)]*s/60s\)"));   // the bound service's timer, back at its minute
         }
 
         [Fact]
@@ -47,7 +47,7 @@ namespace Spedice.Tests
             Drive(48.9779, 14.4803);
             Drive(48.9799, 14.4803);                                                          // 2 × 222 m north
             double km = Km();
-            Assert.InRange(km - before, 0.44, 0.45);
+            Assert.InRange(km - before, 0.42, 0.45);                                          // from where the last fix was
             Wait(() => app.Do("screen").Contains($"CB / D/{Month}/1 > {Math.Round(km, 1).ToString(Cs)} km"), 25);
 
             app.Do("choose menu_sluzba_kontrola_spedice_zrychlit");
@@ -68,7 +68,7 @@ namespace Spedice.Tests
             try
             {
                 app.Do("gpsoff");
-                DateTime mark = Now();
+                DateTime mark = DateTime.Now;
                 TimePassesWithoutFixes(11);
                 app.Do("choose menu_sluzba_kontrola_spedice_zrychlit");                       // the tick's five-minute watchdog
                 Wait(() => Log(mark).Contains("FusedLocationProviderSample IsLocationAvailable: False"));
@@ -119,11 +119,11 @@ namespace Spedice.Tests
         public void ErrorLogRecordsReachTheServerOnTheTick()
         {
             Ready();
-            DateTime mark = Now();
+            DateTime mark = DateTime.Now;
             Login();                                                                          // writes "Přihlášení řidiče" (type 3)
             Ready();
             app.Do("choose menu_sluzba_kontrola_spedice_zrychlit");
-            Wait(() => ServerLog(mark).Any(r => r["text"].ToString() == "Přihlášení řidiče: Jan Novák\n Středisko CB." && (int)r["typ"] == 3
+            Wait(() => ServerLog(Seconds(mark)).Any(r => r["text"].ToString() == "Přihlášení řidiče: Jan Novák\n Středisko CB." && (int)r["typ"] == 3
                 && r["depot"].ToString() == "CB" && r["driver"].ToString() == "1041"));
             Wait(() => Rows(mark).Where(r => r.Popis.StartsWith("Přihlášení řidiče")).All(r => r.OdeslanoWWW));
         }
@@ -133,11 +133,11 @@ namespace Spedice.Tests
         {
             Ready();
             Drive(48.9759, 14.4803);
-            string s = app.Do("choose menu_log_spedice");
+            string s = Shown("choose menu_log_spedice");                                     // all records, newest first
             Assert.Contains("textVersionAppLogSpedice: TextView \"Log systému v. 1.0\"", s);
             Assert.Contains("GPS poloha: \\nLNG: 14,4803\\nLAT: 48,9759", s);
-            Assert.DoesNotContain("GPS poloha:", app.Do("tap btnErrorSluzba"));               // errors only (type 1)
-            Assert.Contains("Přihlášení řidiče", Until(x => x.Contains("etxtLog"), app.Do("tap btnErrorByry")));
+            Assert.DoesNotContain("GPS poloha:", Shown("tap btnErrorSluzba"));               // errors only (type 1)
+            Assert.Contains("GPS poloha: \\nLNG: 14,4803\\nLAT: 48,9759", Shown("tap btnErrorByry"));   // info (types 0 and 3)
 
             Assert.Contains("Pozice:                                     48,9759, 14,4803", app.Do("tap btnLogNacistGPS"));
             Devices.GiveLocation(48.9761, 14.4803, 5, 12, 420, times: 5);
@@ -149,7 +149,7 @@ namespace Spedice.Tests
                 Assert.Contains("toast: Počet poloh pro výpočet průměru je příliš nízký, nastavte min. 3 GPS polohy.",
                     app.Do("type editText_log_GPS_prumejruj_pocet_poloh 2"));
                 app.Do("back");
-                s = app.Do("choose menu_log_spedice");
+                s = Shown("choose menu_log_spedice");
                 Assert.Contains("editText_log_GPS_interval_ms: EditText \"2000\"", s);
                 Assert.Contains("editText_log_GPS_prumejruj_pocet_poloh: EditText \"5\"", s);
             }
@@ -206,7 +206,7 @@ namespace Spedice.Tests
         /// <summary>The car stands at a place until the service has taken its averaged position (12 m/s, 420 m, 5 m).</summary>
         void Drive(double lat, double lon)
         {
-            DateTime mark = Now();
+            DateTime mark = DateTime.Now;
             for (int i = 0; i < 5; i++) app.Do(string.Format(CultureInfo.InvariantCulture, "gps {0} {1} 5 12 420", lat, lon));
             Wait(() => Log(mark).Contains($"LAT: {lat.ToString(Cs)}"));
             Thread.Sleep(200);
@@ -214,8 +214,8 @@ namespace Spedice.Tests
 
         static Android.App.Notification Foreground() { lock (Android.App.NotificationManager.Active) return Android.App.NotificationManager.Active.GetValueOrDefault(11011); }
 
-        /// <summary>Seconds only, as the server's log times.</summary>
-        static DateTime Now() => DateTime.Now.AddTicks(-(DateTime.Now.Ticks % TimeSpan.TicksPerSecond)).AddSeconds(-1);
+        /// <summary>Whole seconds, as the server's log times.</summary>
+        static DateTime Seconds(DateTime t) => t.AddTicks(-(t.Ticks % TimeSpan.TicksPerSecond));
 
         /// <summary>No fix came for these minutes (as when the GPS fails on the road).</summary>
         static void TimePassesWithoutFixes(int minutes) =>
@@ -254,6 +254,9 @@ namespace Spedice.Tests
 
         IEnumerable<JsonNode> ServerLog(DateTime mark) => Server("errorLog").Where(r =>
             DateTime.ParseExact(r["time"].ToString(), "d.M.yyyy H:m:s", CultureInfo.InvariantCulture) >= mark);
+
+        /// <summary>The log screen after a command, once its records are loaded.</summary>
+        string Shown(string command) => Until(x => x.Contains("etxtLog:"), app.Do(command));
 
         string Until(Func<string, bool> ok, string first = null)
         {

@@ -87,7 +87,7 @@ namespace Spedice.Tests
         [Fact]
         public void ClearingTheGoodsTableKeepsTheShipmentNumbering()
         {
-            LogIn(x => x.Contains("btnSoupiskaNastaveni"));
+            if (!LogIn(x => true).Contains("btnSoupiskaNastaveni")) app.Do("choose menu_soupiska_do_jine_epod");
             app.Do("type gTxtSoupiskaCislo 1");
             app.Do("tap btnSoupiskaNastaveni");
             Until(x => x.Contains($"/ D/{DateTime.Now.Month}/1 >") && !x.Contains("[0 rows]"));
@@ -121,7 +121,7 @@ namespace Spedice.Tests
             Assert.Contains("TeamViewer Quicksupport není na zařízení nainstalován!", s);
             int mark = Phone.Opened.Count;
             app.Do("press OK");                                                   // the add-on's dialog is on top
-            Wait(() => Phone.Opened.Skip(mark).Contains($"installer: {apk} (1500000 bytes)"));
+            Wait(() => { lock (Phone.Opened) return Phone.Opened.Skip(mark).Contains($"installer: {apk} (1500000 bytes)"); });
             Assert.Contains("opened: android.intent.action.VIEW market://details?id=com.teamviewer.quicksupport.market", Opened(() => app.Do("press OK")));
         }
 
@@ -146,7 +146,7 @@ namespace Spedice.Tests
                 Assert.Contains("textView_progressbar_nadpis: TextView \"Stahování nové verze programu\"", s);
                 Assert.Null(Phone.RunningService(typeof(SluzbaKontrolaSpedice)));
                 Wait(() => Phone.CurrentActivity == null);                        // installer started, app closed
-                Assert.Contains($"installer: {apk} (10500000 bytes)", Phone.Opened.Skip(mark));
+                lock (Phone.Opened) Assert.Contains($"installer: {apk} (10500000 bytes)", Phone.Opened.Skip(mark));
 
                 s = Phone2User.Start();                                           // the first start after the update
                 Assert.StartsWith("== O_Programu", s);
@@ -206,11 +206,26 @@ namespace Spedice.Tests
         [Fact]
         public void TheFirstStartPutsTheShortcutOnTheHomeScreenBothWays()
         {
-            lock (Launcher.Shortcuts)
+            const string Legacy = "launcher: legacy shortcut \"Spedice řidič\" -> Intent { act=android.intent.action.MAIN cmp=Spedice.Spedice/Spedice.SplashScreen }";
+            lock (Launcher.Shortcuts)                                             // the fixture's start was the first one
             {
                 Assert.Contains("launcher: pinned shortcut \"Spedice řidič\" -> Intent { act=android.intent.action.VIEW cmp=Spedice.Spedice/Spedice.MainActivity }", Launcher.Shortcuts);
-                Assert.Contains("launcher: legacy shortcut \"Spedice řidič\" -> Intent { act=android.intent.action.MAIN cmp=Spedice.Spedice/Spedice.SplashScreen }", Launcher.Shortcuts);
+                Assert.Contains(Legacy, Launcher.Shortcuts);
             }
+            int mark = Launcher.Shortcuts.Count;
+            Launcher.PinSupported = false;
+            try
+            {
+                Android.Preferences.PreferenceManager.GetDefaultSharedPreferences(Android.App.Application.Context).Edit().PutInt("ProgramPrvniSpusteni", 0).Apply();
+                Restart();
+            }
+            finally
+            {
+                Launcher.PinSupported = true;
+            }
+            lock (Launcher.Shortcuts)
+                Assert.Equal(new[] { "launcher: dynamic shortcut \"Spedice řidič\" -> Intent { act=android.intent.action.VIEW cmp=Spedice.Spedice/Spedice.MainActivity }", Legacy },
+                    Launcher.Shortcuts.Skip(mark));
         }
 
         [Fact]

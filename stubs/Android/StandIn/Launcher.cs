@@ -9,6 +9,8 @@ namespace Android.StandIn
     {
         /// <summary>The app's shortcuts on the home screen, as printed: "launcher: HOW shortcut "LABEL" -> INTENT".</summary>
         public static readonly List<string> Shortcuts = new List<string>();
+        /// <summary>Whether the launcher pins shortcuts (ShortcutManager.IsRequestPinShortcutSupported); else the app sets dynamic ones.</summary>
+        public static bool PinSupported { get; set; } = true;
 
         internal static void Add(string how, string label, Intent target)
         {

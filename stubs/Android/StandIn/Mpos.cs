@@ -73,7 +73,7 @@ namespace Android.StandIn
         {
             if (!Configured) return -3;
             lock (sync) { if (loggedIn != null && loggedIn != pkg) return -1; loggedIn = pkg; }
-            if (TerminalConnected) Task.Delay(300).ContinueWith(_ => State("AVAILABLE"));
+            if (TerminalConnected) Task.Delay(2000).ContinueWith(_ => State("AVAILABLE"));   // the terminal connects over Bluetooth
             return 0;
         }
 

@@ -110,7 +110,7 @@ namespace Android.Content.PM
     public class ShortcutManager : Java.Lang.Object
     {
         internal ShortcutManager() { }
-        public bool IsRequestPinShortcutSupported => true;
+        public bool IsRequestPinShortcutSupported => Launcher.PinSupported;
         public bool RequestPinShortcut(ShortcutInfo shortcut, IntentSender resultIntent)
         {
             Launcher.Add("pinned", shortcut.ShortLabel, shortcut.Intent);
