@@ -246,7 +246,7 @@ namespace Spedice
                                         Funkce.ShowToast("Účtenka zásilky " + update_uctenka[0].Shipment_num.ToString() + " byla označena pro opětovné odeslání...");
                                         Funkce.ErrorLogZapisZaznam(0, "Účtenka zásilky " + update_uctenka[0].Shipment_num.ToString() + " byla označena pro opětovné odeslání...");
                                         //Aktivace odeslání účtenek, pokud jsou v lokální databázi
-                                        GlobalVars.TimerCsob_UctenkaOdeslani.Interval = 200;
+                                        GlobalVars.TimerCsob_UctenkaOdeslani?.Interval = 200;   // the timer lives only with a payment screen
                                     }
                                     catch (Exception ex)
                                     {

@@ -9,10 +9,9 @@ namespace Spedice.Tests
     [Collection("app")]
     public class GoodsChangeTests : IDisposable
     {
-        readonly Tr app;
-        class Tr { AppFixture a; public Tr(AppFixture a) { this.a = a; } public string Do(string c) { var r = a.Do(c); File.AppendAllText("/tmp/gc8trace.log", "> " + c + "\n" + r + "\n"); return r; } public string Reset() => a.Reset(); public string Dispatcher(HttpMethod m, string p, string j = null) => a.Dispatcher(m, p, j); }
+        readonly AppFixture app;
         readonly List<string> added = new();
-        public GoodsChangeTests(AppFixture app) { this.app = new Tr(app); }
+        public GoodsChangeTests(AppFixture app) { this.app = app; }
 
         static readonly int Month = DateTime.Now.Month;
         const string Field = "etxtCarovyKod_Zasilka_JmenoFirmy";
@@ -170,10 +169,11 @@ namespace Spedice.Tests
             return add.Length > 0 ? add[0]["SHIPMENT_NUM"].ToString() : null;
         }
 
-        /// <summary>The list CB/D/month/1 (re)loaded in the driver's mode, whole, until <paramref name="done"/>; the app marks shipments
-        /// the server no longer has after it has shown the list, so the list is shown again until then.</summary>
+        /// <summary>The list CB/D/month/1 (re)loaded in the driver's mode and shown whole, until <paramref name="done"/>; the app marks
+        /// shipments the server no longer has after it has shown the list, so the list is shown again until then.</summary>
         void LoadList(Func<bool> done)
         {
+            int loaded = Loaded();
             if (!app.Do("screen").Contains($"CB / D/{Month}/1 >"))
             {
                 app.Do("choose menu_soupiska_do_jine_epod");
@@ -184,6 +184,8 @@ namespace Spedice.Tests
             {
                 app.Do("choose menu_subtitle_soupiska");
             }
+            Wait(() => Loaded() > loaded);
+            Thread.Sleep(300);
             Wait(() =>
             {
                 app.Reset();
@@ -191,6 +193,13 @@ namespace Spedice.Tests
                 app.Do($"type {Field} ");
                 return done();
             });
+        }
+
+        /// <summary>How many list loads the app has logged as stored (its log line when a load ends).</summary>
+        static int Loaded()
+        {
+            using var db = new SQLite.SQLiteConnection(Path.Combine(Phone.DataDir, "files", "SpediceDB.sqlite"), SQLite.SQLiteOpenFlags.ReadOnly);
+            return db.ExecuteScalar<int>("Select count(*) From ErrorLog where Popis=?", "Z XML zakutalizovány zásilky soupisky...");
         }
 
         /// <summary>ZmenaZbozi of this shipment, from its row's long-press popup.</summary>

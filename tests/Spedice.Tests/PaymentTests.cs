@@ -34,7 +34,8 @@ namespace Spedice.Tests
             Assert.StartsWith("== MainActivity", s);
             app.Do("press Potvrdit");
             Assert.Contains("CB 4100190001 CB\" imageViewCSOB", app.Do("screen"));   // the row's card-paid mark
-            var r = Receipt("4100190001");
+            app.Do("choose menu_sluzba_kontrola_spedice_zrychlit");                 // "Odeslat data"
+            var r = Receipt("4100190001", 90);
             Assert.Equal("sladka@beze.example", r["email"]?.ToString());
             Assert.Equal("80012345", r["terminal_id"]?.ToString());
             Assert.Contains("VS: 4100190001", r["text_uctenka"]?.ToString());
@@ -104,7 +105,9 @@ namespace Spedice.Tests
             Assert.Contains("VS: 4100190004", app.Do($"row listView_UctenkySeznam {customer}"));
             app.Do($"longrow listView_UctenkySeznam {customer}");
             app.Do("popup action_uctenkaSeznamodeslat");
-            Assert.Contains("byla označena pro opětovné odeslání", app.Do("press ANO"));
+            string resent = app.Do("press ANO");
+            Assert.Contains("byla označena pro opětovné odeslání", resent);
+            Assert.DoesNotContain("CHYBA", resent);                                  // opened from the main menu: no payment screen's timer
             int before = Count(app.Do("screen"));
             app.Do($"longrow listView_UctenkySeznam {customer}");
             app.Do("popup action_uctenkaSeznamsmazat");
@@ -213,6 +216,7 @@ namespace Spedice.Tests
                 app.Reset();
             }
             if (!app.Do("screen").Contains("etxtCarovyKod_Zasilka_JmenoFirmy: EditText \"\"")) app.Do("type etxtCarovyKod_Zasilka_JmenoFirmy ");
+            Until(s => s.Contains("listViewZasilky: ListView [5 rows]"));
         }
 
         /// <summary>Opens the payment of a shipment from its popup; returns once the amount waits on the terminal.</summary>
@@ -292,9 +296,7 @@ namespace Spedice.Tests
         {
             var end = DateTime.UtcNow.AddSeconds(seconds);
             string s;
-            string last = null;
-            while (!ok(s = app.Do("screen")) && DateTime.UtcNow < end) { if (s != last) File.AppendAllText("/tmp/p9dbg.log", "----\n" + s); last = s; Thread.Sleep(250); }
-            File.AppendAllText("/tmp/p9dbg.log", "==== " + (ok(s) ? "OK" : "TIMEOUT") + "\n" + s);
+            while (!ok(s = app.Do("screen")) && DateTime.UtcNow < end) Thread.Sleep(250);
             return s;
         }
 

@@ -42,12 +42,13 @@ namespace Spedice.Tests
         public void AveragedFixesAddUpTheDistanceOfTheListAndReachTheServer()
         {
             Ready();
-            Drive(48.9759, 14.4803);
-            double before = Km();
+            Settle(48.9759, 14.4803);
             Drive(48.9779, 14.4803);
-            Drive(48.9799, 14.4803);                                                          // 2 × 222 m north
-            double km = Km();
-            Assert.InRange(km - before, 0.42, 0.45);                                          // from where the last fix was
+            double before = Km();
+            Drive(48.9799, 14.4803);                                                          // 222.6 m north of the last point
+            double km = 0;
+            Wait(() => (km = Km()) > before);
+            Assert.InRange(km - before, 0.2225, 0.2227);
             Wait(() => app.Do("screen").Contains($"CB / D/{Month}/1 > {Math.Round(km, 1).ToString(Cs)} km"), 25);
 
             app.Do("choose menu_sluzba_kontrola_spedice_zrychlit");
@@ -212,15 +213,31 @@ namespace Spedice.Tests
             Thread.Sleep(200);
         }
 
+        /// <summary>The car stays around a place until the service measures from there: a point within 50 m is not
+        /// added, and after a jump the service takes the new place as its centre once enough points agree.</summary>
+        void Settle(double lat, double lon)
+        {
+            for (int i = 0; i < 30; i++)
+            {
+                DateTime mark = DateTime.Now;
+                Drive(lat + (i % 2) * 0.0001, lon);
+                if (i > 0 && Log(mark).Contains("GPS neukládám malou distanci")) return;
+            }
+            Assert.Fail("the service never measured from " + lat);
+        }
+
         static Android.App.Notification Foreground() { lock (Android.App.NotificationManager.Active) return Android.App.NotificationManager.Active.GetValueOrDefault(11011); }
 
         /// <summary>Whole seconds, as the server's log times.</summary>
         static DateTime Seconds(DateTime t) => t.AddTicks(-(t.Ticks % TimeSpan.TicksPerSecond));
 
+        static PropertyInfo GlobalVar(string name) =>
+            typeof(MainActivity).Assembly.GetType("Spedice.GlobalVars").GetProperty(name, BindingFlags.Static | BindingFlags.NonPublic);
+
+        static object Global(string name) => GlobalVar(name).GetValue(null);
+
         /// <summary>No fix came for these minutes (as when the GPS fails on the road).</summary>
-        static void TimePassesWithoutFixes(int minutes) =>
-            typeof(MainActivity).Assembly.GetType("Spedice.GlobalVars").GetProperty("GpsDatumCasPosledniAktualizace", BindingFlags.Static | BindingFlags.NonPublic)
-                .SetValue(null, DateTime.Now.AddMinutes(-minutes));
+        static void TimePassesWithoutFixes(int minutes) => GlobalVar("GpsDatumCasPosledniAktualizace").SetValue(null, DateTime.Now.AddMinutes(-minutes));
 
         static void InvokePrivate(object target, string method) =>
             target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, new object[] { null, null });
@@ -243,11 +260,12 @@ namespace Spedice.Tests
 
         static string Log(DateTime mark) => string.Join("\n", Rows(mark).Select(r => r.Popis));
 
-        /// <summary>The total distance of the current list (SoupiskyVzdalenosti) in km.</summary>
+        /// <summary>The total distance of the current list (its row of SoupiskyVzdalenosti) in km.</summary>
         static double Km()
         {
+            int transport = (int)Global("Aktualni_soupiska_TransportID");
             using var db = new SQLite.SQLiteConnection(Path.Combine(Phone.DataDir, "files", "SpediceDB.sqlite"), SQLite.SQLiteOpenFlags.ReadOnly);
-            return db.ExecuteScalar<double>("Select VzdalenostCelkem From SoupiskyVzdalenosti order by Datum_p desc limit 1");
+            return db.ExecuteScalar<double>("Select VzdalenostCelkem From SoupiskyVzdalenosti where TransportID=?", transport);
         }
 
         IEnumerable<JsonNode> Server(string what) => JsonNode.Parse(app.Dispatcher(HttpMethod.Get, "state"))[what]?.AsArray() ?? new JsonArray();

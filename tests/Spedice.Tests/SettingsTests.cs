@@ -1,7 +1,5 @@
 using System.Reflection;
 using Android.StandIn;
-using Microsoft.AspNetCore.Builder;
-using Microsoft.Extensions.DependencyInjection;
 using Spedice.Device;
 using Xunit;
 
@@ -188,7 +186,7 @@ namespace Spedice.Tests
         {
             app.Reset();
             int mark = Phone.Toasts.Count;
-            StopServer();
+            app.StopServer();
             try
             {
                 app.Do("choose menu_aktualizace_programu_spedice");
@@ -196,7 +194,7 @@ namespace Spedice.Tests
             }
             finally
             {
-                StartServer();
+                app.StartServer();
             }
             string s = app.Do("screen");
             Assert.StartsWith("== MainActivity", s);
@@ -316,19 +314,6 @@ namespace Spedice.Tests
                 Assert.True(DateTime.Now < end, "timed out");
                 Thread.Sleep(200);
             }
-        }
-
-        // The server stand-in stopped and started again on the same data (until AppFixture offers this).
-        static readonly FieldInfo ServerField = typeof(AppFixture).GetField("server", BindingFlags.NonPublic | BindingFlags.Instance);
-
-        void StopServer() => ((WebApplication)ServerField.GetValue(app)).StopAsync().Wait();
-
-        void StartServer()
-        {
-            var old = (WebApplication)ServerField.GetValue(app);
-            var server = SpediceServer.Build(new[] { "--data", old.Services.GetRequiredService<Store>().Dir });
-            server.StartAsync().Wait();
-            ServerField.SetValue(app, server);
         }
     }
 }
