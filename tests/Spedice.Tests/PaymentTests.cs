@@ -9,10 +9,18 @@ namespace Spedice.Tests
     /// declined card, recovery of a payment left unfinished, receipts list, receipt upload, daily closing, missing
     /// mPOS app. NOVAK's list CB/D/month/9 holds the shipments 4100190001-5 with cash on delivery, one a test.</summary>
     [Collection("app")]
-    public class PaymentTests
+    public class PaymentTests : IDisposable
     {
         readonly AppFixture app;
         public PaymentTests(AppFixture app) { this.app = app; }
+
+        /// <summary>Whatever a test left: the mPOS app installed, the terminal on, the payment screen closed.</summary>
+        public void Dispose()
+        {
+            lock (Phone.InstalledApps) Phone.InstalledApps[Mpos.Package] = Mpos.Version;
+            Mpos.TerminalConnected = true;
+            ClosePayment();
+        }
 
         static readonly int Month = DateTime.Now.Month;
 
@@ -67,14 +75,14 @@ namespace Spedice.Tests
             Ready();
             app.Do($"longrow listViewZasilky {Row("4100190003")}");
             app.Do("popup popup_Zalsazky_Grid_zaplatit");
-            string s = Until(s => s.Contains("SCHVÁLENO") || s.Contains("button_zaplatit: Button \"Zaplatit\""));
+            string s = Until(s => s.Contains("SCHVÁLENO") || s.Contains("button_zaplatit: Button \"Zaplatit\"\n") && s.Contains("PŘIPRAVEN"));
             if (!s.Contains("SCHVÁLENO"))
             {
                 app.Do("tap button_zaplatit");                                   // the driver starts the payment again
                 s = Until(s => s.Contains("SCHVÁLENO"));
             }
-            Assert.Contains("textView_stav_posledni_transkace_hlavicka", s);
-            Assert.Contains("4100190003", s);
+            Has(s, "textView_stav_posledni_transkace: TextView \"č. ");
+            Has(s, "'SCHVÁLENO'");
             ClosePayment();
             Assert.DoesNotContain("popup_Zalsazky_Grid_zaplatit", Popup("4100190003"));   // paid by card now
         }
@@ -149,13 +157,13 @@ namespace Spedice.Tests
         {
             Ready();
             app.Do("choose menu_intent_tisk_uctenky_startje");
-            if (!Until(s => s.Contains("[dialog \"Uzávěrka ČSOB terminálu\"]") || s.Contains("button_zaplatit: Button \"Provést uzávěrku\"\n")).Contains("Uzávěrka ČSOB terminálu"))
+            if (!Until(s => s.Contains("[dialog \"Uzávěrka ČSOB terminálu\"]") || s.Contains("button_zaplatit: Button \"Provést uzávěrku\"\n") && s.Contains("PŘIPRAVEN")).Contains("Uzávěrka ČSOB terminálu"))
             {
                 app.Do("tap button_zaplatit");
             }
             app.Do("press ANO PROVÉST UZÁVĚRKU");
             string s = Until(s => s.Contains("VÝSLEDEK UZÁVĚRKY"));
-            Assert.Contains("Číslo uzávěrky:", s);
+            Has(s, "Číslo uzávěrky:");
             Assert.Contains("button_zaplatit: Button \"Uzávěrka ukončena\"", s);
             app.Do("tap button_zaplatit");
             app.Do("press OK");                                                     // "HOTOVO": the form closes
@@ -185,10 +193,6 @@ namespace Spedice.Tests
             finally
             {
                 lock (Phone.InstalledApps) Phone.InstalledApps[Mpos.Package] = Mpos.Version;   // the driver installs it
-                Phone.Invoke(() => Phone.VisibleDialogs.ForEach(d => d.Dismiss()));
-                if (Phone.CurrentActivity is CSOBActivity) app.Do("tap button_zaplatit");      // "Připojit terminál"
-                Until(s => s.Contains("[mPOS terminal] payment"));
-                ClosePayment();
             }
         }
 
@@ -225,7 +229,7 @@ namespace Spedice.Tests
             Ready();
             app.Do($"longrow listViewZasilky {Row(shipment)}");
             app.Do("popup popup_Zalsazky_Grid_zaplatit");
-            if (!Until(s => s.Contains("[mPOS terminal] payment") || s.Contains("button_zaplatit: Button \"Zaplatit\"\n")).Contains("[mPOS terminal]"))
+            if (!Until(s => s.Contains("[mPOS terminal] payment") || s.Contains("button_zaplatit: Button \"Zaplatit\"\n") && s.Contains("PŘIPRAVEN")).Contains("[mPOS terminal]"))
             {
                 app.Do("tap button_zaplatit");                                       // no automatic start: the terminal was ready before
             }
@@ -235,7 +239,7 @@ namespace Spedice.Tests
         /// <summary>Closes an open payment screen the app's way (ZAVŘÍT, confirm); returns the screen after.</summary>
         string ClosePayment()
         {
-            for (int i = 0; i < 3 && Phone.CurrentActivity is CSOBActivity; i++)
+            for (int i = 0; i < 4 && Phone.CurrentActivity is CSOBActivity; i++)
             {
                 if (Phone.Invoke(() => Phone.VisibleDialogs.Any(d => d.Title == "Chyba spuštení aktivity ČSOB!")))
                 {
@@ -245,10 +249,17 @@ namespace Spedice.Tests
                 {
                     if (Mpos.Finish("CANCELLED")) Until(s => s.Contains("ZRUŠENO"));    // a card still waited: the customer cancels it
                     Phone.Invoke(() => Phone.VisibleDialogs.ForEach(d => d.Dismiss()));
-                    if (app.Do("screen").Contains("button_zaplatit: Button \"Provést uzávěrku\""))
+                    string s = app.Do("screen");
+                    if (s.Contains("button_zaplatit: Button \"Provést uzávěrku\""))
                     {
                         app.Do("tap button_zaplatit");                                   // the closing's question offers the way out
                         app.Do("press ZRUŠIT A ZAVŘÍT");
+                    }
+                    else if (s.Contains("button_zaplatit: Button \"Připojit terminál\"\n"))
+                    {
+                        app.Do("tap button_zaplatit");                                   // closing waits for the terminal: connect it
+                        Until(s => s.Contains("[mPOS terminal] payment"));
+                        continue;
                     }
                     else app.Do("tap button_zavrit_csob");
                     if (Phone.Invoke(() => Phone.VisibleDialogs.Count) > 0) app.Do("press positive");
@@ -279,6 +290,11 @@ namespace Spedice.Tests
             string s = app.Do($"longrow listViewZasilky {Row(shipment)}");
             app.Reset();
             return s;
+        }
+
+        static void Has(string screen, string part)
+        {
+            if (!screen.Contains(part)) throw new Xunit.Sdk.XunitException($"no \"{part}\" on the screen:\n{screen}");
         }
 
         static int Index(string row) => int.Parse(row.TrimStart().Substring(1, row.TrimStart().IndexOf(':') - 1));

@@ -141,7 +141,8 @@ namespace Spedice.Tests
                 app.Do("choose menu_sluzba_kontrola_spedice_zrychlit");
                 Wait(() => { lock (Phone.Toasts) return Phone.Toasts.Skip(toasts).Any(t => t.StartsWith("Chyba získávání odpovědi ze serveru při odeslání fotografií!")); });
                 Assert.Equal(0, Stored(4100120453).Last());                         // still waiting,
-                Until(s => System.Text.RegularExpressions.Regex.IsMatch(s, @"Odeslat data \([^)]*\d FOTO;"));   // and counted in the toolbar
+                app.Do("menu");                                                     // and counted in the toolbar
+                Until(s => System.Text.RegularExpressions.Regex.IsMatch(s, @"Odeslat data \([^)]*\d FOTO;"));
             }
             finally
             {

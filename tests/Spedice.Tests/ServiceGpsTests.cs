@@ -43,7 +43,9 @@ namespace Spedice.Tests
         {
             Ready();
             Settle(48.9759, 14.4803);
+            double start = Km();
             Drive(48.9779, 14.4803);
+            Wait(() => Km() > start);                                                         // from near the centre: added
             double before = Km();
             Drive(48.9799, 14.4803);                                                          // 222.6 m north of the last point
             double km = 0;

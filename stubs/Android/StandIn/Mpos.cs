@@ -51,6 +51,33 @@ namespace Android.StandIn
         /// <summary>The installed mPOS app's versionName (the app compares it with the server's MPOS: version).</summary>
         public const string Version = "1.2.0";
 
+        // The mPOS app keeps its transactions in its own data, so they outlive the Spedice app's process (and the console).
+        class Saved { public int NextId, Batch, Open; public List<Trx> Trxs; }
+        static readonly System.Text.Json.JsonSerializerOptions json = new System.Text.Json.JsonSerializerOptions { IncludeFields = true };
+        static string loadedFrom;
+        static string StateFile => System.IO.Path.Combine(Phone.DataDir, "mpos-service.json");
+
+        static void Load()
+        {
+            lock (sync)
+            {
+                if (loadedFrom == Phone.DataDir) return;
+                loadedFrom = Phone.DataDir;
+                if (!System.IO.File.Exists(StateFile)) return;
+                var d = System.Text.Json.JsonSerializer.Deserialize<Saved>(System.IO.File.ReadAllText(StateFile), json);
+                (nextId, batch) = (d.NextId, d.Batch);
+                trxs.Clear();
+                foreach (var t in d.Trxs) trxs[t.Id] = t;
+                trxs.TryGetValue(d.Open, out open);
+            }
+        }
+
+        static void Save()
+        {
+            lock (sync) System.IO.File.WriteAllText(StateFile, System.Text.Json.JsonSerializer.Serialize(
+                new Saved { NextId = nextId, Batch = batch, Open = open?.Id ?? 0, Trxs = trxs.Values.ToList() }, json));
+        }
+
         internal static void Install()
         {
             lock (Phone.InstalledApps) Phone.InstalledApps[Package] = Version;
@@ -104,12 +131,14 @@ namespace Android.StandIn
         public static bool Finish(string result)
         {
             Trx t;
+            Load();
             lock (sync)
             {
                 t = open;
                 if (t == null || t.State == "SIGNATURE") return false;
                 if (result == "SIGNATURE") t.State = result; else open = null;
             }
+            Save();
             if (result == "SIGNATURE") Broadcast("DO_VERIFY_SIGNATURE", ("trxId", t.Id)); else End(t, result);
             return true;
         }
@@ -120,6 +149,7 @@ namespace Android.StandIn
             if (ok) { t.AuthCode = random.Next(100000, 999999).ToString(); t.TransId = DateTime.Now.ToString("yyMMddHHmmss") + t.Id; }
             t.State = result == "FAILURE" ? "INPROGRESS" : ok ? "APPROVED" : result;
             Phone.Print($"[mPOS terminal] transaction {t.Id}: {result}");
+            Save();
             Broadcast("TRANSACTION_END", ("trxId", t.Id), ("result", result), ("transId", t.TransId ?? "null"),
                 ("authCode", t.AuthCode ?? "null"), ("batch", batch.ToString()), ("termId", TerminalId));
             if (ok) foreach (var type in new[] { "MERCHANT", "CUSTOMER" }) Broadcast("DO_PRINT_RCPT", ("type", type), ("content", Receipt(t, type)));
@@ -189,7 +219,9 @@ namespace Android.StandIn
         /// <summary>What the terminal shows on the screen print while a payment waits for the customer.</summary>
         public static void Describe(StringBuilder sb)
         {
+            Load();
             var t = open;
+            if (!connected) sb.AppendLine("[mPOS terminal] off");
             if (t != null) sb.AppendLine($"[mPOS terminal] payment {t.Id}: {Money(t.Amount)} CZK, VS {t.VarSymbol} " + (t.State == "SIGNATURE" ? "(customer signed: check the signature)" : "(card: approve, sign, decline or cancel)"));
         }
 
@@ -198,6 +230,7 @@ namespace Android.StandIn
         {
             protected override bool OnTransact(int code, Parcel data, Parcel reply, int flags)
             {
+                Load();
                 if (code == InterfaceTransaction) { reply.WriteString(Descriptor); return true; }
                 if (code < 1 || code > 13 || code == 4 || code == 5 || code == 9 || code == 11 || code == 12) return false;
                 data.EnforceInterface(Descriptor);
@@ -213,6 +246,7 @@ namespace Android.StandIn
                     10 => PayInvoice(pkg, data.ReadString(), data.ReadString(), data.ReadString()),
                     _ => DoClosure(pkg),
                 };
+                Save();
                 reply.WriteNoException();
                 if (r is int i) reply.WriteInt(i); else reply.WriteString((string)r);
                 return true;
