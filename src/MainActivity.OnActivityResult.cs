@@ -349,13 +349,12 @@ namespace Spedice
                                         "",
                                         GlobalVars.RokAktualni,
                                         GlobalVars.PobockaAktualni,
-                                        // Without a fix: the last stored coordinates and zeros, as MainActivity.11 does.
-                                        GlobalVars.GpsCurrentLocation?.Longitude ?? GlobalVars.GPS_location_posledni_longitude,
-                                        GlobalVars.GpsCurrentLocation?.Latitude ?? GlobalVars.GPS_location_posledni_latitude,
+                                        GlobalVars.GpsCurrentLocation.Longitude,
+                                        GlobalVars.GpsCurrentLocation.Latitude,
                                         GlobalVars.GpsVzdalenostKmCelkem,
-                                        (int)(GlobalVars.GpsCurrentLocation?.Accuracy ?? 0),
-                                        (int)(GlobalVars.GpsCurrentLocation?.Altitude ?? 0),
-                                        (float)((GlobalVars.GpsCurrentLocation?.Speed ?? 0) * 3.6), null, "");
+                                        (int)(GlobalVars.GpsCurrentLocation.Accuracy),
+                                        (int)(GlobalVars.GpsCurrentLocation.Altitude),
+                                        (float)(GlobalVars.GpsCurrentLocation.Speed * 3.6), null, "");
 
                                     Funkce.ErrorLogZapisZaznam(0, "Fotografie tachometru (typ " + requestCode.ToString() + ") uložena do databáze. Vzdálenost od střediska je "
                                         + GlobalVars.GpsVzdalenostKmAktualniOdStrediskaFofru.ToString() + " km.");

@@ -75,7 +75,7 @@ namespace Spedice.Tests
             Ready();
             app.Do($"longrow listViewZasilky {Row("4100190003")}");
             app.Do("popup popup_Zalsazky_Grid_zaplatit");
-            string s = Until(s => s.Contains("SCHVÁLENO") || s.Contains("button_zaplatit: Button \"Zaplatit\"\n") && s.Contains("PŘIPRAVEN"));
+            string s = Until(s => s.Contains("SCHVÁLENO") || s.Contains("button_zaplatit: Button \"Zaplatit\"\n") && s.Contains("PŘIPRAVEN") && s.Contains("PŘIPOJENO"));
             if (!s.Contains("SCHVÁLENO"))
             {
                 app.Do("tap button_zaplatit");                                   // the driver starts the payment again
@@ -157,7 +157,7 @@ namespace Spedice.Tests
         {
             Ready();
             app.Do("choose menu_intent_tisk_uctenky_startje");
-            if (!Until(s => s.Contains("[dialog \"Uzávěrka ČSOB terminálu\"]") || s.Contains("button_zaplatit: Button \"Provést uzávěrku\"\n") && s.Contains("PŘIPRAVEN")).Contains("Uzávěrka ČSOB terminálu"))
+            if (!Until(s => s.Contains("[dialog \"Uzávěrka ČSOB terminálu\"]") || s.Contains("button_zaplatit: Button \"Provést uzávěrku\"\n") && s.Contains("PŘIPRAVEN") && s.Contains("PŘIPOJENO")).Contains("Uzávěrka ČSOB terminálu"))
             {
                 app.Do("tap button_zaplatit");
             }
@@ -229,7 +229,7 @@ namespace Spedice.Tests
             Ready();
             app.Do($"longrow listViewZasilky {Row(shipment)}");
             app.Do("popup popup_Zalsazky_Grid_zaplatit");
-            if (!Until(s => s.Contains("[mPOS terminal] payment") || s.Contains("button_zaplatit: Button \"Zaplatit\"\n") && s.Contains("PŘIPRAVEN")).Contains("[mPOS terminal]"))
+            if (!Until(s => s.Contains("[mPOS terminal] payment") || s.Contains("button_zaplatit: Button \"Zaplatit\"\n") && s.Contains("PŘIPRAVEN") && s.Contains("PŘIPOJENO")).Contains("[mPOS terminal]"))
             {
                 app.Do("tap button_zaplatit");                                       // no automatic start: the terminal was ready before
             }

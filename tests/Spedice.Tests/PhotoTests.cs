@@ -140,7 +140,7 @@ namespace Spedice.Tests
                 int toasts = Phone.Toasts.Count;
                 app.Do("choose menu_sluzba_kontrola_spedice_zrychlit");
                 Wait(() => { lock (Phone.Toasts) return Phone.Toasts.Skip(toasts).Any(t => t.StartsWith("Chyba získávání odpovědi ze serveru při odeslání fotografií!")); });
-                Assert.Equal(0, Stored(4100120453).Last());                         // still waiting,
+                Wait(() => Stored(4100120453).Last() == 0);                         // still waiting (0, not sent 1),
                 app.Do("menu");                                                     // and counted in the toolbar
                 Until(s => System.Text.RegularExpressions.Regex.IsMatch(s, @"Odeslat data \([^)]*\d FOTO;"));
             }
