@@ -177,23 +177,16 @@ namespace Spedice.Tests
         [Fact]
         public void MissingMposAppIsOfferedForDownloadAndHandedToTheInstaller()
         {
-            lock (Phone.InstalledApps) Phone.InstalledApps.Remove(Mpos.Package);
-            try
-            {
-                Ready();
-                app.Do($"longrow listViewZasilky {Row("4100190002")}");
-                app.Do("popup popup_Zalsazky_Grid_zaplatit");
-                Until(s => s.Contains("[dialog \"CHYBĚJÍCÍ APLIKACE\"]"));
-                int opened;
-                lock (Phone.Opened) opened = Phone.Opened.Count;
-                app.Do("press OK");
-                Until(() => { lock (Phone.Opened) return Phone.Opened.Skip(opened).FirstOrDefault(o => o.StartsWith("installer:")); }, 30);
-                lock (Phone.Opened) Assert.Contains(Phone.Opened.Skip(opened), o => o.StartsWith("installer:") && o.Contains("Download/CsobMposService.apk (1500000 bytes)"));
-            }
-            finally
-            {
-                lock (Phone.InstalledApps) Phone.InstalledApps[Mpos.Package] = Mpos.Version;   // the driver installs it
-            }
+            lock (Phone.InstalledApps) Phone.InstalledApps.Remove(Mpos.Package);     // installed again by Dispose
+            Ready();
+            app.Do($"longrow listViewZasilky {Row("4100190002")}");
+            app.Do("popup popup_Zalsazky_Grid_zaplatit");
+            Until(s => s.Contains("[dialog \"CHYBĚJÍCÍ APLIKACE\"]"));
+            int opened;
+            lock (Phone.Opened) opened = Phone.Opened.Count;
+            app.Do("press OK");
+            Until(() => { lock (Phone.Opened) return Phone.Opened.Skip(opened).FirstOrDefault(o => o.StartsWith("installer:")); }, 30);
+            lock (Phone.Opened) Assert.Contains(Phone.Opened.Skip(opened), o => o.StartsWith("installer:") && o.Contains("Download/CsobMposService.apk (1500000 bytes)"));
         }
 
         // ---------------------------------------------------------------- helpers
