@@ -245,11 +245,8 @@ namespace Spedice
 
                 if (transport_id > 0)
                 {
-                    // This reads the total GPS distance for
-                    // GlobalVars.Aktualni_soupiska_TransportID, which still holds the previous
-                    // value. It is not read for the transport_id argument, because the global is
-                    // assigned only further down.
-                    GlobalVars.GpsVzdalenostKmCelkem = Funkce.GPSVzdalenostKmSoupiska_nacist(GlobalVars.Aktualni_soupiska_TransportID);
+                    // The total GPS distance driven so far on the list being set.
+                    GlobalVars.GpsVzdalenostKmCelkem = Funkce.GPSVzdalenostKmSoupiska_nacist(transport_id);
                 }
 
                 else

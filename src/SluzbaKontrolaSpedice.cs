@@ -1237,16 +1237,15 @@ namespace Spedice
                     // The total, not the segment, is what gets stored for the current TransportID
                     // below.
                     GlobalVars.GpsVzdalenostKmCelkem = GlobalVars.GpsVzdalenostKmCelkem + GlobalVars.DistanceKmOdStreduKruhu;
-                    // Order below: the total is saved with the old centre, and only then does the
-                    // current position become the new centre; with no old centre, the null check
-                    // in GPSVzdalenostKmSoupiska_ulozit_DB skips the save.
+                    // The total is saved with the point it was measured to, which becomes the new
+                    // centre below; after a restart the distance goes on from there.
                     if (GlobalVars.LogovatTimery)
                     {
                         if (GlobalVars.KruhStredLocation != null) { gps_souradnice_zasebou = gps_souradnice_zasebou + System.Environment.NewLine + "GPS: " + GlobalVars.KruhStredLocation.Latitude + " " + GlobalVars.KruhStredLocation.Longitude + " > " + GlobalVars.GpsCurrentLocation.Latitude + " " + GlobalVars.GpsCurrentLocation.Longitude + " = " + (GlobalVars.DistanceKmOdStreduKruhu * 1000) + " / Celkem: " + (GlobalVars.GpsVzdalenostKmCelkem * 1000); ErrorLogZapisZaznam(0, gps_souradnice_zasebou); }
                     }
 
                     //Uložení vzdálenosti pro soupisku
-                    GPSVzdalenostKmSoupiska_ulozit_DB(GlobalVars.Aktualni_soupiska_TransportID, GlobalVars.GpsVzdalenostKmCelkem, GlobalVars.KruhStredLocation);
+                    GPSVzdalenostKmSoupiska_ulozit_DB(GlobalVars.Aktualni_soupiska_TransportID, GlobalVars.GpsVzdalenostKmCelkem, GlobalVars.GpsCurrentLocation);
                     //Uložení aktuálního bodu jako nového středu kruhu
                     GlobalVars.KruhStredLocation = GlobalVars.GpsCurrentLocation;
                     if (GlobalVars.RokAktualni > 0)

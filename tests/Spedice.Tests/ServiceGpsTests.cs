@@ -53,15 +53,47 @@ namespace Spedice.Tests
             Assert.InRange(km - before, 0.2225, 0.2227);
             Wait(() => app.Do("screen").Contains($"CB / D/{Month}/1 > {Math.Round(km, 1).ToString(Cs)} km"), 25);
 
-            app.Do("choose menu_sluzba_kontrola_spedice_zrychlit");
             JsonNode point = null;
-            Wait(() => (point = Server("gps").LastOrDefault(p => (double)p["lat"] == 48.9799)) != null);
-            Assert.Equal($"CB/D/{Month}/1", point["list"].ToString());
+            Wait(() =>
+            {
+                app.Do("choose menu_sluzba_kontrola_spedice_zrychlit");                       // a tick sends one list's batch of the queue
+                Thread.Sleep(1000);
+                return (point = Server("gps").LastOrDefault(p => (double)p["lat"] == 48.9799 && p["list"].ToString() == $"CB/D/{Month}/1")) != null;
+            }, 30);
             Assert.Equal("1041", point["driver"].ToString());
             Assert.Equal(Math.Round(km, 3), (double)point["km"], 3);
             Assert.Equal(43.0, (double)point["speed"]);                                       // 12 m/s in whole km/h
             Assert.Equal(420.0, (double)point["altitude"]);
             Assert.Equal(5.0, (double)point["accuracy"]);
+        }
+
+        [Fact]
+        public void EachListKeepsItsOwnDistanceWhenTheDriverSwitchesLists()
+        {
+            Ready();
+            try
+            {
+                Settle(48.9759, 14.4803);
+                double start = Km();
+                Drive(48.9779, 14.4803);
+                Wait(() => Km() > start);
+                double km1 = Km();
+
+                SetList(4);
+                Drive(48.9779, 14.4803);                                                          // where the car is (a list's saved centre is used once)
+                double before = Km();
+                Drive(48.9799, 14.4803);
+                Wait(() => Km() > before);
+                Assert.InRange(Km() - before, 0.2225, 0.2227);                                   // list 4 goes on from its own total
+
+                SetList(1);
+                Assert.Equal(km1, Km());
+                Assert.Contains($"CB / D/{Month}/1 > {Math.Round(km1, 1).ToString(Cs)} km", app.Do("screen"));
+            }
+            finally
+            {
+                SetList(1);
+            }
         }
 
         [Fact]
@@ -185,13 +217,17 @@ namespace Spedice.Tests
         {
             app.Reset();
             if (!app.Do("menu").Contains("\"Odhlásit (Novák)\"")) Login();
-            if (!app.Do("screen").Contains($"CB / D/{Month}/1 >"))
-            {
-                app.Do("choose menu_soupiska_do_jine_epod");
-                app.Do("type gTxtSoupiskaCislo 1");
-                app.Do("tap btnSoupiskaNastaveni");
-                Wait(() => app.Do("screen").Contains($"CB / D/{Month}/1 >"));
-            }
+            if (!app.Do("screen").Contains($"CB / D/{Month}/1 >")) SetList(1);
+            app.Reset();
+        }
+
+        void SetList(int number)
+        {
+            app.Reset();
+            app.Do("choose menu_soupiska_do_jine_epod");
+            app.Do("type gTxtSoupiskaCislo " + number);
+            app.Do("tap btnSoupiskaNastaveni");
+            Wait(() => app.Do("screen").Contains($"CB / D/{Month}/{number} >"));
             app.Reset();
         }
 
@@ -212,7 +248,7 @@ namespace Spedice.Tests
             DateTime mark = DateTime.Now;
             for (int i = 0; i < 5; i++) app.Do(string.Format(CultureInfo.InvariantCulture, "gps {0} {1} 5 12 420", lat, lon));
             Wait(() => Log(mark).Contains($"LAT: {lat.ToString(Cs)}"));
-            Thread.Sleep(200);
+            Wait(() => !(bool)Global("Gps_probiha_vypocet"));
         }
 
         /// <summary>The car stays around a place until the service measures from there: a point within 50 m is not
