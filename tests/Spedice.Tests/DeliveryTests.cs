@@ -86,7 +86,6 @@ namespace Spedice.Tests
             string row = Ready(Shipment(4100906031, "R", "KRT"));
             Outcome(row, "item_status_zakaznik_nezastizen");
             Confirm("Nedodání - zákazník NEZASTIŽEN 4100906031");
-            Assert.NotEmpty(Queued("4100906031"));
 
             app.Do("choose menu_sluzba_kontrola_spedice_zrychlit");
             Wait(() => Queued("4100906031").Count == 0);

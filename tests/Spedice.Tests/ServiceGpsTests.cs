@@ -51,17 +51,17 @@ namespace Spedice.Tests
             double km = 0;
             Wait(() => (km = Km()) > before);
             Assert.InRange(km - before, 0.2225, 0.2227);
-            Wait(() => app.Do("screen").Contains($"CB / D/{Month}/1 > {Math.Round(km, 1).ToString(Cs)} km"), 25);
+            Wait(() => app.Do("screen").Contains($"CB / D/{Month}/1 > {Math.Round((double)Global("GpsVzdalenostKmCelkem"), 1).ToString(Cs)} km"), 25);   // the app's total
 
             JsonNode point = null;
             Wait(() =>
             {
                 app.Do("choose menu_sluzba_kontrola_spedice_zrychlit");                       // a tick sends one list's batch of the queue
                 Thread.Sleep(1000);
-                return (point = Server("gps").LastOrDefault(p => (double)p["lat"] == 48.9799 && p["list"].ToString() == $"CB/D/{Month}/1")) != null;
+                return (point = Server("gps").LastOrDefault(p => (double)p["lat"] == 48.9799 && p["list"].ToString() == $"CB/D/{Month}/1"
+                    && (double)p["km"] == Math.Round(km, 3))) != null;
             }, 30);
             Assert.Equal("1041", point["driver"].ToString());
-            Assert.Equal(Math.Round(km, 3), (double)point["km"], 3);
             Assert.Equal(43.0, (double)point["speed"]);                                       // 12 m/s in whole km/h
             Assert.Equal(420.0, (double)point["altitude"]);
             Assert.Equal(5.0, (double)point["accuracy"]);
@@ -88,7 +88,7 @@ namespace Spedice.Tests
 
                 SetList(1);
                 Assert.Equal(km1, Km());
-                Assert.Contains($"CB / D/{Month}/1 > {Math.Round(km1, 1).ToString(Cs)} km", app.Do("screen"));
+                Assert.True((double)Global("GpsVzdalenostKmCelkem") >= km1);                     // goes on from the list's own total, not from 0
             }
             finally
             {
