@@ -218,7 +218,7 @@ namespace Spedice
           }
           catch (Exception ex)
           {
-            Funkce.ShowToast("Chyba TimerKontrolaFungovani_Elapsed!" + System.Environment.NewLine + ex.Message, IsToastLength_Short: false);
+            Funkce.ShowToast("Chyba TimerKontrolaFungovani_Elapsed!" + System.Environment.NewLine + ex.Message, IsToastLength_Short: true);
             Funkce.ErrorLogZapisZaznam(1, "Chyba TimerKontrolaFungovani_Elapsed!" + System.Environment.NewLine + ex.Message);
           }
 
@@ -256,7 +256,7 @@ namespace Spedice
           }
           catch (Exception ex)
           {
-            Funkce.ShowToast("Chyba TimerMainActivity_Elapsed!" + System.Environment.NewLine + ex.Message, IsToastLength_Short: false);
+            Funkce.ShowToast("Chyba TimerMainActivity_Elapsed!" + System.Environment.NewLine + ex.Message, IsToastLength_Short: true);
             Funkce.ErrorLogZapisZaznam(1, "Chyba TimerMainActivity_Elapsed!" + System.Environment.NewLine + ex.Message);
           }
         }
@@ -282,7 +282,7 @@ namespace Spedice
           }
           catch (Exception ex)
           {
-            Funkce.ShowToast("Chyba TimerTachometrFoto_Elapsed!" + System.Environment.NewLine + ex.Message, IsToastLength_Short: false);
+            Funkce.ShowToast("Chyba TimerTachometrFoto_Elapsed!" + System.Environment.NewLine + ex.Message, IsToastLength_Short: true);
             Funkce.ErrorLogZapisZaznam(1, "Chyba TimerTachometrFoto_Elapsed!" + System.Environment.NewLine + ex.Message);
           }
         }
@@ -313,7 +313,7 @@ namespace Spedice
           }
           catch (Exception ex)
           {
-            Funkce.ShowToast("Chyba TimerWakelockMainActivity_Elapsed!" + System.Environment.NewLine + ex.Message, IsToastLength_Short: false);
+            Funkce.ShowToast("Chyba TimerWakelockMainActivity_Elapsed!" + System.Environment.NewLine + ex.Message, IsToastLength_Short: true);
             Funkce.ErrorLogZapisZaznam(1, "Chyba TimerWakelockMainActivity_Elapsed!" + System.Environment.NewLine + ex.Message);
           }
           
@@ -417,7 +417,7 @@ namespace Spedice
               }
               catch (Exception exx)
               {
-                Funkce.ShowToast("Chyba nastavení loga do hlavní lišty." + System.Environment.NewLine + exx.Message, IsToastLength_Short: false);
+                Funkce.ShowToast("Chyba nastavení loga do hlavní lišty." + System.Environment.NewLine + exx.Message, IsToastLength_Short: true);
                 Funkce.ErrorLogZapisZaznam(2, "Chyba nastavení loga do hlavní lišty: " + exx.Message);
               }
             });
@@ -425,7 +425,7 @@ namespace Spedice
           }
           catch (Exception ex)
           {
-            Funkce.ShowToast("Chyba StatusTeckaNastavit!" + System.Environment.NewLine + ex.Message, IsToastLength_Short: false);
+            Funkce.ShowToast("Chyba StatusTeckaNastavit!" + System.Environment.NewLine + ex.Message, IsToastLength_Short: true);
             Funkce.ErrorLogZapisZaznam(1, "Chyba StatusTeckaNastavit!" + System.Environment.NewLine + ex.Message);
           }
         }

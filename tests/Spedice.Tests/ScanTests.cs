@@ -87,6 +87,7 @@ namespace Spedice.Tests
             app.Do("tap btnSkenuj");
             string s = app.Do("scan VEL-CB-12045103");                                       // piece 3 = rank 2, piece 1
             string code = "4100120451201CBCBCB" + DateTime.Now.ToString("yy");
+            for (int i = 0; i < 50 && !s.Contains(Field + ": EditText \"" + code + "\""); i++) { Thread.Sleep(100); s += app.Do("screen"); }
             Assert.Contains(Field + ": EditText \"" + code + "\"", s);
             Assert.Contains("toast: Vyber akci pro oskenovaný čárový kód '" + code + "'...", s);
             Assert.Contains("button_foceni_bez_soupisky_odeslat_strediska_fofru:", s);
