@@ -1,3 +1,4 @@
+using System.Reflection;
 using Android.StandIn;
 using Spedice.Device;
 using Xunit;
@@ -65,6 +66,90 @@ namespace Spedice.Tests
             });
             Phone.WaitIdle();
             return Phone.Screen();
+        }
+
+        public static readonly int Month = DateTime.Now.Month;
+
+        /// <summary>Polls until <paramref name="ok"/> holds; the test fails after the seconds given.</summary>
+        public static void Wait(Func<bool> ok, int seconds = 20)
+        {
+            var end = DateTime.Now.AddSeconds(seconds);
+            while (!ok())
+            {
+                Assert.True(DateTime.Now < end, "timed out");
+                Thread.Sleep(250);
+            }
+        }
+
+        /// <summary>The screen once <paramref name="ok"/> holds for it; after the seconds given the test fails
+        /// showing the screen, or (<paramref name="fail"/> false) the last screen is returned.</summary>
+        public string Until(Func<string, bool> ok, int seconds = 20, bool fail = true)
+        {
+            var end = DateTime.Now.AddSeconds(seconds);
+            string s;
+            while (!ok(s = Do("screen")))
+            {
+                if (DateTime.Now > end) return fail ? throw new Xunit.Sdk.XunitException("timed out on the screen:\n" + s) : s;
+                Thread.Sleep(250);
+            }
+            return s;
+        }
+
+        /// <summary>Logs out whoever is in (toolbar), then logs in; returns the screen once the app has answered.</summary>
+        public string LogIn(string user = "NOVAK", string password = "heslo123")
+        {
+            Reset();
+            Do("choose menu_log_odhlaseni_ridice");
+            Do("type txtUsernameRidic " + user);
+            Do("type txtHesloRidic " + password);
+            Do("tap loginridic_btnPrihlasit");
+            return Until(s => s.Contains("btnSoupiskaNastaveni") || s.Contains("Chybné přihlášení!"));
+        }
+
+        /// <summary>The list D/month/<paramref name="list"/> chosen in the app's chooser (opened from the toolbar if it is
+        /// not open); returns the screen once the app has loaded it.</summary>
+        public string SetList(int list)
+        {
+            int loaded = Loaded();
+            if (!Do("screen").Contains("btnSoupiskaNastaveni"))
+            {
+                Reset();
+                Do("choose menu_soupiska_do_jine_epod");
+            }
+            Do("type gTxtSoupiskaCislo " + list);
+            Do("tap btnSoupiskaNastaveni");
+            Wait(() => Loaded() > loaded);
+            return Until(s => s.Contains($"/ D/{Month}/{list} >") && !s.Contains("progressBar_main"));
+        }
+
+        /// <summary>NOVAK logged in with the list D/month/<paramref name="list"/> loaded, the search field empty, nothing open.</summary>
+        public string LoggedInWithList(int list)
+        {
+            Reset();
+            if (!Do("menu").Contains("\"Odhlásit (Novák)\"")) LogIn();
+            if (!Do("screen").Contains($"/ D/{Month}/{list} >")) SetList(list);
+            Reset();
+            if (!Do("screen").Contains("etxtCarovyKod_Zasilka_JmenoFirmy: EditText \"\"")) Do("type etxtCarovyKod_Zasilka_JmenoFirmy ");
+            return Reset();
+        }
+
+        /// <summary>The phone stands here until the app's position (the median of its last fixes) is this one.</summary>
+        public static void Fix(double lat, double lon)
+        {
+            var gps = typeof(MainActivity).Assembly.GetType("Spedice.GlobalVars").GetProperty("GpsCurrentLocation", BindingFlags.NonPublic | BindingFlags.Static);
+            Devices.GiveLocation(lat, lon, times: 5);
+            Wait(() => gps.GetValue(null) is Android.Locations.Location l && Math.Abs(l.Latitude - lat) < 1e-5 && Math.Abs(l.Longitude - lon) < 1e-5, 40);
+        }
+
+        /// <summary>The app's database on the phone, read-only.</summary>
+        public static SQLite.SQLiteConnection Db(string file = "SpediceDB.sqlite") =>
+            new(Path.Combine(Phone.DataDir, "files", file), SQLite.SQLiteOpenFlags.ReadOnly);
+
+        /// <summary>How many list loads the app has logged as ended.</summary>
+        public static int Loaded()
+        {
+            using var db = Db();
+            return db.ExecuteScalar<int>("Select count(*) From ErrorLog where Popis=?", "Z XML zakutalizovány zásilky soupisky...");
         }
     }
 

@@ -1,6 +1,7 @@
 using System.Text.Json.Nodes;
 using Android.StandIn;
 using Xunit;
+using static Spedice.Tests.AppFixture;
 
 namespace Spedice.Tests
 {
@@ -17,16 +18,15 @@ namespace Spedice.Tests
         {
             app.Reset();
             app.Do("choose menu_sluzba_kontrola_spedice_zrychlit");
-            Wait(() => added.All(n => Queued(n).Count == 0), fail: false);
+            app.Until(_ => added.All(n => Queued(n).Count == 0), 15, fail: false);
             added.ForEach(n => app.Dispatcher(HttpMethod.Delete, $"lists/CB/D/{Month}/1/shipments/{n}"));
             app.Do("choose menu_subtitle_soupiska");
-            Wait(() => app.Do("screen").Contains("[dialog \"NOVĚ ODEBRANÉ ZÁSILKY"), fail: false);
+            app.Until(s => s.Contains("[dialog \"NOVĚ ODEBRANÉ ZÁSILKY"), 15, fail: false);
             app.Reset();
             app.Do("choose menu_zasilky_zobrazit_vsechny_i_prazdne");               // two refreshes: withdrawn rows leave the list
             app.Do("choose menu_zasilky_zobrazit_vsechny_i_prazdne");
         }
 
-        static readonly int Month = DateTime.Now.Month;
 
         [Fact]
         public void DeliveredShipmentIsQueuedWithTheGpsFixAndCounted()
@@ -40,7 +40,7 @@ namespace Spedice.Tests
             Assert.Contains("2^4100906001101CBCBCB", Assert.Single(Queued("4100906001")));
             Assert.Matches(@"\^14[.,]4803\^48[.,]9759\^", Queued("4100906001")[0]);   // lon^lat of the device's fix
             app.Do("menu");
-            Assert.Matches(@"Odeslat data \(\d+ GPS;", Until(x => x.Contains(" GPS;")));
+            Assert.Matches(@"Odeslat data \(\d+ GPS;", app.Until(x => x.Contains(" GPS;")));
             try
             {
                 Assert.Matches("4100906001[^\n]*Typ akce: DODÁNÍ ZÁSILKY OK", app.Do("choose menu_zasilky_zobrazit_vsechny_i_prazdne"));
@@ -96,7 +96,7 @@ namespace Spedice.Tests
             Assert.Equal(3, (int)ServerShipment(4100906031)["TYP_AKCE"]);
             Assert.Contains($"\"hlavicka\":\"CB/D/{Month}/1^", app.Dispatcher(HttpMethod.Get, "received"));
             app.Do("menu");
-            Assert.DoesNotContain(" GPS;", Until(x => !x.Contains(" GPS;")));
+            Assert.DoesNotContain(" GPS;", app.Until(x => !x.Contains(" GPS;")));
         }
 
         [Fact]
@@ -161,15 +161,8 @@ namespace Spedice.Tests
         string Ready(params JsonObject[] add)
         {
             app.Reset();
-            if (!app.Do("menu").Contains("\"Odhlásit (Novák)\""))
-            {
-                app.Do("choose menu_log_odhlaseni_ridice");
-                app.Do("type txtUsernameRidic NOVAK");
-                app.Do("type txtHesloRidic heslo123");
-                app.Do("tap loginridic_btnPrihlasit");
-                Wait(() => app.Do("menu").Contains("\"Odhlásit (Novák)\""));
-                app.Reset();
-            }
+            if (!app.Do("menu").Contains("\"Odhlásit (Novák)\"")) app.LogIn();
+            app.Reset();
             if (app.Do("menu").Contains("\"Zobrazit i doručené zásilky\" [checked]"))
             {
                 app.Do("choose menu_zasilky_zobrazit_vsechny_i_prazdne");           // only undelivered rows, as by default
@@ -185,9 +178,7 @@ namespace Spedice.Tests
             }
             if (!app.Do("screen").Contains($"/ D/{Month}/1 >"))
             {
-                app.Do("choose menu_soupiska_do_jine_epod");
-                app.Do("type gTxtSoupiskaCislo 1");
-                app.Do("tap btnSoupiskaNastaveni");
+                app.SetList(1);
             }
             else
             {
@@ -231,7 +222,7 @@ namespace Spedice.Tests
         /// <summary>The queued actions (NeprovedeneAkce.Parametry) of this shipment on the phone.</summary>
         static List<string> Queued(string num)
         {
-            using var db = new SQLite.SQLiteConnection(Path.Combine(Phone.DataDir, "files", "SpediceDB.sqlite"), SQLite.SQLiteOpenFlags.ReadOnly);
+            using var db = Db();
             return db.QueryScalars<string>("Select Parametry From NeprovedeneAkce where Parametry like ?", "%^" + num + "%");
         }
 
@@ -239,24 +230,6 @@ namespace Spedice.Tests
         {
             var state = JsonNode.Parse(app.Dispatcher(HttpMethod.Get, "state"));
             return state["lists"].AsArray().SelectMany(l => l["shipments"].AsArray()).First(z => z["SHIPMENT_NUM"].ToString() == num.ToString());
-        }
-
-        string Until(Func<string, bool> ok, int seconds = 15)
-        {
-            string s = "";
-            Wait(() => ok(s = app.Do("screen")), seconds);
-            return s;
-        }
-
-        static void Wait(Func<bool> ok, int seconds = 15, bool fail = true)
-        {
-            var end = DateTime.Now.AddSeconds(seconds);
-            while (!ok())
-            {
-                if (!fail && DateTime.Now > end) return;
-                Assert.True(DateTime.Now < end, "timed out");
-                Thread.Sleep(300);
-            }
         }
     }
 }

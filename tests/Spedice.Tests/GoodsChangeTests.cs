@@ -1,6 +1,7 @@
 using System.Text.Json.Nodes;
 using Android.StandIn;
 using Xunit;
+using static Spedice.Tests.AppFixture;
 
 namespace Spedice.Tests
 {
@@ -13,7 +14,6 @@ namespace Spedice.Tests
         readonly List<string> added = new();
         public GoodsChangeTests(AppFixture app) { this.app = app; }
 
-        static readonly int Month = DateTime.Now.Month;
         const string Field = "etxtCarovyKod_Zasilka_JmenoFirmy";
 
         public void Dispose()
@@ -149,15 +149,8 @@ namespace Spedice.Tests
         string Ready(params JsonObject[] add)
         {
             app.Reset();
-            if (!app.Do("menu").Contains("\"Odhlásit (Novák)\""))
-            {
-                app.Do("choose menu_log_odhlaseni_ridice");
-                app.Do("type txtUsernameRidic NOVAK");
-                app.Do("type txtHesloRidic heslo123");
-                app.Do("tap loginridic_btnPrihlasit");
-                Wait(() => app.Do("menu").Contains("\"Odhlásit (Novák)\""));
-                app.Reset();
-            }
+            if (!app.Do("menu").Contains("\"Odhlásit (Novák)\"")) app.LogIn();
+            app.Reset();
             foreach (var z in add)
             {
                 added.Add(z["SHIPMENT_NUM"].ToString());
@@ -195,12 +188,6 @@ namespace Spedice.Tests
             });
         }
 
-        /// <summary>How many list loads the app has logged as stored (its log line when a load ends).</summary>
-        static int Loaded()
-        {
-            using var db = new SQLite.SQLiteConnection(Path.Combine(Phone.DataDir, "files", "SpediceDB.sqlite"), SQLite.SQLiteOpenFlags.ReadOnly);
-            return db.ExecuteScalar<int>("Select count(*) From ErrorLog where Popis=?", "Z XML zakutalizovány zásilky soupisky...");
-        }
 
         /// <summary>ZmenaZbozi of this shipment, from its row's long-press popup.</summary>
         string Open(string num)
@@ -218,7 +205,7 @@ namespace Spedice.Tests
         /// <summary>The saved goods changes (ZasilkaZboziZmeneno) of this shipment on the phone.</summary>
         static List<Change> Changes(long num)
         {
-            using var db = new SQLite.SQLiteConnection(Path.Combine(Phone.DataDir, "files", "SpediceDB.sqlite"), SQLite.SQLiteOpenFlags.ReadOnly);
+            using var db = Db();
             return db.Query<Change>("Select * From ZasilkaZboziZmeneno where Shipment_num=?", num);
         }
 
@@ -244,15 +231,5 @@ namespace Spedice.Tests
 
         JsonNode ServerShipment(long num) => JsonNode.Parse(app.Dispatcher(HttpMethod.Get, "state"))["lists"].AsArray()
             .SelectMany(l => l["shipments"].AsArray()).First(z => z["SHIPMENT_NUM"].ToString() == num.ToString());
-
-        static void Wait(Func<bool> ok, int seconds = 20)
-        {
-            var end = DateTime.Now.AddSeconds(seconds);
-            while (!ok())
-            {
-                Assert.True(DateTime.Now < end, "timed out");
-                Thread.Sleep(300);
-            }
-        }
     }
 }

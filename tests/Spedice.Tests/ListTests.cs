@@ -1,6 +1,7 @@
 using System.Text.Json.Nodes;
 using Android.StandIn;
 using Xunit;
+using static Spedice.Tests.AppFixture;
 
 namespace Spedice.Tests
 {
@@ -12,7 +13,6 @@ namespace Spedice.Tests
         readonly AppFixture app;
         public ListTests(AppFixture app) { this.app = app; }
 
-        static readonly int Month = DateTime.Now.Month;
         const string Field = "etxtCarovyKod_Zasilka_JmenoFirmy";
 
         [Fact]
@@ -117,7 +117,7 @@ namespace Spedice.Tests
                     s = app.Do("popup popup_Zalsazky_Grid_detail_zbozi");
                     Assert.Contains("textView_DetailZasilky_RadaUdaj: TextView \"sloučené\"", s);
                     string goods = Line(s, "tb_DetailZasilky_Addinfo");
-                    Assert.Matches(@"4100120451-1:  2 KRT Mouka hladká 10 kg 20\D4 kg 0\D04 m3 \\n  rozměry šdv: 30 x 40 x 20 m", goods);
+                    Assert.Matches(@"4100120451-1:  2 KRT Mouka hladká 10 kg 20\D4 kg 0\D04 m3 \\n  rozměry šdv: 0\D3 x 0\D4 x 0\D2 m", goods);
                     Assert.Contains("4100120451-2:  1 PAL Cukr krystal 310 kg", goods);
                     Assert.Contains("4100904101-1:  3 KRT Droždí 9 kg", goods);
                     app.Do("tap imageButton_back");
@@ -188,8 +188,8 @@ namespace Spedice.Tests
         [Fact]
         public void LoginRetitlesTheOneLoginItemAndSplittingAGroupUnchecksTheOneGroupingItem()
         {
+            app.LogIn();
             app.Reset();
-            Login();
             string menu = app.Do("menu");
             Assert.Contains("menu_log_odhlaseni_ridice: \"Odhlásit (Novák)\"", menu);
             Assert.Single(menu.Split('\n'), l => l.Contains("Odhlásit") || l.Contains("Přihlášení řidiče"));
@@ -233,21 +233,8 @@ namespace Spedice.Tests
         /// <summary>NOVAK logged in, list CB/D/month/1 loaded, grouping and delivered rows off, the whole list shown.</summary>
         string Ready()
         {
-            app.Reset();
+            app.LoggedInWithList(1);
             string menu = app.Do("menu");
-            if (!menu.Contains("\"Odhlásit (Novák)\""))
-            {
-                Login();
-                menu = app.Do("menu");
-            }
-            if (!app.Do("screen").Contains($"CB / D/{Month}/1 >"))
-            {
-                app.Do("choose menu_soupiska_do_jine_epod");
-                app.Do("type gTxtSoupiskaCislo 1");
-                app.Do("tap btnSoupiskaNastaveni");
-                Wait(() => app.Do("screen").Contains(" 4100120451 "));
-                app.Reset();
-            }
             foreach (var item in new[] { "menu_zasilky_grupovat_podle_adresy", "menu_zasilky_zobrazit_vsechny_i_prazdne" })
             {
                 if (Line(menu, "  " + item + ":").EndsWith("[checked]")) app.Do("choose " + item);
@@ -255,16 +242,6 @@ namespace Spedice.Tests
             return Type("");
         }
 
-        /// <summary>Logs NOVAK in through the toolbar's login item (the list chosen before is dropped).</summary>
-        void Login()
-        {
-            app.Do("choose menu_log_odhlaseni_ridice");
-            app.Do("type txtUsernameRidic NOVAK");
-            app.Do("type txtHesloRidic heslo123");
-            app.Do("tap loginridic_btnPrihlasit");
-            Wait(() => app.Do("menu").Contains("\"Odhlásit (Novák)\""));
-            app.Reset();
-        }
 
         /// <summary>Reloads the list from the server (toolbar "Nahrát data soupisky") until the screen shows the outcome.</summary>
         void Reload(Func<string, bool> done)
@@ -312,15 +289,5 @@ namespace Spedice.Tests
         }
 
         static bool Toasted(string text, int mark) { lock (Phone.Toasts) return Phone.Toasts.Skip(mark).Contains(text); }
-
-        static void Wait(Func<bool> ok, int seconds = 15)
-        {
-            var end = DateTime.Now.AddSeconds(seconds);
-            while (!ok())
-            {
-                Assert.True(DateTime.Now < end, "timed out");
-                Thread.Sleep(300);
-            }
-        }
     }
 }

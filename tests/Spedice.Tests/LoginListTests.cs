@@ -2,6 +2,7 @@ using System.Net.Http.Json;
 using System.Text.Json.Nodes;
 using Android.StandIn;
 using Xunit;
+using static Spedice.Tests.AppFixture;
 
 namespace Spedice.Tests
 {
@@ -13,13 +14,12 @@ namespace Spedice.Tests
         readonly AppFixture app;
         public LoginListTests(AppFixture app) { this.app = app; }
 
-        static readonly int Month = DateTime.Now.Month;
         static readonly HttpClient Http = new() { BaseAddress = new Uri("https://primary.example") };
 
         [Fact]
         public void WrongPasswordIsRefusedWithTheAppsDialog()
         {
-            string s = LogIn("NOVAK", "spatne");
+            string s = app.LogIn("NOVAK", "spatne");
             Assert.Contains("[dialog \"Chybné přihlášení!\"]", s);
             Assert.Contains("loginridic_btnPrihlasit: Button \"PŘIHLÁSIT\"", s);         // the login stays open
             Assert.False(Prefs.GetBoolean("prihlaseni_ridice_ok", true));
@@ -28,7 +28,7 @@ namespace Spedice.Tests
         [Fact]
         public void LoginShowsTheDriverKeepsItAndOpensTheListChooser()
         {
-            string s = LogIn();
+            string s = app.LogIn();
             Assert.Contains("toolbarHlavniMenu: Toolbar \"Spedice řidič CB", s);
             Assert.Contains("btnSoupiskaNastaveni: Button \"NASTAVIT\"", s);
             Assert.Contains($"gTxtSoupiskaMesic: EditText \"{Month}\"", s);
@@ -78,7 +78,7 @@ namespace Spedice.Tests
             Quit();
             int requests = Received("pda_soupiska");
             Device.Phone2User.Start();
-            string s = WaitFor(x => x.Contains("[4 rows]") && Received("pda_soupiska") > requests);
+            string s = app.Until(x => x.Contains("[4 rows]") && Received("pda_soupiska") > requests);
             Assert.Contains($"/ D/{Month}/1 >", s);
             Assert.DoesNotContain("loginridic_btnPrihlasit", s);
         }
@@ -110,7 +110,7 @@ namespace Spedice.Tests
             {
                 int mark;
                 lock (Phone.Toasts) mark = Phone.Toasts.Count;
-                string s = WaitFor(x => x.Contains("[5 rows]") && x.Contains("NOVĚ PŘIDANÉ ZÁSILKY: 1"), 130);   // the app's check runs every 108 s
+                string s = app.Until(x => x.Contains("[5 rows]") && x.Contains("NOVĚ PŘIDANÉ ZÁSILKY: 1"), 130);   // the app's check runs every 108 s
                 lock (Phone.Toasts) Assert.Contains(Phone.Toasts.Skip(mark), t => t.StartsWith("AKTUALIZACE SOUPISKY ONLINE") && t.Contains("Nové zásilky: 1"));
                 Assert.Contains("4100120460", s);
             }
@@ -119,7 +119,7 @@ namespace Spedice.Tests
                 Http.DeleteAsync($"/standin/lists/CB/D/{Month}/1/shipments/4100120460").Wait();
                 app.Reset();
                 app.Do("choose menu_subtitle_soupiska");
-                WaitFor(x => x.Contains("[4 rows]") && x.Contains("NOVĚ ODEBRANÉ ZÁSILKY: 1"));
+                app.Until(x => x.Contains("NOVĚ ODEBRANÉ ZÁSILKY: 1"));
                 app.Reset();
             }
         }
@@ -128,24 +128,12 @@ namespace Spedice.Tests
 
         static Android.Content.ISharedPreferences Prefs => Android.Preferences.PreferenceManager.GetDefaultSharedPreferences(Android.App.Application.Context);
 
-        /// <summary>Logs out whoever is in (menu), then logs in; returns the screen once the app has answered.</summary>
-        string LogIn(string user = "NOVAK", string password = "heslo123")
-        {
-            app.Reset();
-            app.Do("choose menu_log_odhlaseni_ridice");
-            app.Do("type txtUsernameRidic " + user);
-            app.Do("type txtHesloRidic " + password);
-            app.Do("tap loginridic_btnPrihlasit");
-            return WaitFor(s => s.Contains("btnSoupiskaNastaveni") || s.Contains("Chybné přihlášení!"));
-        }
-
         /// <summary>NOVAK logged in and list D/month/NUMBER chosen in the app's chooser; returns the screen once its rows are shown.</summary>
         string LoadList(int number, int rows)
         {
-            if (!LogIn().Contains("btnSoupiskaNastaveni")) app.Do("choose menu_soupiska_do_jine_epod");
-            app.Do("type gTxtSoupiskaCislo " + number);
-            app.Do("tap btnSoupiskaNastaveni");
-            return WaitFor(s => s.Contains($"/ D/{Month}/{number} >") && s.Contains($"ZÁSILKY ({rows} z {rows})") && s.Contains($"[{rows} rows]"));
+            app.LogIn();
+            app.SetList(number);
+            return app.Until(s => s.Contains($"ZÁSILKY ({rows} z {rows})") && s.Contains($"[{rows} rows]"));
         }
 
         /// <summary>Back, then "Ukončit" in the app's exit question: the app closes its activities.</summary>
@@ -156,14 +144,6 @@ namespace Spedice.Tests
             Phone.Invoke(() => Phone.VisibleDialogs.Single(d => d.Title == "Ukončit aplikaci?").Press("Ukončit"));
             Phone.WaitIdle();
             Assert.Null(Phone.CurrentActivity);
-        }
-
-        string WaitFor(Func<string, bool> ok, int seconds = 20)
-        {
-            var end = DateTime.UtcNow.AddSeconds(seconds);
-            string s;
-            while (!ok(s = app.Do("screen")) && DateTime.UtcNow < end) Thread.Sleep(250);
-            return s;
         }
 
         static int Received(string procedure) =>

@@ -2,6 +2,7 @@ using System.Globalization;
 using System.Reflection;
 using Android.StandIn;
 using Xunit;
+using static Spedice.Tests.AppFixture;
 
 namespace Spedice.Tests
 {
@@ -14,7 +15,6 @@ namespace Spedice.Tests
         readonly AppFixture app;
         public MapCallSmsTests(AppFixture app) { this.app = app; }
 
-        static readonly int Month = DateTime.Now.Month;
         const double Lat = 48.9759, Lon = 14.4803;   // the fix the other tests expect too
 
         [Fact]
@@ -119,35 +119,12 @@ namespace Spedice.Tests
         /// <summary>NOVAK logged in, list CB/D/month/4 shown unfiltered and ungrouped, the phone at the fix.</summary>
         void Ready()
         {
-            app.Reset();
-            if (!app.Do("menu").Contains("\"Odhlásit (Novák)\""))
-            {
-                app.Do("choose menu_log_odhlaseni_ridice");
-                app.Do("type txtUsernameRidic NOVAK");
-                app.Do("type txtHesloRidic heslo123");
-                app.Do("tap loginridic_btnPrihlasit");
-                Wait(() => app.Do("menu").Contains("\"Odhlásit (Novák)\""));
-                app.Reset();
-            }
-            if (!app.Do("screen").Contains($"/ D/{Month}/4 >"))
-            {
-                app.Do("choose menu_soupiska_do_jine_epod");
-                app.Do("type gTxtSoupiskaCislo 4");
-                app.Do("tap btnSoupiskaNastaveni");
-                Until(s => s.Contains($"/ D/{Month}/4 >") && !s.Contains("progressBar_main"));
-                app.Reset();
-            }
+            app.LoggedInWithList(4);
             if (app.Do("menu").Split('\n').Any(l => l.Contains("menu_zasilky_grupovat_podle_adresy") && l.Contains("[checked]")))
             {
                 app.Do("choose menu_zasilky_grupovat_podle_adresy");
             }
-            if (!app.Do("screen").Contains("etxtCarovyKod_Zasilka_JmenoFirmy: EditText \"\""))
-            {
-                app.Do("type etxtCarovyKod_Zasilka_JmenoFirmy ");
-            }
-            var gps = typeof(MainActivity).Assembly.GetType("Spedice.GlobalVars").GetProperty("GpsCurrentLocation", BindingFlags.NonPublic | BindingFlags.Static);
-            Devices.GiveLocation(Lat, Lon, times: 5);                               // the app averages 5 fixes into its position
-            Wait(() => gps.GetValue(null) is Android.Locations.Location l && Math.Abs(l.Latitude - Lat) < 1e-5 && Math.Abs(l.Longitude - Lon) < 1e-5, 40);
+            Fix(Lat, Lon);
             app.Reset();
         }
 
@@ -155,7 +132,7 @@ namespace Spedice.Tests
         string OpenMap()
         {
             app.Do("choose menu_zasilky_mapa");
-            return Until(s => s.Contains("== GoogleMapa") && s.Contains("marker \"VELRALOR depo CB\""));
+            return app.Until(s => s.Contains("== GoogleMapa") && s.Contains("marker \"VELRALOR depo CB\""));
         }
 
         /// <summary>The menu's "navigate by address (not GPS)" switch (MapyNavigaceZobrazAdresu) set so.</summary>
@@ -172,7 +149,7 @@ namespace Spedice.Tests
         /// <summary>Long-presses the shipment's row and chooses the popup item; returns the screen.</summary>
         string Popup(string num, string item)
         {
-            var line = Until(s => s.Split('\n').Any(l => l.TrimStart().StartsWith('#') && l.Contains(" " + num + " ")))
+            var line = app.Until(s => s.Split('\n').Any(l => l.TrimStart().StartsWith('#') && l.Contains(" " + num + " ")))
                 .Split('\n').First(l => l.TrimStart().StartsWith('#') && l.Contains(" " + num + " ")).Trim();
             Assert.Contains("popup menu:", app.Do("longrow listViewZasilky " + line.Substring(1, line.IndexOf(':') - 1)));
             return app.Do("popup " + item);
@@ -188,25 +165,8 @@ namespace Spedice.Tests
         /// <summary>The coordinates of the shipment in the phone's database.</summary>
         static (double, double) Stored(long num)
         {
-            using var db = new SQLite.SQLiteConnection(Path.Combine(Phone.DataDir, "files", "SpediceDB.sqlite"), SQLite.SQLiteOpenFlags.ReadOnly);
+            using var db = Db();
             return (db.ExecuteScalar<double>("Select Latitude From Zasilka where Shipment_num=?", num), db.ExecuteScalar<double>("Select Longitude From Zasilka where Shipment_num=?", num));
-        }
-
-        string Until(Func<string, bool> ok, int seconds = 20)
-        {
-            string s = "";
-            Wait(() => ok(s = app.Do("screen")), seconds);
-            return s;
-        }
-
-        static void Wait(Func<bool> ok, int seconds = 20)
-        {
-            var end = DateTime.Now.AddSeconds(seconds);
-            while (!ok())
-            {
-                Assert.True(DateTime.Now < end, "timed out");
-                Thread.Sleep(300);
-            }
         }
     }
 }

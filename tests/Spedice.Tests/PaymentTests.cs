@@ -2,6 +2,7 @@ using System.Reflection;
 using System.Text.Json.Nodes;
 using Android.StandIn;
 using Xunit;
+using static Spedice.Tests.AppFixture;
 
 namespace Spedice.Tests
 {
@@ -22,26 +23,24 @@ namespace Spedice.Tests
             ClosePayment();
         }
 
-        static readonly int Month = DateTime.Now.Month;
-
         [Fact]
         public void ApprovedCardWithSignatureGivesReceiptAndDeliversTheShipmentPaidByCard()
         {
             Pay("4100190001");
             Assert.True(Mpos.Finish("SIGNATURE"));                              // the customer signs the slip
-            Until(s => s.Contains("[dialog \"OVĚŘENÍ PODPISU\"]"));
+            app.Until(s => s.Contains("[dialog \"OVĚŘENÍ PODPISU\"]"));
             app.Do("press ANO souhlasí");
-            string s = Until(s => s.Contains("button_poslat_csob_send_record_and_addUctenka"));
+            string s = app.Until(s => s.Contains("button_poslat_csob_send_record_and_addUctenka"));
             Assert.Contains("Stav platby: ZAPLACENO", s);
             Assert.Contains("editText_platebni_terminal_email: EditText \"+420 603 190 001\"", s);   // the phone field (named …_email)
             app.Do("type editText_platebni_terminal_telefon_email sladka@beze.example");
             app.Do("tap button_poslat_csob_send_record_and_addUctenka");
-            Until(s => s.Contains("[dialog \"UHRAZENO\"]"));
+            app.Until(s => s.Contains("[dialog \"UHRAZENO\"]"));
             app.Do("press OK");
-            s = Until(s => s.Contains("[dialog \"Nastavit a uložit akci?\"]") && s.Contains("Dodání zásilky"));
+            s = app.Until(s => s.Contains("[dialog \"Nastavit a uložit akci?\"]") && s.Contains("Dodání zásilky"));
             Assert.StartsWith("== MainActivity", s);
             app.Do("press Potvrdit");
-            Assert.Contains("CB 4100190001 CB\" imageViewCSOB", app.Do("screen"));   // the row's card-paid mark
+            app.Until(s => s.Contains("CB 4100190001 CB\" imageViewCSOB"));         // the row's card-paid mark
             app.Do("choose menu_sluzba_kontrola_spedice_zrychlit");                 // "Odeslat data"
             var r = Receipt("4100190001", 90);
             Assert.Equal("sladka@beze.example", r["email"]?.ToString());
@@ -54,7 +53,7 @@ namespace Spedice.Tests
         {
             Pay("4100190002");
             Assert.True(Mpos.Finish("DECLINED"));
-            string s = Until(s => s.Contains("ODMÍTNUTO"));
+            string s = app.Until(s => s.Contains("ODMÍTNUTO"));
             Assert.Contains("button_zaplatit: Button \"ZRUŠENO, nová platba?\"", s);
             s = ClosePayment();
             Assert.DoesNotContain("Nastavit a uložit akci?", s);
@@ -75,11 +74,11 @@ namespace Spedice.Tests
             Ready();
             app.Do($"longrow listViewZasilky {Row("4100190003")}");
             app.Do("popup popup_Zalsazky_Grid_zaplatit");
-            string s = Until(s => s.Contains("SCHVÁLENO") || s.Contains("button_zaplatit: Button \"Zaplatit\"\n") && s.Contains("PŘIPRAVEN") && s.Contains("PŘIPOJENO"));
+            string s = app.Until(s => s.Contains("SCHVÁLENO") || s.Contains("button_zaplatit: Button \"Zaplatit\"\n") && s.Contains("PŘIPRAVEN") && s.Contains("PŘIPOJENO"));
             if (!s.Contains("SCHVÁLENO"))
             {
                 app.Do("tap button_zaplatit");                                   // the driver starts the payment again
-                s = Until(s => s.Contains("SCHVÁLENO"));
+                s = app.Until(s => s.Contains("SCHVÁLENO"));
             }
             Has(s, "textView_stav_posledni_transkace: TextView \"č. ");
             Has(s, "'SCHVÁLENO'");
@@ -92,11 +91,11 @@ namespace Spedice.Tests
         {
             Pay("4100190004");
             Assert.True(Mpos.Finish("APPROVED"));
-            Until(s => s.Contains("button_poslat_csob_send_record"));
+            app.Until(s => s.Contains("button_poslat_csob_send_record"));
             app.Do("tap button_poslat_csob_send_record");
-            Until(s => s.Contains("[dialog \"UHRAZENO\"]"));
+            app.Until(s => s.Contains("[dialog \"UHRAZENO\"]"));
             app.Do("press OK");
-            Until(s => s.Contains("[dialog \"Nastavit a uložit akci?\"]"));
+            app.Until(s => s.Contains("[dialog \"Nastavit a uložit akci?\"]"));
             app.Do("press Potvrdit");
             app.Reset();
             app.Do("back");
@@ -131,24 +130,25 @@ namespace Spedice.Tests
         {
             Pay("4100190005");
             Assert.True(Mpos.Finish("APPROVED"));
-            Until(s => s.Contains("button_poslat_csob_send_record_and_addUctenka"));
+            app.Until(s => s.Contains("button_poslat_csob_send_record_and_addUctenka"));
             app.StopServer();
             try
             {
                 app.Do("tap button_poslat_csob_send_record_and_addUctenka");
-                Until(s => s.Contains("[dialog \"UHRAZENO\"]"));
+                app.Until(s => s.Contains("[dialog \"UHRAZENO\"]"));
                 Thread.Sleep(2000);                                              // the immediate upload fails
                 app.Do("press OK");
-                Until(s => s.Contains("[dialog \"Nastavit a uložit akci?\"]"));
+                app.Until(s => s.Contains("[dialog \"Nastavit a uložit akci?\"]"));
                 app.Do("press Potvrdit");
+                Assert.NotEqual(0, Unsent(4100190005));                          // kept on the phone as not sent
             }
             finally
             {
                 app.StartServer();
             }
-            Assert.Null(Receipt("4100190005", 1));
             app.Reset();
             app.Do("choose menu_sluzba_kontrola_spedice_zrychlit");                 // "Odeslat data": the service's timer runs now
+            Wait(() => Unsent(4100190005) == 0, 90);
             Assert.Equal("1780", Receipt("4100190005", 90)?["castka_kc"]?.ToString());
         }
 
@@ -157,17 +157,17 @@ namespace Spedice.Tests
         {
             Ready();
             app.Do("choose menu_intent_tisk_uctenky_startje");
-            if (!Until(s => s.Contains("[dialog \"Uzávěrka ČSOB terminálu\"]") || s.Contains("button_zaplatit: Button \"Provést uzávěrku\"\n") && s.Contains("PŘIPRAVEN") && s.Contains("PŘIPOJENO")).Contains("Uzávěrka ČSOB terminálu"))
+            if (!app.Until(s => s.Contains("[dialog \"Uzávěrka ČSOB terminálu\"]") || s.Contains("button_zaplatit: Button \"Provést uzávěrku\"\n") && s.Contains("PŘIPRAVEN") && s.Contains("PŘIPOJENO")).Contains("Uzávěrka ČSOB terminálu"))
             {
                 app.Do("tap button_zaplatit");
             }
             app.Do("press ANO PROVÉST UZÁVĚRKU");
-            string s = Until(s => s.Contains("VÝSLEDEK UZÁVĚRKY"));
+            string s = app.Until(s => s.Contains("VÝSLEDEK UZÁVĚRKY"));
             Has(s, "Číslo uzávěrky:");
             Assert.Contains("button_zaplatit: Button \"Uzávěrka ukončena\"", s);
             app.Do("tap button_zaplatit");
             app.Do("press OK");                                                     // "HOTOVO": the form closes
-            Assert.StartsWith("== MainActivity", Until(s => s.StartsWith("== MainActivity")));
+            Assert.StartsWith("== MainActivity", app.Until(s => s.StartsWith("== MainActivity")));
             app.Do("choose menu_sluzba_kontrola_spedice_zrychlit");
             var closing = Until(() => Receipts().LastOrDefault(r => r["typ_transakce"]?.ToString() == "3"), 90);
             Assert.Equal(DateTime.Now.Year.ToString(), closing?["rok"]?.ToString());   // the year and branch extras arrived
@@ -181,7 +181,7 @@ namespace Spedice.Tests
             Ready();
             app.Do($"longrow listViewZasilky {Row("4100190002")}");
             app.Do("popup popup_Zalsazky_Grid_zaplatit");
-            Until(s => s.Contains("[dialog \"CHYBĚJÍCÍ APLIKACE\"]"));
+            app.Until(s => s.Contains("[dialog \"CHYBĚJÍCÍ APLIKACE\"]"));
             int opened;
             lock (Phone.Opened) opened = Phone.Opened.Count;
             app.Do("press OK");
@@ -195,25 +195,7 @@ namespace Spedice.Tests
         void Ready()
         {
             ClosePayment();
-            if (!app.Do("menu").Contains("\"Odhlásit (Novák)\""))
-            {
-                app.Do("choose menu_log_odhlaseni_ridice");
-                app.Do("type txtUsernameRidic NOVAK");
-                app.Do("type txtHesloRidic heslo123");
-                app.Do("tap loginridic_btnPrihlasit");
-                Until(s => s.Contains("btnSoupiskaNastaveni") || s.Contains($"/ D/{Month}/9 >"));
-                app.Reset();
-            }
-            if (!app.Do("screen").Contains($"/ D/{Month}/9 >"))
-            {
-                app.Do("choose menu_soupiska_do_jine_epod");
-                app.Do("type gTxtSoupiskaCislo 9");
-                app.Do("tap btnSoupiskaNastaveni");
-                Until(s => s.Contains($"/ D/{Month}/9 >") && s.Contains("ZÁSILKY (5 z 5)") && !s.Contains("progressBar_main"));
-                app.Reset();
-            }
-            if (!app.Do("screen").Contains("etxtCarovyKod_Zasilka_JmenoFirmy: EditText \"\"")) app.Do("type etxtCarovyKod_Zasilka_JmenoFirmy ");
-            Until(s => s.Contains("listViewZasilky: ListView [5 rows]"));
+            app.LoggedInWithList(9);
         }
 
         /// <summary>Opens the payment of a shipment from its popup; returns once the amount waits on the terminal.</summary>
@@ -222,11 +204,11 @@ namespace Spedice.Tests
             Ready();
             app.Do($"longrow listViewZasilky {Row(shipment)}");
             app.Do("popup popup_Zalsazky_Grid_zaplatit");
-            if (!Until(s => s.Contains("[mPOS terminal] payment") || s.Contains("button_zaplatit: Button \"Zaplatit\"\n") && s.Contains("PŘIPRAVEN") && s.Contains("PŘIPOJENO")).Contains("[mPOS terminal]"))
+            if (!app.Until(s => s.Contains("[mPOS terminal] payment") || s.Contains("button_zaplatit: Button \"Zaplatit\"\n") && s.Contains("PŘIPRAVEN") && s.Contains("PŘIPOJENO")).Contains("[mPOS terminal]"))
             {
                 app.Do("tap button_zaplatit");                                       // no automatic start: the terminal was ready before
             }
-            Until(s => s.Contains("[mPOS terminal] payment") && s.Contains("VS " + shipment) && s.Contains("PLATBA NA TERMINÁLU"));
+            app.Until(s => s.Contains("[mPOS terminal] payment") && s.Contains("VS " + shipment) && s.Contains("PLATBA NA TERMINÁLU"));
         }
 
         /// <summary>Closes an open payment screen the app's way (ZAVŘÍT, confirm); returns the screen after.</summary>
@@ -240,7 +222,7 @@ namespace Spedice.Tests
                 }
                 else
                 {
-                    if (Mpos.Finish("CANCELLED")) Until(s => s.Contains("ZRUŠENO"));    // a card still waited: the customer cancels it
+                    if (Mpos.Finish("CANCELLED")) app.Until(s => s.Contains("ZRUŠENO"), fail: false);    // a card still waited: the customer cancels it
                     Phone.Invoke(() => Phone.VisibleDialogs.ForEach(d => d.Dismiss()));
                     string s = app.Do("screen");
                     if (s.Contains("button_zaplatit: Button \"Provést uzávěrku\""))
@@ -251,13 +233,13 @@ namespace Spedice.Tests
                     else if (s.Contains("button_zaplatit: Button \"Připojit terminál\"\n"))
                     {
                         app.Do("tap button_zaplatit");                                   // closing waits for the terminal: connect it
-                        Until(s => s.Contains("[mPOS terminal] payment"));
+                        app.Until(s => s.Contains("[mPOS terminal] payment"));
                         continue;
                     }
                     else app.Do("tap button_zavrit_csob");
                     if (Phone.Invoke(() => Phone.VisibleDialogs.Count) > 0) app.Do("press positive");
                 }
-                Until(s => s.StartsWith("== MainActivity"), 10);
+                app.Until(s => s.StartsWith("== MainActivity"), 10, fail: false);
             }
             return app.Reset();
         }
@@ -271,10 +253,16 @@ namespace Spedice.Tests
                 g.GetProperty(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
         }
 
+        static int Unsent(long shipment)
+        {
+            using var db = Db();
+            return db.ExecuteScalar<int>("Select count(*) From CSOB_uctenka_trida where Shipment_num=? and not OdeslanoWWW", shipment);
+        }
+
         int Row(string shipment)
         {
-            string s = app.Do("screen");
-            return Index(s.Split('\n').FirstOrDefault(l => l.TrimStart().StartsWith("#") && l.Contains(" " + shipment + " ")) ?? throw new Exception("no row " + shipment + ":\n" + s));
+            bool Listed(string l) => l.TrimStart().StartsWith("#") && l.Contains(" " + shipment + " ");
+            return Index(app.Until(s => s.Split('\n').Any(Listed)).Split('\n').First(Listed));
         }
 
         string Popup(string shipment)
@@ -300,14 +288,6 @@ namespace Spedice.Tests
         /// <summary>The receipt of a shipment the server holds (waits for it up to the seconds given).</summary>
         JsonObject Receipt(string shipment, int seconds = 20) =>
             Until(() => Receipts().LastOrDefault(r => r["shipment_num"]?.ToString() == shipment), seconds);
-
-        string Until(Func<string, bool> ok, int seconds = 20)
-        {
-            var end = DateTime.UtcNow.AddSeconds(seconds);
-            string s;
-            while (!ok(s = app.Do("screen")) && DateTime.UtcNow < end) Thread.Sleep(250);
-            return s;
-        }
 
         static T Until<T>(Func<T> get, int seconds) where T : class
         {

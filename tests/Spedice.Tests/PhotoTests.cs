@@ -3,6 +3,7 @@ using System.Reflection;
 using System.Text.Json.Nodes;
 using Android.StandIn;
 using Xunit;
+using static Spedice.Tests.AppFixture;
 
 namespace Spedice.Tests
 {
@@ -15,7 +16,6 @@ namespace Spedice.Tests
         readonly AppFixture app;
         public PhotoTests(AppFixture app) { this.app = app; }
 
-        static readonly int Month = DateTime.Now.Month;
         const double Lat = 48.9759, Lon = 14.4803;   // the fix the other tests expect too
 
         [Fact]
@@ -96,21 +96,21 @@ namespace Spedice.Tests
             try
             {
                 int mark = Uploads("pda_app_foto_tachometr2pobocka").Count;
-                Assert.Contains("btn_main_fotoTachometr: Button \"FOTOGRAFOFAT TACHOMETR!\\npřed započetím jízdy\"", Until(s => s.Contains("btn_main_fotoTachometr")));
+                Assert.Contains("btn_main_fotoTachometr: Button \"FOTOGRAFOFAT TACHOMETR!\\npřed započetím jízdy\"", app.Until(s => s.Contains("btn_main_fotoTachometr")));
                 Fix(Lat + 0.0045, Lon);                                            // 500 m driven without the start photo
                 Phone.Out = printed;
                 app.Do("type etxtCarovyKod_Zasilka_JmenoFirmy ");                   // a list refresh: the reminder's timer ticks in 1 s
-                Assert.Contains("Prosím vyfotografujte stav tachometru před započetím jízdy!!!", Until(s => s.Contains("[dialog \"FOTO TACHOMETR\"]"), 40));
+                Assert.Contains("Prosím vyfotografujte stav tachometru před započetím jízdy!!!", app.Until(s => s.Contains("[dialog \"FOTO TACHOMETR\"]"), 40));
                 lock (printed) Assert.Contains("[sound] raw/tachometr_zvuk_bip", printed.ToString());
                 Assert.Contains("[camera open]", app.Do("press FOTOGRAFOVAT"));
                 app.Do("photo");
                 app.Do("cancelphoto");
-                Until(s => s.Contains("FOTOGRAFOFAT TACHOMETR!\\npo ukončení jízdy"));
+                app.Until(s => s.Contains("FOTOGRAFOFAT TACHOMETR!\\npo ukončení jízdy"));
                 app.Do("tap btn_main_fotoTachometr");
-                Until(s => s.Contains("[camera open]"));
+                app.Until(s => s.Contains("[camera open]"));
                 app.Do("photo");
                 app.Do("cancelphoto");
-                Until(s => !s.Contains("btn_main_fotoTachometr"));                   // both photos taken
+                app.Until(s => !s.Contains("btn_main_fotoTachometr"));                   // both photos taken
 
                 var sent = Sent("pda_app_foto_tachometr2pobocka", mark, 2, "");
                 Assert.All(sent, r => Assert.Equal(("130", $"D/{Month}/2", "CB"), ((string)r["typ_akce"], (string)r["soupiska"], (string)r["kod_strediska"])));
@@ -142,7 +142,7 @@ namespace Spedice.Tests
                 Wait(() => { lock (Phone.Toasts) return Phone.Toasts.Skip(toasts).Any(t => t.StartsWith("Chyba získávání odpovědi ze serveru při odeslání fotografií!")); });
                 Wait(() => Stored(4100120453).Last() == 0);                         // still waiting (0, not sent 1),
                 app.Do("menu");                                                     // and counted in the toolbar
-                Until(s => System.Text.RegularExpressions.Regex.IsMatch(s, @"Odeslat data \([^)]*\d FOTO;"));
+                app.Until(s => System.Text.RegularExpressions.Regex.IsMatch(s, @"Odeslat data \([^)]*\d FOTO;"));
             }
             finally
             {
@@ -157,49 +157,22 @@ namespace Spedice.Tests
         /// <summary>NOVAK logged in, the list CB/D/month/<paramref name="list"/> shown unfiltered, the fix at the depot.</summary>
         void Ready(int list)
         {
-            app.Reset();
-            if (!app.Do("menu").Contains("\"Odhlásit (Novák)\""))
-            {
-                app.Do("choose menu_log_odhlaseni_ridice");
-                app.Do("type txtUsernameRidic NOVAK");
-                app.Do("type txtHesloRidic heslo123");
-                app.Do("tap loginridic_btnPrihlasit");
-                Wait(() => app.Do("menu").Contains("\"Odhlásit (Novák)\""));
-                app.Reset();
-            }
-            SetList(list);
-            if (!app.Do("screen").Contains("etxtCarovyKod_Zasilka_JmenoFirmy: EditText \"\""))
-            {
-                app.Do("type etxtCarovyKod_Zasilka_JmenoFirmy ");
-            }
+            app.LoggedInWithList(list);
             Fix(Lat, Lon);
         }
 
         void SetList(int list)
         {
             app.Reset();
-            if (!app.Do("screen").Contains($"/ D/{Month}/{list} >"))
-            {
-                app.Do("choose menu_soupiska_do_jine_epod");
-                app.Do("type gTxtSoupiskaCislo " + list);
-                app.Do("tap btnSoupiskaNastaveni");
-                Until(s => s.Contains($"/ D/{Month}/{list} >") && !s.Contains("progressBar_main"));
-            }
+            if (!app.Do("screen").Contains($"/ D/{Month}/{list} >")) app.SetList(list);
             app.Reset();
         }
 
-        /// <summary>The phone stands here until the app's position (the median of its last fixes) is this one.</summary>
-        void Fix(double lat, double lon)
-        {
-            var gps = typeof(MainActivity).Assembly.GetType("Spedice.GlobalVars").GetProperty("GpsCurrentLocation", BindingFlags.NonPublic | BindingFlags.Static);
-            app.Do(string.Format(CultureInfo.InvariantCulture, "gps {0} {1}", lat, lon));
-            Wait(() => gps.GetValue(null) is Android.Locations.Location l && Math.Abs(l.Latitude - lat) < 1e-5 && Math.Abs(l.Longitude - lon) < 1e-5, 40);
-        }
 
         /// <summary>Long-presses the shipment's row and chooses the popup item.</summary>
         string Popup(string num, string item)
         {
-            var line = Until(s => s.Split('\n').Any(l => l.TrimStart().StartsWith('#') && l.Contains(" " + num + " ")))
+            var line = app.Until(s => s.Split('\n').Any(l => l.TrimStart().StartsWith('#') && l.Contains(" " + num + " ")))
                 .Split('\n').First(l => l.TrimStart().StartsWith('#') && l.Contains(" " + num + " ")).Trim();
             Assert.Contains("popup menu:", app.Do("longrow listViewZasilky " + line.Substring(1, line.IndexOf(':') - 1)));
             return app.Do("popup " + item);
@@ -208,7 +181,7 @@ namespace Spedice.Tests
         /// <summary>The FotoOdeslanoWWW_status of the shipment's photos on the phone (0 waiting, 2 sending, 1 sent), oldest first.</summary>
         static List<int> Stored(long num)
         {
-            using var db = new SQLite.SQLiteConnection(Path.Combine(Phone.DataDir, "files", "SpediceFotoDB.sqlite"), SQLite.SQLiteOpenFlags.ReadOnly);
+            using var db = Db("SpediceFotoDB.sqlite");
             return db.QueryScalars<int>("Select FotoOdeslanoWWW_status From ZasilkaFoto where Shipment_num=? order by Id", num);
         }
 
@@ -233,23 +206,6 @@ namespace Spedice.Tests
             var bytes = http.GetByteArrayAsync("https://primary.example/standin/files/" + Uri.EscapeDataString((string)upload["files"][0])).Result;
             using var bmp = SkiaSharp.SKBitmap.Decode(bytes);
             return (bmp.Width, bmp.Height);
-        }
-
-        string Until(Func<string, bool> ok, int seconds = 20)
-        {
-            string s = "";
-            Wait(() => ok(s = app.Do("screen")), seconds);
-            return s;
-        }
-
-        static void Wait(Func<bool> ok, int seconds = 20)
-        {
-            var end = DateTime.Now.AddSeconds(seconds);
-            while (!ok())
-            {
-                Assert.True(DateTime.Now < end, "timed out");
-                Thread.Sleep(300);
-            }
         }
     }
 }

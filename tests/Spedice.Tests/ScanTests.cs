@@ -1,5 +1,6 @@
 using Android.StandIn;
 using Xunit;
+using static Spedice.Tests.AppFixture;
 
 namespace Spedice.Tests
 {
@@ -12,7 +13,6 @@ namespace Spedice.Tests
         readonly AppFixture app;
         public ScanTests(AppFixture app) { this.app = app; }
 
-        static readonly int Month = DateTime.Now.Month;
         const string Field = "etxtCarovyKod_Zasilka_JmenoFirmy";
 
         [Fact]
@@ -124,24 +124,7 @@ namespace Spedice.Tests
         /// <summary>NOVAK logged in, list CB/D/month/1 set (driver mode), the whole list shown.</summary>
         void Ready()
         {
-            app.Reset();
-            if (!app.Do("menu").Contains("\"Odhlásit (Novák)\""))
-            {
-                app.Do("choose menu_log_odhlaseni_ridice");
-                app.Do("type txtUsernameRidic NOVAK");
-                app.Do("type txtHesloRidic heslo123");
-                app.Do("tap loginridic_btnPrihlasit");
-                Wait(() => app.Do("menu").Contains("\"Odhlásit (Novák)\""));
-                app.Reset();
-            }
-            if (!app.Do("screen").Contains($"CB / D/{Month}/1 >"))
-            {
-                app.Do("choose menu_soupiska_do_jine_epod");
-                app.Do("type gTxtSoupiskaCislo 1");
-                app.Do("tap btnSoupiskaNastaveni");
-                Wait(() => app.Do("screen").Contains(" 4100120451 "));
-                app.Reset();
-            }
+            app.LoggedInWithList(1);
             app.Do("type " + Field + " x");
             app.Do("type " + Field + " ");
             Wait(() => Shown(app.Do("screen")).Count == 4);
@@ -149,15 +132,5 @@ namespace Spedice.Tests
 
         static List<string> Shown(string screen) => screen.Split('\n').Where(l => l.TrimStart().StartsWith('#'))
             .Select(l => System.Text.RegularExpressions.Regex.Match(l, @" (\d{10}) ").Groups[1].Value).Where(n => n != "").ToList();
-
-        static void Wait(Func<bool> ok, int seconds = 15)
-        {
-            var end = DateTime.Now.AddSeconds(seconds);
-            while (!ok())
-            {
-                Assert.True(DateTime.Now < end, "timed out");
-                Thread.Sleep(300);
-            }
-        }
     }
 }

@@ -3,6 +3,7 @@ using System.Reflection;
 using System.Text.Json.Nodes;
 using Android.StandIn;
 using Xunit;
+using static Spedice.Tests.AppFixture;
 
 namespace Spedice.Tests
 {
@@ -13,7 +14,6 @@ namespace Spedice.Tests
         readonly AppFixture app;
         public ServiceGpsTests(AppFixture app) { this.app = app; }
 
-        static readonly int Month = DateTime.Now.Month;
         static readonly CultureInfo Cs = CultureInfo.GetCultureInfo("cs-CZ");
         static readonly Type Service = typeof(SluzbaKontrolaSpedice);
 
@@ -71,6 +71,7 @@ namespace Spedice.Tests
         public void EachListKeepsItsOwnDistanceWhenTheDriverSwitchesLists()
         {
             Ready();
+            Devices.RepeatFixes = false;                                                          // only the fixes given: none while switching
             try
             {
                 Settle(48.9759, 14.4803);
@@ -79,20 +80,21 @@ namespace Spedice.Tests
                 Wait(() => Km() > start);
                 double km1 = Km();
 
-                SetList(4);
+                app.SetList(4);
                 Drive(48.9779, 14.4803);                                                          // where the car is (a list's saved centre is used once)
                 double before = Km();
                 Drive(48.9799, 14.4803);
                 Wait(() => Km() > before);
-                Assert.True(Km() - before >= 0.2225);                                             // list 4 goes on from its own total (a segment at least)
+                Assert.InRange(Km() - before, 0.2225, 0.2227);                                    // list 4 goes on from its own total
 
-                SetList(1);
+                app.SetList(1);
                 Assert.Equal(km1, Km());
-                Assert.True((double)Global("GpsVzdalenostKmCelkem") >= km1);                     // goes on from the list's own total, not from 0
+                Assert.Equal(km1, (double)Global("GpsVzdalenostKmCelkem"));                       // goes on from the list's own total, not from 0
             }
             finally
             {
-                SetList(1);
+                Devices.RepeatFixes = true;
+                app.SetList(1);
             }
         }
 
@@ -109,7 +111,7 @@ namespace Spedice.Tests
                 Wait(() => Log(mark).Contains("FusedLocationProviderSample IsLocationAvailable: False"));
 
                 InvokePrivate(Phone.Activities.OfType<MainActivity>().First(), "TimerKontrolaFungovani_Elapsed");   // the health check's tick
-                string s = Until(x => x.Contains("[dialog \"PROBLÉM AKTUALIZACE POLOHY!\"]"));
+                string s = app.Until(x => x.Contains("[dialog \"PROBLÉM AKTUALIZACE POLOHY!\"]"));
                 Assert.Contains("Za posledních 11 minut nedošlo k aktualizaci GPS polohy.", s);
                 app.Do("press OK");
             }
@@ -155,7 +157,7 @@ namespace Spedice.Tests
         {
             Ready();
             DateTime mark = DateTime.Now;
-            Login();                                                                          // writes "Přihlášení řidiče" (type 3)
+            app.LogIn();                                                                      // writes "Přihlášení řidiče" (type 3)
             Ready();
             app.Do("choose menu_sluzba_kontrola_spedice_zrychlit");
             Wait(() => ServerLog(Seconds(mark)).Any(r => r["text"].ToString() == "Přihlášení řidiče: Jan Novák\n Středisko CB." && (int)r["typ"] == 3
@@ -176,7 +178,7 @@ namespace Spedice.Tests
 
             Assert.Contains("Pozice:                                     48,9759, 14,4803", app.Do("tap btnLogNacistGPS"));
             Devices.GiveLocation(48.9761, 14.4803, 5, 12, 420, times: 5);
-            Until(x => x.Contains("48,9761, 14,4803") && x.Contains("43,2 km/hod"));            // refreshed every 2 s
+            app.Until(x => x.Contains("48,9761, 14,4803") && x.Contains("43,2 km/hod"));            // refreshed every 2 s
 
             try
             {
@@ -213,34 +215,7 @@ namespace Spedice.Tests
         // ---------------------------------------------------------------- helpers
 
         /// <summary>MainActivity with NOVAK logged in and the list CB/D/month/1 set.</summary>
-        void Ready()
-        {
-            app.Reset();
-            if (!app.Do("menu").Contains("\"Odhlásit (Novák)\"")) Login();
-            if (!app.Do("screen").Contains($"CB / D/{Month}/1 >")) SetList(1);
-            app.Reset();
-        }
-
-        void SetList(int number)
-        {
-            app.Reset();
-            app.Do("choose menu_soupiska_do_jine_epod");
-            app.Do("type gTxtSoupiskaCislo " + number);
-            app.Do("tap btnSoupiskaNastaveni");
-            Wait(() => app.Do("screen").Contains($"CB / D/{Month}/{number} >"));
-            app.Reset();
-        }
-
-        void Login()
-        {
-            app.Reset();
-            app.Do("choose menu_log_odhlaseni_ridice");
-            app.Do("type txtUsernameRidic NOVAK");
-            app.Do("type txtHesloRidic heslo123");
-            app.Do("tap loginridic_btnPrihlasit");
-            Wait(() => app.Do("menu").Contains("\"Odhlásit (Novák)\""));
-            app.Reset();
-        }
+        void Ready() => app.LoggedInWithList(1);
 
         /// <summary>The car stands at a place until the service has taken its averaged position (12 m/s, 420 m, 5 m).</summary>
         void Drive(double lat, double lon)
@@ -292,7 +267,7 @@ namespace Spedice.Tests
         /// <summary>The phone's log records (table ErrorLog) written since <paramref name="mark"/>.</summary>
         static List<Row> Rows(DateTime mark)
         {
-            using var db = new SQLite.SQLiteConnection(Path.Combine(Phone.DataDir, "files", "SpediceDB.sqlite"), SQLite.SQLiteOpenFlags.ReadOnly);
+            using var db = Db();
             return db.Query<Row>("Select * From ErrorLog where Datum_p>=?", mark);
         }
 
@@ -302,7 +277,7 @@ namespace Spedice.Tests
         static double Km()
         {
             int transport = (int)Global("Aktualni_soupiska_TransportID");
-            using var db = new SQLite.SQLiteConnection(Path.Combine(Phone.DataDir, "files", "SpediceDB.sqlite"), SQLite.SQLiteOpenFlags.ReadOnly);
+            using var db = Db();
             return db.ExecuteScalar<double>("Select VzdalenostCelkem From SoupiskyVzdalenosti where TransportID=?", transport);
         }
 
@@ -312,24 +287,10 @@ namespace Spedice.Tests
             DateTime.ParseExact(r["time"].ToString(), "d.M.yyyy H:m:s", CultureInfo.InvariantCulture) >= mark);
 
         /// <summary>The log screen after a command, once its records are loaded.</summary>
-        string Shown(string command) => Until(x => x.Contains("etxtLog:"), app.Do(command));
-
-        string Until(Func<string, bool> ok, string first = null)
+        string Shown(string command)
         {
-            string s = first;
-            if (s != null && ok(s)) return s;
-            Wait(() => ok(s = app.Do("screen")));
-            return s;
-        }
-
-        static void Wait(Func<bool> ok, int seconds = 15)
-        {
-            var end = DateTime.Now.AddSeconds(seconds);
-            while (!ok())
-            {
-                Assert.True(DateTime.Now < end, "timed out");
-                Thread.Sleep(250);
-            }
+            app.Do(command);
+            return app.Until(x => x.Contains("etxtLog:"));
         }
     }
 }

@@ -2,6 +2,7 @@ using System.Reflection;
 using Android.StandIn;
 using Spedice.Device;
 using Xunit;
+using static Spedice.Tests.AppFixture;
 
 namespace Spedice.Tests
 {
@@ -88,7 +89,7 @@ namespace Spedice.Tests
             if (!LogIn(x => true).Contains("btnSoupiskaNastaveni")) app.Do("choose menu_soupiska_do_jine_epod");
             app.Do("type gTxtSoupiskaCislo 1");
             app.Do("tap btnSoupiskaNastaveni");
-            Until(x => x.Contains($"/ D/{DateTime.Now.Month}/1 >") && !x.Contains("[0 rows]"));
+            app.Until(x => x.Contains($"/ D/{DateTime.Now.Month}/1 >") && !x.Contains("[0 rows]"));
             var maxId = typeof(MainActivity).Assembly.GetType("Spedice.GlobalVars").GetProperty("MaxIdZasilka", BindingFlags.NonPublic | BindingFlags.Static);
             int before = (int)maxId.GetValue(null);
             Assert.True(before > 0);
@@ -115,7 +116,7 @@ namespace Spedice.Tests
 
             string apk = Path.Combine(Phone.DataDir, "sdcard", "Download", "TeamViewerQSAddon.apk");
             app.Do("tap button_oProgramu_teamViewer");
-            s = Until(x => x.Contains("Doplněk TeamViewer není na zařízení nainstalován!"));
+            s = app.Until(x => x.Contains("Doplněk TeamViewer není na zařízení nainstalován!"));
             Assert.Contains("TeamViewer Quicksupport není na zařízení nainstalován!", s);
             int mark = Phone.Opened.Count;
             app.Do("press OK");                                                   // the add-on's dialog is on top
@@ -137,7 +138,7 @@ namespace Spedice.Tests
             try
             {
                 Restart();
-                string s = Until(x => x.Contains("[dialog \"AKTUALIZACE PROGRAMU\"]"));
+                string s = app.Until(x => x.Contains("[dialog \"AKTUALIZACE PROGRAMU\"]"));
                 Assert.Contains("Chcete stáhnout novou verzi číslo '2' beta '0'?", s);
                 int mark = Phone.Opened.Count;
                 s = app.Do("press STÁHNOUT");
@@ -282,7 +283,7 @@ namespace Spedice.Tests
             app.Do("type txtHesloRidic heslo123");
             app.Do("tap loginridic_btnPrihlasit");
             Wait(() => app.Do("menu").Contains("\"Odhlásit (Novák)\""));
-            return Until(ok);
+            return app.Until(ok);
         }
 
         /// <summary>The dispatcher puts a file into the server's software/spedice-android-ridic/ folder.</summary>
@@ -298,22 +299,5 @@ namespace Spedice.Tests
         }
 
         static bool Toasted(string text, int mark) { lock (Phone.Toasts) return Phone.Toasts.Skip(mark).Contains(text); }
-
-        string Until(Func<string, bool> ok, int seconds = 15)
-        {
-            string s = "";
-            Wait(() => ok(s = app.Do("screen")), seconds);
-            return s;
-        }
-
-        static void Wait(Func<bool> ok, int seconds = 15)
-        {
-            var end = DateTime.Now.AddSeconds(seconds);
-            while (!ok())
-            {
-                Assert.True(DateTime.Now < end, "timed out");
-                Thread.Sleep(200);
-            }
-        }
     }
 }

@@ -671,11 +671,24 @@ namespace Android.StandIn
             Print("(the app's process was killed)");
             Killed = true;
             Devices.AppKilled();
+            // Its timers stop with it: those its classes keep and those of its live activities and services.
+            var owners = new List<object>();
+            lock (stack) owners.AddRange(stack);
+            lock (running) owners.AddRange(running.Values.Select(r => r.Service));
+            foreach (var t in AppAssembly?.GetTypes().Where(t => !t.ContainsGenericParameters) ?? Type.EmptyTypes) StopTimers(t, null);
+            foreach (var o in owners) StopTimers(o.GetType(), o);
             lock (stack) stack.Clear();
             lock (Dialogs) Dialogs.Clear();
             lock (running) { running.Clear(); lost.Clear(); }
             lock (connections) connections.Clear();
             lock (receivers) receivers.Clear();
+        }
+
+        static void StopTimers(Type type, object owner)
+        {
+            var flags = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | (owner == null ? BindingFlags.Static : BindingFlags.Instance);
+            foreach (var f in type.GetFields(flags).Where(f => f.FieldType == typeof(System.Timers.Timer)))
+                (f.GetValue(owner) as System.Timers.Timer)?.Stop();
         }
 
         // ---------------------------------------------------------------- intents resolving
