@@ -162,9 +162,8 @@ namespace Spedice.Tests
                 app.Do("tap button_zaplatit");
             }
             app.Do("press ANO PROVÉST UZÁVĚRKU");
-            string s = app.Until(s => s.Contains("VÝSLEDEK UZÁVĚRKY"));
+            string s = app.Until(s => s.Contains("VÝSLEDEK UZÁVĚRKY") && s.Contains("button_zaplatit: Button \"Uzávěrka ukončena\""));
             Has(s, "Číslo uzávěrky:");
-            Assert.Contains("button_zaplatit: Button \"Uzávěrka ukončena\"", s);
             app.Do("tap button_zaplatit");
             app.Do("press OK");                                                     // "HOTOVO": the form closes
             Assert.StartsWith("== MainActivity", app.Until(s => s.StartsWith("== MainActivity")));

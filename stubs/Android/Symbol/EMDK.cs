@@ -202,7 +202,7 @@ namespace Symbol.XamarinEMDK.Barcode
             Check();
             IsEnabled = true;
             Android.StandIn.Devices.ZebraScanner = this;
-            System.Threading.Tasks.Task.Run(() => Report(StatusData.ScannerStates.Idle));
+            System.Threading.Tasks.Task.Delay(200).ContinueWith(_ => Report(StatusData.ScannerStates.Idle));   // once the imager is powered up
         }
 
         public void Disable()
