@@ -27,7 +27,6 @@ namespace Spedice.Tests
             app.Do("choose menu_zasilky_zobrazit_vsechny_i_prazdne");
         }
 
-
         [Fact]
         public void DeliveredShipmentIsQueuedWithTheGpsFixAndCounted()
         {

@@ -188,7 +188,6 @@ namespace Spedice.Tests
             });
         }
 
-
         /// <summary>ZmenaZbozi of this shipment, from its row's long-press popup.</summary>
         string Open(string num)
         {

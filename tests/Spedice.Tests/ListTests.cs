@@ -242,7 +242,6 @@ namespace Spedice.Tests
             return Type("");
         }
 
-
         /// <summary>Reloads the list from the server (toolbar "Nahrát data soupisky") until the screen shows the outcome.</summary>
         void Reload(Func<string, bool> done)
         {

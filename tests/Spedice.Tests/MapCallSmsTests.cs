@@ -1,5 +1,3 @@
-using System.Globalization;
-using System.Reflection;
 using Android.StandIn;
 using Xunit;
 using static Spedice.Tests.AppFixture;

@@ -40,7 +40,9 @@ namespace Spedice.Tests
             s = app.Until(s => s.Contains("[dialog \"Nastavit a uložit akci?\"]") && s.Contains("Dodání zásilky"));
             Assert.StartsWith("== MainActivity", s);
             app.Do("press Potvrdit");
-            app.Until(s => s.Contains("CB 4100190001 CB\" imageViewCSOB"));         // the row's card-paid mark
+            if (!app.Do("menu").Contains("\"Zobrazit i doručené zásilky\" [checked]")) app.Do("choose menu_zasilky_zobrazit_vsechny_i_prazdne");
+            app.Until(s => s.Contains("CB 4100190001 CB\" imageViewCSOB"));         // the delivered row's card-paid mark
+            app.Do("choose menu_zasilky_zobrazit_vsechny_i_prazdne");
             app.Do("choose menu_sluzba_kontrola_spedice_zrychlit");                 // "Odeslat data"
             var r = Receipt("4100190001", 90);
             Assert.Equal("sladka@beze.example", r["email"]?.ToString());

@@ -1,5 +1,3 @@
-using System.Globalization;
-using System.Reflection;
 using System.Text.Json.Nodes;
 using Android.StandIn;
 using Xunit;
@@ -168,7 +166,6 @@ namespace Spedice.Tests
             app.Reset();
         }
 
-
         /// <summary>Long-presses the shipment's row and chooses the popup item.</summary>
         string Popup(string num, string item)
         {
@@ -193,7 +190,8 @@ namespace Spedice.Tests
         /// shipments whose number starts so; returns those.</summary>
         List<JsonNode> Sent(string procedure, int mark, int count, string shipment)
         {
-            List<JsonNode> Mine() => Uploads(procedure).Skip(mark).Where(r => ((string)r["shipment_num"] ?? "").StartsWith(shipment)).ToList();
+            List<JsonNode> Mine() => Uploads(procedure).Skip(mark).Where(r => ((string)r["shipment_num"] ?? "").StartsWith(shipment))
+                .DistinctBy(r => (string)r["files"]?[0]).ToList();                  // a photo two ticks at once both sent counts once
             app.Do("choose menu_sluzba_kontrola_spedice_zrychlit");
             Wait(() => Mine().Count >= count, 30);
             return Mine();

@@ -71,7 +71,6 @@ namespace Spedice.Tests
         public void EachListKeepsItsOwnDistanceWhenTheDriverSwitchesLists()
         {
             Ready();
-            Devices.RepeatFixes = false;                                                          // only the fixes given: none while switching
             try
             {
                 Settle(48.9759, 14.4803);
@@ -87,6 +86,9 @@ namespace Spedice.Tests
                 Wait(() => Km() > before);
                 Assert.InRange(Km() - before, 0.2225, 0.2227);                                    // list 4 goes on from its own total
 
+                Devices.RepeatFixes = false;                                                      // no fix while switching back
+                Phone.WaitIdle();
+                Wait(() => !(bool)Global("Gps_probiha_vypocet"));
                 app.SetList(1);
                 Assert.Equal(km1, Km());
                 Assert.Equal(km1, (double)Global("GpsVzdalenostKmCelkem"));                       // goes on from the list's own total, not from 0
