@@ -80,7 +80,7 @@ namespace Spedice.Tests
                 double km1 = Km();
 
                 app.SetList(4);
-                Drive(48.9779, 14.4803);                                                          // where the car is (a list's saved centre is used once)
+                Settle(48.9779, 14.4803);                                                         // where the car is (a list's saved centre is used once)
                 double before = Km();
                 Drive(48.9799, 14.4803);
                 Wait(() => Km() > before);
