@@ -68,6 +68,16 @@ namespace Spedice.Tests
             return Phone.Screen();
         }
 
+        /// <summary>The driver ends the app (Back, "Ukončit"); then its process ends, as the app's service ends it after quitting.</summary>
+        public void Quit()
+        {
+            Reset();
+            Do("back");
+            Do("press Ukončit");
+            Assert.Null(Phone.CurrentActivity);
+            Android.OS.Process.KillProcess(Android.OS.Process.MyPid());
+        }
+
         public static readonly int Month = DateTime.Now.Month;
 
         /// <summary>Polls until <paramref name="ok"/> holds; the test fails after the seconds given.</summary>

@@ -75,7 +75,7 @@ namespace Spedice.Tests
         public void NextStartRestoresTheSavedListWithoutLogin()
         {
             LoadList(1, 4);
-            Quit();
+            app.Quit();
             int requests = Received("pda_soupiska");
             Device.Phone2User.Start();
             string s = app.Until(x => x.Contains("[4 rows]") && Received("pda_soupiska") > requests);
@@ -87,7 +87,7 @@ namespace Spedice.Tests
         public void StartMoreThanTenHoursAfterTheLoginAsksForLoginAgain()
         {
             LoadList(1, 4);
-            Quit();
+            app.Quit();
             Prefs.Edit().PutString("ridic_datum_posledni_login", DateTime.Now.AddHours(-11).ToString("R")).Commit();   // the driver logged in 11 hours ago
             string s = Device.Phone2User.Start();
             Assert.Contains("loginridic_btnPrihlasit", s);
@@ -136,15 +136,6 @@ namespace Spedice.Tests
             return app.Until(s => s.Contains($"ZÁSILKY ({rows} z {rows})") && s.Contains($"[{rows} rows]"));
         }
 
-        /// <summary>Back, then "Ukončit" in the app's exit question: the app closes its activities.</summary>
-        void Quit()
-        {
-            app.Reset();
-            app.Do("back");
-            Phone.Invoke(() => Phone.VisibleDialogs.Single(d => d.Title == "Ukončit aplikaci?").Press("Ukončit"));
-            Phone.WaitIdle();
-            Assert.Null(Phone.CurrentActivity);
-        }
 
         static int Received(string procedure) =>
             Http.GetStringAsync("/standin/received").Result.Split('\n').Count(l => l.Contains("/procedure/" + procedure + ".php"));

@@ -99,9 +99,7 @@ namespace Spedice.Tests
             app.Do("press OK");
             app.Until(s => s.Contains("[dialog \"Nastavit a uložit akci?\"]"));
             app.Do("press Potvrdit");
-            app.Reset();
-            app.Do("back");
-            Phone.Invoke(() => Phone.VisibleDialogs.Single(d => d.Title == "Ukončit aplikaci?").Press("Ukončit"));
+            app.Quit();
             NewProcess();
             Device.Phone2User.Start();
             Ready();

@@ -113,9 +113,7 @@ namespace Spedice.Tests
         /// <summary>The user quits the app (Back, Ukončit) and starts it again, on a Zebra phone or not.</summary>
         void Restart(bool zebra)
         {
-            app.Reset();
-            app.Do("back");
-            app.Do("press Ukončit");
+            app.Quit();
             Devices.Zebra = zebra;
             Phone.Launch();
             app.Reset();

@@ -261,16 +261,11 @@ namespace Spedice.Tests
 
         static bool Checked(string screen, string id) => screen.Split('\n').First(l => l.TrimStart().StartsWith(id + ":")).EndsWith("[checked]");
 
-        /// <summary>Exit from the toolbar menu and start again from the launcher.</summary>
+        /// <summary>The app ended (its process too) and started again from the launcher.</summary>
         void Restart()
         {
             app.Reset();
-            if (Phone.CurrentActivity != null)
-            {
-                app.Do("choose menu_info_konec_aplikace_spedice");
-                app.Do("press Ukončit");
-                Wait(() => Phone.CurrentActivity == null && Phone.RunningService(typeof(SluzbaKontrolaSpedice)) == null);
-            }
+            if (Phone.CurrentActivity != null) app.Quit();
             Phone2User.Start();
         }
 

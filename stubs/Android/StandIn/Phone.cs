@@ -407,6 +407,7 @@ namespace Android.StandIn
                 return;
             }
             var a = (Activity)Activator.CreateInstance(type);
+            lock (components) components.Add(a);
             a.Intent = intent;
             if (caller != null && requestCode >= 0) { a.ResultTo = caller; a.RequestCode = requestCode; }
             if (top != null) Pause(top);
@@ -534,6 +535,7 @@ namespace Android.StandIn
             {
                 if (running.TryGetValue(type, out r) || !create) return r;
                 r = running[type] = new ServiceRecord { Service = (Android.App.Service)Activator.CreateInstance(type) };
+                lock (components) components.Add(r.Service);
             }
             r.Service.OnCreate();
             return r;
@@ -671,18 +673,18 @@ namespace Android.StandIn
             Print("(the app's process was killed)");
             Killed = true;
             Devices.AppKilled();
-            // Its timers stop with it: those its classes keep and those of its live activities and services.
-            var owners = new List<object>();
-            lock (stack) owners.AddRange(stack);
-            lock (running) owners.AddRange(running.Values.Select(r => r.Service));
+            // Its timers stop with it: those its classes keep and those of every activity and service it made.
             foreach (var t in AppAssembly?.GetTypes().Where(t => !t.ContainsGenericParameters) ?? Type.EmptyTypes) StopTimers(t, null);
-            foreach (var o in owners) StopTimers(o.GetType(), o);
+            lock (components) { foreach (var o in components) StopTimers(o.GetType(), o); components.Clear(); }
             lock (stack) stack.Clear();
             lock (Dialogs) Dialogs.Clear();
             lock (running) { running.Clear(); lost.Clear(); }
             lock (connections) connections.Clear();
             lock (receivers) receivers.Clear();
         }
+
+        /// <summary>The activities and services the app's process has made (destroyed ones too: their objects live on with the process).</summary>
+        static readonly List<object> components = new List<object>();
 
         static void StopTimers(Type type, object owner)
         {
