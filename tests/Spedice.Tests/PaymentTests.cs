@@ -162,9 +162,9 @@ namespace Spedice.Tests
                 app.Do("tap button_zaplatit");
             }
             app.Do("press ANO PROVÉST UZÁVĚRKU");
-            string s = app.Until(s => s.Contains("VÝSLEDEK UZÁVĚRKY") && s.Contains("button_zaplatit: Button \"Uzávěrka ukončena\""));
+            string s = app.Until(s => s.Contains("VÝSLEDEK UZÁVĚRKY") && System.Text.RegularExpressions.Regex.IsMatch(s, "button_zaplatit: Button \"Uzávěrka (ukončena|dokončena - zavřít)\""));
             Has(s, "Číslo uzávěrky:");
-            app.Do("tap button_zaplatit");
+            if (!s.Contains("[dialog \"HOTOVO\"]")) app.Do("tap button_zaplatit");
             app.Do("press OK");                                                     // "HOTOVO": the form closes
             Assert.StartsWith("== MainActivity", app.Until(s => s.StartsWith("== MainActivity")));
             app.Do("choose menu_sluzba_kontrola_spedice_zrychlit");

@@ -85,11 +85,11 @@ namespace Spedice.Tests
             Ready();
             app.Do("choose menu_foceni_bez_soupisky");
             app.Do("tap btnSkenuj");
-            string s = app.Do("scan VEL-CB-12045103");                                       // piece 3 = rank 2, piece 1
+            int mark = Phone.Toasts.Count;
+            app.Do("scan VEL-CB-12045103");                                                  // piece 3 = rank 2, piece 1
             string code = "4100120451201CBCBCB" + DateTime.Now.ToString("yy");
-            for (int i = 0; i < 50 && !s.Contains(Field + ": EditText \"" + code + "\""); i++) { Thread.Sleep(100); s += app.Do("screen"); }
-            Assert.Contains(Field + ": EditText \"" + code + "\"", s);
-            Assert.Contains("toast: Vyber akci pro oskenovaný čárový kód '" + code + "'...", s);
+            string s = app.Until(x => x.Contains(Field + ": EditText \"" + code + "\""));
+            lock (Phone.Toasts) Assert.Contains("Vyber akci pro oskenovaný čárový kód '" + code + "'...", Phone.Toasts.Skip(mark));
             Assert.Contains("button_foceni_bez_soupisky_odeslat_strediska_fofru:", s);
 
             app.Do("choose menu_zmena_zbozi_bez_soupisky");
