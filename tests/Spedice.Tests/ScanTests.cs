@@ -36,15 +36,15 @@ namespace Spedice.Tests
         public void CameraScanShowsTheShipmentCancelKeepsTheListAndAnUnknownOneIsReported()
         {
             Ready();
-            Assert.Contains("[camera scanner open]", app.Do("tap btnSkenuj"));
+            Assert.Contains("[camera scanner open]", Scanner());
             Assert.Equal(4, Shown(app.Do("cancelscan")).Count);
-            app.Do("tap btnSkenuj");
+            Scanner();
             Assert.Equal(new[] { "4100120452" }, Shown(app.Do("scan 4100120452")));
-            app.Do("tap btnSkenuj");
+            Scanner();
             string s = app.Do("scan 4100999999");
             Assert.Contains("Čárový kód zásilky '4100999999' nebyl nalezen v seznamu zásilek...", s);
             Assert.Equal(4, Shown(s).Count);                                               // the whole list again
-            app.Do("tap btnSkenuj");
+            Scanner();
             Assert.Contains("toast: Čárový kód '1234' nevypadá jako číslo zásilky...", app.Do("scan 1234"));
         }
 
@@ -67,7 +67,7 @@ namespace Spedice.Tests
             app.Do("choose menu_zmena_zbozi_bez_soupisky");
             foreach (var code in new[] { "4100120451101", "4100120452101", "4100120453101", "4100120454201" })
             {
-                app.Do("tap btnSkenuj");
+                Scanner();
                 app.Do("scan " + code);
                 Assert.Contains("textView_ZmenaZbozi_ZasilkaShipNum: TextView \"" + code[..10] + "\"", app.Do("press ZMĚNA"));
                 app.Reset();
@@ -84,7 +84,7 @@ namespace Spedice.Tests
         {
             Ready();
             app.Do("choose menu_foceni_bez_soupisky");
-            app.Do("tap btnSkenuj");
+            Scanner();
             int mark = Phone.Toasts.Count;
             app.Do("scan VEL-CB-12045103");                                                  // piece 3 = rank 2, piece 1
             string code = "4100120451201CBCBCB" + DateTime.Now.ToString("yy");
@@ -93,12 +93,24 @@ namespace Spedice.Tests
             Assert.Contains("button_foceni_bez_soupisky_odeslat_strediska_fofru:", s);
 
             app.Do("choose menu_zmena_zbozi_bez_soupisky");
-            app.Do("tap btnSkenuj");
+            Scanner();
             Assert.Contains("Byl naskenován čárový kód '4100120453101'.", app.Do("scan 4100120453101"));
             s = app.Do("press ZMĚNA");
             Assert.Contains("== ZmenaZbozi", s);
             Assert.Contains("textView_ZmenaZbozi_ZasilkaShipNum: TextView \"4100120453\"", s);
             app.Reset();
+        }
+
+        /// <summary>Taps SKENUJ until the camera scanner is open (a dialog of the app's list check over the screen is closed first).</summary>
+        string Scanner()
+        {
+            string s = app.Do("tap btnSkenuj");
+            for (int i = 0; i < 3 && !s.Contains("[camera scanner open]"); i++)
+            {
+                app.Reset();
+                s = app.Do("tap btnSkenuj");
+            }
+            return s;
         }
 
         /// <summary>The user pulls the Zebra's trigger over a code once the scanner waits for it.</summary>
