@@ -84,11 +84,16 @@ namespace Spedice.Tests
         {
             Ready();
             app.Do("choose menu_foceni_bez_soupisky");
-            Scanner();
-            int mark = Phone.Toasts.Count;
-            app.Do("scan VEL-CB-12045103");                                                  // piece 3 = rank 2, piece 1
-            string code = "4100120451201CBCBCB" + DateTime.Now.ToString("yy");
-            string s = app.Until(x => x.Contains(Field + ": EditText \"" + code + "\""));
+            string code = "4100120451201CBCBCB" + DateTime.Now.ToString("yy"), s = "";
+            int mark = 0;
+            for (int i = 0; i < 3 && !s.Contains(Field + ": EditText \"" + code + "\""); i++)   // again if a list-check dialog came over the scan
+            {
+                Scanner();
+                mark = Phone.Toasts.Count;
+                app.Do("scan VEL-CB-12045103");                                              // piece 3 = rank 2, piece 1
+                s = app.Until(x => x.Contains(Field + ": EditText \"" + code + "\"") || x.Contains("[dialog \"NOVĚ"));
+            }
+            Assert.Contains(Field + ": EditText \"" + code + "\"", s);
             lock (Phone.Toasts) Assert.Contains("Vyber akci pro oskenovaný čárový kód '" + code + "'...", Phone.Toasts.Skip(mark));
             Assert.Contains("button_foceni_bez_soupisky_odeslat_strediska_fofru:", s);
 
