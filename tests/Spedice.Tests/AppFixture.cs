@@ -80,28 +80,25 @@ namespace Spedice.Tests
 
         public static readonly int Month = DateTime.Now.Month;
 
-        /// <summary>Polls until <paramref name="ok"/> holds; the test fails after the seconds given.</summary>
-        public static void Wait(Func<bool> ok, int seconds = 20)
+        /// <summary>Polls until <paramref name="ok"/> holds; after the seconds given the test fails, or
+        /// (<paramref name="fail"/> false) false is returned.</summary>
+        public static bool Wait(Func<bool> ok, int seconds = 20, bool fail = true)
         {
             var end = DateTime.Now.AddSeconds(seconds);
             while (!ok())
             {
-                Assert.True(DateTime.Now < end, "timed out");
+                if (DateTime.Now > end) return fail ? throw new Xunit.Sdk.XunitException("timed out") : false;
                 Thread.Sleep(250);
             }
+            return true;
         }
 
         /// <summary>The screen once <paramref name="ok"/> holds for it; after the seconds given the test fails
         /// showing the screen, or (<paramref name="fail"/> false) the last screen is returned.</summary>
         public string Until(Func<string, bool> ok, int seconds = 20, bool fail = true)
         {
-            var end = DateTime.Now.AddSeconds(seconds);
-            string s;
-            while (!ok(s = Do("screen")))
-            {
-                if (DateTime.Now > end) return fail ? throw new Xunit.Sdk.XunitException("timed out on the screen:\n" + s) : s;
-                Thread.Sleep(250);
-            }
+            string s = null;
+            if (!Wait(() => ok(s = Do("screen")), seconds, fail: false) && fail) throw new Xunit.Sdk.XunitException("timed out on the screen:\n" + s);
             return s;
         }
 
@@ -141,6 +138,21 @@ namespace Spedice.Tests
             Reset();
             if (!Do("screen").Contains("etxtCarovyKod_Zasilka_JmenoFirmy: EditText \"\"")) Do("type etxtCarovyKod_Zasilka_JmenoFirmy ");
             return Reset();
+        }
+
+        /// <summary>The index of the list row showing this shipment number, once it is listed.</summary>
+        public string Row(string num)
+        {
+            bool Listed(string l) => l.TrimStart().StartsWith('#') && l.Contains(" " + num + " ");
+            string line = Until(s => s.Split('\n').Any(Listed)).Split('\n').First(Listed).Trim();
+            return line[1..line.IndexOf(':')];
+        }
+
+        /// <summary>Long-presses the shipment's row and chooses the popup item; returns the screen.</summary>
+        public string Popup(string num, string item)
+        {
+            Assert.Contains("popup menu:", Do("longrow listViewZasilky " + Row(num)));
+            return Do("popup " + item);
         }
 
         /// <summary>The phone stands here until the app's position (the median of its last fixes) is this one.</summary>

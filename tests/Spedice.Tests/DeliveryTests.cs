@@ -18,7 +18,7 @@ namespace Spedice.Tests
         {
             app.Reset();
             app.Do("choose menu_sluzba_kontrola_spedice_zrychlit");
-            app.Until(_ => added.All(n => Queued(n).Count == 0), 15, fail: false);
+            Wait(() => added.All(n => Queued(n).Count == 0), 15, fail: false);
             added.ForEach(n => app.Dispatcher(HttpMethod.Delete, $"lists/CB/D/{Month}/1/shipments/{n}"));
             app.Do("choose menu_subtitle_soupiska");
             app.Until(s => s.Contains("[dialog \"NOVĚ ODEBRANÉ ZÁSILKY"), 15, fail: false);
@@ -54,7 +54,7 @@ namespace Spedice.Tests
         public void PickUpAsksForPalletsAndPersonalPickUpAsksForADate()
         {
             Ready(Shipment(4100906011, "S", "V-EUR", 2), Shipment(4100906012, "R", "KRT"));
-            string s = Outcome(Row("4100906011"), "item_status_doruceni");
+            string s = Outcome(app.Row("4100906011"), "item_status_doruceni");
             Assert.Contains("Zásilka obsahuje '2' vratných EUR palet.", s);
             Assert.Contains("Svoz zásilky ?", app.Do("press Potvrzuji"));
             Confirm("Svoz zásilky 4100906011");
@@ -62,7 +62,7 @@ namespace Spedice.Tests
             if (queued.Count > 0) Assert.Equal(new[] { "11^", "11^" }, queued.Select(r => r[..3]));     // one a piece: 2 pallets
             else Assert.Equal(11, (int)ServerShipment(4100906011)["TYP_AKCE"]);
 
-            Outcome(Row("4100906012"), "item_status_dohoda_osobni_odber");
+            Outcome(app.Row("4100906012"), "item_status_dohoda_osobni_odber");
             DateTime next = DateTime.Today.AddDays(7);
             app.Do($"date {next:yyyy-MM-dd}");
             Assert.Contains("OSOBNÍ ODBĚR  s datem dodání dne", app.Do("press positive"));
@@ -189,16 +189,8 @@ namespace Spedice.Tests
             Phone.WaitIdle();
             app.Do("choose menu_sluzba_kontrola_spedice_zrychlit");
             Thread.Sleep(1500);
-            return Row(add[0]["SHIPMENT_NUM"].ToString());
+            return app.Row(add[0]["SHIPMENT_NUM"].ToString());
         }
-
-        /// <summary>The list row (its index) showing this shipment number.</summary>
-        string Row(string num)
-        {
-            var line = app.Do("screen").Split('\n').First(l => l.Contains(" " + num + " ") && l.TrimStart().StartsWith('#'));
-            return line.Trim().Substring(1, line.Trim().IndexOf(':') - 1);
-        }
-
         /// <summary>Taps the row and chooses the status popup's item.</summary>
         string Outcome(string row, string item)
         {

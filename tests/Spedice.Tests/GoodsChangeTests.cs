@@ -166,18 +166,16 @@ namespace Spedice.Tests
         /// shipments the server no longer has after it has shown the list, so the list is shown again until then.</summary>
         void LoadList(Func<bool> done)
         {
-            int loaded = Loaded();
             if (!app.Do("screen").Contains($"CB / D/{Month}/1 >"))
             {
-                app.Do("choose menu_soupiska_do_jine_epod");
-                app.Do("type gTxtSoupiskaCislo 1");
-                app.Do("tap btnSoupiskaNastaveni");
+                app.SetList(1);
             }
             else
             {
+                int loaded = Loaded();
                 app.Do("choose menu_subtitle_soupiska");
+                Wait(() => Loaded() > loaded);
             }
-            Wait(() => Loaded() > loaded);
             Thread.Sleep(300);
             Wait(() =>
             {
@@ -192,9 +190,7 @@ namespace Spedice.Tests
         string Open(string num)
         {
             app.Reset();
-            var line = app.Do("screen").Split('\n').First(l => l.TrimStart().StartsWith('#') && l.Contains(" " + num + " ")).Trim();
-            Assert.Contains("popup menu:", app.Do("longrow listViewZasilky " + line[1..line.IndexOf(':')]));
-            string s = app.Do("popup popup_Zalsazky_Grid_zmenit_zbozi");
+            string s = app.Popup(num, "popup_Zalsazky_Grid_zmenit_zbozi");
             Assert.Contains("textView_ZmenaZbozi_ZasilkaShipNum: TextView \"" + num + "\"", s);
             return s;
         }

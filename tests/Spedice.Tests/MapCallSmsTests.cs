@@ -54,7 +54,7 @@ namespace Spedice.Tests
             AddressNavigation(true);
             try
             {
-                Popup("4100120461", "popup_Zalsazky_Grid_navigace");
+                app.Popup("4100120461", "popup_Zalsazky_Grid_navigace");
                 string link = Opened("https://primary.example/procedure/pda_trasa2mapycz.php?r=1&s=14.4803,48.9759&c=14.4712,48.9667");
                 using (var http = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }))
                 {
@@ -62,16 +62,16 @@ namespace Spedice.Tests
                     Assert.Equal(System.Net.HttpStatusCode.Redirect, answer.StatusCode);
                     Assert.Equal("https://mapy.cz/fnc/v1/route?start=14.4803,48.9759&end=14.4712,48.9667&routeType=car_fast", answer.Headers.Location.ToString());
                 }
-                Popup("4100120463", "popup_Zalsazky_Grid_google_mapy");             // no coordinates: geocoded first
+                app.Popup("4100120463", "popup_Zalsazky_Grid_google_mapy");             // no coordinates: geocoded first
                 Opened("geo:48.9757,14.4731?q=Krajinsk%C3%A1+17+%C4%8Cesk%C3%A9+Bud%C4%9Bjovice");
-                Popup("4100120464", "popup_Zalsazky_Grid_navigace");                // no place known: search by address
+                app.Popup("4100120464", "popup_Zalsazky_Grid_navigace");                // no place known: search by address
                 Opened("geo:0,0?q=Lesn%C3%AD+999+Da%C4%8Dice");
             }
             finally
             {
                 AddressNavigation(false);
             }
-            Popup("4100120461", "popup_Zalsazky_Grid_navigace");                    // driving navigation in the maps app
+            app.Popup("4100120461", "popup_Zalsazky_Grid_navigace");                    // driving navigation in the maps app
             Opened("google.navigation:q=48.9667,14.4712&mode=d");
         }
 
@@ -79,10 +79,10 @@ namespace Spedice.Tests
         public void CallingTheRecipientAsksAndCallsOrOpensTheDialerWithoutANumber()
         {
             Ready();
-            Assert.Contains("Zavolat na číslo +420606200300?", Popup("4100120461", "popup_Zalsazky_Grid_menu_tel"));
+            Assert.Contains("Zavolat na číslo +420606200300?", app.Popup("4100120461", "popup_Zalsazky_Grid_menu_tel"));
             app.Do("press Vytočit");
             Opened("android.intent.action.CALL tel:+420606200300");
-            Assert.Contains("toast: PRÁZDNÉ TELEFONNÍ ČÍSLO!", Popup("4100120463", "popup_Zalsazky_Grid_menu_tel"));
+            Assert.Contains("toast: PRÁZDNÉ TELEFONNÍ ČÍSLO!", app.Popup("4100120463", "popup_Zalsazky_Grid_menu_tel"));
             Opened("android.intent.action.DIAL tel:");
         }
 
@@ -90,7 +90,7 @@ namespace Spedice.Tests
         public void SmsToTheRecipientIsSentAndItsSentAndDeliveredNoticesShow()
         {
             Ready();
-            string s = Popup("4100120461", "popup_Zalsazky_Grid_menu_sms");
+            string s = app.Popup("4100120461", "popup_Zalsazky_Grid_menu_sms");
             Assert.Contains("telefonniCislo: EditText \"+420 606 200 300\"", s);
             app.Do("select spinnerSmsPredlohy 1");
             int sent = Devices.SentSms.Count;
@@ -106,7 +106,7 @@ namespace Spedice.Tests
         public void SmsToARecipientWithoutANumberGetsTheAppsMessage()
         {
             Ready();
-            Assert.Contains("telefonniCislo: EditText \"\"", Popup("4100120463", "popup_Zalsazky_Grid_menu_sms"));
+            Assert.Contains("telefonniCislo: EditText \"\"", app.Popup("4100120463", "popup_Zalsazky_Grid_menu_sms"));
             int sent = Devices.SentSms.Count;
             Assert.Contains("[dialog \"PRÁZDNÉ TELEFONNÍ ČÍSLO\"]", app.Do("tap btnPoslatSms"));
             Assert.Equal(sent, Devices.SentSms.Count);
@@ -143,16 +143,6 @@ namespace Spedice.Tests
             }
             app.Reset();
         }
-
-        /// <summary>Long-presses the shipment's row and chooses the popup item; returns the screen.</summary>
-        string Popup(string num, string item)
-        {
-            var line = app.Until(s => s.Split('\n').Any(l => l.TrimStart().StartsWith('#') && l.Contains(" " + num + " ")))
-                .Split('\n').First(l => l.TrimStart().StartsWith('#') && l.Contains(" " + num + " ")).Trim();
-            Assert.Contains("popup menu:", app.Do("longrow listViewZasilky " + line.Substring(1, line.IndexOf(':') - 1)));
-            return app.Do("popup " + item);
-        }
-
         /// <summary>Waits until the other app was opened with this link (the last one opened ends so); returns the link.</summary>
         string Opened(string link)
         {

@@ -60,7 +60,7 @@ namespace Spedice.Tests
             s = ClosePayment();
             Assert.DoesNotContain("Nastavit a uložit akci?", s);
             Assert.DoesNotContain("CB 4100190002 CB\" imageViewCSOB", s);
-            app.Do($"longrow listViewZasilky {Row("4100190002")}");
+            app.Do($"longrow listViewZasilky {app.Row("4100190002")}");
             Assert.Contains("popup_Zalsazky_Grid_zaplatit", app.Do("screen"));      // still to be paid
             app.Reset();
         }
@@ -74,7 +74,7 @@ namespace Spedice.Tests
             NewProcess();
             Device.Phone2User.Start();
             Ready();
-            app.Do($"longrow listViewZasilky {Row("4100190003")}");
+            app.Do($"longrow listViewZasilky {app.Row("4100190003")}");
             app.Do("popup popup_Zalsazky_Grid_zaplatit");
             string s = app.Until(s => s.Contains("SCHVÁLENO") || s.Contains("button_zaplatit: Button \"Zaplatit\"\n") && s.Contains("PŘIPRAVEN") && s.Contains("PŘIPOJENO"));
             if (!s.Contains("SCHVÁLENO"))
@@ -178,7 +178,7 @@ namespace Spedice.Tests
         {
             lock (Phone.InstalledApps) Phone.InstalledApps.Remove(Mpos.Package);     // installed again by Dispose
             Ready();
-            app.Do($"longrow listViewZasilky {Row("4100190002")}");
+            app.Do($"longrow listViewZasilky {app.Row("4100190002")}");
             app.Do("popup popup_Zalsazky_Grid_zaplatit");
             app.Until(s => s.Contains("[dialog \"CHYBĚJÍCÍ APLIKACE\"]"));
             int opened;
@@ -201,7 +201,7 @@ namespace Spedice.Tests
         void Pay(string shipment)
         {
             Ready();
-            app.Do($"longrow listViewZasilky {Row(shipment)}");
+            app.Do($"longrow listViewZasilky {app.Row(shipment)}");
             app.Do("popup popup_Zalsazky_Grid_zaplatit");
             if (!app.Until(s => s.Contains("[mPOS terminal] payment") || s.Contains("button_zaplatit: Button \"Zaplatit\"\n") && s.Contains("PŘIPRAVEN") && s.Contains("PŘIPOJENO")).Contains("[mPOS terminal]"))
             {
@@ -257,17 +257,10 @@ namespace Spedice.Tests
             using var db = Db();
             return db.ExecuteScalar<int>("Select count(*) From CSOB_uctenka_trida where Shipment_num=? and not OdeslanoWWW", shipment);
         }
-
-        int Row(string shipment)
-        {
-            bool Listed(string l) => l.TrimStart().StartsWith("#") && l.Contains(" " + shipment + " ");
-            return Index(app.Until(s => s.Split('\n').Any(Listed)).Split('\n').First(Listed));
-        }
-
         string Popup(string shipment)
         {
             app.Reset();
-            string s = app.Do($"longrow listViewZasilky {Row(shipment)}");
+            string s = app.Do($"longrow listViewZasilky {app.Row(shipment)}");
             app.Reset();
             return s;
         }

@@ -21,11 +21,11 @@ namespace Spedice.Tests
         {
             Ready(1);
             int mark = Uploads("pda_web_komunikace_foto").Count;
-            Assert.Contains("[camera open]", Popup("4100120452", "popup_Zalsazky_Grid_autoDorucovani"));
+            Assert.Contains("[camera open]", app.Popup("4100120452", "popup_Zalsazky_Grid_autoDorucovani"));
             Assert.Contains("[camera open]", app.Do("photo"));                          // the next page of the delivery note
             app.Do("photo");
             Assert.Contains("toast: Fotografování bylo ukončeno.", app.Do("cancelphoto"));
-            Assert.Contains("[camera open]", Popup("4100120452", "popup_Zalsazky_Grid_autoDodavatelskyList"));
+            Assert.Contains("[camera open]", app.Popup("4100120452", "popup_Zalsazky_Grid_autoDodavatelskyList"));
             app.Do("photo");
             app.Do("cancelphoto");
 
@@ -41,12 +41,12 @@ namespace Spedice.Tests
         public void PhotoGridShowsTheShipmentsPhotosAndOpensOneInTheViewer()
         {
             Ready(1);
-            Assert.Contains("toast: Zásilka neobsahuje žádné fotografie...", Popup("4100120451", "popup_Zalsazky_Grid_fotogalerie"));
-            Popup("4100120454", "popup_Zalsazky_Grid_autoDodavatelskyList");
+            Assert.Contains("toast: Zásilka neobsahuje žádné fotografie...", app.Popup("4100120451", "popup_Zalsazky_Grid_fotogalerie"));
+            app.Popup("4100120454", "popup_Zalsazky_Grid_autoDodavatelskyList");
             app.Do("photo");
             app.Do("photo");
             app.Do("cancelphoto");
-            string grid = Popup("4100120454", "popup_Zalsazky_Grid_fotogalerie");
+            string grid = app.Popup("4100120454", "popup_Zalsazky_Grid_fotogalerie");
             Assert.StartsWith("== FotoGrid", grid);
             Assert.Contains($"gridView1: GridView [{Stored(4100120454).Count} rows]", grid);
             int opened = Phone.Opened.Count;
@@ -132,7 +132,7 @@ namespace Spedice.Tests
             app.StopServer();
             try
             {
-                Popup("4100120453", "popup_Zalsazky_Grid_autoDodavatelskyList");
+                app.Popup("4100120453", "popup_Zalsazky_Grid_autoDodavatelskyList");
                 app.Do("photo");
                 app.Do("cancelphoto");
                 int toasts = Phone.Toasts.Count;
@@ -165,16 +165,6 @@ namespace Spedice.Tests
             if (!app.Do("screen").Contains($"/ D/{Month}/{list} >")) app.SetList(list);
             app.Reset();
         }
-
-        /// <summary>Long-presses the shipment's row and chooses the popup item.</summary>
-        string Popup(string num, string item)
-        {
-            var line = app.Until(s => s.Split('\n').Any(l => l.TrimStart().StartsWith('#') && l.Contains(" " + num + " ")))
-                .Split('\n').First(l => l.TrimStart().StartsWith('#') && l.Contains(" " + num + " ")).Trim();
-            Assert.Contains("popup menu:", app.Do("longrow listViewZasilky " + line.Substring(1, line.IndexOf(':') - 1)));
-            return app.Do("popup " + item);
-        }
-
         /// <summary>The FotoOdeslanoWWW_status of the shipment's photos on the phone (0 waiting, 2 sending, 1 sent), oldest first.</summary>
         static List<int> Stored(long num)
         {
