@@ -176,12 +176,13 @@ namespace Spedice
                             // polozka_pridana stays false while the group has no shown row yet,
                             // for example when its first shipment is delivered and delivered rows
                             // are hidden. The next shown row of the same group then becomes the
-                            // group's row.
+                            // group's row. Until then zasilka is the hidden first shipment, so a
+                            // group with no shown row is not added after the loop.
                             polozka_pridana = false;
+                            zasilka = item;
                             if ((GlobalVars.Zobrazovat_vsechny_i_dorucene_zasilky == true) || (item.TypAkce == 0))
                             {
                                 //jenom první položku seskupení nacpu do listu
-                                zasilka = item;
                                 // The count starts at 1 and each row added later in the group
                                 // raises it by one. ZaktualizujPocetZasilek_zasilkyListAktualni
                                 // reads this count to count the shipments behind a grouped row.
@@ -228,7 +229,6 @@ namespace Spedice
                                     polozka_pridana = true;
                                     zasilkyListAktualni.Add(zasilka);
                                 }
-                                polozka_pridana = true;
                             }
                             else if (item.TypAkce == 0 || GlobalVars.Zobrazovat_vsechny_i_dorucene_zasilky == true)
                             {

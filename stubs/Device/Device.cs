@@ -14,7 +14,7 @@ namespace Spedice.Device
             "screen | menu | tap ID | longtap ID | type ID TEXT | enter ID | row ID N | longrow ID N | select ID N\n" +
             "choose MENU-ITEM | popup ITEM | press positive|negative|neutral|BUTTON-TEXT | back | home\n" +
             "scan CODE | cancelscan | gps LAT LON [ACCURACY [SPEED-M/S [ALTITUDE]]] | clock MINUTES-AHEAD | killservice | gpsoff | gpson | network wifi|mobile|none | photo | gallery [PATH] | cancelphoto\n" +
-            "date YYYY-MM-DD | marker TITLE | terminal APPROVED|SIGNATURE|DECLINED|CANCELLED|FAILURE|OFFLINE|ONLINE | wait SECONDS | quit";
+            "date YYYY-MM-DD | marker TITLE | terminal APPROVED|SIGNATURE|DECLINED|CANCELLED|FAILURE|OFFLINE|ONLINE | install | battery allow|deny | wait SECONDS | quit";
 
         /// <summary>Starts the app from the launcher icon and returns the first screen.</summary>
         public static string Start()
@@ -79,7 +79,7 @@ namespace Spedice.Device
                             (Phone.VisibleDialogs.LastOrDefault() ?? throw new ArgumentException("no dialog open")).Press(which);
                         });
                         break;
-                    case "back": if (!Devices.CancelCameraScan() && !Devices.CancelPicture()) Phone.Back(); break;
+                    case "back": if (!Devices.CancelCameraScan() && !Devices.CancelPicture() && !Devices.AnswerBatteryRequest(false)) Phone.Back(); break;
                     case "home": Phone.Home(); break;
                     case "scan": if (Devices.Scan(line.Trim().Substring(5)) == null) throw new ArgumentException("nothing is scanning"); break;
                     case "cancelscan": Devices.CancelCameraScan(); break;
@@ -108,6 +108,8 @@ namespace Spedice.Device
                         if (Devices.PickPicture(a1) == null) throw new ArgumentException("no gallery is open");
                         break;
                     case "cancelphoto": Devices.CancelPicture(); break;
+                    case "install": if (Launcher.ConfirmInstall() == null) throw new ArgumentException("the installer shows no APK"); break;
+                    case "battery": if (!Devices.AnswerBatteryRequest(a1 == "allow")) throw new ArgumentException("no battery request is open"); break;
                     case "wait": Thread.Sleep(TimeSpan.FromSeconds(Num(a1))); break;
                     default: return "? " + Help;
                 }

@@ -15,6 +15,8 @@ namespace Spedice.Tests
     public sealed class AppFixture : IDisposable
     {
         public string FirstScreen { get; }
+        /// <summary>The screen after the user allowed the battery-optimisation request of the first start.</summary>
+        public string BatteryAllowed { get; }
         Microsoft.AspNetCore.Builder.WebApplication server;
         readonly string serverData;
 
@@ -25,6 +27,7 @@ namespace Spedice.Tests
             StartServer();
             Phone.DataDir = Path.Combine(root, "device");
             FirstScreen = Phone2User.Start();
+            BatteryAllowed = Do("battery allow");
         }
 
         public void Dispose() => StopServer();

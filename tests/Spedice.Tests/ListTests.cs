@@ -51,6 +51,29 @@ namespace Spedice.Tests
                     Assert.Equal(Line(before, "footer_celkem"), Line(split, "footer_celkem"));
                 }
             });
+            // Three shipments at one address, the first two delivered: the third becomes the group's row; once it is
+            // delivered too, the group shows no row.
+            long[] pila = { 4100904301, 4100904302, 4100904303 };
+            var shown = System.Text.RegularExpressions.Regex.Match(Ready(), @"ZÁSILKY \((\d+) z (\d+)\)").Groups;
+            int rows = int.Parse(shown[1].Value), all = int.Parse(shown[2].Value) + 3;
+            try
+            {
+                foreach (long num in pila) Add(Shipment(num, "Pila Krajinská", "Krajinská 19", 0));
+                Deliver(pila[0]);
+                Deliver(pila[1]);
+                string grouped = app.Do("choose menu_zasilky_grupovat_podle_adresy");
+                Assert.Contains("\"1x \" \"Pila Krajinská\" \"CB / CB 4100904303 CB\"", grouped);
+                Assert.Contains($"ZÁSILKY ({rows + 1} z {all})", grouped);
+                Assert.Equal(rows + 1, Rows(grouped));
+                Deliver(pila[2]);
+                Assert.Equal(rows, Rows(app.Until(s => s.Contains($"ZÁSILKY ({rows} z {all})"))));
+            }
+            finally
+            {
+                app.Reset();
+                app.Do("choose menu_zasilky_grupovat_podle_adresy");
+                foreach (long num in pila) Remove(num);
+            }
         }
 
         [Fact]
@@ -68,12 +91,7 @@ namespace Spedice.Tests
             Add(Shipment(4100904201, "Test 4100904201", "Krajinská 17", 0));
             try
             {
-                app.Do("gps 48.9759 14.4803");
-                app.Do("row listViewZasilky " + Row(app.Do("screen"), "4100904201"));
-                app.Do("popup item_status_doruceni");
-                int mark = Phone.Toasts.Count;
-                app.Do("press Potvrdit");
-                Wait(() => Toasted("Dodání zásilky 4100904201", mark));
+                Deliver(4100904201);
                 Assert.DoesNotContain("4100904201", Shown(app.Do("screen")));             // delivered rows are hidden
                 s = app.Do("choose menu_zasilky_zobrazit_vsechny_i_prazdne");
                 Assert.Contains("Typ akce: DODÁNÍ ZÁSILKY OK", Line(s, " 4100904201 "));
@@ -176,13 +194,12 @@ namespace Spedice.Tests
         [Fact]
         public void KeyboardButtonSwitchesBetweenNumericAndTextKeyboard()
         {
-            Ready();
-            string a = Line(app.Do("tap imageButton_klavesnice"), "imageButton_klavesnice") + Line(app.Do("screen"), Field + ":");
-            string b = Line(app.Do("tap imageButton_klavesnice"), "imageButton_klavesnice") + Line(app.Do("screen"), Field + ":");
-            string numeric = a.Contains("dialpad") ? a : b, text = a.Contains("dialpad") ? b : a;
-            Assert.Matches(@"\[@drawable/dialpad_48px\].*[\[ ]number[,\]]", numeric);
+            string Keyboard(string screen) => Line(screen, "imageButton_klavesnice") + Line(screen, Field + ":");
+            Assert.Matches(@"\[@drawable/dialpad_48px\].*[\[ ]number[,\]]", Keyboard(Ready()));         // the app starts numeric
+            string text = Keyboard(app.Do("tap imageButton_klavesnice"));
             Assert.Matches(@"\[@drawable/keyboard_48px\]", text);
             Assert.DoesNotMatch(@"[\[ ]number[,\]]", text);
+            Assert.Matches(@"\[@drawable/dialpad_48px\].*[\[ ]number[,\]]", Keyboard(app.Do("tap imageButton_klavesnice")));
         }
 
         [Fact]
@@ -203,6 +220,7 @@ namespace Spedice.Tests
                 Assert.Contains("etxtCarovyKod_Zasilka_JmenoFirmy: EditText \"Pekařství U Mlýna s.r.o.\"", s);
                 Assert.Equal(new[] { "4100120451", "4100904101" }, Shown(s).OrderBy(n => n));
                 Assert.Contains("menu_zasilky_grupovat_podle_adresy: \"Slučovat zásilky podle adresy\" [unchecked]", app.Do("menu"));
+                Assert.StartsWith("! no menu item", app.Do("choose menu_fotografovat_tachometr"));   // list 1 takes no odometer photos
             });
         }
 
@@ -263,6 +281,17 @@ namespace Spedice.Tests
             Reload(s => s.Contains("NOVĚ ODEBRANÉ ZÁSILKY") && s.Contains(num.ToString()));
         }
 
+        /// <summary>Delivers the shipment from its row's popup ("Dodání zásilky", confirmed) and waits for the app's toast.</summary>
+        void Deliver(long num)
+        {
+            app.Do("gps 48.9759 14.4803");
+            app.Do("row listViewZasilky " + Row(app.Do("screen"), num.ToString()));
+            app.Do("popup item_status_doruceni");
+            int mark = Phone.Toasts.Count;
+            app.Do("press Potvrdit");
+            Wait(() => Toasted("Dodání zásilky " + num, mark));
+        }
+
         /// <summary>Types into the field key by key, as the keyboard does (the field acts on each change); "" clears it.</summary>
         string Type(string text)
         {
@@ -275,6 +304,8 @@ namespace Spedice.Tests
         /// <summary>The shipment numbers of the list rows on the screen, top down.</summary>
         static List<string> Shown(string screen) => screen.Split('\n').Where(l => l.TrimStart().StartsWith('#'))
             .Select(l => System.Text.RegularExpressions.Regex.Match(l, @" (\d{10}) ").Groups[1].Value).Where(n => n != "").ToList();
+
+        static int Rows(string screen) => screen.Split('\n').Count(l => l.TrimStart().StartsWith('#'));
 
         static bool Before(string screen, string first, string second) => Shown(screen).IndexOf(first) is int i && i >= 0 && i < Shown(screen).IndexOf(second);
 

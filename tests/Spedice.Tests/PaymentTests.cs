@@ -174,7 +174,7 @@ namespace Spedice.Tests
         }
 
         [Fact]
-        public void MissingMposAppIsOfferedForDownloadAndHandedToTheInstaller()
+        public void MissingMposAppIsOfferedForDownloadAndInstalledThroughTheInstaller()
         {
             lock (Phone.InstalledApps) Phone.InstalledApps.Remove(Mpos.Package);     // installed again by Dispose
             Ready();
@@ -186,6 +186,8 @@ namespace Spedice.Tests
             app.Do("press OK");
             Until(() => { lock (Phone.Opened) return Phone.Opened.Skip(opened).FirstOrDefault(o => o.StartsWith("installer:")); }, 30);
             lock (Phone.Opened) Assert.Contains(Phone.Opened.Skip(opened), o => o.StartsWith("installer:") && o.Contains("Download/CsobMposService.apk (1500000 bytes)"));
+            Assert.False(app.Do("install").StartsWith("!"));                                // the user confirms the APK
+            lock (Phone.InstalledApps) Assert.Equal(Mpos.Version, Phone.InstalledApps.GetValueOrDefault(Mpos.Package));
         }
 
         // ---------------------------------------------------------------- helpers

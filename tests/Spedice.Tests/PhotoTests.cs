@@ -95,6 +95,7 @@ namespace Spedice.Tests
             {
                 int mark = Uploads("pda_app_foto_tachometr2pobocka").Count;
                 Assert.Contains("btn_main_fotoTachometr: Button \"FOTOGRAFOFAT TACHOMETR!\\npřed započetím jízdy\"", app.Until(s => s.Contains("btn_main_fotoTachometr")));
+                Assert.Contains("menu_fotografovat_tachometr:", app.Do("menu"));
                 Fix(Lat + 0.0045, Lon);                                            // 500 m driven without the start photo
                 Phone.Out = printed;
                 app.Do("type etxtCarovyKod_Zasilka_JmenoFirmy ");                   // a list refresh: the reminder's timer ticks in 1 s

@@ -234,9 +234,9 @@ namespace Android.StandIn
 
         // ---- the camera and gallery apps (Phone.ExternalApps) ----
         class Request { public Android.App.Activity Caller; public int Code; public string Output; public DateTime Opened = DateTime.Now; }
-        static Request camera, gallery;
+        static Request camera, gallery, battery;
 
-        /// <summary>The phone boots with its other apps installed: camera, gallery, ZXing scanner screen, mPOS.</summary>
+        /// <summary>The phone boots with its other apps installed: camera, gallery, battery settings, ZXing scanner screen, mPOS.</summary>
 #pragma warning disable CA2255
         [System.Runtime.CompilerServices.ModuleInitializer]
 #pragma warning restore CA2255
@@ -258,6 +258,12 @@ namespace Android.StandIn
                 var output = target.GetParcelableExtra(Android.Provider.MediaStore.ExtraOutput)?.ToString();
                 camera = new Request { Caller = caller, Code = requestCode, Output = output == null ? null : Phone.ContentPath(output) };
                 Phone.Print("[camera open] the photo goes to " + (camera.Output ?? "(no output)"));
+                return true;
+            }
+            if (target.Action == "android.settings.REQUEST_IGNORE_BATTERY_OPTIMIZATIONS" && caller != null)
+            {
+                battery = new Request { Caller = caller, Code = requestCode, Output = target.Data?.ToString().Replace("package:", "") };
+                Phone.Print("[battery request] let " + battery.Output + " run in the background? (battery allow|deny)");
                 return true;
             }
             if (target.Action == Android.Content.Intent.ActionGetContent && (target.Type ?? "").StartsWith("image") && caller != null)
@@ -312,6 +318,18 @@ namespace Android.StandIn
             if (r == null) return false;
             camera = gallery = null;
             Phone.DeliverResult(r.Caller, r.Code, Android.App.Result.Canceled, null);
+            return true;
+        }
+
+        /// <summary>The user answers the system's battery-optimisation request: allowing exempts the package and
+        /// the app gets Ok, denying (or Back) gives Canceled. False if no request is open.</summary>
+        public static bool AnswerBatteryRequest(bool allow)
+        {
+            var r = battery;
+            if (r == null) return false;
+            battery = null;
+            if (allow) lock (Phone.BatteryOptimizationExempt) Phone.BatteryOptimizationExempt.Add(r.Output);
+            Phone.DeliverResult(r.Caller, r.Code, allow ? Android.App.Result.Ok : Android.App.Result.Canceled, null);
             return true;
         }
 

@@ -36,8 +36,25 @@ namespace Android.StandIn
                 string line = "installer: " + path + (file.Exists ? " (" + file.Length + " bytes)" : " (no such file)");
                 Phone.Print(line);
                 lock (Phone.Opened) Phone.Opened.Add(line);
+                apk = file.Exists ? path : null;
                 return true;
             });
+        }
+
+        static string apk;
+
+        /// <summary>The user confirms the APK the installer shows. The server stand-in's APKs begin "PK " and their
+        /// file name; the mPOS app's (CsobMposService.apk) installs the mPOS app. Returns the APK, or null if none is shown.</summary>
+        public static string ConfirmInstall()
+        {
+            string path = apk;
+            apk = null;
+            if (path == null) return null;
+            var head = new byte[64];
+            using (var f = System.IO.File.OpenRead(path)) head = head[..f.Read(head)];
+            if (System.Text.Encoding.UTF8.GetString(head).StartsWith("PK CsobMposService.apk")) Mpos.Installed();
+            Phone.Print("installer: installed " + path);
+            return path;
         }
     }
 }

@@ -78,12 +78,15 @@ namespace Android.StandIn
                 new Saved { NextId = nextId, Batch = batch, Open = open?.Id ?? 0, Trxs = trxs.Values.ToList() }, json));
         }
 
+        /// <summary>At boot: the phone has the mPOS app unless SPEDICE_MPOS=none (then the package installer adds it, Launcher.ConfirmInstall).</summary>
         internal static void Install()
         {
-            lock (Phone.InstalledApps) Phone.InstalledApps[Package] = Version;
+            if (System.Environment.GetEnvironmentVariable("SPEDICE_MPOS") != "none") Installed();
             var binder = new RemoteBinder();
             Phone.ExternalServices.Add(i => i.Component?.PackageName == Package && i.Component.ClassName == ServiceClass ? binder : null);
         }
+
+        internal static void Installed() { lock (Phone.InstalledApps) Phone.InstalledApps[Package] = Version; }
 
         static void Broadcast(string action, params (string Key, object Value)[] extras)
         {

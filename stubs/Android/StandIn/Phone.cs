@@ -202,7 +202,8 @@ namespace Android.StandIn
         /// <summary>Whether the user allows the permissions the app asks for (answers RequestPermissions).</summary>
         public static bool AllowPermissionRequests { get; set; } = true;
         public static bool ScreenOn { get; set; } = true;
-        public static bool IgnoringBatteryOptimizations { get; set; } = true;
+        /// <summary>Packages exempt from battery optimisation: the mPOS app; this app once the user allows its request.</summary>
+        public static readonly HashSet<string> BatteryOptimizationExempt = new HashSet<string> { Mpos.Package };
         /// <summary>The battery's charge in percent (the sticky ACTION_BATTERY_CHANGED broadcast).</summary>
         public static int BatteryLevel { get; set; } = 80;
         /// <summary>Other apps installed on the phone: package → versionName.</summary>
@@ -496,7 +497,8 @@ namespace Android.StandIn
             Invoke(() =>
             {
                 var a = CurrentActivity;
-                var item = (a?.OptionsMenu as Android.Views.MenuBuilder)?.Find(nameOrTitle) ?? a?.OptionsMenu?.FindItem(ResourceId("id", nameOrTitle))
+                // Only what the menu shows (as "menu" prints it, after OnPrepareOptionsMenu) can be chosen.
+                var item = (a?.OptionsMenu is Android.Views.MenuBuilder mb && a.OnPrepareOptionsMenu(mb) ? mb.Find(nameOrTitle) : null)
                     ?? throw new ArgumentException("no menu item " + nameOrTitle);
                 a.OnOptionsItemSelected(item);
             });

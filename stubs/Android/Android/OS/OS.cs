@@ -93,7 +93,7 @@ namespace Android.OS
         public bool IsInteractive => Phone.ScreenOn;
         public bool IsDeviceIdleMode => false;
         public bool IsPowerSaveMode => false;
-        public bool IsIgnoringBatteryOptimizations(string packageName) => Phone.IgnoringBatteryOptimizations;
+        public bool IsIgnoringBatteryOptimizations(string packageName) { lock (Phone.BatteryOptimizationExempt) return Phone.BatteryOptimizationExempt.Contains(packageName); }
         public bool IsWakeLockLevelSupported(int level) => level == 1 || level == 6 || level == 10 || level == 26 || level == 32;
         /// <summary>User activity wakes the screen.</summary>
         public void UserActivity(long when, bool noChangeLights) => Phone.ScreenOn = true;

@@ -73,6 +73,7 @@ namespace Android.Widget
                 case "hint": Hint = ResourceFiles.Resolve(value); break;
                 case "textColor": if (ResourceFiles.ColorOf(value) is Color c) SetTextColor(c); break;
                 case "inputType": InputType = value.Split('|').Aggregate(InputTypes.Null, (t, s) => t | Input(s)); break;
+                case "digits": KeyListener = DigitsKeyListener.GetInstance(value); break;
                 case "textAllCaps": if (value == "true") SetFilters(new IInputFilter[] { new InputFilterAllCaps() }); break;
                 default: base.SetAttribute(name, value); break;
             }
