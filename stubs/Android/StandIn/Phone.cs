@@ -497,13 +497,15 @@ namespace Android.StandIn
             Invoke(() =>
             {
                 var a = CurrentActivity;
-                // Only what the menu shows (as "menu" prints it, after OnPrepareOptionsMenu) can be chosen.
-                var item = (a?.OptionsMenu is Android.Views.MenuBuilder mb && a.OnPrepareOptionsMenu(mb) ? mb.Find(nameOrTitle) : null)
-                    ?? throw new ArgumentException("no menu item " + nameOrTitle);
+                var item = OpenedMenu(a)?.Find(nameOrTitle) ?? throw new ArgumentException("no menu item " + nameOrTitle);
                 a.OnOptionsItemSelected(item);
             });
             WaitIdle();
         }
+
+        /// <summary>The options menu as the user opens it (after OnPrepareOptionsMenu), or null if the activity shows none;
+        /// the "menu" command prints it and "choose" takes only its items.</summary>
+        static Android.Views.MenuBuilder OpenedMenu(Activity a) => a?.OptionsMenu is Android.Views.MenuBuilder mb && a.OnPrepareOptionsMenu(mb) ? mb : null;
 
         internal static void RequestPermissions(Activity a, string[] permissions, int requestCode)
         {
@@ -716,7 +718,7 @@ namespace Android.StandIn
             var a = CurrentActivity;
             sb.AppendLine(a == null ? "== home screen" : "== " + a.GetType().Name + (a.State == 2 ? "" : " (in the background)"));
             a?.Window.ContentView?.Describe(sb, 1);
-            if (showMenu && a?.OptionsMenu is Android.Views.MenuBuilder mb && a.OnPrepareOptionsMenu(mb)) { sb.AppendLine("[options menu]"); mb.Describe(sb); }
+            if (showMenu && OpenedMenu(a) is Android.Views.MenuBuilder mb) { sb.AppendLine("[options menu]"); mb.Describe(sb); }
             Android.Widget.PopupMenu.Current?.Describe(sb);
             foreach (var d in VisibleDialogs) d.Describe(sb);
             Devices.Describe(sb);
