@@ -350,6 +350,7 @@ namespace Spedice
                                     TimerCsob_TerminalPripojeni.Enabled = true;
                                     Funkce.ErrorLogZapisZaznam(0, "Zahájení platby - terminál není připojen - pokus o připojení za " + (TimerCsob_TerminalPripojeni.Interval / 1000).ToString() + " s.");
                                 }
+                                neni_mozne_ukoncit_pred_pripojenim_terminalu = false;
                                 return;
                             }
                         }
