@@ -736,8 +736,9 @@ namespace Spedice
                     }
                     else if (result == "DECLINED")    // Platba byla zamítnuta ze strany banky 
                     {
-                        // A declined closing is recorded as Zrušeno, not Odmítnuto, and a declined
-                        // payment is recorded the same way. The label text still says ODMÍTNUTO.
+                        // A declined closing is recorded as Zrušeno, so its dialog offers to run
+                        // it again; a declined payment is recorded as Odmítnuto. The label text
+                        // says ODMÍTNUTO.
                         if (typ_akce_csob == TypAkceCsob.Uzávěrka)
                         {
                             uzaverka_stav = UzaverkaStav.Zrušeno;
@@ -746,7 +747,7 @@ namespace Spedice
                         }
                         else
                         {
-                            platba_stav = PlatbaStav.Zrušeno;
+                            platba_stav = PlatbaStav.Odmítnuto;
 
                             textView_progressbar_info.Text = "Stav platby: ODMÍTNUTO!";
                         }
@@ -787,8 +788,8 @@ namespace Spedice
                             uzaverka_stav = UzaverkaStav.Chyba;
                             textView_progressbar_info.Text = "Stav uzávěrky: CHYBA!" + System.Environment.NewLine + "Zkontroljte stav terminálu, bude provedeno opakování uzávěrky...";
                             // On failure, closing is hidden and paying blocked while the retry
-                            // runs. This overrides the visibility that
-                            // ButtonZaplatit_nastavTextStavuPlatby would set.
+                            // runs. The button is hidden again after
+                            // ButtonZaplatit_nastavTextStavuPlatby, which would otherwise show it.
                             button_zavrit_csob.Visibility = ViewStates.Gone;
                         }
                         else
@@ -803,6 +804,7 @@ namespace Spedice
 
                         progressBar_csob.Visibility = ViewStates.Visible;
                         button_zaplatit.Enabled = false;
+                        button_zavrit_csob.Visibility = ViewStates.Gone;
 
                         // Triggers an automatic retry of the last transaction. The stored
                         // transaction data is kept for this.

@@ -56,7 +56,7 @@ namespace Spedice.Tests
             Pay("4100190002");
             Assert.True(Mpos.Finish("DECLINED"));
             string s = app.Until(s => s.Contains("ODMÍTNUTO"));
-            Assert.Contains("button_zaplatit: Button \"ZRUŠENO, nová platba?\"", s);
+            Assert.Contains("button_zaplatit: Button \"ODMÍTNUTO, nová platba?\"", s);
             s = ClosePayment();
             Assert.DoesNotContain("Nastavit a uložit akci?", s);
             Assert.DoesNotContain("CB 4100190002 CB\" imageViewCSOB", s);
