@@ -414,6 +414,18 @@ namespace Spedice
 						}
 					});
 
+					task.ContinueWith(t =>
+					{
+						string chyba_opakovani = t.Exception?.GetBaseException()?.Message ?? "";
+						Funkce.ErrorLogZapisZaznam(1, "Chyba opakování poslední transakce!" + System.Environment.NewLine + chyba_opakovani);
+						this.RunOnUiThread(() =>
+						{
+							new AlertDialog.Builder(this).SetTitle("Chyba opakování transakce").SetMessage("Chyba opakování poslední transakce!" + System.Environment.NewLine + chyba_opakovani).SetPositiveButton("OK", (senderAlert, args) =>
+							{
+							}).SetCancelable(false).Show();
+						});
+					}, TaskContinuationOptions.OnlyOnFaulted);
+
 					// This runs right after Task.Run is queued, without waiting for CallRLM, so
 					// the cancel prompt appears immediately.
 					this.RunOnUiThread(() =>
