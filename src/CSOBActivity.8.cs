@@ -125,6 +125,8 @@ namespace Spedice
                     builder.SetMessage("POZOR!!!" + System.Environment.NewLine + "PROBÍHÁ PŘIPOJOVÁNÍ TERMINÁLU A INICIALIZACE PLATBY!!!" + System.Environment.NewLine + "NENÍ MOŽNÉ UZAVŘÍT OKNO ČSOB PŘED DOKONČENÍM TÉTO AKCE!");           
                     builder.SetPositiveButton("OK", (senderAlert, args) =>
                     {
+                        TimerCsob_TerminalPripojeni.Interval = 5000;
+                        TimerCsob_TerminalPripojeni.Enabled = true;
                         return;
                     });
                 }
@@ -160,6 +162,8 @@ namespace Spedice
                     builder.SetMessage("POZOR!!!" + System.Environment.NewLine + "PROBÍHÁ PLATBA NA TERMINÁLU!!!" + System.Environment.NewLine + "NENÍ MOŽNÉ UZAVŘÍT OKNO ČSOB! DOKONČETE AKCI NA TERMINÁLU.");                    
                     builder.SetPositiveButton("OK", (senderAlert, args) =>
                     {
+                        TimerCsob_TerminalPripojeni.Interval = 5000;
+                        TimerCsob_TerminalPripojeni.Enabled = true;
                         return;
                     });
                 }
@@ -169,6 +173,8 @@ namespace Spedice
                     builder.SetMessage("POZOR!!!" + System.Environment.NewLine + "PROBÍHÁ UZÁVĚRKA NA TERMINÁLU!!!" + System.Environment.NewLine + "NENÍ MOŽNÉ UZAVŘÍT OKNO ČSOB! DOKONČETE AKCI NA TERMINÁLU.");
                     builder.SetPositiveButton("OK", (senderAlert, args) =>
                     {
+                        TimerCsob_TerminalPripojeni.Interval = 5000;
+                        TimerCsob_TerminalPripojeni.Enabled = true;
                         return;
                     });;
                 }
@@ -227,14 +233,14 @@ namespace Spedice
 
             try
             {
-                // A missing or unparsable shipment number leaves the value at 0, which still
-                // passes the ">= 0" check, so a paid payment triggers delivery marking for
-                // shipment 0 in that case; only negative numbers are skipped.
+                // A missing or unparsable shipment number leaves the value at 0, which fails the
+                // "> 0" check, so no delivery marking is triggered in that case; zero and negative
+                // numbers are skipped.
                 long shipment_num_long = 0;
                 if (shipment_num_string != null) { long.TryParse(shipment_num_string.Trim(), out shipment_num_long); }
                 // The shipment is marked delivered only when the payment state is Uhrazeno;
                 // declined, cancelled or failed payments leave the shipment unchanged.
-                if (platba_stav == PlatbaStav.Uhrazeno && shipment_num_long >= 0)
+                if (platba_stav == PlatbaStav.Uhrazeno && shipment_num_long > 0)
                 {
                     EventCsobActivity_nastavitDoruceniZasilkyListAktualni(Android.App.Application.Context, shipment_num_long);
                 }
