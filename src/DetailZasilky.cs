@@ -87,7 +87,10 @@ namespace Spedice
                                     zasilky[0].Platba_kartou_csob = false;
                                     // Only the first matching row is changed and saved. Only the
                                     // card-paid flag differs from what was loaded.
-                                    GlobalVars.Databaze.Update(zasilky[0]); //vložit do db úhrada kartou je neplatná
+                                    lock (GlobalVars.CollisionLock)
+                                    {
+                                        GlobalVars.Databaze.Update(zasilky[0]); //vložit do db úhrada kartou je neplatná
+                                    }
                                     Funkce.ShowToast("Označení úhrady kartou dočasně zrušeno!", false);
                                 }
                                 else
