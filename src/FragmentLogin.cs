@@ -137,11 +137,11 @@ namespace Spedice
             {
                 GlobalVars.PrihlaseniRidiceOK = false;
 
-                LoginRidicePHP(gTxtUsername.Text.Trim(), gTxtPassword.Text.Trim());
-
                 // 07.11.2022 Častý problém s nejednoznačným přihlašováním (chybně nastavený čas). Enabled control jen v případě, že 
                 // proběhla komunikace se serverem -> zpřístupnění ovládacích prvků pro opětovnou akci
                 gBtnPrihlasit.Enabled = false;
+
+                LoginRidicePHP(gTxtUsername.Text.Trim(), gTxtPassword.Text.Trim());
             }
             catch (Exception ex)
             {
@@ -181,6 +181,7 @@ namespace Spedice
             }
             catch (Exception ex)
             {
+                gBtnPrihlasit.Enabled = true;
                 new Android.App.AlertDialog.Builder(base.Activity)
                 .SetTitle("Chyba www")
                 .SetMessage("Chyba kontaktování www serveru při přihlášení!" + System.Environment.NewLine + ex.Message)
