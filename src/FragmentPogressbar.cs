@@ -133,11 +133,11 @@ namespace Spedice
                 };
 
                 Funkce.ErrorLogZapisZaznam(0, "Stahování nové verze programu..");
-                client.DownloadDataAsync(file_url);//stáhne soubor
                 client.DownloadDataCompleted += (s, e) =>
                 {
                     try
                     {
+                        client.Dispose();
                         if (e.Error != null) //chyba při internetovém spojení
                         {
                             if (e.Error.Message.Contains("Network is unreachable") || e.Error.Message.Contains("NameResolutionFailure") ||
@@ -153,6 +153,7 @@ namespace Spedice
                             {
                                 Funkce.ErrorLogZapisZaznam(1, "CHYBA certifikátu webu při stažení souboru s novou verzi!" + System.Environment.NewLine + e.Error.Message);
                                 Funkce.ShowToast("CHYBA certifikátu webu!" + System.Environment.NewLine + e.Error.Message, false);
+                                Dismiss();
                             }
                             else if (e.Error.Message.Contains("(404) Not Found")) //instalátor není k dispozici
                             {
@@ -199,12 +200,13 @@ namespace Spedice
                                             {
                                                 Funkce.ShowToast("Chyba ukládání nové verze programu do místního uložiště!" + ex2.Message, false);
                                                 Funkce.ErrorLogZapisZaznam(1, "Chyba ukládání nové verze programu do místního uložiště: " + ex2.Message);
+                                                throw;
                                             }
                                         }).ContinueWith(task => //po uložení souboru pokračuje v hlavním vlákně
                                         {
                                             try
                                             {
-                                                if (System.IO.File.Exists(cesta_na_local_ulozit))
+                                                if (task.Exception == null && System.IO.File.Exists(cesta_na_local_ulozit))
                                                 {
                                                     //předání cesty ke staženému instalátoru přes event
                                                     OnFragmentProgressbarHotovo(this, new OnFragmenProgressbarEventArgs("STAHOVANI_OK", cesta_na_local_ulozit));
@@ -241,6 +243,8 @@ namespace Spedice
                         Dismiss();
                     }
                 };
+
+                client.DownloadDataAsync(file_url);//stáhne soubor
             }
             catch (WebException ex)
             {
