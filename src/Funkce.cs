@@ -118,24 +118,6 @@ namespace Spedice
 
                                 try
                                 {
-                                    objWebClient.UploadValuesAsync(adresa, postData);
-                                }
-                                catch (Exception ex)
-                                {
-                                    GlobalVars.AktualneOdesilam_CSOB_uctenky = false;
-
-                                    ShowToast("Chyba kontaktování serveru za účelem předání CSOB účtenky!" + System.Environment.NewLine + ex.Message);
-                                    ErrorLogZapisZaznam(1, "Chyba kontaktování serveru za účelem předání CSOB účtenky: " + ex.Message);
-
-                                    if (GlobalVars.ZobrazovatToasty)
-                                    {
-                                        AlertDialogMainActivity(Application.Context, new TAlertDialog("CHYBA ODESÍLÁNÍ ÚČTENKY", "Chyba kontaktování serveru za účelem předání CSOB účtenky!" +
-                                            System.Environment.NewLine + ex.Message, "", "", ""));
-                                    }
-                                }
-
-                                try
-                                {
                                     objWebClient.UploadValuesCompleted += (sender, vysledek_www) =>
                                     {
                                         if (vysledek_www.Error != null)
@@ -323,6 +305,24 @@ namespace Spedice
                                     ShowToast("Chyba kontaktování www serveru pro odeslání CSOB účtenky!" + System.Environment.NewLine + exwww.Message);
                                     ErrorLogZapisZaznam(1, "Chyba kontaktování www serveru odeslání CSOB účtenky!" + System.Environment.NewLine +
                                         wwwAdresaString + System.Environment.NewLine + exwww.Message);
+                                }
+
+                                try
+                                {
+                                    objWebClient.UploadValuesAsync(adresa, postData);
+                                }
+                                catch (Exception ex)
+                                {
+                                    GlobalVars.AktualneOdesilam_CSOB_uctenky = false;
+
+                                    ShowToast("Chyba kontaktování serveru za účelem předání CSOB účtenky!" + System.Environment.NewLine + ex.Message);
+                                    ErrorLogZapisZaznam(1, "Chyba kontaktování serveru za účelem předání CSOB účtenky: " + ex.Message);
+
+                                    if (GlobalVars.ZobrazovatToasty)
+                                    {
+                                        AlertDialogMainActivity(Application.Context, new TAlertDialog("CHYBA ODESÍLÁNÍ ÚČTENKY", "Chyba kontaktování serveru za účelem předání CSOB účtenky!" +
+                                            System.Environment.NewLine + ex.Message, "", "", ""));
+                                    }
                                 }
                             }
                             else
@@ -655,7 +655,7 @@ namespace Spedice
         {
             if (string.IsNullOrWhiteSpace(text_vstup))
             {
-                return text_vstup.ToLower();
+                return text_vstup?.ToLower();
             }
 
             string normalizedString = text_vstup.Normalize(NormalizationForm.FormD);
@@ -813,7 +813,8 @@ namespace Spedice
             string adresa = ulice + "+" + psc + "+" + mesto + "+" + stat;
 
 
-            string wwwAdresaString = "https://maps.googleapis.com/maps/api/geocode/xml?address=" + adresa + "&key=" + GlobalVars.APIkeyGoogle;
+            string wwwAdresaString = "https://maps.googleapis.com/maps/api/geocode/xml?address=" + Uri.EscapeDataString(ulice ?? "") + "+" + Uri.EscapeDataString(psc ?? "") + "+"
+                + Uri.EscapeDataString(mesto ?? "") + "+" + Uri.EscapeDataString(stat ?? "") + "&key=" + GlobalVars.APIkeyGoogle;
             WebClient objWebClient = new WebClient();
             System.Net.Cache.RequestCachePolicy nocachepolicy = new System.Net.Cache.RequestCachePolicy(System.Net.Cache.RequestCacheLevel.NoCacheNoStore);
             objWebClient.CachePolicy = nocachepolicy;
@@ -1344,18 +1345,6 @@ namespace Spedice
             postData.Add("hlavicka", hlavicka);
             postData.Add("data", data_slozena);
 
-            try
-            {
-                objWebClient.UploadValuesAsync(adresa, postData);
-            }
-            catch (WebException exwww)
-            {
-                GlobalVars.AktualneOdesilam_NeprovedeneAkceGPS = false;
-
-                ShowToast("Chyba kontaktování www serveru pro akci řidič!" + exwww.Message);
-                ErrorLogZapisZaznam(1, "Chyba kontaktování www serveru pro akci řidič: " + exwww.Message);
-            }
-
             objWebClient.UploadValuesCompleted += (sender, vysledek_www) =>
             {
                 try
@@ -1524,6 +1513,18 @@ namespace Spedice
                     ErrorLogZapisZaznam(1, "Chyba odeslání webových akcí řidič: " + System.Environment.NewLine + wwwAdresaString + System.Environment.NewLine + exwww.Message);
                 }
             };
+
+            try
+            {
+                objWebClient.UploadValuesAsync(adresa, postData);
+            }
+            catch (WebException exwww)
+            {
+                GlobalVars.AktualneOdesilam_NeprovedeneAkceGPS = false;
+
+                ShowToast("Chyba kontaktování www serveru pro akci řidič!" + exwww.Message);
+                ErrorLogZapisZaznam(1, "Chyba kontaktování www serveru pro akci řidič: " + exwww.Message);
+            }
         }
 
         /// <summary>
@@ -1649,6 +1650,22 @@ namespace Spedice
                     System.Environment.NewLine + ex_000.Message);
                 ErrorLogZapisZaznam(2, "Chyba načtení neprovedených akcí FOTO z databáze: " + ex_000.Message);
             }
+            finally
+            {
+                try
+                {
+                    foreach (ZasilkaFoto foto in zasilkafoto.Where(f => f.FotoOdeslanoWWW_status == 2))
+                    {
+                        foto.FotoOdeslanoWWW_status = 0;//status neodesláno
+
+                        lock (GlobalVars.CollisionLock)
+                        {
+                            GlobalVars.DatabazeFoto.Update(foto);
+                        }
+                    }
+                }
+                catch { }
+            }
 
             return odeslano;
         }
@@ -1752,12 +1769,13 @@ namespace Spedice
             byte[] headerbytesheader = Encoding.UTF8.GetBytes(headerTemplate);
             byte[] trailer = Encoding.UTF8.GetBytes("\r\n" + outerboundaryformat + "\r\n");
 
-            Stream poststream = request.GetRequestStream();
-
-            poststream.Write(headerbytesheader, 0, headerbytesheader.Length);
-            poststream.Write(obrazek_byte, 0, obrazek_byte.Length);
-            poststream.Write(trailer, 0, trailer.Length);
-            poststream.Close();
+            using (Stream poststream = request.GetRequestStream())
+            {
+                poststream.Write(headerbytesheader, 0, headerbytesheader.Length);
+                poststream.Write(obrazek_byte, 0, obrazek_byte.Length);
+                poststream.Write(trailer, 0, trailer.Length);
+                poststream.Close();
+            }
 
             HttpWebResponse resp = null;
 
@@ -2033,19 +2051,6 @@ namespace Spedice
 
                             try
                             {
-                                objWebClient.UploadValuesAsync(adresa, postData);
-                            }
-                            catch (Exception ex)
-                            {
-                                GlobalVars.AktualneOdesilam_ErrorLog = false;
-
-                                ShowToast("Chyba kontaktování serveru za účelem předání ErrorLogu!" + System.Environment.NewLine + ex.Message);
-                                ErrorLogZapisZaznam(1, "Chyba kontaktování serveru za účelem předání ErrorLogu: " + System.Environment.NewLine +
-                                    wwwAdresaString + System.Environment.NewLine + ex.Message);
-                            }
-
-                            try
-                            {
                                 objWebClient.UploadValuesCompleted += (sender, vysledek_www) =>
                                 {
                                     if (vysledek_www.Error != null)
@@ -2220,6 +2225,19 @@ namespace Spedice
                                 ErrorLogZapisZaznam(1, "Chyba kontaktování www serveru odeslání ErrorLogu: " + System.Environment.NewLine +
                                     wwwAdresaString + System.Environment.NewLine + exwww.Message);
                             }
+
+                            try
+                            {
+                                objWebClient.UploadValuesAsync(adresa, postData);
+                            }
+                            catch (Exception ex)
+                            {
+                                GlobalVars.AktualneOdesilam_ErrorLog = false;
+
+                                ShowToast("Chyba kontaktování serveru za účelem předání ErrorLogu!" + System.Environment.NewLine + ex.Message);
+                                ErrorLogZapisZaznam(1, "Chyba kontaktování serveru za účelem předání ErrorLogu: " + System.Environment.NewLine +
+                                    wwwAdresaString + System.Environment.NewLine + ex.Message);
+                            }
                         }
                         else
                         {
@@ -2316,19 +2334,6 @@ namespace Spedice
                             Uri adresa = new Uri(wwwAdresaString);
                             NameValueCollection postData = new NameValueCollection();
                             postData.Add("parametry", data_gps_slozena);
-
-                            try
-                            {
-                                objWebClient.UploadValuesAsync(adresa, postData);
-                            }
-                            catch (Exception ex)
-                            {
-                                GlobalVars.AktualneOdesilam_GoodsChange = false;
-
-                                ShowToast("Chyba kontaktování serveru za účelem předání GoodsChange!" + System.Environment.NewLine + ex.Message);
-                                ErrorLogZapisZaznam(1, "Chyba kontaktování serveru za účelem předání GoodsChange: " + System.Environment.NewLine +
-                                   wwwAdresaString + System.Environment.NewLine + ex.Message);
-                            }
 
                             try
                             {
@@ -2505,6 +2510,19 @@ namespace Spedice
 
                                 ErrorLogZapisZaznam(1, "Chyba kontaktování www serveru odeslání GoodsChange: " + System.Environment.NewLine +
                                    wwwAdresaString + System.Environment.NewLine + exwww.Message);
+                            }
+
+                            try
+                            {
+                                objWebClient.UploadValuesAsync(adresa, postData);
+                            }
+                            catch (Exception ex)
+                            {
+                                GlobalVars.AktualneOdesilam_GoodsChange = false;
+
+                                ShowToast("Chyba kontaktování serveru za účelem předání GoodsChange!" + System.Environment.NewLine + ex.Message);
+                                ErrorLogZapisZaznam(1, "Chyba kontaktování serveru za účelem předání GoodsChange: " + System.Environment.NewLine +
+                                   wwwAdresaString + System.Environment.NewLine + ex.Message);
                             }
                         }
                         else
@@ -2685,7 +2703,6 @@ namespace Spedice
                 {
                     ErrorLog errorlog = new ErrorLog
                     {
-                        Id = ++GlobalVars.MaxIdErrorLog,
                         Typ = typ,
                         Popis = popis,
                         Datum_p = DateTime.Now,
@@ -2698,6 +2715,7 @@ namespace Spedice
                     Android.Util.Log.Info(Application.Context.GetString(Resource.String.ApplicationNameString), "CHYBA TYP " + typ.ToString() + "; " + popis);
                     lock (GlobalVars.CollisionLock)
                     {
+                        errorlog.Id = ++GlobalVars.MaxIdErrorLog;
                         GlobalVars.Databaze.Insert(errorlog);
                         jetospatne = true;
                     }
