@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Android.Content;
 using Android.Graphics;
 using Android.Views;
@@ -15,6 +16,7 @@ namespace Spedice
     {
         List<ZasilkaZbozi> zasilkaZboziItems;
         readonly Context mContext;
+        static readonly NumberFormatInfo formatCisla = new NumberFormatInfo { NumberDecimalSeparator = ",", NumberGroupSeparator = " " };
 
         public ListViewAdapterZbozi(Context context, List<ZasilkaZbozi> items)
         {
@@ -61,12 +63,11 @@ namespace Spedice
             textCount2.Text = zasilkaZboziItems[position].Nazev_zbozi;
 
             TextView textHmotnost = row.FindViewById<TextView>(Resource.Id.textViewHmotnost);
-            // "N" uses the culture's number format with two decimals, then "." becomes ",". Under
-            // a culture whose group separator is "." this also alters the thousands grouping.
-            textHmotnost.Text = zasilkaZboziItems[position].Hmotnost.ToString("N").Replace(".", ",");
+            // "N" with two decimals, a "," decimal separator and a space between thousands groups.
+            textHmotnost.Text = zasilkaZboziItems[position].Hmotnost.ToString("N", formatCisla);
 
             TextView textObjem = row.FindViewById<TextView>(Resource.Id.textViewObjem);
-            textObjem.Text = zasilkaZboziItems[position].Objem.ToString("N").Replace(".", ",");
+            textObjem.Text = zasilkaZboziItems[position].Objem.ToString("N", formatCisla);
 
 
             // Set to the default first so a recycled row that was highlighted does not keep the
