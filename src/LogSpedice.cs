@@ -32,6 +32,7 @@ namespace Spedice
 
 
         private System.Timers.Timer TimerButtonGPS;
+        private volatile bool gpsObnovaAktivni;
 
         protected override void OnCreate(Bundle savedInstanceState)
         {
@@ -250,6 +251,7 @@ namespace Spedice
 
         private void BtnLogNacistGPS_Click(object sender, EventArgs e)
         {
+            gpsObnovaAktivni = true;
             NactiGpsInfoAkce();
             TimerButtonGPS.Enabled = true;
         }
@@ -269,7 +271,10 @@ namespace Spedice
             }
             catch (Exception eDatabaze)
             {
-                new AlertDialog.Builder(this).SetTitle("Chyba načtení počtu neprovedených akcí z databáze!").SetMessage(eDatabaze.Message).SetPositiveButton("OK", (senderAlert, args) => { }).Show();
+                RunOnUiThread(() =>
+                {
+                    new AlertDialog.Builder(this).SetTitle("Chyba načtení počtu neprovedených akcí z databáze!").SetMessage(eDatabaze.Message).SetPositiveButton("OK", (senderAlert, args) => { }).Show();
+                });
 
                 Funkce.ErrorLogZapisZaznam(2, "Chyba načtení počtu neprovedených akcí z databáze: " + eDatabaze.Message);
             }
@@ -288,7 +293,10 @@ namespace Spedice
             }
             catch (Exception eDatabaze)
             {
-                new AlertDialog.Builder(this).SetTitle("Chyba načtení počtu neprovedených akcí FOTO z databáze!").SetMessage(eDatabaze.Message).SetPositiveButton("OK", (senderAlert, args) => { }).Show();
+                RunOnUiThread(() =>
+                {
+                    new AlertDialog.Builder(this).SetTitle("Chyba načtení počtu neprovedených akcí FOTO z databáze!").SetMessage(eDatabaze.Message).SetPositiveButton("OK", (senderAlert, args) => { }).Show();
+                });
 
                 Funkce.ErrorLogZapisZaznam(2, "Chyba načtení počtu neprovedených akcí FOTO z databáze: " + eDatabaze.Message);
             }
@@ -308,7 +316,10 @@ namespace Spedice
             }
             catch (Exception eDatabaze)
             {
-                new AlertDialog.Builder(this).SetTitle("Chyba načtení počtu neprovedených akcí změny zboží z databáze!").SetMessage(eDatabaze.Message).SetPositiveButton("OK", (senderAlert, args) => { }).Show();
+                RunOnUiThread(() =>
+                {
+                    new AlertDialog.Builder(this).SetTitle("Chyba načtení počtu neprovedených akcí změny zboží z databáze!").SetMessage(eDatabaze.Message).SetPositiveButton("OK", (senderAlert, args) => { }).Show();
+                });
 
                 Funkce.ErrorLogZapisZaznam(2, "Chyba načtení počtu neprovedených akcí změny zboží z databáze: " + eDatabaze.Message);
             }
@@ -327,6 +338,7 @@ namespace Spedice
                     // goes through RunOnUiThread.
                     RunOnUiThread(() =>
                     {
+                        if (!gpsObnovaAktivni) return;
                         etxtLog.Text = "CHYBA GPS: nebyla detekována GPS poloha" + System.Environment.NewLine;
 
                         etxtLog.Text += "Ujetá vzdálenost:    " + (Math.Round((GlobalVars.GpsVzdalenostKmCelkem), 1)).ToString() + " km" + System.Environment.NewLine;
@@ -345,6 +357,7 @@ namespace Spedice
                     // may be the timer thread.
                     RunOnUiThread(() =>
                     {
+                        if (!gpsObnovaAktivni) return;
 
                         etxtLog.Text = "";
 
@@ -383,13 +396,22 @@ namespace Spedice
         {
             // The timer fires on a thread-pool thread and AutoReset is on, so it is switched off
             // while a refresh runs. This stops a slow database count from overlapping the next
-            // tick. It is switched back on afterwards, which makes the gap between refreshes 2000
-            // ms plus the time the refresh takes.
-            TimerButtonGPS.Enabled = false;
+            // tick. It is switched back on afterwards while the refresh is still wanted, which
+            // makes the gap between refreshes 2000 ms plus the time the refresh takes.
+            var timer = (System.Timers.Timer)sender;
+            timer.Enabled = false;
+
+            if (!gpsObnovaAktivni)
+                return;
 
             NactiGpsInfoAkce();
 
-            TimerButtonGPS.Enabled = true;
+            try
+            {
+                if (gpsObnovaAktivni)
+                    timer.Enabled = true;
+            }
+            catch (ObjectDisposedException) { }
         }
         #endregion TIMER
 
@@ -399,6 +421,7 @@ namespace Spedice
 
         private void ErrorLogZobrazit(int typ, int typ_optional = -1)
         {
+            gpsObnovaAktivni = false;
             List<ErrorLog> logList = new List<ErrorLog>();
 
 
@@ -502,7 +525,8 @@ namespace Spedice
             try
             {
                 // The timer is stopped before Dispose, and the field is set to null afterwards. A
-                // tick already running may still call the handler.
+                // tick already running sees the cleared refresh flag and does not restart it.
+                gpsObnovaAktivni = false;
                 TimerButtonGPS.Enabled = false;
                 TimerButtonGPS.Dispose();
                 TimerButtonGPS = null;
