@@ -71,8 +71,8 @@ namespace Spedice {
                 WebClient client = new WebClient();
                 client.CachePolicy = new System.Net.Cache.RequestCachePolicy(System.Net.Cache.RequestCacheLevel.NoCacheNoStore); // zakáže cache načítání souboru z www
                 Uri uri = new Uri(wwwAdresaString);
-                client.DownloadStringAsync(uri); // asynchronní operace
                 client.DownloadStringCompleted += delegate (object sender, DownloadStringCompletedEventArgs e) {
+                    client.Dispose();
                     // může být v tomto vlákně
                     if (e.Error != null) {// při chybném stahování
                         // Propojení na webovou adresu nebylo o změněno. Ignoruji odpověď od serveru.
@@ -99,7 +99,7 @@ namespace Spedice {
                         // pokud je cílový server nedostupný, tak skočí na záložní doménu
                         if (GlobalVars.WWW_adresa_VALNEVIK_domena == "https://www.primary-server.example") {
                             GlobalVars.WWW_adresa_VALNEVIK_domena = "http://www.backup-server.example";
-                            NovaVerzeProgramuDetekce(false);
+                            NovaVerzeProgramuDetekce(nedetekovat_cislo_a_stahnout);
                         }
                         else {
                             GlobalVars.WWW_adresa_VALNEVIK_domena = "https://www.primary-server.example";
@@ -160,8 +160,8 @@ namespace Spedice {
                             WebClient client_ridic_IT = new WebClient();
                             client_ridic_IT.CachePolicy = new System.Net.Cache.RequestCachePolicy(System.Net.Cache.RequestCacheLevel.NoCacheNoStore); // zakáže cache načítání souboru z www
                             uri = new Uri(wwwAdresaString);
-                            client_ridic_IT.DownloadStringAsync(uri); // asynchronní operace
                             client_ridic_IT.DownloadStringCompleted += delegate (object sender1, DownloadStringCompletedEventArgs e1) {
+                                client_ridic_IT.Dispose();
                                 // může být v tomto vlákně
                                 if (e1.Error != null) {// při chybném stahování
                                     // Propojení na webovou adresu nebylo o změněno. Ignoruji odpověď od serveru.
@@ -188,7 +188,7 @@ namespace Spedice {
                                     // pokud je cílový server nedostupný, tak skočí na záložní doménu
                                     if (GlobalVars.WWW_adresa_VALNEVIK_domena == "https://www.primary-server.example") {
                                         GlobalVars.WWW_adresa_VALNEVIK_domena = "http://www.backup-server.example";
-                                        NovaVerzeProgramuDetekce(false);
+                                        NovaVerzeProgramuDetekce(nedetekovat_cislo_a_stahnout);
                                     }
                                     else {
                                         GlobalVars.WWW_adresa_VALNEVIK_domena = "https://www.primary-server.example";
@@ -236,10 +236,12 @@ namespace Spedice {
                                     WebClient client_ridic_stredisko = new WebClient();
                                     client_ridic_stredisko.CachePolicy = new System.Net.Cache.RequestCachePolicy(System.Net.Cache.RequestCacheLevel.NoCacheNoStore); // zakáže cache načítání souboru z www
                                     uri = new Uri(wwwAdresaString);
-                                    client_ridic_stredisko.DownloadStringAsync(uri); // asynchronní operace
                                     client_ridic_stredisko.DownloadStringCompleted += delegate (object sender2, DownloadStringCompletedEventArgs e2) {
+                                        client_ridic_stredisko.Dispose();
                                         // může být v tomto vlákně
-                                        if (e2.Error != null) {// při chybném stahování
+                                        // středisko nemusí mít vlastní soubor verze
+                                        bool stredisko_soubor_nenalezen = ((e2.Error as WebException)?.Response as HttpWebResponse)?.StatusCode == HttpStatusCode.NotFound;
+                                        if (e2.Error != null && !stredisko_soubor_nenalezen) {// při chybném stahování
                                             // Propojení na webovou adresu nebylo o změněno. Ignoruji odpověď od serveru.
                                             if (e2.Error.Message.Contains("Network is unreachable")
                                                 || e2.Error.Message.Contains("NameResolutionFailure")
@@ -264,7 +266,7 @@ namespace Spedice {
                                             // pokud je cílový server nedostupný, tak skočí na záložní doménu
                                             if (GlobalVars.WWW_adresa_VALNEVIK_domena == "https://www.primary-server.example") {
                                                 GlobalVars.WWW_adresa_VALNEVIK_domena = "http://www.backup-server.example";
-                                                NovaVerzeProgramuDetekce(false);
+                                                NovaVerzeProgramuDetekce(nedetekovat_cislo_a_stahnout);
                                             }
                                             else {
                                                 GlobalVars.WWW_adresa_VALNEVIK_domena = "https://www.primary-server.example";
@@ -274,7 +276,7 @@ namespace Spedice {
                                         }
                                         // zpracování stahování verze
                                         try {
-                                            if (e2 != null) {
+                                            if (e2.Error == null) {
                                                 String vysledekString = e2.Result;
                                                 string beta_verze_info = "-1";
 
@@ -346,11 +348,17 @@ namespace Spedice {
                                             CsobMPosService_JeNainstalovan();
                                         }
                                     };
+
+                                    client_ridic_stredisko.DownloadStringAsync(uri); // asynchronní operace
                                 }
                             };
+
+                            client_ridic_IT.DownloadStringAsync(uri); // asynchronní operace
                         }
                     }
                 };
+
+                client.DownloadStringAsync(uri); // asynchronní operace
             } catch (WebException exc) {
                 Funkce.ShowToast("Chyba kontaktování www serveru pro stažení čísla verze programu!" + exc.Message, false);
                 Funkce.ErrorLogZapisZaznam(1, "Chyba kontaktování www serveru pro stažení čísla verze programu: " + exc.Message);
