@@ -367,8 +367,8 @@ namespace Spedice
         }
 
         /// <summary>
-        /// Same gallery pick with request code 10002. An invalid number is not replaced with
-        /// 9999999999 here, so fotografuji_shipment_num keeps whatever value it had from before.
+        /// Same gallery pick with request code 10002. An invalid or short number is replaced with
+        /// 9999999999, as for the own centre.
         /// </summary>
         private void Button_foceni_bez_soupisky_nahrat_z_galerie_strediska_fofru_Click(object sender, EventArgs e)
         {
@@ -384,6 +384,14 @@ namespace Spedice
                         HistorieSkenovani_ButtonyNaplnit(etxtCarovyKod_Zasilka_JmenoFirmy.Text.Trim());
                         fotografuji_shipment_num = shipment_num_foceni;
                     }
+                    else
+                    {
+                        fotografuji_shipment_num = 9999999999;
+                    }
+                }
+                else
+                {
+                    fotografuji_shipment_num = 9999999999;
                 }
 
                 Intent = new Intent();
