@@ -314,21 +314,8 @@ namespace Spedice
                             { "cislo", cislo.ToString() }
                         };
 
-                        try
-                        {
-                            webClient.UploadValuesAsync(uri, parameters);
-                        }
-                        catch (Exception ex)
-                        {
-                            RunOnUiThread(() =>
-                            {
-                                Funkce.ShowToast("Chyba kontaktování www serveru při získávání počtu zásilek na soupisce!", false);
-                            });
-                            Funkce.ErrorLogZapisZaznam(1, "Chyba kontaktování www serveru při získávání počtu zásilek na soupisce: " + ex.Message);
-                        }
-
-                        // The handler is attached after the upload has started; it works only when
-                        // the upload completes after this line has run.
+                        // The handler is attached before the upload starts, so it is in place
+                        // whenever the upload completes.
                         webClient.UploadValuesCompleted += (sender, e) =>
                         {
                             if (e != null)
@@ -556,6 +543,19 @@ namespace Spedice
                                 }
                         };
 
+                        try
+                        {
+                            webClient.UploadValuesAsync(uri, parameters);
+                        }
+                        catch (Exception ex)
+                        {
+                            RunOnUiThread(() =>
+                            {
+                                Funkce.ShowToast("Chyba kontaktování www serveru při získávání počtu zásilek na soupisce!", false);
+                            });
+                            Funkce.ErrorLogZapisZaznam(1, "Chyba kontaktování www serveru při získávání počtu zásilek na soupisce: " + ex.Message);
+                        }
+
                     }
                 }
             }
@@ -688,10 +688,10 @@ namespace Spedice
                         Intent si = new Intent("SMS_SENT");
                         si.PutExtra("MessagePartText", message_long[i]);
                         si.PutExtra("MessagePartId", i.ToString());
-                        // Every part uses request code 0 with the same action, and Android matches
-                        // PendingIntents on the action, not on the extras, so all parts get the
-                        // same PendingIntent and the extras of the first created intent.
-                        var pi = PendingIntent.GetBroadcast(this, 0, si, 0);
+                        // Every part uses its own request code, because Android matches
+                        // PendingIntents on the action and request code, not on the extras; the
+                        // extras are refreshed for each part.
+                        var pi = PendingIntent.GetBroadcast(this, i, si, PendingIntentFlags.UpdateCurrent);
                         sendPIList.Add(pi);
                     }
 
@@ -701,7 +701,7 @@ namespace Spedice
                         Intent di = new Intent("SMS_DELIVERED");
                         di.PutExtra("MessagePartText", message_long[i]);
                         di.PutExtra("MessagePartId", i.ToString());
-                        var pi = PendingIntent.GetBroadcast(this, 0, di, 0);
+                        var pi = PendingIntent.GetBroadcast(this, i, di, PendingIntentFlags.UpdateCurrent);
                         deliveredPIList.Add(pi);
                     }
 
