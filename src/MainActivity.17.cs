@@ -187,7 +187,7 @@ namespace Spedice
                 //test zda existuje verze aplikace mPOS a pokud je starší než se započala používat, je nutné jí stáhnout a aktualizovat
                 if ((verze_mpos.Trim() ?? "") != (GlobalVars.Csob_verze_mPos ?? ""))
                 {
-                    if ((verze_mpos ?? "") != "")
+                    if ((verze_mpos ?? "") != "" && !(System.Version.TryParse(verze_mpos.Trim(), out System.Version verze_nainstalovana) && System.Version.TryParse((GlobalVars.Csob_verze_mPos ?? "").Trim(), out System.Version verze_ocekavana) && verze_nainstalovana >= verze_ocekavana))
                     {
                         csob_existuje = false;
                         Funkce.ErrorLogZapisZaznam(0, "CSOB test nainstalované 'cz.ingenico.mposservice' - nainstalovaná stará verze č." + (verze_mpos));
@@ -274,7 +274,7 @@ namespace Spedice
                 {
                     try
                     {
-                        Task.Run(() =>
+                        RunOnUiThread(() =>
                         {
                             long downloadbytes = e.TotalBytesToReceive;
                             if (downloadbytes <= 0)
@@ -305,9 +305,9 @@ namespace Spedice
 
 
                 Funkce.ShowToast("Stahování programu ČSOB mPos", false); //!!
-                Client.DownloadDataAsync(uri);
                 Client.DownloadDataCompleted += (object sender, DownloadDataCompletedEventArgs e) =>
                 {
+                    Client.Dispose();
                     // kontrola chyby - internet
                     if (e.Error != null)
                     {
@@ -448,6 +448,8 @@ namespace Spedice
                         });
                     }
                 };
+
+                Client.DownloadDataAsync(uri);
             }
             catch (WebException exwww)
             {
