@@ -32,7 +32,8 @@ namespace Spedice
 				socket.Connect(ipEndPoint);
 				socket.Send(ntpData);
 				// The reply overwrites the request buffer, so offsets 40 and 44 below read the
-				// server's fields; Receive has no timeout set and waits for a reply.
+				// server's fields; Receive gives up with an exception if no reply arrives in time.
+				socket.ReceiveTimeout = 3000;
 				socket.Receive(ntpData);
 			}
 
