@@ -498,6 +498,7 @@ namespace Spedice
                     // A failure here shows a toast and calls Konec_aplikace.
                     Funkce.ShowToast("CHYBA! Nepodařilo se vytvořit tabulky v lokální databázi, není možné pokračovat, program bude ukončen!" + Environment.NewLine + ex.Message, false);
                     Konec_aplikace();
+                    return;
                 }
 
                 // Each prune runs in its own try, so one failing table does not stop the others.
