@@ -86,7 +86,7 @@ namespace Spedice
             try
             {
                 // The whole exchange runs on a worker task, so exceptions from DNS, the socket or
-                // the receive timeout end up in that task and never reach the catch below, and
+                // the receive timeout end up in that task and are reported by its continuation, and
                 // GlobalVars.Cas_NetworkTimeNTP is simply left unchanged.
                 Task.Run(() =>
                 {
@@ -128,16 +128,21 @@ namespace Spedice
                                 // milliseconds directly.
                                 var seconds = SwapEndianness(milliseconds);
 
-                                // The base date here is 1900 although the offset to 1970 was
+                                // The base date here is 1970 because the offset to 1970 was
                                 // already subtracted above, so the stored time depends on which
                                 // base and offset are kept together; change them only as a pair.
-                                DateTime datum_casNTP = new DateTime(1900, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddMilliseconds((long)milliseconds).ToLocalTime();
+                                DateTime datum_casNTP = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddMilliseconds((long)milliseconds).ToLocalTime();
 
                                 GlobalVars.Cas_NetworkTimeNTP = datum_casNTP;
                             }
                         }
                     }
-                });
+                }).ContinueWith(t =>
+                {
+                    var chyba = t.Exception?.GetBaseException();
+                    Funkce.ErrorLogZapisZaznam(1, "CHYBA zjištění aktuálního času NTP serveru z internetu!" + Environment.NewLine + chyba?.Message);
+                    RunOnUiThread(() => Funkce.ShowToast("CHYBA zjištění aktuálního času NTP serveru z internetu!" + Environment.NewLine + chyba?.Message, false));
+                }, TaskContinuationOptions.OnlyOnFaulted);
             }
             catch (Exception ex)
             {
@@ -222,7 +227,7 @@ namespace Spedice
                         // Mode 2 gives a full text keyboard without suggestions; it replaces only
                         // InputType, so a key listener set earlier in mode 1 may stay on the
                         // field.
-                        etxtCarovyKod_Zasilka_JmenoFirmy.InputType = Android.Text.InputTypes.TextFlagNoSuggestions;
+                        etxtCarovyKod_Zasilka_JmenoFirmy.InputType = Android.Text.InputTypes.ClassText | Android.Text.InputTypes.TextFlagNoSuggestions;
                         imageButton_klavesnice.SetImageIcon(Icon.CreateWithResource(Android.App.Application.Context, Resource.Drawable.keyboard_48px));
                     }
                     else
@@ -238,7 +243,7 @@ namespace Spedice
                     // call can still read the previous mode.
                     this.klavesnice_typ_aktualni = typ_klavesnice;
 
-                    etxtCarovyKod_Zasilka_JmenoFirmy.FindFocus();
+                    etxtCarovyKod_Zasilka_JmenoFirmy.RequestFocus();
                 });
             }
             catch (Exception ex)
