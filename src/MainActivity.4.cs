@@ -527,10 +527,8 @@ namespace Spedice
                                             if (node["POSTCODE"] != null) { postcode = node["POSTCODE"].InnerText; }
 
                                             string city = "";
-                                            // CITY is read without a null check. If it is missing,
-                                            // the exception stops the whole shipment loop through
-                                            // the outer catch.
-                                            city = (node["CITY"]).InnerText;
+                                            // A missing CITY leaves the city empty.
+                                            if (node["CITY"] != null) { city = node["CITY"].InnerText; }
                                             string country = "";
                                             if (node["COUNTRY"] != null) { country = node["COUNTRY"].InnerText; }
                                             string contact_per = "";
@@ -813,7 +811,7 @@ namespace Spedice
                                                                 Datum_p = System.DateTime.Now,
                                                                 Vynos_do_patra = vynos_do_patra,
                                                             };
-                                                            zasilkyZboziListAktualni.Add(zasilka_zbozi);
+                                                            this.RunOnUiThread(() => zasilkyZboziListAktualni.Add(zasilka_zbozi));
 
                                                             // Pro zobrazeni počtu a náhledu v detailu
                                                             for (int i2 = 1; i2 <= kusy; i2++)
