@@ -759,9 +759,10 @@ namespace Spedice
                                 {
                                     Toast.MakeText(this, "CHYBA odebrání zásilky ze seznamu!" + System.Environment.NewLine + exc.Message, ToastLength.Long).Show();
                                     Funkce.ErrorLogZapisZaznam((int)TypChybyKONST.tisk_vypis, "CHYBA odebrání zásilky ze seznamu: " + exc.Message);
+                                    return;
                                 }
-                                // This toast and the log entry also run when removal failed in the
-                                // try above, right after the error message.
+                                // This toast and the log entry run only when the try above
+                                // completed without an error.
                                 Toast.MakeText(this, "Zásilka odebrána ze seznamu!", ToastLength.Short).Show();
                                 Funkce.ErrorLogZapisZaznam((int)TypChybyKONST.informace, "Odebrání z přepravního seznamu zásilku číslo " + odebrana_shipment_num + ".");
                             });
