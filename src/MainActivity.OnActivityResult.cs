@@ -101,8 +101,10 @@ namespace Spedice
                         if ((requestCode == 10001 || requestCode == 10002) && data != null)
                         {
                             Android.Net.Uri nova_fotka_uri = data.Data;
-                            Stream st = ContentResolver.OpenInputStream(data.Data);
-                            bitmap = BitmapFactory.DecodeStream(st);
+                            using (Stream st = ContentResolver.OpenInputStream(data.Data))
+                            {
+                                bitmap = BitmapFactory.DecodeStream(st);
+                            }
 
                             // The gallery file path replaces any previous camera path, so
                             // CestaFotoLokal points at the picked image.
@@ -181,8 +183,10 @@ namespace Spedice
                         {
                             /// vybralo z galerie k doplnění chybějící - DL
                             Android.Net.Uri nova_fotka_uri = data.Data;
-                            Stream st = ContentResolver.OpenInputStream(data.Data);
-                            bitmap = BitmapFactory.DecodeStream(st);
+                            using (Stream st = ContentResolver.OpenInputStream(data.Data))
+                            {
+                                bitmap = BitmapFactory.DecodeStream(st);
+                            }
 
                             // Gallery images of any size are resized with the same 1920 limit as
                             // camera photos before they are compressed.
@@ -337,10 +341,10 @@ namespace Spedice
                             else if (requestCode == 130 || requestCode == 131 || requestCode == 132)
                             {
                                 // Odometer photos also record an action row, but only when a year,
-                                // transport id and manifest text all exist. Otherwise only a
+                                // transport id, manifest text and GPS location all exist. Otherwise only a
                                 // level-1 log entry is written. In that branch the photo log text
                                 // replaces the earlier log instead of being prepended.
-                                if (GlobalVars.RokAktualni > 0 && GlobalVars.Aktualni_soupiska_TransportID > 0 && (GlobalVars.Aktualni_soupiska_text ?? "") != "")
+                                if (GlobalVars.RokAktualni > 0 && GlobalVars.Aktualni_soupiska_TransportID > 0 && (GlobalVars.Aktualni_soupiska_text ?? "") != "" && GlobalVars.GpsCurrentLocation != null)
                                 {
                                     Funkce.Insert_neprovedene_akce(GlobalVars.Aktualni_soupiska_TransportID,
                                         GlobalVars.Stredisko_fofr,
@@ -440,12 +444,11 @@ namespace Spedice
                                 }
                                 catch (Exception ex)
                                 {
-                                    // zasilkyListAktualni is indexed with the shipment id, not a
-                                    // list position. If that index is out of range, this throws
-                                    // into the outer catch.
-                                    Funkce.ShowToast("Chyba aktualizace počtu fotografií zásilky " + zasilkyListAktualni[fotografuji_id_zasilky].Shipment_num.ToString() + " v místní databázi: " + ex.Message, false);
-                                    Funkce.ErrorLogZapisZaznam(2, "Chyba aktualizace počtu fotografií zásilky " + zasilkyListAktualni[fotografuji_id_zasilky].Shipment_num.ToString() + " v místní databázi: " + ex.Message);
-                                    editText_foceni_log.Text = "Chyba aktualizace počtu fotografií zásilky " + zasilkyListAktualni[fotografuji_id_zasilky].Shipment_num.ToString() + " v místní databázi: " + ex.Message + System.Environment.NewLine + System.Environment.NewLine + editText_foceni_log.Text;
+                                    // The shipment number is taken from the row that was being
+                                    // updated.
+                                    Funkce.ShowToast("Chyba aktualizace počtu fotografií zásilky " + zasilkaZapis.Shipment_num.ToString() + " v místní databázi: " + ex.Message, false);
+                                    Funkce.ErrorLogZapisZaznam(2, "Chyba aktualizace počtu fotografií zásilky " + zasilkaZapis.Shipment_num.ToString() + " v místní databázi: " + ex.Message);
+                                    editText_foceni_log.Text = "Chyba aktualizace počtu fotografií zásilky " + zasilkaZapis.Shipment_num.ToString() + " v místní databázi: " + ex.Message + System.Environment.NewLine + System.Environment.NewLine + editText_foceni_log.Text;
                                 }
                             }
 
