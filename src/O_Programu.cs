@@ -281,9 +281,9 @@ namespace Spedice
 
                 Funkce.ErrorLogZapisZaznam(0, "Stahování doplňku '" + nazevSoubor + "'");
 
-                webClient.DownloadDataAsync(URLdoplnek);
                 webClient.DownloadDataCompleted += (s, e) =>
                 {
+                    webClient.Dispose();
                     if (e.Error != null)
                     {
                         if (e.Error.Message.Contains("Network is unreachable") ||
@@ -321,6 +321,8 @@ namespace Spedice
                         }
 
                         Funkce.ErrorLogZapisZaznam(0, "Nedostupnost serveru, nastavena doména " + GlobalVars.WWW_adresa_TRAFO_domena + " při provádění funkce TeamViewer_StazeniDoplnku_Spusteni.");
+                        if (GlobalVars.WWW_adresa_TRAFO_domena == "http://www.freight-backup.example")
+                            return;
                     }
                     if (e.Error == null && e.Result != null)
                     {
@@ -337,10 +339,21 @@ namespace Spedice
                                 // void
                             })
                             .Show();
+                            progressBar_oProgramu.Visibility = Android.Views.ViewStates.Gone;
                             return;
                         }
 
-                        File.WriteAllBytes(cesta_doplnek_ulozit_lokal, fileBytes);
+                        try
+                        {
+                            File.WriteAllBytes(cesta_doplnek_ulozit_lokal, fileBytes);
+                        }
+                        catch (Exception exZapis)
+                        {
+                            Funkce.ShowToast("Chyba, instalátor se nebyl uložen do místního uložiště!" + System.Environment.NewLine + exZapis.Message, false);
+                            Funkce.ErrorLogZapisZaznam(1, "Chyba, instalátor se nebyl uložen do místního uložiště: " + exZapis.Message);
+                            progressBar_oProgramu.Visibility = Android.Views.ViewStates.Gone;
+                            return;
+                        }
 
                         Funkce.ShowToast("Doplněk '" + nazevSoubor + "' stažen, potvrďte a dokončete instalaci...", false);
                         Funkce.ErrorLogZapisZaznam(0, "Doplněk '" + nazevSoubor + "' stažen...");
@@ -405,6 +418,8 @@ namespace Spedice
                         progressBar_oProgramu.Visibility = Android.Views.ViewStates.Gone;
                     }
                 };
+
+                webClient.DownloadDataAsync(URLdoplnek);
             }
             catch (WebException exweb)
             {
