@@ -709,7 +709,7 @@ namespace Spedice
                 // was -57, this record gets -58 and the next one -59.
                 ErrorLog Zaznam = new ErrorLog
                 {
-                    Id = (minIdErrorLog = minIdErrorLog - 1),//ID zápisu do databáze pro errorlog - minIdErrorLog se s každým zápisem snižuje (výchozí hodnota viz NactiNastavMinIdErrorLogu)
+                    Id = System.Threading.Interlocked.Decrement(ref minIdErrorLog),//ID zápisu do databáze pro errorlog - minIdErrorLog se s každým zápisem snižuje (výchozí hodnota viz NactiNastavMinIdErrorLogu)
                     Typ = typ,
                     Popis = popis,
                     Datum_p = DateTime.Now
@@ -848,17 +848,11 @@ namespace Spedice
                             if (!gps_provider)
                             {
                                 ShowToast("GPS zařízení je vypnuto, prosím zapněte si sledování polohy!");
-                                new AlertDialog.Builder(this)
-                                    .SetTitle("CHYBA GPS")
-                                    .SetMessage("GPS zařízení je vypnuto!" + System.Environment.NewLine + "Prosím zapněte si sledování polohy...")
-                                    .SetPositiveButton("OK", (senderAlert, args) =>
-                                    {
-                                        // Opens the system location settings screen so the user
-                                        // can turn GPS on.
-                                        Intent intent_gps_localitation_source = new Intent(new Intent(Android.Provider.Settings.ActionLocationSourceSettings));
-                                        this.StartActivity(intent_gps_localitation_source);
-                                    })
-                                    .Show();
+                                // Opens the system location settings screen so the user
+                                // can turn GPS on.
+                                Intent intent_gps_localitation_source = new Intent(new Intent(Android.Provider.Settings.ActionLocationSourceSettings));
+                                intent_gps_localitation_source.AddFlags(ActivityFlags.NewTask);
+                                this.StartActivity(intent_gps_localitation_source);
                             }
                         }
                     }
