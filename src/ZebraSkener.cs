@@ -196,6 +196,7 @@ namespace Spedice
                                     Funkce.ShowToast("CHYBA povolení skeneru EMDK Zebra, scanner je null!", false);
                                     Funkce.ErrorLogZapisZaznam(1, "CHYBA povolení skeneru EMDK Zebra, scanner je null!");
                                     activity.RunOnUiThread(() => activity.textViewListZasilka_footer_zebra_status_text.Text = "CHYBA povolení skeneru EMDK Zebra, scanner je null!");
+                                    Zebra_ReleaseAfterFailedInit();
                                 }
                             }
                             catch (Symbol.XamarinEMDK.Barcode.ScannerException sc_ex)
@@ -203,12 +204,14 @@ namespace Spedice
                                 Funkce.ShowToast("CHYBA skeneru EMDK Zebra:" + Environment.NewLine + sc_ex.Message, false);
                                 Funkce.ErrorLogZapisZaznam(1, "CHYBA skeneru EMDK Zebra:" + Environment.NewLine + sc_ex.Message);
                                 activity.RunOnUiThread(() => activity.textViewListZasilka_footer_zebra_status_text.Text = "CHYBA skeneru EMDK Zebra: " + sc_ex.Message);
+                                Zebra_ReleaseAfterFailedInit();
                             }
                             catch (Exception z_ex)
                             {
                                 Funkce.ShowToast("CHYBA skeneru EMDK Zebra:" + Environment.NewLine + z_ex.Message, false);
                                 Funkce.ErrorLogZapisZaznam(1, "CHYBA skeneru EMDK Zebra:" + Environment.NewLine + z_ex.Message);
                                 activity.RunOnUiThread(() => activity.textViewListZasilka_footer_zebra_status_text.Text = "CHYBA skeneru EMDK Zebra!");
+                                Zebra_ReleaseAfterFailedInit();
                             }
                         }
                         else
@@ -230,6 +233,33 @@ namespace Spedice
                 Funkce.ErrorLogZapisZaznam(1, "CHYBA inicializace skenneru EMDK Zebra!" + Environment.NewLine + c_ex.Message);
                 activity.RunOnUiThread(() => activity.textViewListZasilka_footer_zebra_status_text.Text = "CHYBA inicializace skenneru EMDK Zebra!");
             }
+        }
+
+        /// <summary>
+        /// uvolnění objektů po neúspěšné inicializaci skeneru Zebra
+        /// </summary>
+        private void Zebra_ReleaseAfterFailedInit()
+        {
+            try
+            {
+                if (activity.zebra_scanner != null)
+                {
+                    activity.zebra_scanner.Data -= Zebra_DataScanner;
+                    activity.zebra_scanner.Status -= Zebra_scanner_Status;
+                    activity.zebra_scanner.Release();
+                }
+            }
+            catch { }
+            try
+            {
+                if (activity.zebra_barcodeManager != null && activity.zebra_emdkManager != null)
+                {
+                    activity.zebra_emdkManager.Release(EMDKManager.FEATURE_TYPE.Barcode);
+                }
+            }
+            catch { }
+            activity.zebra_barcodeManager = null;
+            activity.zebra_scanner = null;
         }
 
         /// <summary>
