@@ -655,7 +655,7 @@ namespace Spedice
                             vyska_pocitat = zboziListZmeneno[cislo_radku_zbozi_vybrano].Vyska;
                         }
 
-                        if (delka_pocitat > 0 && sirka_pocitat > 0 && vyska_pocitat > 0)
+                        if (delka_pocitat > 0 && sirka_pocitat > 0 && vyska_pocitat > 0 && kusy_pocitat > 0)
                         {
                             float objem_pocitat = delka_pocitat * sirka_pocitat * vyska_pocitat * kusy_pocitat;
 
@@ -665,7 +665,7 @@ namespace Spedice
                             if (Math.Round(objem_pocitat, 3) != Math.Round(zmeneno_nova, 3))
                             {
                                 // Pieces are the divisor here. kusy_pocitat is taken from the list
-                                // data, and the guard above checks only the three dimensions.
+                                // data, and the guard above checks it with the three dimensions.
                                 float vyska_pocitat_pres_objem = zmeneno_nova / delka_pocitat / sirka_pocitat / kusy_pocitat;
                                 // Must be set before the text assignment, because that assignment
                                 // raises the height TextChanged event synchronously.
@@ -763,8 +763,8 @@ namespace Spedice
 
         /// <summary>
         /// Packaging handler. The sentinel for "unchanged" is "" and the load marker is the string
-        /// "-2". Comparison with the original is exact and case-sensitive, while the lists are
-        /// matched in upper case elsewhere.
+        /// "-2". Comparison with the original is done in upper case, as the lists are matched
+        /// elsewhere.
         /// </summary>
         private void SpinnerBaleni_ItemSelected(object sender, AdapterView.ItemSelectedEventArgs e)
         {
@@ -795,12 +795,12 @@ namespace Spedice
                     //vytaženi nove hodnoty
                     string zmeneno_nova = text_spinneru;
                     //porovnat, zda byla zmena
-                    if (zmeneno_nova == zboziList[cislo_radku_zbozi_vybrano].Baleni && zboziListZmeneno[cislo_radku_zbozi_vybrano].Baleni != "")
+                    if (zmeneno_nova == zboziList[cislo_radku_zbozi_vybrano].Baleni.ToUpper() && zboziListZmeneno[cislo_radku_zbozi_vybrano].Baleni != "")
                     {
                         baleni_nacteno = "-2";
                         zboziListZmeneno[cislo_radku_zbozi_vybrano].Baleni = "";
                     }
-                    else if (text_spinneru != "" && zmeneno_nova != zboziList[cislo_radku_zbozi_vybrano].Baleni && baleni_nacteno != zboziListZmeneno[cislo_radku_zbozi_vybrano].Baleni)
+                    else if (text_spinneru != "" && zmeneno_nova != zboziList[cislo_radku_zbozi_vybrano].Baleni.ToUpper() && baleni_nacteno != zboziListZmeneno[cislo_radku_zbozi_vybrano].Baleni)
                     {
                         baleni_nacteno = "-2";
                         zboziListZmeneno[cislo_radku_zbozi_vybrano].Baleni = zmeneno_nova;
@@ -906,7 +906,7 @@ namespace Spedice
                 // SelectedItem is read from the spinner, so this assumes the adapter already has a
                 // selection.
                 string zmeneno_nova = spinner_ZmenaZbozi_baleni_obal.SelectedItem.ToString();
-                if (zmeneno_nova != zboziList[cislo_radku_zbozi_vybrano].Baleni)
+                if (zmeneno_nova != zboziList[cislo_radku_zbozi_vybrano].Baleni.ToUpper())
                 {
                     spinner_ZmenaZbozi_baleni_obal.SetBackgroundColor(Color.ParseColor("#f2a715"));
                 }
@@ -1045,7 +1045,7 @@ namespace Spedice
             //Balení/Obal
             int vybrano_baleni = -1;
             baleni_nacteno = zboziList[cislo_radku_zbozi_vybrano].Baleni;
-            vybrano_baleni = baleni_druhy_list.IndexOf(zboziList[cislo_radku_zbozi_vybrano].Baleni);
+            vybrano_baleni = baleni_druhy_list.IndexOf(zboziList[cislo_radku_zbozi_vybrano].Baleni.ToUpper());
             if (vybrano_baleni == -1)
             {
                 baleni_nacteno = "-2";
@@ -1175,11 +1175,11 @@ namespace Spedice
             else
             {
                 baleni_nacteno = zboziList[cislo_radku_zbozi_vybrano].Baleni;
-                vybrano_baleni = baleni_druhy_list.IndexOf(zboziList[cislo_radku_zbozi_vybrano].Baleni);
+                vybrano_baleni = baleni_druhy_list.IndexOf(zboziList[cislo_radku_zbozi_vybrano].Baleni.ToUpper());
             }
-            // An original packaging type not in the fixed list is appended, so the spinner can
-            // show it. Each such call adds another entry, even when the same type was added
-            // before.
+            // An original packaging type not in the fixed list is appended in upper case, so the
+            // spinner can show it; the upper-case lookup above finds it when the row is picked
+            // again.
             if (vybrano_baleni == -1)
             {
                 baleni_nacteno = "-2";

@@ -105,7 +105,9 @@ namespace Spedice.Tests
         [Fact]
         public void EmptyOrUnparsableFieldsSaveNothing()
         {
-            Open(Ready(Shipment(4100908051)));
+            var z = Shipment(4100908051);
+            z["ZBOZI"][0]["BALENI"] = "Karton";                                  // the spinner shows it as KARTON: no change either
+            Open(Ready(z));
             app.Do("type editText_ZmenaZbozi_kusy_pocet ");
             app.Do("type editText_ZmenaZbozi_hmotnost_kg x");
             app.Do("type editText_ZmenaZbozi_objem_m3 ,");
