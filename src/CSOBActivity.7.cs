@@ -104,8 +104,6 @@ namespace Spedice
                     //------------stahování------------------		
 
                     Funkce.ShowToast("Stahování programu ČSOB mPos", false);
-                    webClient.DownloadDataAsync(uri);
-
                     webClient.DownloadDataCompleted += (sender, e) =>
                     {
 
@@ -266,6 +264,8 @@ namespace Spedice
                             });
                         }
                     };
+
+                    webClient.DownloadDataAsync(uri);
                 }
             }
             catch (System.Net.WebException webexc)
