@@ -10,7 +10,7 @@ namespace Spedice
 {
 	public partial class CSOBActivity : AppCompatActivity
 	{
-#if false // TypAkceCsob a PlatbaStav platí z CSOBActivity.8.cs
+#if false // TypAkceCsob a PlatbaStav platí z CSOBActivity.MenuAndExit.cs
 		enum TypAkceCsob
 		{
 			PlatbaKartou = 1,
