@@ -65,7 +65,6 @@ namespace Spedice
                         // instead of crashing the screen.
                         try
                         {
-                            //ukol #65
                             if (id_zasilky > 0)
                             {
                                 //nastav úhraze kartou neplatnu hodnotu (nezobrazovat informaci)
@@ -291,7 +290,6 @@ namespace Spedice
                 textView_DetailZasilky_Sertovani.Visibility = ViewStates.Visible;
             }
 
-            //ukol #65
             if (klic[43] == "True")
             {
                 imageView_DetailZasilky_bankCardOk.Visibility = ViewStates.Visible;

@@ -5,7 +5,7 @@ using static Spedice.Tests.AppFixture;
 
 namespace Spedice.Tests
 {
-    /// <summary>Delivery outcomes (issue 6): status popup, pending actions, sending, reload, no connection.</summary>
+    /// <summary>Delivery outcomes: status popup, pending actions, sending, reload, no connection.</summary>
     [Collection("app")]
     public class DeliveryTests : IDisposable
     {

@@ -5,7 +5,7 @@ using static Spedice.Tests.AppFixture;
 
 namespace Spedice.Tests
 {
-    /// <summary>Change of a shipment's goods (issue 8): ZmenaZbozi from the list and without a list, its photo, its upload and the
+    /// <summary>Change of a shipment's goods: ZmenaZbozi from the list and without a list, its photo, its upload and the
     /// app's messages for empty or unparsable fields. Runs on NOVAK's list CB/D/month/1; the shipments a test adds are removed again.</summary>
     [Collection("app")]
     public class GoodsChangeTests : IDisposable

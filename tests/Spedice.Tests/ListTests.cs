@@ -5,7 +5,7 @@ using static Spedice.Tests.AppFixture;
 
 namespace Spedice.Tests
 {
-    /// <summary>The shipment list and its screens (issue 4): search, grouping, removal, detail, goods, re-order, message,
+    /// <summary>The shipment list and its screens: search, grouping, removal, detail, goods, re-order, message,
     /// keyboard button, toolbar menu. Runs on NOVAK's seed list CB/D/month/1; shipments a test adds are removed again.</summary>
     [Collection("app")]
     public class ListTests

@@ -7,7 +7,7 @@ using static Spedice.Tests.AppFixture;
 namespace Spedice.Tests
 {
     /// <summary>Driver login and logout, choosing and loading the delivery list, its restore at the next start and
-    /// the online count check (issue 3), against the seed driver NOVAK and his list CB/D/month/1.</summary>
+    /// the online count check, against the seed driver NOVAK and his list CB/D/month/1.</summary>
     [Collection("app")]
     public class LoginListTests
     {

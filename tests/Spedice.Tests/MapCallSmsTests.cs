@@ -4,7 +4,7 @@ using static Spedice.Tests.AppFixture;
 
 namespace Spedice.Tests
 {
-    /// <summary>Map of the list, geocoding, navigation, calling and texting the recipient (issue 11), on NOVAK's seed list
+    /// <summary>Map of the list, geocoding, navigation, calling and texting the recipient, on NOVAK's seed list
     /// CB/D/month/4: 4100120461 and 4100120462 go to one recipient (one group), 4100120463 has no coordinates and no phone
     /// but an address the geocoder knows (Krajinská 17), 4100120464 has an address nobody knows.</summary>
     [Collection("app")]

@@ -6,7 +6,7 @@ using static Spedice.Tests.AppFixture;
 
 namespace Spedice.Tests
 {
-    /// <summary>Card payment through the mPOS terminal service (issue 9): payment with signature check and receipt,
+    /// <summary>Card payment through the mPOS terminal service: payment with signature check and receipt,
     /// declined card, recovery of a payment left unfinished, receipts list, receipt upload, daily closing, missing
     /// mPOS app. NOVAK's list CB/D/month/9 holds the shipments 4100190001-5 with cash on delivery, one a test.</summary>
     [Collection("app")]

@@ -5,7 +5,7 @@ using static Spedice.Tests.AppFixture;
 
 namespace Spedice.Tests
 {
-    /// <summary>Photos (issue 7): delivery-note and supplier-list photos, the photo grid, photos without a list (camera and
+    /// <summary>Photos: delivery-note and supplier-list photos, the photo grid, photos without a list (camera and
     /// gallery), odometer photos with their reminder, and the queue while the server is away. The images are checked on the
     /// server stand-in. Runs on NOVAK's seed lists CB/D/month/1 (and /2, whose transport wants odometer photos).</summary>
     [Collection("app")]

@@ -4,7 +4,7 @@ using static Spedice.Tests.AppFixture;
 
 namespace Spedice.Tests
 {
-    /// <summary>Scanning (issue 5): the Zebra trigger, the camera scanner, typed codes, the scan history and
+    /// <summary>Scanning: the Zebra trigger, the camera scanner, typed codes, the scan history and
     /// scans in the two modes without a list. Runs on NOVAK's seed list CB/D/month/1 (4100120451 carries the
     /// group label VEL-CB-120451 + a 2-digit piece number; its goods: rank 1 two pieces, rank 2 one).</summary>
     [Collection("app")]

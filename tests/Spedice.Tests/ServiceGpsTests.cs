@@ -7,7 +7,7 @@ using static Spedice.Tests.AppFixture;
 
 namespace Spedice.Tests
 {
-    /// <summary>Background service, GPS tracking and distance, watchdog and clock check, error-log upload, log and Haversine screens (issue 10).</summary>
+    /// <summary>Background service, GPS tracking and distance, watchdog and clock check, error-log upload, log and Haversine screens.</summary>
     [Collection("app")]
     public class ServiceGpsTests
     {

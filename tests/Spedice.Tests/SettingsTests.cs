@@ -6,7 +6,7 @@ using static Spedice.Tests.AppFixture;
 
 namespace Spedice.Tests
 {
-    /// <summary>Settings, About, app update, home-screen shortcut, exit (issue 12).</summary>
+    /// <summary>Settings, About, app update, home-screen shortcut, exit.</summary>
     [Collection("app")]
     public class SettingsTests
     {
