@@ -51,11 +51,9 @@ namespace Spedice
                 {
                     if (activity_csob != null)
                     {
-                        // ResultCode is cast to int so it can be compared against the
-                        // Android.App.Result values.
-                        switch ((int)ResultCode)
+                        switch (ResultCode)
                         {
-                            case (int)Android.App.Result.Ok:
+                            case Android.App.Result.Ok:
                                 // Stav OK - teprve zde se získávají výstupy!
                                 if (intent.Action.Equals(activity_csob.EVENT_TERMINAL_STATE_CHANGED))
                                 {
@@ -410,7 +408,7 @@ namespace Spedice
                                 }
                                 break;
 
-                            case (int)Android.App.Result.Canceled:
+                            case Android.App.Result.Canceled:
                                 // Stav zruseno                            
                                 Funkce.ShowToast("CSOB stav zrušeno!", false);
                                 Funkce.ErrorLogZapisZaznam(0, "CSOB stav zrušeno!");

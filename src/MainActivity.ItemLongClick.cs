@@ -353,8 +353,8 @@ namespace Spedice
 
                         case Resource.Id.popup_Zalsazky_Grid_navigace: //navigace GPS
 
-                            ((View)progressBar_main).BringToFront();
-                            ((View)progressBar_main).Visibility = ViewStates.Visible;
+                            progressBar_main.BringToFront();
+                            progressBar_main.Visibility = ViewStates.Visible;
 
                             // The coordinate lookup runs off the UI thread. The continuation goes
                             // back to the UI synchronization context, because it touches views and
@@ -377,7 +377,7 @@ namespace Spedice
                                 }
                             }).ContinueWith(new Action<Task>(task =>
                             {
-                                ((View)progressBar_main).Visibility = ViewStates.Gone;
+                                progressBar_main.Visibility = ViewStates.Gone;
 
                                 // This global setting picks between opening a geo URI from the
                                 // app's own URL builder and starting driving navigation through
@@ -451,8 +451,8 @@ namespace Spedice
 
                         case Resource.Id.popup_Zalsazky_Grid_google_mapy: //navigace GPS
 
-                            ((View)progressBar_main).BringToFront();
-                            ((View)progressBar_main).Visibility = ViewStates.Visible;
+                            progressBar_main.BringToFront();
+                            progressBar_main.Visibility = ViewStates.Visible;
 
                             _ = Task.Factory.StartNew(() =>
                             {
@@ -469,7 +469,7 @@ namespace Spedice
                                 }
                             }).ContinueWith(new Action<Task>(task =>
                             {
-                                ((View)progressBar_main).Visibility = ViewStates.Gone;
+                                progressBar_main.Visibility = ViewStates.Gone;
 
 
                                 var adresaNavigaceUlice = zasilkyListAktualni[e.Position].Street + " " + zasilkyListAktualni[e.Position].City;

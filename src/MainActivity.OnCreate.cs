@@ -234,7 +234,7 @@ namespace Spedice
 
                 // The shipment list starts visible. Its scroll-state handler is attached here; the
                 // adapter and item clicks are connected later, once the list data exists.
-                listViewZasilky = (ListView)FindViewById<ListView>(Resource.Id.listViewZasilky);
+                listViewZasilky = FindViewById<ListView>(Resource.Id.listViewZasilky);
                 listViewZasilky.Visibility = ViewStates.Visible;
                 listViewZasilky.ScrollStateChanged += ListViewZasilky_ScrollStateChanged;
 
@@ -243,7 +243,7 @@ namespace Spedice
 
                 // Typing in this field fires TxtCarovyKod_JmenoFirmy_TextChanged. The hint tells
                 // the user it filters by shipment number or company.
-                etxtCarovyKod_Zasilka_JmenoFirmy = (EditText)FindViewById<EditText>(Resource.Id.etxtCarovyKod_Zasilka_JmenoFirmy);
+                etxtCarovyKod_Zasilka_JmenoFirmy = FindViewById<EditText>(Resource.Id.etxtCarovyKod_Zasilka_JmenoFirmy);
                 etxtCarovyKod_Zasilka_JmenoFirmy.Hint = "filtruj číslo zásilky / firmu     ";
                 etxtCarovyKod_Zasilka_JmenoFirmy.TextChanged += TxtCarovyKod_JmenoFirmy_TextChanged;
 

@@ -260,7 +260,7 @@ namespace Spedice
                                 // tady je použitý await aby zde čekalo na dokončení v rámci vlákna async/await
                                 if (GlobalVars.GpsCurrentLocation == null && sluzbaKontrolaSpedice_isBound)
                                     await sluzbaKontrolaSpediceBinder.Service.GPSgetLastLocationFromDevice();
-                            }).Unwrap().ContinueWith(task => ((Activity)this).RunOnUiThread(() =>
+                            }).Unwrap().ContinueWith(task => RunOnUiThread(() =>
                             {
                                 // z jeho vnitra běží na hlavním vlákně... - zde už by jen mělo chybět Gps...
                                 if (GlobalVars.GpsCurrentLocation == null)
