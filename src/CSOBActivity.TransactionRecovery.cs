@@ -460,7 +460,7 @@ namespace Spedice
 
 					// Every 20 s the timer attempts a reconnect, but only when the terminal
 					// reports not logged in or status 0.
-					if (status_terminalu_csob == GlobalVars.TerminalState.NOT_LOGGED_IN || (int)status_terminalu_csob == 0)
+					if (status_terminalu_csob == GlobalVars.TerminalState.NOT_LOGGED_IN || status_terminalu_csob == GlobalVars.TerminalState.UNAVAILABLE)
 					{
 						TimerCsob_TerminalPripojeni.Interval = 20000;
 						TimerCsob_TerminalPripojeni.Enabled = true;
