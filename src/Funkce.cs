@@ -1252,7 +1252,7 @@ namespace Spedice
                     ErrorLogZapisZaznam(3, "Provádění funkce odeslání GPS akcí na server...");
                 }
 
-                List<NeprovedeneAkce> aktchyby = new List<NeprovedeneAkce>();
+                List<NeprovedeneAkce> neprovedene_akce_list = new List<NeprovedeneAkce>();
 
                 try
                 {
@@ -1260,11 +1260,11 @@ namespace Spedice
                     {
                         lock (GlobalVars.CollisionLock)
                         {
-                            aktchyby = GlobalVars.Databaze.Query<NeprovedeneAkce>("Select * From NeprovedeneAkce");
+                            neprovedene_akce_list = GlobalVars.Databaze.Query<NeprovedeneAkce>("Select * From NeprovedeneAkce");
                         }
                     }
 
-                    if (aktchyby.Count == 0)
+                    if (neprovedene_akce_list.Count == 0)
                     {
                         GlobalVars.DatumCasPoslednihoOdeslaniNeprovedenychAkci = DateTime.Now;
                         GlobalVars.AktualneOdesilam_NeprovedeneAkceGPS = false;
@@ -1281,7 +1281,7 @@ namespace Spedice
 
                         idcka_provadenych_akci_GPS_list.Clear();
 
-                        foreach (NeprovedeneAkce akce in aktchyby)
+                        foreach (NeprovedeneAkce akce in neprovedene_akce_list)
                         {
                             if (data_slozena.Length >= 31000)
                             {
@@ -2695,7 +2695,7 @@ namespace Spedice
         /// <param name="popis"></param>
         internal static bool ErrorLogZapisZaznam(int typ, string popis)
         {
-            bool jetospatne = false;
+            bool zapsano = false;
 
             try
             {
@@ -2717,18 +2717,18 @@ namespace Spedice
                     {
                         errorlog.Id = ++GlobalVars.MaxIdErrorLog;
                         GlobalVars.Databaze.Insert(errorlog);
-                        jetospatne = true;
+                        zapsano = true;
                     }
                 }
             }
             catch (Exception ex)
             {
-                jetospatne = false;
+                zapsano = false;
 
                 ShowToast("Chyba ukládání záznamu do logu!" + System.Environment.NewLine + ex.Message);
             }
 
-            return jetospatne;
+            return zapsano;
         }
 
         internal static string Datum_aktual_textove(string oddelovac)
