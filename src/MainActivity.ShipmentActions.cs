@@ -99,7 +99,7 @@ namespace Spedice
                 {
                     RunOnUiThread(() =>
                     {
-                       Android.App.AlertDialog alert_jablkomluvne = new Android.App.AlertDialog.Builder(this)
+                       new Android.App.AlertDialog.Builder(this)
                        .SetTitle("EUR PALETY")
                        .SetMessage("Zásilka obsahuje '" + pocet_eur_palet_potvrdit.ToString() + "' vratných EUR palet." + Environment.NewLine + "Prosím potvrďte tento počet nebo změňte balení.")
                        .SetPositiveButton("Potvrzuji", (senderAlert, args) =>
@@ -112,7 +112,7 @@ namespace Spedice
                            // first be split up in the menu.
                            if (list_shipmentu.Count > 1)
                            {
-                               Android.App.AlertDialog alert_jablkomluvne2 = new Android.App.AlertDialog.Builder(this)
+                               new Android.App.AlertDialog.Builder(this)
                                     .SetTitle("PROBLÉM SLOUČENÍ ZÁSILEK")
                                     .SetMessage("Pro změnu zboží jednotlivých zásilek je nutné zrušit sloučení zásilek v menu a potvrdit zásilky po jednom.")
                                     .SetPositiveButton("OK", (senderAlert2, args2) =>
@@ -171,7 +171,7 @@ namespace Spedice
                         {
                             RunOnUiThread(() =>
                             {
-                                Android.App.AlertDialog alert_gps = new Android.App.AlertDialog.Builder(this)
+                                new Android.App.AlertDialog.Builder(this)
                                  .SetTitle("CHYBA GPS")
                                  .SetMessage("Není známa GPS poloha zařízení, aby mohla být uložena fotografie dodacího listu... zkontrolujte nastavení získávání polohy GPS a zkuste to později.")
                                  .SetPositiveButton("OK", (senderAlert, args) =>
@@ -192,7 +192,7 @@ namespace Spedice
 
                         RunOnUiThread(() =>
                         {
-                            Android.App.AlertDialog alert_foto_vrat = new Android.App.AlertDialog.Builder(this)
+                            new Android.App.AlertDialog.Builder(this)
                             .SetTitle("FOTO VRATDL")
                             .SetMessage("Prosím vyfotografujte VRATNÝ DODACÍ LIST!")
                             .SetPositiveButton("OK", (senderAlert, args) =>
@@ -268,7 +268,7 @@ namespace Spedice
                                     // Without a position, no action is written for any shipment in
                                     // the list, because every saved record carries GPS data.
                                     Funkce.ErrorLogZapisZaznam(0, "CHYBA GPS: Není známa GPS poloha! Není možné uložit data k odeslání...");
-                                    Android.App.AlertDialog alert_gps_chybi = new Android.App.AlertDialog.Builder(this)
+                                    new Android.App.AlertDialog.Builder(this)
                                     .SetTitle("CHYBA GPS")
                                     .SetMessage("Není známa GPS poloha!" + Environment.NewLine + "Není možné uložit data k odeslání..." + Environment.NewLine + "Zkontrolujte nastavení telefonu.")
                                     .SetPositiveButton("OK", (senderAlert1, args1) =>
@@ -385,7 +385,7 @@ namespace Spedice
                                         }
                                         else
                                         {
-                                            Android.App.AlertDialog alert_dorucovaci_seznam = new Android.App.AlertDialog.Builder(this)
+                                            new Android.App.AlertDialog.Builder(this)
                                                 .SetTitle("CHYBA!!!")
                                                 .SetMessage("Zásilka neexistuje v dtabázi!!!")
                                                 .SetPositiveButton("OK", (senderAlert2, args2) =>
@@ -404,7 +404,7 @@ namespace Spedice
                                 // were skipped.
                                 if (UlozeniDoneChybi)
                                 {
-                                    Android.App.AlertDialog alert_jablko_2 = new Android.App.AlertDialog.Builder(this)
+                                    new Android.App.AlertDialog.Builder(this)
                                       .SetTitle("PROBLÉM!")
                                       .SetMessage("Stav zásilek ve skupině již byl měněn, prosím rozpusťte skupinu a nastavte status každé zásilce zvlášť.")
                                       .SetPositiveButton("OK", (senderAlert2, args2) =>
@@ -426,7 +426,7 @@ namespace Spedice
                                     // given position, not for each member of a group.
                                     RunOnUiThread(() =>
                                     {
-                                        Android.App.AlertDialog alert_foto = new Android.App.AlertDialog.Builder(this)
+                                        new Android.App.AlertDialog.Builder(this)
                                         .SetTitle("FOTOGRAFOVÁNÍ")
                                         .SetMessage("Prosím pořiďte fotodokumentaci zásilky.")
                                         .SetPositiveButton("OK", (senderAlert2, args2) =>
@@ -585,7 +585,7 @@ namespace Spedice
                                                 try_radek = "12.1.řádek";
                                                 Funkce.ErrorLogZapisZaznam(1, "CSOB CHYBA NASTAVENÍ AKCE DORUČENÍ - zásilka " + shipment_num.ToString() + " nebyla nalezena v listu!");
                                                 try_radek = "12.2.řádek";
-                                                Android.App.AlertDialog alert_jablko = new Android.App.AlertDialog.Builder(this)
+                                                new Android.App.AlertDialog.Builder(this)
                                                 .SetTitle("CHYBA NASTAVENÍ AKCE")
                                                 .SetMessage("Zásilka " + shipment_num.ToString() + " nebyla nalezena v seznamu!" + Environment.NewLine + "Nastavte prosím dodání zásilky ručně!")
                                                 .SetPositiveButton("OK", (senderAlert, args) =>
@@ -616,7 +616,7 @@ namespace Spedice
                                 RunOnUiThread(() =>
                                 {
                                     try_radek = "15.řádek";
-                                    Android.App.AlertDialog alert_jablko_3 = new Android.App.AlertDialog.Builder(this)
+                                    new Android.App.AlertDialog.Builder(this)
                                     .SetTitle("CHYBA NASTAVENÍ AKCE")
                                     .SetMessage("Původní okno ČSOB bylo nejspíše dříve zavřeno a vynulováno! Nastavte případné dodání zásilky ručně!")
                                     .SetPositiveButton("OK", (senderAlert, args) =>
