@@ -137,46 +137,46 @@ namespace Spedice
                                     string[] vysledek_uzaverky = vysledek.Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
                                     foreach (string vysl_uzav_text in vysledek_uzaverky)
                                     {
-                                        string[] vykspli_na_2 = vysl_uzav_text.Split(new char[] { '=' }, StringSplitOptions.RemoveEmptyEntries);
-                                        if (vykspli_na_2.Count() >= 2)
+                                        string[] klic_hodnota = vysl_uzav_text.Split(new char[] { '=' }, StringSplitOptions.RemoveEmptyEntries);
+                                        if (klic_hodnota.Count() >= 2)
                                         {
-                                            if (vykspli_na_2[0].Trim() == "BATCHNUM") {
+                                            if (klic_hodnota[0].Trim() == "BATCHNUM") {
                                                 // The batch number is put in front of the lines
                                                 // already collected, so it always appears first in
                                                 // the message, whatever its position in the result.
-                                                VYSLEDEK_HLASKA = "Číslo uzávěrky: " + vykspli_na_2[1].Trim() + Environment.NewLine + VYSLEDEK_HLASKA;
-                                                cislo_uzaverky = vykspli_na_2[1].Trim() ?? "";
+                                                VYSLEDEK_HLASKA = "Číslo uzávěrky: " + klic_hodnota[1].Trim() + Environment.NewLine + VYSLEDEK_HLASKA;
+                                                cislo_uzaverky = klic_hodnota[1].Trim() ?? "";
                                             }
-                                            else if (vykspli_na_2[0].Trim() == "SUMPOS") {
+                                            else if (klic_hodnota[0].Trim() == "SUMPOS") {
                                                 // Amounts arrive in hundredths with no separator.
                                                 // They are turned into a comma-decimal string before
                                                 // parsing, so "12345" is shown and parsed as
                                                 // "123,45".
-                                                VYSLEDEK_HLASKA += "Součet za terminál: " + Text_PridatDesetinnouCarku_2mista(vykspli_na_2[1].Trim() ?? "") + Environment.NewLine;
-                                                SUMA_POS = Funkce.StringToDouble(Text_PridatDesetinnouCarku_2mista(vykspli_na_2[1].Trim() ?? ""));
+                                                VYSLEDEK_HLASKA += "Součet za terminál: " + Text_PridatDesetinnouCarku_2mista(klic_hodnota[1].Trim() ?? "") + Environment.NewLine;
+                                                SUMA_POS = Funkce.StringToDouble(Text_PridatDesetinnouCarku_2mista(klic_hodnota[1].Trim() ?? ""));
                                             }
-                                            else if (vykspli_na_2[0].Trim() == "SUMHOST") {
-                                                VYSLEDEK_HLASKA += "Součet za autorizační server: " + Text_PridatDesetinnouCarku_2mista(vykspli_na_2[1].Trim() ?? "") + Environment.NewLine;
-                                                SUMA_SERVER = Funkce.StringToDouble(Text_PridatDesetinnouCarku_2mista(vykspli_na_2[1].Trim() ?? ""));
+                                            else if (klic_hodnota[0].Trim() == "SUMHOST") {
+                                                VYSLEDEK_HLASKA += "Součet za autorizační server: " + Text_PridatDesetinnouCarku_2mista(klic_hodnota[1].Trim() ?? "") + Environment.NewLine;
+                                                SUMA_SERVER = Funkce.StringToDouble(Text_PridatDesetinnouCarku_2mista(klic_hodnota[1].Trim() ?? ""));
                                             }
-                                            else if (vykspli_na_2[0].Trim() == "CZK") {
-                                                VYSLEDEK_HLASKA += "Součet CZK: " + Text_PridatDesetinnouCarku_2mista(vykspli_na_2[1].Trim() ?? "") + Environment.NewLine;
-                                                SUMA_KC = Funkce.StringToDouble(Text_PridatDesetinnouCarku_2mista(vykspli_na_2[1].Trim() ?? "")); 
+                                            else if (klic_hodnota[0].Trim() == "CZK") {
+                                                VYSLEDEK_HLASKA += "Součet CZK: " + Text_PridatDesetinnouCarku_2mista(klic_hodnota[1].Trim() ?? "") + Environment.NewLine;
+                                                SUMA_KC = Funkce.StringToDouble(Text_PridatDesetinnouCarku_2mista(klic_hodnota[1].Trim() ?? "")); 
                                             }
-                                            else if (vykspli_na_2[0].Trim() == "EUR") {
-                                                VYSLEDEK_HLASKA += "Součet EUR: " + Text_PridatDesetinnouCarku_2mista(vykspli_na_2[1].Trim() ?? "") + Environment.NewLine;
+                                            else if (klic_hodnota[0].Trim() == "EUR") {
+                                                VYSLEDEK_HLASKA += "Součet EUR: " + Text_PridatDesetinnouCarku_2mista(klic_hodnota[1].Trim() ?? "") + Environment.NewLine;
                                             }
-                                            else if (vykspli_na_2[0].Trim() == "GBP") {
-                                                VYSLEDEK_HLASKA += "Součet GBP: " + Text_PridatDesetinnouCarku_2mista(vykspli_na_2[1].Trim() ?? "") + Environment.NewLine;
+                                            else if (klic_hodnota[0].Trim() == "GBP") {
+                                                VYSLEDEK_HLASKA += "Součet GBP: " + Text_PridatDesetinnouCarku_2mista(klic_hodnota[1].Trim() ?? "") + Environment.NewLine;
                                             }
-                                            else if (vykspli_na_2[0].Trim() == "USD") {
-                                                VYSLEDEK_HLASKA += "Součet USD: " + Text_PridatDesetinnouCarku_2mista(vykspli_na_2[1].Trim() ?? "") + Environment.NewLine;
+                                            else if (klic_hodnota[0].Trim() == "USD") {
+                                                VYSLEDEK_HLASKA += "Součet USD: " + Text_PridatDesetinnouCarku_2mista(klic_hodnota[1].Trim() ?? "") + Environment.NewLine;
                                             } 
                                             else {
                                                 // Keys that are not recognised are still shown
                                                 // verbatim, so no information from the terminal is
                                                 // lost.
-                                                VYSLEDEK_HLASKA += vykspli_na_2[0].Trim() + ": " + vykspli_na_2[1].Trim() + Environment.NewLine;
+                                                VYSLEDEK_HLASKA += klic_hodnota[0].Trim() + ": " + klic_hodnota[1].Trim() + Environment.NewLine;
                                             }
                                         }
                                     }

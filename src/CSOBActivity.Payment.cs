@@ -243,12 +243,12 @@ namespace Spedice
                                     // ConvertAmountCSOB, which produces the amount string passed
                                     // to the terminal; with a comma decimal culture, 125.5 would
                                     // otherwise arrive as "125,5".
-                                    string castkaCSOB_poryf250 = ConvertAmountCSOB((castka_double.ToString()).Replace(",", ".")); //částka v haléřích - ČSOB terminál vyžaduje
+                                    string castkaCSOB_halere = ConvertAmountCSOB((castka_double.ToString()).Replace(",", ".")); //částka v haléřích - ČSOB terminál vyžaduje
                                     // PayInvoice returns a transaction number on success (zero or
                                     // more) and a negative code on failure; -1 and -7 get their
                                     // own handling below and any other negative value is reported
                                     // as an unknown error with its ID.
-                                    int cislo_transakce_probihajici = csobServiceConnection.SluzbaCSOB.PayInvoice(this.PackageName, castkaCSOB_poryf250, "CZK", var_symb_long.ToString()); //Transakční kód // NÁVRAT:  Identifikační číslo transakce
+                                    int cislo_transakce_probihajici = csobServiceConnection.SluzbaCSOB.PayInvoice(this.PackageName, castkaCSOB_halere, "CZK", var_symb_long.ToString()); //Transakční kód // NÁVRAT:  Identifikační číslo transakce
                                     // The transaction number, shipment and amount are saved before
                                     // the result is checked, so an interrupted payment can still
                                     // be found on a later start; each failure branch below resets
@@ -261,7 +261,7 @@ namespace Spedice
                                     if (cislo_transakce_probihajici >= 0)
                                     {
                                         Funkce.ShowToast("Zahájena platba ČSOB", false);
-                                        Funkce.ErrorLogZapisZaznam(0, "Zahájena platba ČSOB, částka " + castkaCSOB_poryf250.ToString() + " varsy " + var_symb_long.ToString() +", číslo transakce "+ cislo_transakce_probihajici.ToString());
+                                        Funkce.ErrorLogZapisZaznam(0, "Zahájena platba ČSOB, částka " + castkaCSOB_halere.ToString() + " varsy " + var_symb_long.ToString() +", číslo transakce "+ cislo_transakce_probihajici.ToString());
                                         platba_stav = PlatbaStav.Provádění;
                                         // The response-timeout timer covers the case where the
                                         // terminal never reports the end of the transaction.

@@ -515,10 +515,10 @@ namespace Spedice
                     }
                 }
             }
-            catch (Exception exo222)
+            catch (Exception ex)
             {
-                Funkce.ShowToast("Chyba detekce připojení k internetu!" + System.Environment.NewLine + exo222.Message);
-                Funkce.ErrorLogZapisZaznam(1, "Chyba detekce připojení k internetu!" + exo222.Message);
+                Funkce.ShowToast("Chyba detekce připojení k internetu!" + System.Environment.NewLine + ex.Message);
+                Funkce.ErrorLogZapisZaznam(1, "Chyba detekce připojení k internetu!" + ex.Message);
             }
 
             return jenaInternetu;

@@ -221,28 +221,28 @@ namespace Spedice
 
             // The spans are in degrees and come only from shipment coordinates. The driver and
             // depot do not widen the bounds.
-            double byl_WE = Math.Abs(lon_max - lon_min);
-            double byl_SN = Math.Abs(lat_max - lat_min);
+            double rozpeti_WE = Math.Abs(lon_max - lon_min);
+            double rozpeti_SN = Math.Abs(lat_max - lat_min);
             // The bands run from widest to narrowest, and the first match wins. Example: a
             // longitude span of 0.3 and a latitude span of 0.05 fail the first two tests and pass
             // "> 0.24", so the zoom is 10.
-            if (byl_WE > 0.9 || byl_SN > 0.7)
+            if (rozpeti_WE > 0.9 || rozpeti_SN > 0.7)
             {
                 mapa_zoom = 8; //celá ČR
             }
-            else if (byl_WE > 0.4 || byl_SN > 0.4)
+            else if (rozpeti_WE > 0.4 || rozpeti_SN > 0.4)
             {
                 mapa_zoom = 9; //celá moravy
             }
-            else if (byl_WE > 0.24 || byl_SN > 0.24)
+            else if (rozpeti_WE > 0.24 || rozpeti_SN > 0.24)
             {
                 mapa_zoom = 10; //moravs.část (až 0.24)            
             }
-            else if (byl_WE > 0.12 || byl_SN > 0.1)
+            else if (rozpeti_WE > 0.12 || rozpeti_SN > 0.1)
             {
                 mapa_zoom = 11; //větší město (až 0.12)            
             }
-            else if (byl_WE > 0.06 || byl_SN > 0.04)
+            else if (rozpeti_WE > 0.06 || rozpeti_SN > 0.04)
             {
                 mapa_zoom = 12; //menší město (až 0.06)            
             }

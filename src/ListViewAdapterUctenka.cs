@@ -79,22 +79,22 @@ namespace Spedice
             {              
                 statusOdeslaniTextView.Text = "neodeslílá se";
                 int gray = ContextCompat.GetColor(global::Android.App.Application.Context, Resource.Color.gray);               
-                Android.Graphics.Color colorFromATdata = new Android.Graphics.Color(gray);
-                statusOdeslaniTextView.SetTextColor(colorFromATdata);
+                Android.Graphics.Color barva = new Android.Graphics.Color(gray);
+                statusOdeslaniTextView.SetTextColor(barva);
             }
             else if (uctenkaCsobItems[position].OdeslanoWWW)
             {
                 statusOdeslaniTextView.Text = "odesláno";
                 int green = ContextCompat.GetColor(global::Android.App.Application.Context, global::Android.Resource.Color.HoloGreenLight);
-                Android.Graphics.Color colorFromATdata = new Android.Graphics.Color(green);
-                statusOdeslaniTextView.SetTextColor(colorFromATdata);
+                Android.Graphics.Color barva = new Android.Graphics.Color(green);
+                statusOdeslaniTextView.SetTextColor(barva);
             }
             else
             {
                 statusOdeslaniTextView.Text = "NEODESLÁNO";
                 int red = ContextCompat.GetColor(global::Android.App.Application.Context, global::Android.Resource.Color.HoloRedDark);
-                Android.Graphics.Color colorFromATdata = new Android.Graphics.Color(red);                
-                statusOdeslaniTextView.SetTextColor(colorFromATdata);
+                Android.Graphics.Color barva = new Android.Graphics.Color(red);                
+                statusOdeslaniTextView.SetTextColor(barva);
             }
 
             TextView castkaTextView = row.FindViewById<TextView>(Resource.Id.list_uctenky_text_castka);

@@ -106,12 +106,12 @@ namespace Spedice
                                 new AlertDialog.Builder(this).SetTitle("SLOUČENÉ ZÁSILKY!").SetMessage("Nelze hradit skupinu sloučených zásilek podle názvu!" + System.Environment.NewLine + "Musí být hrazeny samostatné zásilky!" + System.Environment.NewLine + "CHCETE ROZDĚLIT SLOUČENÉ ZÁSILKY a následně VYBRAT K ÚHRADĚ JEDNOTLIVÉ ZÁSILKY?").SetPositiveButton("ANO ROZDĚLIT", (senderAlert, args) =>
                                 {
                                     //  musí se zrušit "Grupovat zásilky podle adresy
-                                    var item33s = toolbarHlavniMenu.Menu.FindItem(Resource.Id.menu_zasilky_grupovat_podle_adresy);
+                                    var item_grupovat = toolbarHlavniMenu.Menu.FindItem(Resource.Id.menu_zasilky_grupovat_podle_adresy);
                                     // The toolbar check mark, the global flag and the saved
                                     // preference are all set to false here. If any of the three is
                                     // left out, the menu, the running state and the next app start
                                     // stop agreeing with each other.
-                                    item33s.SetChecked(false);
+                                    item_grupovat.SetChecked(false);
                                     GlobalVars.Grupovat_zasilky_podle_adresy = false;
 
                                     if (GlobalVars.ZobrazovatToasty) Funkce.ShowToast("Neslučovat zásilky podle adresy.", false);

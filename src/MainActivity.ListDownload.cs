@@ -1204,15 +1204,15 @@ namespace Spedice
 
                                    if (zasilky.Count > 0)
                                    {
-                                       foreach (Zasilka zasilkaaaa in zasilky)
+                                       foreach (Zasilka zasilka_smazana in zasilky)
                                        {
-                                           shipment_numSmazanych = shipment_numSmazanych + zasilkaaaa.Shipment_num.ToString() + System.Environment.NewLine + " (" + zasilkaaaa.Name + ", " + zasilkaaaa.City + ")" + System.Environment.NewLine;
-                                           zasilkaaaa.AdresaAktualneStazenaWWWtyp = -1;
+                                           shipment_numSmazanych = shipment_numSmazanych + zasilka_smazana.Shipment_num.ToString() + System.Environment.NewLine + " (" + zasilka_smazana.Name + ", " + zasilka_smazana.City + ")" + System.Environment.NewLine;
+                                           zasilka_smazana.AdresaAktualneStazenaWWWtyp = -1;
                                            try
                                            {
                                                lock (GlobalVars.CollisionLock)
                                                {
-                                                   GlobalVars.Databaze.Update(zasilkaaaa);
+                                                   GlobalVars.Databaze.Update(zasilka_smazana);
                                                }
                                            }
                                            catch (Exception ex)

@@ -345,7 +345,7 @@ namespace Spedice
 
                                         // upravím zásilku v seznamu - najdu zásilku v lokálně - podle stránky seznamu
                                         List<Zasilka> seznam_zasilek = new List<Zasilka>();
-                                        Zasilka zasilkaABM = new Zasilka();
+                                        Zasilka zasilka_db = new Zasilka();
                                         bool is_zasilka = false;
 
                                         try
@@ -358,7 +358,7 @@ namespace Spedice
                                             if (seznam_zasilek.Count > 0)
                                             {
                                                 is_zasilka = true;
-                                                zasilkaABM = seznam_zasilek[0];
+                                                zasilka_db = seznam_zasilek[0];
                                             }
                                         }
                                         catch
@@ -371,12 +371,12 @@ namespace Spedice
                                         if (is_zasilka)
                                         {
                                             // zasilka existuje => upravit...
-                                            zasilkaABM.TypAkce = typ_akce_nastav;
+                                            zasilka_db.TypAkce = typ_akce_nastav;
 
                                             try
                                             {
                                                 lock (GlobalVars.CollisionLock)
-                                                { GlobalVars.Databaze.Update(zasilkaABM); }
+                                                { GlobalVars.Databaze.Update(zasilka_db); }
                                             }
                                             catch (Exception ex)
                                             { new Android.App.AlertDialog.Builder(this).SetTitle("Chyba!").SetMessage("Nepodařilo se aktualizovat status zásilky v databázi!" + Environment.NewLine + ex.Message).Show();
