@@ -35,8 +35,7 @@ namespace Spedice
 
             // Android months are zero-based, so one is subtracted here and added back in
             // OnDateSet.
-            DatePickerDialog dialog = new DatePickerDialog(Activity, this, currently.Year, currently.Month - 1, currently.Day);
-            return dialog;
+            return new DatePickerDialog(Activity, this, currently.Year, currently.Month - 1, currently.Day);
         }
 
         public void OnDateSet(DatePicker view, int year, int monthOfYear, int dayOfMonth)

@@ -1045,8 +1045,7 @@ namespace Spedice
             try
             {
                 Bitmap bitmapa_original = BitmapFactory.DecodeFile(fileName);
-                Bitmap bitmapa_zmensena = ResizeBitmap(bitmapa_original, delsi_strana_pixely);
-                return bitmapa_zmensena;
+                return ResizeBitmap(bitmapa_original, delsi_strana_pixely);
             }
             catch (Exception ex)
             {
@@ -1106,8 +1105,7 @@ namespace Spedice
                 Matrix matice = new Matrix();
                 matice.PostScale(meritko_sirka, meritko_vyska);
 
-                Bitmap bitmapa_zmensena = Bitmap.CreateBitmap(bitmapa_original, 0, 0, sirka_original, vyska_original, matice, false);
-                return bitmapa_zmensena;
+                return Bitmap.CreateBitmap(bitmapa_original, 0, 0, sirka_original, vyska_original, matice, false);
             }
             catch (Exception ex)
             {
@@ -1173,8 +1171,7 @@ namespace Spedice
                 moznosti.InSampleSize = vzorkovani;
                 moznosti.InJustDecodeBounds = false;
 
-                Bitmap bitmapa_zmensena = BitmapFactory.DecodeFile(fileName, moznosti);
-                return bitmapa_zmensena;
+                return BitmapFactory.DecodeFile(fileName, moznosti);
             }
             catch (Exception ex)
             {
@@ -2735,9 +2732,7 @@ namespace Spedice
         {
             if (oddelovac == "") { oddelovac = "."; }
 
-            string datum_aktual = DateTime.Now.Day.ToString() + oddelovac + DateTime.Now.Month.ToString() + oddelovac + DateTime.Now.Year.ToString();
-
-            return datum_aktual;
+            return DateTime.Now.Day.ToString() + oddelovac + DateTime.Now.Month.ToString() + oddelovac + DateTime.Now.Year.ToString();
         }
 
         internal static string Datum_textove(DateTime datum_cas, string oddelovac)
@@ -2787,9 +2782,7 @@ namespace Spedice
 
 
 
-            string cas_aktual = hodinydvojne + oddelovac + minutydvojne + oddelovac + sekunddvojne;
-
-            return cas_aktual;
+            return hodinydvojne + oddelovac + minutydvojne + oddelovac + sekunddvojne;
         }
 
         internal static string Cas_textove(DateTime datum_cas, string oddelovac)
@@ -2832,9 +2825,7 @@ namespace Spedice
 
 
 
-            string cas_textove = hodinydvojne + oddelovac + minutydvojne + oddelovac + sekunddvojne;
-
-            return cas_textove;
+            return hodinydvojne + oddelovac + minutydvojne + oddelovac + sekunddvojne;
         }
 
         internal static double StringToDouble(string text)

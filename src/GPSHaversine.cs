@@ -128,8 +128,7 @@ namespace Spedice
                 // Using atan2 of √h and √(1−h) keeps the result stable for points that are very
                 // close or almost opposite each other.
                 double a = 2.0 * System.Math.Atan2(Math.Sqrt(h), System.Math.Sqrt((1.0 - h)));
-                double c = 6378.137 * a;
-                d = c;
+                d = 6378.137 * a;
             }
             catch (Exception ex)
             {

@@ -90,8 +90,7 @@ namespace Spedice
                 // A new handler is attached each time, but only to this new PopupMenu instance.
                 popup_Grid.MenuItemClick += (s, a) =>
                 {
-                    var menuItemSelected = a.Item.ItemId;
-                    switch (menuItemSelected)
+                    switch (a.Item.ItemId)
                     {
                         #region "uhrada kartou"
 

@@ -677,8 +677,7 @@ namespace Spedice
                                 .SetMessage("Nejste připojeni k internetu!!!" + System.Environment.NewLine + "Prosím zkontrolujte nastavení dat...")
                                 .SetPositiveButton("OK", (senderAlert, args) =>
                                 {
-                                    Intent intent = new Intent(new Intent(Android.Provider.Settings.ActionSettings));
-                                    StartActivity(intent);
+                                    StartActivity(new Intent(Android.Provider.Settings.ActionSettings));
                                     hlaseni_otevreno = false;
                                 }).SetCancelable(false)
                                 .Show();
