@@ -787,21 +787,19 @@ namespace Spedice
                         {
                             uzaverka_stav = UzaverkaStav.Chyba;
                             textView_progressbar_info.Text = "Stav uzávěrky: CHYBA!" + System.Environment.NewLine + "Zkontroljte stav terminálu, bude provedeno opakování uzávěrky...";
-                            // On failure, closing is hidden and paying blocked while the retry
-                            // runs. The button is hidden again after
-                            // ButtonZaplatit_nastavTextStavuPlatby, which would otherwise show it.
-                            button_zavrit_csob.Visibility = ViewStates.Gone;
                         }
                         else
                         {
                             platba_stav = PlatbaStav.Chyba;
                             textView_progressbar_info.Text = "Stav platby: CHYBA!" + System.Environment.NewLine + "Zkontroljte stav terminálu, bude provedeno opakování platby...";
-                            button_zavrit_csob.Visibility = ViewStates.Gone;
                         }
 
                         ButtonZaplatit_nastavTextStavuPlatby("", true, true);
                         textView_progressbar_info.SetTextColor(Android.Graphics.Color.Red);
 
+                        // On failure, closing is hidden and paying blocked while the retry runs.
+                        // This comes after ButtonZaplatit_nastavTextStavuPlatby, which would
+                        // otherwise show the close button again.
                         progressBar_csob.Visibility = ViewStates.Visible;
                         button_zaplatit.Enabled = false;
                         button_zavrit_csob.Visibility = ViewStates.Gone;
