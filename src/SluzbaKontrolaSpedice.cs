@@ -850,7 +850,7 @@ namespace Spedice
                                 ShowToast("GPS zařízení je vypnuto, prosím zapněte si sledování polohy!");
                                 // Opens the system location settings screen so the user
                                 // can turn GPS on.
-                                Intent intent_gps_localitation_source = new Intent(new Intent(Android.Provider.Settings.ActionLocationSourceSettings));
+                                Intent intent_gps_localitation_source = new Intent(Android.Provider.Settings.ActionLocationSourceSettings);
                                 intent_gps_localitation_source.AddFlags(ActivityFlags.NewTask);
                                 this.StartActivity(intent_gps_localitation_source);
                             }
