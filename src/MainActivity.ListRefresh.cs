@@ -224,6 +224,10 @@ namespace Spedice
                                 if ((GlobalVars.Zobrazovat_vsechny_i_dorucene_zasilky == true) || (item.TypAkce == 0))
                                 {
                                     //jenom první položku seskupení nacpu do listu
+                                    // It takes over the merge mark and the group's goods
+                                    // summary set on the hidden first shipment above.
+                                    item.Shipment_num = zasilka.Shipment_num;
+                                    item.ZboziSumarne = zasilka.ZboziSumarne;
                                     zasilka = item;
                                     zasilka.Grupa_pocet_zasilek_celkem = 1;
                                     polozka_pridana = true;

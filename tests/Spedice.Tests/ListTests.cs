@@ -51,8 +51,8 @@ namespace Spedice.Tests
                     Assert.Equal(Line(before, "footer_celkem"), Line(split, "footer_celkem"));
                 }
             });
-            // Three shipments at one address, the first two delivered: the third becomes the group's row; once it is
-            // delivered too, the group shows no row.
+            // Three shipments at one address, the first two delivered: the third becomes the group's merged row with the
+            // group's goods; once it is delivered too, the group shows no row.
             long[] pila = { 4100904301, 4100904302, 4100904303 };
             var shown = System.Text.RegularExpressions.Regex.Match(Ready(), @"ZÁSILKY \((\d+) z (\d+)\)").Groups;
             int rows = int.Parse(shown[1].Value), all = int.Parse(shown[2].Value) + 3;
@@ -62,10 +62,11 @@ namespace Spedice.Tests
                 Deliver(pila[0]);
                 Deliver(pila[1]);
                 string grouped = app.Do("choose menu_zasilky_grupovat_podle_adresy");
-                Assert.Contains("\"1x \" \"Pila Krajinská\" \"CB / CB 4100904303 CB\"", grouped);
+                Assert.Contains("\"1x \" \"Pila Krajinská\" \" / sloučeno /  \"", grouped);
+                Assert.DoesNotContain("\"1 KRT; \"", Line(grouped, "Pila Krajinská"));   // the group's goods, not the third's own
                 Assert.Contains($"ZÁSILKY ({rows + 1} z {all})", grouped);
                 Assert.Equal(rows + 1, Rows(grouped));
-                Deliver(pila[2]);
+                Deliver(pila[2], "Pila Krajinská");
                 Assert.Equal(rows, Rows(app.Until(s => s.Contains($"ZÁSILKY ({rows} z {all})"))));
             }
             finally
@@ -281,11 +282,11 @@ namespace Spedice.Tests
             Reload(s => s.Contains("NOVĚ ODEBRANÉ ZÁSILKY") && s.Contains(num.ToString()));
         }
 
-        /// <summary>Delivers the shipment from its row's popup ("Dodání zásilky", confirmed) and waits for the app's toast.</summary>
-        void Deliver(long num)
+        /// <summary>Delivers the shipment from its row's (or the row with that text's) popup ("Dodání zásilky", confirmed) and waits for the app's toast.</summary>
+        void Deliver(long num, string row = null)
         {
             app.Do("gps 48.9759 14.4803");
-            app.Do("row listViewZasilky " + Row(app.Do("screen"), num.ToString()));
+            app.Do("row listViewZasilky " + Row(app.Do("screen"), row ?? num.ToString()));
             app.Do("popup item_status_doruceni");
             int mark = Phone.Toasts.Count;
             app.Do("press Potvrdit");
