@@ -108,8 +108,8 @@ namespace Spedice
             }
 
 
-            // The average sums are accumulated but never divided. The camera centre comes from the
-            // min/max bounds.
+            // The average sums are divided only when no shipment has coordinates. Otherwise the
+            // camera centre comes from the min/max bounds.
             double lon_prumer = 0;
             double lat_prumer = 0;
             // Sentinel bounds of ±9999 lie outside any real coordinate, so the first shipment with
@@ -255,6 +255,12 @@ namespace Spedice
             // 16.5 and 17.1 give 16.8.
             xe = (lon_max + lon_min) / 2; //střed mezí
             ye = (lat_max + lat_min) / 2; //střed mezí
+            if (lon_min > lon_max && pocet_vykreslenych_bodu > 0)
+            {
+                // No shipment widened the bounds, so the camera centres on the driver and depot.
+                xe = lon_prumer / pocet_vykreslenych_bodu;
+                ye = lat_prumer / pocet_vykreslenych_bodu;
+            }
 
             var iv = CameraUpdateFactory.NewLatLngZoom(new LatLng(ye, xe), mapa_zoom);
             GMap.MoveCamera(iv);

@@ -35,6 +35,11 @@ namespace Spedice.Tests
             Assert.Contains("== MainActivity", s);
             Assert.Contains("etxtCarovyKod_Zasilka_JmenoFirmy: EditText \"4100120461\"", s);
             app.Do("type etxtCarovyKod_Zasilka_JmenoFirmy ");                      // the next tests want the whole list
+
+            app.SetList(9);                                                          // no shipment with a place: the camera
+            var camera = System.Text.RegularExpressions.Regex.Match(OpenMap(), @"map camera ([\d.]+),([\d.]+) ").Groups;   // between driver and depot
+            Assert.InRange(double.Parse(camera[1].Value, System.Globalization.CultureInfo.InvariantCulture), 48.97, 48.98);
+            Assert.InRange(double.Parse(camera[2].Value, System.Globalization.CultureInfo.InvariantCulture), 14.48, 14.50);
         }
 
         [Fact]
