@@ -222,7 +222,7 @@ namespace Spedice
                 }
                 else
                 {
-                    // konkrétní problém s odesíláním dat na https server -> zkusíme přepnout například na http server (nemá plnohodnotný cerfitikát)
+                    // konkrétní problém s odesíláním dat na https server -> zkusíme přepnout na záložní server, také přes https
                     if (
                         e.Error.Message.Contains("TrustFailure") &&
                         e.Error.Message.Contains("Authentication failed")
@@ -232,7 +232,7 @@ namespace Spedice
                         Funkce.ShowToast("CHYBA certifikátu webu!" + System.Environment.NewLine + e.Error.Message, false);
                         new Android.App.AlertDialog.Builder(this.Context)
                             .SetTitle("CHYBA certifikátu webu!")
-                            .SetMessage("Bude proveden pokus o přepnutí doménu bez certifikátu, opakujte akci..." + System.Environment.NewLine + e.Error.Message)
+                            .SetMessage("Bude proveden pokus o přepnutí na záložní doménu, opakujte akci..." + System.Environment.NewLine + e.Error.Message)
                             .SetPositiveButton("OK", (senderAlert, args) => { })
                             .Show();
 

@@ -430,7 +430,7 @@ namespace Spedice
             {
                 System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls13;
 
-                //testovani pokud je pomoci https dostupny server, pokud ne, zkousi se http
+                //testovani pokud je pomoci https dostupny server, pokud ne, zkousi se zalozni server, take pres https
                 Task.Run(async () =>
                 {
 
@@ -442,15 +442,15 @@ namespace Spedice
 
                     if (!(jedostupnyserverhttps && InternetovePripojeniTest(GlobalVars.WWW_adresa_VELRALOR_domena)))
                     {
-                        GlobalVars.WWW_adresa_VELRALOR_domena = "http://www.backup.example";
+                        GlobalVars.WWW_adresa_VELRALOR_domena = "https://www.backup.example";
 
                         bool jedostupnyserverhttp = false;
 
-                        jedostupnyserverhttp = await Funkce.JeDostupnyServerPortAsync("www.backup.example", 80, 4000, false);
+                        jedostupnyserverhttp = await Funkce.JeDostupnyServerPortAsync("www.backup.example", 443, 4000, false);
 
                         if (!jedostupnyserverhttp)
                         {
-                            jedostupnyserverhttp = await Funkce.JeDostupnyServerPortAsync("backup.example", 80, 4000, false);
+                            jedostupnyserverhttp = await Funkce.JeDostupnyServerPortAsync("backup.example", 443, 4000, false);
                         }
 
                         if ((!jedostupnyserverhttp) || (!InternetovePripojeniTest(GlobalVars.WWW_adresa_VELRALOR_domena)))

@@ -47,7 +47,7 @@ namespace Spedice
             // The "O" format writes a round-trip ISO 8601 timestamp with offset, so it can be
             // parsed back exactly.
             Funkce.Shared_preferences_string_ulozit("Timestamp_PosledniAktivityProgramu", DateTime.Now.ToString("O"), this);
-            Funkce.WWW_adresa_VELRALOR_https_http_otestujNastav(); // zkontroluju jestli je na webu https, a pokud ano, otestuji jestli jej zařízení podporuje, pokud ne, nastaví systém do proměnné na default http: protokol
+            Funkce.WWW_adresa_VELRALOR_https_http_otestujNastav(); // zkontroluju jestli je na webu https, a pokud ano, otestuji jestli jej zařízení podporuje, pokud ne, nastaví systém do proměnné záložní server, také přes https
            
             // IsInteractive, IsDeviceIdleMode and IsPowerSaveMode exist only from these API
             // levels, so each read is guarded by its own version check.

@@ -84,6 +84,34 @@ namespace Spedice.Tests
         }
 
         [Fact]
+        public void StartWithTheServersCertificateRefusedMovesToTheBackupOverHttpsOnly()
+        {
+            LoadList(1, 4);
+            int Set(string domain)
+            {
+                using var db = Db();
+                return db.ExecuteScalar<int>("Select count(*) From ErrorLog where Popis=?", "WWW adresa serveru VELRALOR pro komunikaci nastavena na:" + Environment.NewLine + domain);
+            }
+            int backup = Set("https://www.backup.example"), primary = Set("https://primary.example");
+            try
+            {
+                System.Net.ServicePointManager.ServerCertificateValidationCallback = (sender, cert, chain, errors) =>
+                    errors == System.Net.Security.SslPolicyErrors.None && (sender as System.Net.HttpWebRequest)?.RequestUri.Host != "primary.example";
+                app.Quit();
+                Device.Phone2User.Start();
+                Wait(() => Set("https://www.backup.example") > backup, 40);
+                Assert.Equal(0, Set("http://www.backup.example"));
+            }
+            finally
+            {
+                System.Net.ServicePointManager.ServerCertificateValidationCallback = null;
+                app.Quit();
+                Device.Phone2User.Start();
+                Wait(() => Set("https://primary.example") > primary, 40);
+            }
+        }
+
+        [Fact]
         public void StartMoreThanTenHoursAfterTheLoginAsksForLoginAgain()
         {
             LoadList(1, 4);
