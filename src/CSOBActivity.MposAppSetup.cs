@@ -134,7 +134,7 @@ namespace Spedice
 
                             if (GlobalVars.WWW_adresa_TRAFO_domena == "https://www.primary-host.example")
                             {
-                                GlobalVars.WWW_adresa_TRAFO_domena = "http://www.backup-host.example";
+                                GlobalVars.WWW_adresa_TRAFO_domena = "https://www.backup-host.example";
                                 CsobMPosService_Stazeni_Spusteni();
                             }
                             else

@@ -327,7 +327,7 @@ namespace Spedice
                         // nastavit záložní doménu pokud nedostupné www
                         if (GlobalVars.WWW_adresa_TRAFO_domena == "https://www.freight-portal.example")
                         {
-                            GlobalVars.WWW_adresa_TRAFO_domena = "http://www.freight-mirror.example";
+                            GlobalVars.WWW_adresa_TRAFO_domena = "https://www.freight-mirror.example";
                             CsobMPosService_Stazeni_Spusteni();  // nastavit the další možnou hodnotu na www
                         }
                         else

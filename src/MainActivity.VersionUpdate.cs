@@ -98,7 +98,7 @@ namespace Spedice {
 
                         // pokud je cílový server nedostupný, tak skočí na záložní doménu
                         if (GlobalVars.WWW_adresa_VALNEVIK_domena == "https://www.primary-server.example") {
-                            GlobalVars.WWW_adresa_VALNEVIK_domena = "http://www.backup-server.example";
+                            GlobalVars.WWW_adresa_VALNEVIK_domena = "https://www.backup-server.example";
                             NovaVerzeProgramuDetekce(nedetekovat_cislo_a_stahnout);
                         }
                         else {
@@ -187,7 +187,7 @@ namespace Spedice {
 
                                     // pokud je cílový server nedostupný, tak skočí na záložní doménu
                                     if (GlobalVars.WWW_adresa_VALNEVIK_domena == "https://www.primary-server.example") {
-                                        GlobalVars.WWW_adresa_VALNEVIK_domena = "http://www.backup-server.example";
+                                        GlobalVars.WWW_adresa_VALNEVIK_domena = "https://www.backup-server.example";
                                         NovaVerzeProgramuDetekce(nedetekovat_cislo_a_stahnout);
                                     }
                                     else {
@@ -265,7 +265,7 @@ namespace Spedice {
 
                                             // pokud je cílový server nedostupný, tak skočí na záložní doménu
                                             if (GlobalVars.WWW_adresa_VALNEVIK_domena == "https://www.primary-server.example") {
-                                                GlobalVars.WWW_adresa_VALNEVIK_domena = "http://www.backup-server.example";
+                                                GlobalVars.WWW_adresa_VALNEVIK_domena = "https://www.backup-server.example";
                                                 NovaVerzeProgramuDetekce(nedetekovat_cislo_a_stahnout);
                                             }
                                             else {

@@ -311,7 +311,7 @@ namespace Spedice
 
                         if (GlobalVars.WWW_adresa_TRAFO_domena == "https://www.freight-main.example")
                         {
-                            GlobalVars.WWW_adresa_TRAFO_domena = "http://www.freight-backup.example";
+                            GlobalVars.WWW_adresa_TRAFO_domena = "https://www.freight-backup.example";
 
                             TeamViewer_StazeniDoplnku_Spusteni();
                         }
@@ -321,7 +321,7 @@ namespace Spedice
                         }
 
                         Funkce.ErrorLogZapisZaznam(0, "Nedostupnost serveru, nastavena doména " + GlobalVars.WWW_adresa_TRAFO_domena + " při provádění funkce TeamViewer_StazeniDoplnku_Spusteni.");
-                        if (GlobalVars.WWW_adresa_TRAFO_domena == "http://www.freight-backup.example")
+                        if (GlobalVars.WWW_adresa_TRAFO_domena == "https://www.freight-backup.example")
                             return;
                     }
                     if (e.Error == null && e.Result != null)
