@@ -462,20 +462,7 @@ namespace Spedice
                 }
                 else
                 {
-                    this.RunOnUiThread(() =>
-                    {
-                        new Android.Support.V7.App.AlertDialog.Builder(this).SetTitle("Chyba služby mPos!").SetMessage("Služba ČSOB mPos není spuštěna, zkontrolujte stav terminálu a proveďte opětovné připojení...")
-                        .SetPositiveButton("Připojit terminál", (senderAlert, args) =>
-                        {
-                            CSOB_pripoj_terminal();
-                        })
-                        .SetNegativeButton("Zrušit", (senderAlert, args) =>
-                        {
-                            return;
-                        }).SetCancelable(false).Show();
-                    });
-
-                    prihlaseno = false;
+                    prihlaseno = CSOB_Login_mPos_service();
                 }
             }
             catch (Exception ex)
@@ -489,10 +476,10 @@ namespace Spedice
                 });
             }
 
-            // The status is fixed at 0 and never reassigned before the UI block runs, so only the
-            // "0" branch below is taken as written; the -6 and -2 branches keep their handling for
-            // other status values.
-            int CSOB_prihlaseni_status = 0;
+            // A successful login gives status 0; after a failed one no branch below matches, and
+            // the login's own messages stay. The -6 and -2 branches keep their handling for other
+            // status values.
+            int CSOB_prihlaseni_status = prihlaseno ? 0 : -1;
 
             this.RunOnUiThread(() =>
             {
