@@ -171,10 +171,13 @@ namespace Spedice.Tests
             new(Path.Combine(Phone.DataDir, "files", file), SQLite.SQLiteOpenFlags.ReadOnly);
 
         /// <summary>How many list loads the app has logged as ended.</summary>
-        public static int Loaded()
+        public static int Loaded() => Logged("Z XML zakutalizovány zásilky soupisky...");
+
+        /// <summary>How many times the app has logged exactly this text.</summary>
+        public static int Logged(string popis)
         {
             using var db = Db();
-            return db.ExecuteScalar<int>("Select count(*) From ErrorLog where Popis=?", "Z XML zakutalizovány zásilky soupisky...");
+            return db.ExecuteScalar<int>("Select count(*) From ErrorLog where Popis=?", popis);
         }
     }
 

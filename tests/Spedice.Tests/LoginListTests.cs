@@ -87,11 +87,7 @@ namespace Spedice.Tests
         public void StartWithTheServersCertificateRefusedMovesToTheBackupOverHttpsOnly()
         {
             LoadList(1, 4);
-            int Set(string domain)
-            {
-                using var db = Db();
-                return db.ExecuteScalar<int>("Select count(*) From ErrorLog where Popis=?", "WWW adresa serveru VELRALOR pro komunikaci nastavena na:" + Environment.NewLine + domain);
-            }
+            int Set(string domain) => Logged("WWW adresa serveru VELRALOR pro komunikaci nastavena na:" + Environment.NewLine + domain);
             int backup = Set("https://www.backup.example"), primary = Set("https://primary.example");
             try
             {
